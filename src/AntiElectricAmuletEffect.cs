@@ -1,0 +1,19 @@
+/// <summary>
+/// Only toggles the active flag; other code reads it to block electric effects.
+/// </summary>
+public class AntiElectricAmuletEffect : AmuletMoonlighterEffect {
+	private HeroMerchant heroMerchant;
+
+    protected override void ApplyToHeroMerchant(HeroMerchant merchant) {
+		heroMerchant = merchant;
+		OnEffectEnabled();
+
+		base.ApplyToHeroMerchant (merchant);
+    }
+
+    protected override void RemoveFromHeroMerchant() {
+		OnEffectDisabled();
+
+		base.RemoveFromHeroMerchant ();
+    }
+}

@@ -1,0 +1,20 @@
+/// <summary>
+/// Only toggles the active flag; other code reads it to block fire effects.
+/// </summary>
+public class AntiFireAmuletEffect : AmuletMoonlighterEffect {
+
+    private HeroMerchant heroMerchant;
+
+    protected override void ApplyToHeroMerchant(HeroMerchant merchant) {
+        heroMerchant = merchant;
+        OnEffectEnabled();
+
+        base.ApplyToHeroMerchant(merchant);
+    }
+
+    protected override void RemoveFromHeroMerchant() {
+        OnEffectDisabled();
+
+        base.RemoveFromHeroMerchant();
+    }
+}

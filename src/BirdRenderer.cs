@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class BirdRenderer : MonoBehaviour 
+{
+    public BirdBehaviour bird;
+
+    private void OnBecameVisible()
+    {
+    }
+}

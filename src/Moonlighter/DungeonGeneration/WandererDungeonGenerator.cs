@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Moonlighter.DungeonGeneration
+{
+    /// <summary>
+    /// Uses the base dungeon generation unchanged.
+    /// </summary>
+    public class WandererDungeonGenerator : DungeonGenerator
+    {
+    }
+}

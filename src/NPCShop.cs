@@ -1,0 +1,15 @@
+using JetBrains.Annotations;
+using Moonlighter.Items.Base;
+using Moonlighter.Items.Item_ListType;
+using Moonlighter.Utility;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// Has no members, so the component has no behaviour of its own.
+/// </summary>
+public class NPCShop : MonoBehaviour
+{
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class RoomEditorPrefabButton : MonoBehaviour
+{
+    public string prefabName;
+    public UnityEngine.UI.Image image;
+
+    public DungeonRoomEditorGUI editor;
+
+    public void OnButtonclick()
+    {
+        editor.OnPrefabSelected(this);
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TransmuteSlotAction : InventorySlotAction
+{
+	[Header("Transmute")]
+	public bool isReversed;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class VisitorSpriteFakeIdle : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}
