@@ -4,7 +4,6 @@ using EvsaLin;
 using EvsaLin.Languages.I2;
 using System;
 using System.Collections.Generic;
-using Tayx.Graphy.Utils.NumString;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,6 @@
 using DG.Tweening;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Moonlighter.DLC.Shop;
 using Moonlighter.DLC.Shop.Agents;

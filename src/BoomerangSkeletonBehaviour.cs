@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DataPersistence;
 using DG.Tweening;
-using PolyNav;
 using UnityEngine;
 
 /// <summary>

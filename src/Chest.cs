@@ -4,7 +4,6 @@ using DG.Tweening;
 using Moonlighter.DungeonGeneration;
 using Moonlighter;
 using System.Collections.Generic;
-using PixelCrushers.DialogueSystem;
 using DarkTonic.MasterAudio;
 using System;
 using EvsaLin.Languages.I2;
@@ -1192,7 +1191,7 @@ public class Chest : MonoBehaviour, IActionable
                     {
                         Equipment component = itemStack.GetComponent<Equipment>();
                         EnchantmentRecipe enchantmentRecipe;
-                        if (save.items[i].enchantmentType == 2)
+                        if (save.items[i].enchantmentType == (int)EnchantmentType.EFFECT)
                         {
                             enchantmentRecipe = RecipeManager.Instance.GetEnchantmentRecipeToItemAndEffect(itemByName.name, save.items[i].enchantmentEffectName, 0);
                         }

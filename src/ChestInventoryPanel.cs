@@ -396,7 +396,7 @@ public class ChestInventoryPanel : SideInventoryPanelContainer
 				} else if (typeof(ChestSlotGUI) == selectedSlot.GetType()) {
 					foreach (var item in chestSlots) {
 
-						moved += MoveToBag(item, null as ItemStack);
+						moved += MoveToBag(item);
 
                         // A chest slot left empty after the move is also cleared in the chest's
                         // data.

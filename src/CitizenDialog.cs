@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using TMPro;
 
 /// <summary>
 /// Speech bubble for a townsperson's line: types the text out with a looping voice sound, sizes its

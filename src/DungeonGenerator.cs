@@ -1,9 +1,6 @@
 using EvsaLin;
 using Moonlighter;
 using Moonlighter.DungeonGeneration;
-using MoreMountains.Tools;
-using MoreMountains.TopDownEngine;
-using MoreMountains.Feedbacks;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -1018,7 +1015,7 @@ public class DungeonGenerator : MonoBehaviour
 
         DungeonRoomInfo room = null;
         //Look for dlc alternative room
-        List < IDLCController > controllers = GameManager.Instance.dlcControllers.FindAll(x => x is Moonlighter.DLC.IDLCControllerOverrideRoom);
+        List < Moonlighter.DLC.IDLCController > controllers = GameManager.Instance.dlcControllers.FindAll(x => x is Moonlighter.DLC.IDLCControllerOverrideRoom);
 
         // The first DLC controller that returns a room wins; the base database is searched only
         // when none does.

@@ -276,7 +276,7 @@ using EvsaLin.Platforms;
 				{
 					dungeonCulture = DungeonManager.Instance.intermediateInfo.intermediateCulture;
 				}
-				else if (DungeonManager.Instance.intermediateInfo.dungeonType == DungeonManager.DungeonType.Main)
+				else if (DungeonManager.Instance.intermediateInfo.dungeonType == DungeonManager.DungeonType.Normal)
 				{
 					dungeonCulture = DungeonManager.Instance.intermediateInfo.dungeonCulture;
 				}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 using Sirenix.OdinInspector;
-using UnityStandardAssets._2D;
 using EvsaLin.Platforms;
 
 public class EvilWillBehaviour : EnemyBehaviour

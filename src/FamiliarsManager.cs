@@ -4,6 +4,7 @@ using EvsaLin.Platforms;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Moonlighter.DLC;
 
@@ -66,7 +67,7 @@ public static class FamiliarsManager
             allSlotResources.AddRange(familiar.familiars);
 
         // DLC familiars
-        List<IDLCController> dlcControllers = GameManager.Instance.dlcControllers;
+        List<Moonlighter.DLC.IDLCController> dlcControllers = GameManager.Instance.dlcControllers;
         List<IDLCControllerFamiliarsManager> result = dlcControllers.FindAll((x) => x is IDLCControllerFamiliarsManager).ConvertAll((x) => x as IDLCControllerFamiliarsManager);
         foreach (var familiar in result)
         {
@@ -556,7 +557,7 @@ public static class FamiliarsManager
         // Check DLC's too
         if(slotGUIInfo == null)
         {
-            List<IDLCController> dlcControllers = GameManager.Instance.dlcControllers;
+            List<Moonlighter.DLC.IDLCController> dlcControllers = GameManager.Instance.dlcControllers;
             List<IDLCControllerFamiliarsManager> result = dlcControllers.FindAll((x) => x is IDLCControllerFamiliarsManager).ConvertAll((x) => x as IDLCControllerFamiliarsManager);
             // The loop keeps going after a match, and a later controller's failed Find sets
             // slotGUIInfo back to null. The result therefore depends on the last controller that

@@ -23,7 +23,7 @@ public static class FsJSONManager {
         Deserialize(text, ref instance, assert);
     }
 
-    public static void Deserialize<T>(string text, ref T instance, bool assert) {
+    public static void Deserialize<T>(string text, ref T instance, bool assert = false) {
         // Comments are stripped here too, so the file overloads strip twice; the second pass finds
         // nothing.
         text = RemoveComments(text);

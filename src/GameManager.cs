@@ -1,10 +1,779 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Text;
+using DG.Tweening;
+using EvsaLin.Languages.I2;
+using EvsaLin.Platforms;
+using EvsaLin.SaveData;
+using FullSerializer;
 using I2.Loc;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+
+/// <summary>
+/// Conducts the game: boots the platform and the data, keeps the save file with its slots, loads a
+/// slot and moves between the main menu, the town and the dungeon scenes.
+/// </summary>
+public class GameManager : MonoBehaviour
+{
+    public static GameManager Instance;
+    public static bool IsDebugEnabled;
+
+    public static Action<bool> OnGamePaused;
+    public static Action OnTownLoadStarted;
+    public static Func<ItemMaster.Culture, IEnumerator> PrepareCinematicOnReturnFromDungeonEvent;
+
+    public const int SLOT_COUNT = 3;
+    public const string SAVE_FILE = "gamesave.json";
+    public const string MAIN_MENU_SCENE = "MainMenu";
+    public const string TOWN_SCENE = "Town";
+    public const string DUNGEON_SCENE = "Dungeon";
+
+    public event Action OnTownLoaded;
+    public event Action OnTownLoadedFromMainMenu;
+    public event Action OnExitToMainMenu;
+    public event Action<bool> OnDungeonLoaded;
+    public event Action<GameSlot> OnSaveToDungeon;
+    public event Action<GameSlot> OnSaveFromDungeon;
+
+    public GameSaveData gameSaveData;
+    public GameSlot currentGameSlot;
+    public ItemMaster.Culture bossDefeatedCulture;
+
+    public bool isGamePaused;
+    public bool NotLoadingScene = true;
+    public bool isSceneLoadedFromEmblemPortal;
+    public bool isTownLoadedFromMainmenu;
+    public bool isTest;
+    public bool debug;
+    public bool consoleDebug;
+    public bool CanSave = true;
+
+    public EmblemPortal _dungeonPortal;
+    public EmblemPortal _townPortal;
+    public List<Moonlighter.DLC.IDLCController> dlcControllers = new List<Moonlighter.DLC.IDLCController>();
+
+    private float _gameSpeed = 1f;
+    private Tween _gameSpeedTween;
+    private bool _isPlayingGlitchForRazer;
+    private bool _isPlayingGlitchForLogitech;
+
+    private void Awake()
+    {
+        Instance = this;
+        // The game-content DLC controllers live on the managers' objects beside this one.
+        dlcControllers.AddRange(GetComponentsInChildren<Moonlighter.DLC.IDLCController>(true));
+    }
+
+    private IEnumerator Start()
+    {
+        Platform.Init();
+        while (!Platform.IsControllerInitialized)
+        {
+            yield return null;
+        }
+
+        Platform.DLC.Init();
+        Platform.DLC.CheckOwnership();
+
+        Platform.Achievements.Init(new MoonlighterAchievements());
+        Platform.Achievements.AddExpansion(new MoonlighterAchievementsExpansion1());
+        Platform.Achievements.AddExpansion(new MoonlighterAchievmentsWandererDLC());
+
+        Constants.ReadDefaultFile();
+        ItemDatabase.ReadDefaultFile();
+        QuestManager.ReadDefaultFile();
+        EnemyStatManager.Instance.ReadDefaultFile();
+        OptionsManager.ReadDefaultFile();
+
+        PreloadGameSlot();
+        Platform.Achievements.LoadStats(new Dictionary<string, float>(), gameSaveData.globalAchievementStats);
+
+        if (PlaylistManager.Instance)
+        {
+            PlaylistManager.Instance.StartMainMenuPlaylist();
+        }
+        if (RazerChromaController.Instance)
+        {
+            RazerChromaController.Instance.PlayAnimation(RazerChromaController.RazerAnimationRegistry.Town);
+        }
+
+        yield return SceneManager.LoadSceneAsync(MAIN_MENU_SCENE, LoadSceneMode.Additive);
+        Debug.Log("GameManager - Main menu reached");
+    }
+
+    #region Save
+
+    public void HardResetSave()
+    {
+        gameSaveData = new GameSaveData(SLOT_COUNT);
+    }
+
+    /// <summary>
+    /// A fresh slot with a nonzero seed; callers set its type and save time.
+    /// </summary>
+    public void ResetSlot(int index)
+    {
+        var slot = new GameSlot();
+        slot.seed = UnityEngine.Random.Range(1, int.MaxValue);
+        gameSaveData.gameSlots[index] = slot;
+    }
+
+    /// <summary>
+    /// Reads the save file and marks, in every slot, the DLC it needs that this platform can't
+    /// give.
+    /// </summary>
+    public void PreloadGameSlot()
+    {
+        HardResetSave();
+        byte[] bytes = Platform.CloudSave.ReadBytes(SAVE_FILE);
+        if (bytes != null)
+        {
+            FsJSONManager.Deserialize(Encoding.UTF8.GetString(bytes), ref gameSaveData);
+        }
+        if (gameSaveData.gameSlots == null || gameSaveData.gameSlots.Length != SLOT_COUNT)
+        {
+            var slots = new GameSlot[SLOT_COUNT];
+            if (gameSaveData.gameSlots != null)
+            {
+                Array.Copy(gameSaveData.gameSlots, slots, Mathf.Min(SLOT_COUNT, gameSaveData.gameSlots.Length));
+            }
+            gameSaveData.gameSlots = slots;
+        }
+        if (gameSaveData.globalAchievementStats == null)
+        {
+            gameSaveData.globalAchievementStats = new Dictionary<string, float>();
+        }
+
+        foreach (var slot in gameSaveData.gameSlots)
+        {
+            if (slot == null)
+            {
+                continue;
+            }
+            slot.FixGameSlot();
+            slot.hasInvalidDLC = false;
+            slot.invalidDLC = new List<DLCHandle>();
+            slot.notFoundDLCs = new List<string>();
+            foreach (var dlcSave in slot.dlc)
+            {
+                var handle = Platform.DLC.GetByName(dlcSave.id);
+                if (handle == null)
+                {
+                    slot.notFoundDLCs.Add(dlcSave.id);
+                    slot.hasInvalidDLC = true;
+                }
+                else if (!handle.IsValid)
+                {
+                    slot.invalidDLC.Add(handle);
+                    slot.hasInvalidDLC = true;
+                }
+            }
+        }
+        currentGameSlot = GetMostRecentSlot();
+    }
+
+    public void SerializeGameSlot()
+    {
+        fsData data;
+        FsJSONManager.Serialize(gameSaveData, out data);
+        Platform.CloudSave.WriteBytes(SAVE_FILE, Encoding.UTF8.GetBytes(fsJsonPrinter.CompressedJson(data)));
+    }
+
+    /// <summary>
+    /// Lets every manager write its state into the current slot, then writes the file.
+    /// </summary>
+    public void SaveAll()
+    {
+        if (currentGameSlot == null)
+        {
+            return;
+        }
+        if (OnSaveFromDungeon != null)
+        {
+            OnSaveFromDungeon(currentGameSlot);
+        }
+        SaveCultureInfo();
+        SaveLastPrizePerItem();
+        SaveStats();
+        currentGameSlot.timeLastSave = DateTime.UtcNow;
+        SerializeGameSlot();
+    }
+
+    public void SaveSlotOnGoToDungeon(bool showSaveIcon = false)
+    {
+        if (currentGameSlot == null)
+        {
+            return;
+        }
+        if (showSaveIcon && HUDManager.Instance)
+        {
+            HUDManager.Instance.ShowSavingAnimation();
+        }
+        if (OnSaveToDungeon != null)
+        {
+            OnSaveToDungeon(currentGameSlot);
+        }
+        SaveStats();
+        currentGameSlot.timeLastSave = DateTime.UtcNow;
+        SerializeGameSlot();
+    }
+
+    private void SaveStats()
+    {
+        if (Platform.Achievements == null)
+        {
+            return;
+        }
+        currentGameSlot.achievements.stats = new Dictionary<string, float>(Platform.Achievements.GetLocalStats());
+        gameSaveData.globalAchievementStats = new Dictionary<string, float>(Platform.Achievements.GetGlobalStats());
+    }
+
+    public void SaveCultureInfo()
+    {
+        if (currentGameSlot == null || CultureManager.Instance == null)
+        {
+            return;
+        }
+        var discovered = new List<ItemDiscoverSaveInfo>();
+        foreach (ItemMaster.Culture culture in Enum.GetValues(typeof(ItemMaster.Culture)))
+        {
+            var info = CultureManager.Instance.GetCultureInfo(culture);
+            if (info == null)
+            {
+                continue;
+            }
+            foreach (var item in info.GetDiscoveredItems())
+            {
+                discovered.Add(new ItemDiscoverSaveInfo() { name = item.name, plusLevel = item.plusLevel });
+            }
+        }
+        currentGameSlot.itemsDiscovered = discovered;
+    }
+
+    /// <summary>
+    /// Records the price last set for each item placed in the shop's showcases.
+    /// </summary>
+    public void SaveLastPrizePerItem()
+    {
+        if (currentGameSlot == null || ShopManager.Instance == null)
+        {
+            return;
+        }
+        currentGameSlot.lastPrizePerItem = new List<ShowcasePrizeSaveInfo>();
+        foreach (var item in ItemDatabase.GetItems())
+        {
+            int price = ItemPriceManager.Instance.GetLastSettedPrice(item);
+            if (price > 0)
+            {
+                currentGameSlot.lastPrizePerItem.Add(new ShowcasePrizeSaveInfo() { name = item.name, prize = price });
+            }
+        }
+    }
+
+    /// <summary>
+    /// The valid slot saved last, or null when none is valid.
+    /// </summary>
+    public GameSlot GetMostRecentSlot()
+    {
+        GameSlot result = null;
+        foreach (var slot in gameSaveData.gameSlots)
+        {
+            if (slot != null && slot.IsValid && (result == null || slot.timeLastSave > result.timeLastSave))
+            {
+                result = slot;
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// 0 for a normal game, 1 for New Game Plus, 2 for New Game Plus after the DLC was completed.
+    /// </summary>
+    public int GetCurrentGamePlusLevel()
+    {
+        if (currentGameSlot == null || currentGameSlot.gameType != GameSlot.GameType.NewGamePlus)
+        {
+            return 0;
+        }
+        return currentGameSlot.wasDlcCompleted ? 2 : 1;
+    }
+
+    public static void SaveOptions(string file, byte[] bytes)
+    {
+        Platform.CloudSave.WriteBytes(file, bytes);
+    }
+
+    public static byte[] LoadOptions(string file)
+    {
+        return Platform.CloudSave.ReadBytes(file);
+    }
+
+    public static string LoadBindings(string name)
+    {
+        return LoadText(name);
+    }
+
+    public static string LoadGUIBindings(string name)
+    {
+        return LoadText(name);
+    }
+
+    private static string LoadText(string name)
+    {
+        byte[] bytes = Platform.CloudSave.Exists(name) ? Platform.CloudSave.ReadBytes(name) : null;
+        return bytes == null ? string.Empty : Encoding.UTF8.GetString(bytes);
+    }
+
+    /// <summary>
+    /// One pop-up for each DLC that the slot needs and this platform can't give.
+    /// </summary>
+    public static IEnumerator ShowInvalidDLCPopUps(GameSlot slot)
+    {
+        var names = new List<string>(slot.notFoundDLCs);
+        names.AddRange(slot.invalidDLC.ConvertAll(x => Localization.Get(x.info.displayNameKey)));
+        foreach (var name in names)
+        {
+            bool closed = false;
+            InfoPopUp.Show(name, () => closed = true);
+            while (!closed)
+            {
+                yield return null;
+            }
+        }
+    }
+
+    #endregion
+
+    #region Slot
+
+    /// <summary>
+    /// Makes the slot current, runs the per-slot inits, enables the owned DLC and loads the town.
+    /// </summary>
+    public void LoadSlot(GameSlot slot)
+    {
+        currentGameSlot = slot;
+        StartCoroutine(LoadSlotCoroutine(slot));
+    }
+
+    private IEnumerator LoadSlotCoroutine(GameSlot slot)
+    {
+        NotLoadingScene = false;
+        Platform.Achievements.LoadStats(slot.achievements.stats, gameSaveData.globalAchievementStats);
+
+        foreach (var controller in dlcControllers)
+        {
+            controller.Disable();
+        }
+        foreach (var handle in Platform.DLC.GetLoadedDLCs(x => x.IsValid))
+        {
+            foreach (var controller in dlcControllers.FindAll(x => x.CanManageDLC(handle)))
+            {
+                controller.OnSlotLoaded(slot);
+                controller.Enable();
+            }
+        }
+
+        CultureManager.Instance.Init(slot);
+        RecipeManager.Instance.Init(slot);
+        ItemPriceManager.Instance.Init();
+        ItemEffectManager.Instance.Init();
+
+        isTownLoadedFromMainmenu = true;
+        if (OnTownLoadStarted != null)
+        {
+            OnTownLoadStarted();
+        }
+        yield return SceneManager.LoadSceneAsync(TOWN_SCENE, LoadSceneMode.Additive);
+        UnloadMainMenuScene();
+
+        if (ShopManager.Instance)
+        {
+            ShopManager.Instance.Init();
+        }
+        if (TimeManagerV2.Instance)
+        {
+            TimeManagerV2.Instance.Init();
+        }
+        if (HUDManager.Instance)
+        {
+            HUDManager.Instance.Init();
+        }
+        if (HeroMerchant.Instance)
+        {
+            HeroMerchant.Instance.Init();
+        }
+
+        NotLoadingScene = true;
+        if (OnTownLoadedFromMainMenu != null)
+        {
+            OnTownLoadedFromMainMenu();
+        }
+
+        if (slot.playedTutorial < TutorialManager.SCENE_COUNT)
+        {
+            new GameObject("TutorialManager").AddComponent<TutorialManager>().Start(slot.playedTutorial);
+        }
+    }
+
+    #endregion
+
+    #region Scenes
+
+    public bool IsTownSceneLoaded()
+    {
+        return SceneManager.GetSceneByName(TOWN_SCENE).isLoaded;
+    }
+
+    public bool IsDungeonSceneLoaded()
+    {
+        return SceneManager.GetSceneByName(DUNGEON_SCENE).isLoaded;
+    }
+
+    public bool IsWillInDungeon()
+    {
+        return IsDungeonSceneLoaded();
+    }
+
+    public bool IsWillInWandererDLCDungeon()
+    {
+        return IsDungeonSceneLoaded() && DungeonManager.Instance && DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer;
+    }
+
+    public void LoadDungeonScene(ItemMaster.Culture culture, int level, bool showLoading = true, bool isTest = false, bool saveOnEnter = true)
+    {
+        this.isTest = isTest;
+        isSceneLoadedFromEmblemPortal = false;
+        isTownLoadedFromMainmenu = false;
+        if (level == 0 && saveOnEnter && !isTest)
+        {
+            SaveSlotOnGoToDungeon();
+        }
+        if (showLoading)
+        {
+            GUIManager.Instance.GoToDungeonLoadingPanel(true, culture, level, isTest);
+        }
+        StartCoroutine(LoadDungeonSceneCoroutine());
+    }
+
+    public void LoadDungeonSceneFromEmblemPortal()
+    {
+        isSceneLoadedFromEmblemPortal = true;
+        isTownLoadedFromMainmenu = false;
+        GUIManager.Instance.GoToDungeonLoadingPanel(true, currentGameSlot.emblemDungeon);
+        StartCoroutine(LoadDungeonSceneCoroutine());
+    }
+
+    private IEnumerator LoadDungeonSceneCoroutine()
+    {
+        NotLoadingScene = false;
+        if (IsTownSceneLoaded())
+        {
+            yield return SceneManager.UnloadSceneAsync(TOWN_SCENE);
+        }
+        if (IsDungeonSceneLoaded())
+        {
+            yield return SceneManager.UnloadSceneAsync(DUNGEON_SCENE);
+        }
+        DeleteAllDroppedItems();
+        yield return SceneManager.LoadSceneAsync(DUNGEON_SCENE, LoadSceneMode.Additive);
+        NotLoadingScene = true;
+        if (OnDungeonLoaded != null)
+        {
+            OnDungeonLoaded(isTest);
+        }
+    }
+
+    /// <summary>
+    /// With showResults the results panel comes first, and it calls back here without it.
+    /// </summary>
+    public void LoadTownSceneFromDungeon(bool showResults = true)
+    {
+        if (showResults)
+        {
+            GUIManager.Instance.GoToResultsPanel(false);
+            return;
+        }
+        isSceneLoadedFromEmblemPortal = false;
+        StartCoroutine(LoadTownSceneCoroutine());
+    }
+
+    public void LoadTownSceneFromEmblemPortal()
+    {
+        isSceneLoadedFromEmblemPortal = true;
+        StartCoroutine(LoadTownSceneCoroutine());
+    }
+
+    private IEnumerator LoadTownSceneCoroutine()
+    {
+        NotLoadingScene = false;
+        isTownLoadedFromMainmenu = false;
+        if (OnTownLoadStarted != null)
+        {
+            OnTownLoadStarted();
+        }
+        GUIManager.Instance.GoToDungeonLoadingPanel(false);
+        if (IsDungeonSceneLoaded())
+        {
+            yield return SceneManager.UnloadSceneAsync(DUNGEON_SCENE);
+        }
+        DeleteAllDroppedItems();
+        yield return SceneManager.LoadSceneAsync(TOWN_SCENE, LoadSceneMode.Additive);
+
+        if (PrepareCinematicOnReturnFromDungeonEvent != null)
+        {
+            // Handlers remove themselves, so the list is copied first.
+            foreach (Func<ItemMaster.Culture, IEnumerator> handler in PrepareCinematicOnReturnFromDungeonEvent.GetInvocationList())
+            {
+                yield return StartCoroutine(handler(bossDefeatedCulture));
+            }
+        }
+
+        if (OnSaveFromDungeon != null)
+        {
+            OnSaveFromDungeon(currentGameSlot);
+        }
+        currentGameSlot.timeLastSave = DateTime.UtcNow;
+        SerializeGameSlot();
+
+        NotLoadingScene = true;
+        if (OnTownLoaded != null)
+        {
+            OnTownLoaded();
+        }
+    }
+
+    public void OpenPortalInDungeon(Vector3 position)
+    {
+        _dungeonPortal = SpawnPortal(position, DUNGEON_SCENE);
+    }
+
+    public void OpenPortalInTown(Vector3 position)
+    {
+        _townPortal = SpawnPortal(position, TOWN_SCENE);
+    }
+
+    private EmblemPortal SpawnPortal(Vector3 position, string scene)
+    {
+        var prefab = Resources.Load<GameObject>("EmblemPortal");
+        if (prefab == null)
+        {
+            Debug.LogWarning("GameManager - No emblem portal prefab");
+            return null;
+        }
+        var portal = Instantiate(prefab, position, Quaternion.identity);
+        SceneManager.MoveGameObjectToScene(portal, SceneManager.GetSceneByName(scene));
+        return portal.GetComponent<EmblemPortal>();
+    }
+
+    public void MoveGameObjectToDungeon(GameObject go)
+    {
+        SceneManager.MoveGameObjectToScene(go, SceneManager.GetSceneByName(DUNGEON_SCENE));
+    }
+
+    public void MoveGameObjectToTown(GameObject go)
+    {
+        SceneManager.MoveGameObjectToScene(go, SceneManager.GetSceneByName(TOWN_SCENE));
+    }
+
+    public void DeleteAllDroppedItems()
+    {
+        foreach (var stack in FindObjectsOfType<ItemStack>())
+        {
+            if (stack.transform.parent == null)
+            {
+                Destroy(stack.gameObject);
+            }
+        }
+    }
+
+    public void UnloadMainMenuScene()
+    {
+        if (SceneManager.GetSceneByName(MAIN_MENU_SCENE).isLoaded)
+        {
+            SceneManager.UnloadSceneAsync(MAIN_MENU_SCENE);
+        }
+    }
+
+    public void ReturnToMainMenu()
+    {
+        StartCoroutine(ReturnToMainMenuCoroutine());
+    }
+
+    private IEnumerator ReturnToMainMenuCoroutine()
+    {
+        UnpauseGame();
+        if (OnExitToMainMenu != null)
+        {
+            OnExitToMainMenu();
+        }
+        foreach (var controller in dlcControllers)
+        {
+            controller.Disable();
+        }
+        if (IsDungeonSceneLoaded())
+        {
+            yield return SceneManager.UnloadSceneAsync(DUNGEON_SCENE);
+        }
+        if (IsTownSceneLoaded())
+        {
+            yield return SceneManager.UnloadSceneAsync(TOWN_SCENE);
+        }
+        PreloadGameSlot();
+        if (PlaylistManager.Instance)
+        {
+            PlaylistManager.Instance.StartMainMenuPlaylist();
+        }
+        yield return SceneManager.LoadSceneAsync(MAIN_MENU_SCENE, LoadSceneMode.Additive);
+    }
+
+    public void ExitGame()
+    {
+        Application.Quit();
+    }
+
+    public void GoToCreditsEndGame()
+    {
+        CreditsPanel.ShowCredits(true);
+    }
+
+    /// <summary>
+    /// After the end-game credits, the game goes back to the main menu, where New Game+ is offered.
+    /// </summary>
+    public void ClosedCreditsPopup()
+    {
+        ReturnToMainMenu();
+    }
+
+    public void PlayUnlockBossAnimationAfterEmblem(bool isWillDead)
+    {
+        var cinematics = FindObjectOfType<TownCinematics>();
+        if (cinematics)
+        {
+            cinematics.PlayBossDoorUnlockAnimation(isWillDead);
+        }
+    }
+
+    #endregion
+
+    #region Time
+
+    public void PauseGame(float timeScale = 0)
+    {
+        isGamePaused = true;
+        Time.timeScale = timeScale;
+        if (OnGamePaused != null)
+        {
+            OnGamePaused(true);
+        }
+    }
+
+    public void UnpauseGame()
+    {
+        isGamePaused = false;
+        Time.timeScale = _gameSpeed;
+        if (OnGamePaused != null)
+        {
+            OnGamePaused(false);
+        }
+    }
+
+    public void SetGameSpeed(float speed)
+    {
+        _gameSpeed = speed;
+        if (!isGamePaused)
+        {
+            Time.timeScale = speed;
+        }
+    }
+
+    public float GetCurrentGameSpeed()
+    {
+        return _gameSpeed;
+    }
+
+    /// <summary>
+    /// A hit-pause: the time scale drops for a moment of real time, then comes back.
+    /// </summary>
+    public void SetGameSpeedForTime(float timeScale, float duration, bool overridePrevious = true)
+    {
+        if (isGamePaused || (!overridePrevious && _gameSpeedTween != null && _gameSpeedTween.IsActive()))
+        {
+            return;
+        }
+        if (_gameSpeedTween != null)
+        {
+            _gameSpeedTween.Kill();
+        }
+        Time.timeScale = timeScale;
+        _gameSpeedTween = DOVirtual.DelayedCall(duration, () =>
+        {
+            if (!isGamePaused)
+            {
+                Time.timeScale = _gameSpeed;
+            }
+        }, true);
+    }
+
+    #endregion
+
+    #region Lighting
+
+    public void StartGlitchEffectForRazen(bool loop)
+    {
+        _isPlayingGlitchForRazer = true;
+        if (RazerChromaController.Instance)
+        {
+            RazerChromaController.Instance.PlayAnimation(RazerChromaController.RazerAnimationRegistry.Glitch);
+        }
+    }
+
+    public void StopGlitchEffectForRazen()
+    {
+        _isPlayingGlitchForRazer = false;
+        if (RazerChromaController.Instance)
+        {
+            RazerChromaController.Instance.PlayAnimation(RazerChromaController.RazerAnimationRegistry.None);
+        }
+    }
+
+    public bool IsPlayingGlitchEffectForRazen()
+    {
+        return _isPlayingGlitchForRazer;
+    }
+
+    public void StartGlitchEffectForLogitech()
+    {
+        _isPlayingGlitchForLogitech = true;
+    }
+
+    public void StopGlitchEffectForLogitech()
+    {
+        _isPlayingGlitchForLogitech = false;
+    }
+
+    public bool IsPlayingGlitchEffectForLogitech()
+    {
+        return _isPlayingGlitchForLogitech;
+    }
+
+    public void SetDamageRedFlashLightsForRazer()
+    {
+        if (RazerChromaController.Instance)
+        {
+            RazerChromaController.Instance.PlayAnimation(RazerChromaController.RazerAnimationRegistry.Hit);
+        }
+    }
+
+    public void SetDamageRedFlashLightsForLogitech()
+    {
+    }
+
+    #endregion
+}
 
 [CreateAssetMenu(menuName = "Scriptables/NotebookTabInfo")]
 public class NotebookTabInfo : ScriptableObject

@@ -1,8 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using DG.Tweening;
-using TeamUtility.IO;
-using RotaryHeart.Lib.SerializableDictionary;
 using DarkTonic.MasterAudio;
 using UnityEngine.Rendering;
 

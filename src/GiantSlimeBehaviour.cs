@@ -1,6 +1,5 @@
 using DarkTonic.MasterAudio;
 using DG.Tweening;
-using TeamUtility.IO;
 using UnityEngine;
 
 /// <summary>

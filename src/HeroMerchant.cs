@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 using System;
 using EvsaLin.Timing;
 using CodeStage.AntiCheat.ObscuredTypes;

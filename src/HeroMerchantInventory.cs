@@ -1306,7 +1306,7 @@ public class HeroMerchantInventory : MonoBehaviour
 
                             EnchantmentRecipe enchantmentRecipe;
 
-                            if (slot.willInventory[i].enchantmentType == (int) EnchantmentMaster.EnchantmentType.OnEffect)
+                            if (slot.willInventory[i].enchantmentType == (int) EnchantmentType.EFFECT)
                             {
                                 enchantmentRecipe = RecipeManager.Instance.GetEnchantmentRecipeToItemAndEffect(item.name,
                                     slot.willInventory[i].enchantmentEffectName, item.plusLevel);
@@ -1367,7 +1367,7 @@ public class HeroMerchantInventory : MonoBehaviour
 
                             EnchantmentRecipe enchantmentRecipe;
 
-                            if (slot.willEquippedItems[i].enchantmentType == (int) EnchantmentMaster.EnchantmentType.OnEffect)
+                            if (slot.willEquippedItems[i].enchantmentType == (int) EnchantmentType.EFFECT)
                             {
                                 enchantmentRecipe =
                                     RecipeManager.Instance.GetEnchantmentRecipeToItemAndEffect(item.name,

@@ -121,4 +121,8 @@ public class HolePortalToIntermediateLevel : MonoBehaviour, IActionable
     public bool IsInstantActionBlocked() => false;
 
     public string GetInstantActionText() => Localization.Get("GUI/ACTION_TRIGGER_ENTER");
+
+    public bool IsLongPressedActionBlocked() => false;
+
+    public string GetLongPressedActionText() => string.Empty;
 }

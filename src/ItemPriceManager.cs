@@ -461,10 +461,16 @@ public class ItemPriceManager : ScriptableObject , ISerializationCallbackReceive
                         // cool-showcase bonus. After an upgrade to Neutral the countdown restarts.
                         // If the upgrade reaches Popular, the countdown stays at 0 and is only
                         // reloaded once a sale downgrades the item.
+                        bool wasPopular = priceInfo.popularity == ItemPriceInfo.Popularity.Popular;
                         priceInfo.popularity = (ItemPriceInfo.Popularity)Mathf.Min(3, (int)priceInfo.popularity + 1);
                         if (priceInfo.popularity == ItemPriceInfo.Popularity.Neutral)
                         {
                             priceInfo.cyclesToUpgradePopularity = cyclesNormalPopularity;
+                            HeroStatistics.Instance.RegisterPopularityAscendedToNeutral(ItemDatabase.GetItemByName(priceInfo.name));
+                        }
+                        else if (!wasPopular)
+                        {
+                            HeroStatistics.Instance.RegisterPopularityAscendedToPopular(ItemDatabase.GetItemByName(priceInfo.name));
                         }
                     }
                 }

@@ -306,6 +306,29 @@ public class ItemSelector : MonoBehaviour
         RefreshCurrentItems(0);
     }
 
+    /// <summary>
+    /// Fills tab index with its name and items; the optional lists run parallel to items. A tab
+    /// that is showing is refreshed at once.
+    /// </summary>
+    public void SetTabInfo(int index, string name, ICollection<ItemMaster> items, ICollection<bool> unlocked = null, ICollection<bool> seen = null, ICollection<int> quantities = null)
+    {
+        if (index < 0 || index >= tabs.Count)
+            return;
+
+        TabInfo tab = tabs[index];
+        tab.name = name;
+        tab.items = items != null ? new List<ItemMaster>(items) : new List<ItemMaster>();
+        tab.unlocked = unlocked != null ? new List<bool>(unlocked) : new List<bool>();
+        tab.seen = seen != null ? new List<bool>(seen) : new List<bool>();
+        tab.quantities = quantities != null ? new List<int>(quantities) : new List<int>();
+
+        if (_selectedTab == tab)
+        {
+            textSelectedTabName.text = tab.name;
+            SetItems(tab.items, tab.unlocked, tab.seen, tab.quantities);
+        }
+    }
+
     public int GetIndex()
     {
         return _selectedIndex + _startIndex;

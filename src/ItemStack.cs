@@ -544,7 +544,7 @@ public class ItemStack : MonoBehaviour
     /// <summary>
     /// Drop the specified position, dir, maxAngle, parent, minRadius and maxRadius.
     /// </summary>
-    public void Drop(Vector2 position, Vector2 dir, float maxAngle, Transform parent = null, float minRadius = 30f, float maxRadius = 50f)
+    public void Drop(Vector2 position, Vector2 dir, float maxAngle = 60f, Transform parent = null, float minRadius = 30f, float maxRadius = 50f)
     {
         if (parent != null) {
             transform.SetParent(parent);

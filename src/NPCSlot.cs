@@ -2,7 +2,6 @@ using DG.Tweening;
 using Moonlighter.Localization;
 using Moonlighter.Utility;
 using Moonlighter.Utils;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.EventSystems;

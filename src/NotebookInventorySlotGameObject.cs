@@ -1,3 +1,4 @@
+using EvsaLin.Languages.I2;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

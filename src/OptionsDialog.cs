@@ -1,18 +1,15 @@
 using System;
 using System.Collections.Generic;
-using Tayx.Graphy.Utils.NumString;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Text.RegularExpressions;
 using DarkTonic.MasterAudio;
 using DG.Tweening;
 using EvsaLin;
-using EvsaLin.Extensions;
 using EvsaLin.Languages;
 using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI.Extensions;
 
 public class OptionsDialog : MonoBehaviour
 {

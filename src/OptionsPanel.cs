@@ -4,8 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
 using EvsaLin;
-using EvsaLin.Reporting;
-using XInputDotNetPure;
 using EvsaLin.SaveData;
 using EvsaLin.Platforms;
 

@@ -56,7 +56,7 @@ public class OptionsSoundTabContent : OptionsTabContent {
         if (val == 1)
             GlobalAudioManager.UnMuteMixer("uiVol");
 
-        OptionsManager.Set("MUSIC", "GUIMuted", val == 0);
+        OptionsManager.Set("MUSIC", "GUIMuted", val == 0 ? 1 : 0);
     }
 
     void DropdownSound_OnIndexChange(int val)
@@ -69,7 +69,7 @@ public class OptionsSoundTabContent : OptionsTabContent {
         if (val == 1)
             GlobalAudioManager.UnMuteMixer("sfxVol");
 
-        OptionsManager.Set("MUSIC", "SoundMuted", val == 0);
+        OptionsManager.Set("MUSIC", "SoundMuted", val == 0 ? 1 : 0);
     }
 
     void DropdownMusic_OnIndexChange(int val)
@@ -85,7 +85,7 @@ public class OptionsSoundTabContent : OptionsTabContent {
         // Only the music toggle and the sliders set _changed. The other toggles are saved directly
         // through Set in their handlers.
         _changed = true;
-        OptionsManager.Set("MUSIC", "MusicMuted", val == 0);
+        OptionsManager.Set("MUSIC", "MusicMuted", val == 0 ? 1 : 0);
     }
 
     void DropdownDialogSound_OnIndexChange(int val)
@@ -96,7 +96,7 @@ public class OptionsSoundTabContent : OptionsTabContent {
         else
             SoundManager.Instance.SetDialogueVolume(0f);
 
-        OptionsManager.Set("MUSIC", "DialogSounds", val == 1);
+        OptionsManager.Set("MUSIC", "DialogSounds", val == 1 ? 1 : 0);
     }
 
     public override void Select()

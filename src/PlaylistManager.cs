@@ -102,7 +102,7 @@ public class PlaylistManager : MonoBehaviour
         townRivalPlaylistController.FadeToVolume(0, 1);
         townHawkerPlaylistController.FadeToVolume(0, 1);
         townBankerPlaylistController.FadeToVolume(0, 1);
-        if (TimeManagerV2.Instance.CurrrentDayTime == DayTimeCategory.Day)
+        if (TimeManagerV2.Instance.CurrrentDayTime == DayTime.Day)
         {
             townPlaylistController.FadeToVolume(1, 1f);
         }
@@ -128,7 +128,7 @@ public class PlaylistManager : MonoBehaviour
             townRivalPlaylistController.StartPlaylist("TownRivalPlaylist");
             townHawkerPlaylistController.StartPlaylist("TownHawkerPlaylist");
             townBankerPlaylistController.StartPlaylist("TownBankerPlaylist");
-            if (TimeManagerV2.Instance.CurrrentDayTime == DayTimeCategory.Day)
+            if (TimeManagerV2.Instance.CurrrentDayTime == DayTime.Day)
             {
                 townPlaylistController.StartPlaylist("TownPlaylist");
             }
@@ -146,7 +146,7 @@ public class PlaylistManager : MonoBehaviour
             townBankerPlaylistController.FadeToVolume(0, 0);
             townPlaylistController.FadeToVolume(0, 0);
             townNightPlaylistController.FadeToVolume(0, 0);
-            if (TimeManagerV2.Instance.CurrrentDayTime == DayTimeCategory.Day)
+            if (TimeManagerV2.Instance.CurrrentDayTime == DayTime.Day)
             {
                 townPlaylistController.FadeToVolume(1, 0);
             }

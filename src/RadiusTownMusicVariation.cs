@@ -18,7 +18,7 @@ public class RadiusTownMusicVariation : MonoBehaviour
 	{
 		// Nothing changes outside the morning, so a layer that was already faded in stays at its
 		// volume.
-		if (TimeManagerV2.Instance.CurrrentDayTime == TimeManagerV2.Daytime.Morning)
+		if (TimeManagerV2.Instance.CurrrentDayTime == DayTime.Morning)
 		{
 			if (HeroMerchant.Instance && Vector3.Distance(base.transform.position, HeroMerchant.Instance.transform.position) < this.radius)
 			{

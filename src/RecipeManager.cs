@@ -431,7 +431,6 @@ public class RecipeManager : MonoBehaviour {
 	public void Init(GameSlot gameSlot) {
 
 		int gamePlusLvl = GameManager.Instance.GetCurrentGamePlusLevel();
-		bool addValkyrieRecipes = ((gameSlot.culturesDefeated & (byte)Constants.Culture.Valkyries) != 0);
 		bool newGamePlus = gameSlot.gameType == GameSlot.GameType.NewGamePlus;
 
 		// Load recipies for all plus levels and register them to database

@@ -374,7 +374,7 @@ public class ShopEntranceDoor : MonoBehaviour, IActionable
         PlayShopDoorClosing();
         PlaylistManager.Instance.StartTownPlaylist();
         // Any time of day other than morning uses the night ambient.
-        if (TimeManagerV2.Instance.CurrrentDayTime == DayType.Morning)
+        if (TimeManagerV2.Instance.CurrrentDayTime == DayTime.Morning)
         {
             AmbientSoundManager.PlayTownMorningAmbient();
         }

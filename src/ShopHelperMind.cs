@@ -1,6 +1,7 @@
 using DarkTonic.MasterAudio;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class ShopHelperMind : CommonVisitorMind

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine;
-using TMPro;
 using Sirenix.OdinInspector;
 using DarkTonic.MasterAudio;
 using System;
@@ -102,7 +101,7 @@ public class ShowcaseSlotGUI : InventorySlotGUI
 		}
 		else
 		{
-			popularityImage.sprite = popularityImages[(int) ItemPriceInfo.Popularity.NotAvailable];
+			popularityImage.sprite = popularityImages[(int) ItemPriceInfo.Popularity.None];
 			popularityImage.SetNativeSize();
 			SetLabelNumber (0, 0);
 			ownerShowcase.itemPositions [slotIndex].SetPrice (0);

@@ -297,7 +297,7 @@ public class SideInventoryPanelContainer : InventoryPanel
         // An item gets a picture unless its effect is an unknown action; in New Game Plus it also
         // needs plus level 1 or more.
         var sprite = itemStack.itemStack != null &&
-            (!itemStack.itemStack.effect || (itemStack.itemStack.effect && !(itemStack.itemStack.effect.GetAction() is EngineCore.UknownAction)));
+            (!itemStack.itemStack.effect || (itemStack.itemStack.effect && !(itemStack.itemStack.effect.GetAction() is UknownAction)));
         if (sprite && GameManager.Instance.currentGameSlot.gameType == GameSlot.GameType.NewGamePlus)
         {
             sprite &= itemStack.itemStack.master.plusLevel >= 1;
@@ -363,7 +363,7 @@ public class SideInventoryPanelContainer : InventoryPanel
         base.OnInventorySlotSwap(origin, destination);
         var destinationItem = destination.itemStack != null;
         var effect = destinationItem && destination.itemStack.effect;
-        var informedEffect = destinationItem && effect && !(destination.itemStack.effect.GetAction() is EngineCore.UknownAction);
+        var informedEffect = destinationItem && effect && !(destination.itemStack.effect.GetAction() is UknownAction);
         var plusMode = GameManager.Instance.currentGameSlot.gameType == GameSlot.GameType.NewGamePlus;
         // Unlike selection, swapping also needs plus level 0 outside New Game Plus.
         var enablePlusMode = destinationItem && ((!plusMode && destination.itemStack.master.plusLevel == 0) || (plusMode && destination.itemStack.master.plusLevel >= 1));

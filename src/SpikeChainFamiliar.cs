@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Pathfinding;
 
 /// <summary>
 /// Follows the player, swings the chained ball when an enemy is within attack range and not on

@@ -1634,7 +1634,7 @@ public class StartGamePanel : Panel
         slotToUpdate.willInventory.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Broom Spear", 1), 1));
 
         //Keep the equipped weapon in the inventory
-        var equippedWeapon = slotToUpdate.willEquippedItems[(int)EquipmentItemMaster.EquipmentSlotType.Weapon];
+        var equippedWeapon = slotToUpdate.willEquippedItems[(int)HeroMerchantInventory.EquipmentSlot.Weapon1];
         if (equippedWeapon != null && !string.IsNullOrEmpty(equippedWeapon.name))
         {
             if (slotToUpdate.willInventory.Count == 0)
@@ -1648,7 +1648,7 @@ public class StartGamePanel : Panel
         }
 
         // something as lame as Training Sword would suffice. 
-        slotToUpdate.willEquippedItems[(int)EquipmentItemMaster.EquipmentSlotType.Weapon] = new ItemSaveInfo(ItemDatabase.GetItemByName("Training Sword", slotToUpdate.wasDlcCompleted ? 2 : 1), 1);
+        slotToUpdate.willEquippedItems[(int)HeroMerchantInventory.EquipmentSlot.Weapon1] = new ItemSaveInfo(ItemDatabase.GetItemByName("Training Sword", slotToUpdate.wasDlcCompleted ? 2 : 1), 1);
         slotToUpdate.equippedWeaponSet = 0;
         slotToUpdate.achievements.weaponsDiscovered.Clear();
 

@@ -153,7 +153,6 @@ public class TownCinematics : MonoBehaviour
         var forest = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Forest);
         var desert = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Desert);
         var tech = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Tech);
-        var combinado = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Combinado);
         // Each defeated boss fires its own trigger, so any mix of bosses can already be shown on
         // the portal.
         if ((g & golem) > 0)

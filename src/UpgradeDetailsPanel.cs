@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using TMPro;
-using Tacticsoft;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using LorlaLix;
 using LorlaLix.HeroMerchantController;
 using DG.Tweening;
-using PolyNav;
 using DarkTonic.MasterAudio;
 
 /// <summary>

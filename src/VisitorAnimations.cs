@@ -1,4 +1,3 @@
-using _ME;
 using DG.Tweening;
 using System;
 using UnityEngine;
@@ -562,14 +561,14 @@ public class VisitorAnimations : MonoBehaviour
     }
 }
 
-public class CloseShopMessage : _ME.AgentSystemMessage
+public class CloseShopMessage : AgentSystemMessage
 {
     public CloseShopMessage()
     {
     }
 }
 
-public class BubbleAnimationEndedMessage : _ME.AgentSystemMessage
+public class BubbleAnimationEndedMessage : AgentSystemMessage
 {
     public BubbleAnimation animation;
 
@@ -579,7 +578,7 @@ public class BubbleAnimationEndedMessage : _ME.AgentSystemMessage
     }
 }
 
-public class AdvanceInQueueMessage : _ME.AgentSystemMessage
+public class AdvanceInQueueMessage : AgentSystemMessage
 {
     public int nextPosition;
 
@@ -589,7 +588,7 @@ public class AdvanceInQueueMessage : _ME.AgentSystemMessage
     }
 }
 
-public class BuyTransactionCompleteMessage : _ME.AgentSystemMessage
+public class BuyTransactionCompleteMessage : AgentSystemMessage
 {
     public BuyTransactionCompleteMessage()
     {

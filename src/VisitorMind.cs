@@ -1,11 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
 using DG.Tweening;
 using EvsaLin.Platforms.Interface;
-using Devdog.General;
 using Moonlighter.DLC.Shop.Agents;
 using EvsaLin;
 using DarkTonic.MasterAudio;
@@ -899,9 +899,9 @@ public class VisitorMind : CommonVisitorMind
                     break;
                 case ItemPriceValoration.TooCheap:
                     _visitorAnimations.PlayBubbleAnimation(BubbleAnimation.TalkTooCheap, popularity);
-                    // Only items with Bad or Neutral popularity feed the per-opinion price
-                    // register.
-                    if (popularity == ItemPriceInfo.Popularity.Bad || popularity == ItemPriceInfo.Popularity.Neutral)
+                    // Only untracked (None) or Neutral items feed the per-opinion price register,
+                    // since Low and Popular shift the prices; the first valuation starts tracking.
+                    if (popularity == ItemPriceInfo.Popularity.None || popularity == ItemPriceInfo.Popularity.Neutral)
                     {
                         if (ItemPriceManager.Instance.RegisterItemPricePerOpinion(_showcaseSelected.itemStack, ItemPriceValoration.TooCheap))
                         {
@@ -911,7 +911,7 @@ public class VisitorMind : CommonVisitorMind
                     break;
                 case ItemPriceValoration.Cheap:
                     _visitorAnimations.PlayBubbleAnimation(BubbleAnimation.TalkCheap, popularity);
-                    if (popularity == ItemPriceInfo.Popularity.Bad || popularity == ItemPriceInfo.Popularity.Neutral)
+                    if (popularity == ItemPriceInfo.Popularity.None || popularity == ItemPriceInfo.Popularity.Neutral)
                     {
                         if (ItemPriceManager.Instance.RegisterItemPricePerOpinion(_showcaseSelected.itemStack, ItemPriceValoration.Cheap))
                         {
@@ -921,7 +921,7 @@ public class VisitorMind : CommonVisitorMind
                     break;
                 case ItemPriceValoration.Expensive:
                     _visitorAnimations.PlayBubbleAnimation(BubbleAnimation.TalkExpensive, popularity);
-                    if (popularity == ItemPriceInfo.Popularity.Bad || popularity == ItemPriceInfo.Popularity.Neutral)
+                    if (popularity == ItemPriceInfo.Popularity.None || popularity == ItemPriceInfo.Popularity.Neutral)
                     {
                         if (ItemPriceManager.Instance.RegisterItemPricePerOpinion(_showcaseSelected.itemStack, ItemPriceValoration.Expensive))
                         {
@@ -931,7 +931,7 @@ public class VisitorMind : CommonVisitorMind
                     break;
                 case ItemPriceValoration.TooExpensive:
                     _visitorAnimations.PlayBubbleAnimation(BubbleAnimation.TalkTooExpensive, popularity);
-                    if (popularity == ItemPriceInfo.Popularity.Bad || popularity == ItemPriceInfo.Popularity.Neutral)
+                    if (popularity == ItemPriceInfo.Popularity.None || popularity == ItemPriceInfo.Popularity.Neutral)
                     {
                         if (ItemPriceManager.Instance.RegisterItemPricePerOpinion(_showcaseSelected.itemStack, ItemPriceValoration.TooExpensive))
                         {
@@ -1264,7 +1264,7 @@ public class VisitorMind : CommonVisitorMind
                 switch (_showcaseValoration)
                 {
                     case ItemPriceValoration.TooCheap:
-                        if (popularity == ItemPriceInfo.Popularity.Bad || popularity == ItemPriceInfo.Popularity.Neutral)
+                        if (popularity == ItemPriceInfo.Popularity.None || popularity == ItemPriceInfo.Popularity.Neutral)
                         {
                             if (ItemPriceManager.Instance.RegisterItemPricePerOpinion(_showcaseSelected.itemStack, ItemPriceValoration.TooCheap))
                             {
@@ -1273,7 +1273,7 @@ public class VisitorMind : CommonVisitorMind
                         }
                         break;
                     case ItemPriceValoration.Cheap:
-                        if (popularity == ItemPriceInfo.Popularity.Bad || popularity == ItemPriceInfo.Popularity.Neutral)
+                        if (popularity == ItemPriceInfo.Popularity.None || popularity == ItemPriceInfo.Popularity.Neutral)
                         {
                             if (ItemPriceManager.Instance.RegisterItemPricePerOpinion(_showcaseSelected.itemStack, ItemPriceValoration.Cheap))
                             {
@@ -1282,7 +1282,7 @@ public class VisitorMind : CommonVisitorMind
                         }
                         break;
                     case ItemPriceValoration.Expensive:
-                        if (popularity == ItemPriceInfo.Popularity.Bad || popularity == ItemPriceInfo.Popularity.Neutral)
+                        if (popularity == ItemPriceInfo.Popularity.None || popularity == ItemPriceInfo.Popularity.Neutral)
                         {
                             if (ItemPriceManager.Instance.RegisterItemPricePerOpinion(_showcaseSelected.itemStack, ItemPriceValoration.Expensive))
                             {
@@ -1291,7 +1291,7 @@ public class VisitorMind : CommonVisitorMind
                         }
                         break;
                     case ItemPriceValoration.TooExpensive:
-                        if (popularity == ItemPriceInfo.Popularity.Bad || popularity == ItemPriceInfo.Popularity.Neutral)
+                        if (popularity == ItemPriceInfo.Popularity.None || popularity == ItemPriceInfo.Popularity.Neutral)
                         {
                             if (ItemPriceManager.Instance.RegisterItemPricePerOpinion(_showcaseSelected.itemStack, ItemPriceValoration.TooExpensive))
                             {

@@ -7,7 +7,6 @@ using Moonlighter;
 using UnityEngine;
 using UnityEngine.UI;
 using Sirenix.OdinInspector;
-using TMPro;
 
 public class WandererBossFightDialog : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using DarkTonic.MasterAudio;
 using UnityEngine;
-using Sirenix;
 using Sirenix.OdinInspector;
 using DG.Tweening;
 

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using DarkTonic.MasterAudio;
 using DG.Tweening;
 using System;
-using MoreMountains.Tools;
 using System.Linq;
 
 public class WitchEnchantmentsPanel : MonoBehaviour

@@ -228,12 +228,12 @@ namespace EvsaLin.Platforms
         #endregion
 
         /// <summary>
-        /// Requires Init to have run. Invalid handles are removed before the optional predicate is
+        /// Empty before Init. Invalid handles are removed before the optional predicate is
         /// applied.
         /// </summary>
         public DLCHandle[] GetLoadedDLCs(Predicate<DLCHandle> predicate = null)
         {
-            List<DLCHandle> loadedDLCs = handles.FindAll(x => x.IsValid);
+            List<DLCHandle> loadedDLCs = handles == null ? new List<DLCHandle>() : handles.FindAll(x => x.IsValid);
 
             if(predicate != null)
             {

@@ -11,7 +11,7 @@ namespace EvsaLin.Platforms
     {
         protected override void LoadFromDefaultPath()
         {
-            var files = Resources.LoadAll("dlc");
+            var files = UnityEngine.Resources.LoadAll("dlc");
 
             foreach (var file in files)
             {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Core;
 using System.IO;
 using Steamworks;
 using UnityEngine.SceneManagement;
@@ -16,7 +15,7 @@ namespace EvsaLin.Platforms
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("SteamDLCController.CheckDownloadProgressForDLC({0})".FormatAs(handle == null ? "NULL" : handle.info.internalId));
-            if(handle.info && handle.info.platform == Platform.PlatformIdentifier.Steam)
+            if(handle.info && handle.info.platform == SupportedPlatforms.STEAM)
             {
                 sb.AppendLine("  info and platform are correct");
                 AppId_t appId = new AppId_t(){ m_AppId = uint.Parse(handle.info.platformId)};
@@ -45,7 +44,7 @@ namespace EvsaLin.Platforms
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("SteamDLCController.CheckOwnershipForDLC({0})".FormatAs(handle == null ? "NULL" : handle.info.internalId));
-            if(handle.info && handle.info.platform == Platform.PlatformIdentifier.Steam)
+            if(handle.info && handle.info.platform == SupportedPlatforms.STEAM)
             {
                 sb.AppendLine("  info and platform are correct");
                 AppId_t appId = new AppId_t(){ m_AppId = uint.Parse(handle.info.platformId)};

@@ -8,7 +8,6 @@ using DG.Tweening;
 
 using EvsaLin;
 
-using TMPro;
 
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using EvsaLin;
-using Extensions = EvsaLin.Extensions;
 
 namespace Moonlighter.Shop
 {

@@ -119,13 +119,13 @@ namespace Moonlighter.DLC.WandererDungeon
             HaggleOffer result = new HaggleOffer(itemForWill, itemForWillQuantity, itemForVisitor, itemForVisitorQuantity, itemRatio);
             result.CalculateOffer(minMod, insultMod);
             // A saved try count of zero gets fresh tries instead of leaving the offer with none.
-            if (result.Tries == 0)
+            if (saveInfo.tries == 0)
             {
                 result.InitTries();
             }
             else
             {
-                result.SetTries(result.Tries);
+                result.SetTries(saveInfo.tries);
             }
             return result;
         }

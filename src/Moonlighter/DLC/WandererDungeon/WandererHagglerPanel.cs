@@ -4,6 +4,7 @@ using Moonlighter.DLC.WandererDungeon.Town;
 using Sirenix.OdinInspector;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

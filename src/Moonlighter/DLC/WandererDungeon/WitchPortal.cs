@@ -5,7 +5,6 @@ using DarkTonic.MasterAudio;
 using EvsaLin.Languages.I2;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using Extentions;
 
 namespace Moonlighter.DLC.WandererDungeon {
     /// <summary>

@@ -1,4 +1,3 @@
-using PolyNav;
 using UnityEngine;
 using System.Collections;
 using DG.Tweening;

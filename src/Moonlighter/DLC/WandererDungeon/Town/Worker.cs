@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Moonlighter.Debug;
 using UnityEngine;
 using Sirenix.OdinInspector;
-using Extentions;
 using EvsaLin.Languages.I2;
 
 namespace Moonlighter.DLC.WandererDungeon.Town {

@@ -1,0 +1,10 @@
+namespace EvsaLin.Platforms
+{
+	/// <summary>
+	/// The platform's store front.
+	/// </summary>
+	public interface IStoreController
+	{
+		void OpenStoreToDLC();
+	}
+}

@@ -1,0 +1,23 @@
+// Stand-in for the InControl input plug-in (InControl.Logger): its log, written to the engine's log.
+using UnityEngine;
+
+namespace InControl
+{
+	public static class Logger
+	{
+		public static void LogInfo(string text)
+		{
+			Debug.Log("InControl: " + text);
+		}
+
+		public static void LogWarning(string text)
+		{
+			Debug.LogWarning("InControl: " + text);
+		}
+
+		public static void LogError(string text)
+		{
+			Debug.LogError("InControl: " + text);
+		}
+	}
+}

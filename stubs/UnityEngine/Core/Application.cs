@@ -1,0 +1,115 @@
+// Stand-in for the Unity engine (UnityEngine.Application, RuntimePlatform, SystemLanguage, ThreadPriority):
+// paths, platform and player settings. persistentDataPath is $GAME_DATA_PATH when set, else
+// ~/.local/share/game-stub; streamingAssetsPath and dataPath lie beside the running assembly.
+using System;
+using System.Globalization;
+using System.IO;
+
+namespace UnityEngine
+{
+	public enum RuntimePlatform
+	{
+		OSXPlayer = 1,
+		WindowsPlayer = 2,
+		LinuxPlayer = 13,
+		PS4 = 25
+	}
+
+	public enum SystemLanguage
+	{
+		Dutch = 6,
+		English = 10,
+		Unknown = 42
+	}
+
+	public enum ThreadPriority
+	{
+		Low = 0,
+		BelowNormal = 1,
+		Normal = 2,
+		High = 4
+	}
+
+	public static class Application
+	{
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+		public static event LogCallback logMessageReceived;
+		public static event LogCallback logMessageReceivedThreaded;
+		public static event Action quitting;
+		public static event Func<bool> wantsToQuit;
+
+		public static bool isPlaying { get { return true; } }
+		public static bool isEditor { get { return false; } }
+		public static bool isFocused { get { return true; } }
+		public static bool isBatchMode { get { return true; } }
+		public static string version { get { return "1.0"; } }
+		public static string productName { get { return "Game"; } }
+		public static string companyName { get { return "DefaultCompany"; } }
+		public static string identifier { get { return "com.DefaultCompany.Game"; } }
+		public static string unityVersion { get { return "2019.4.0f1"; } }
+		public static int targetFrameRate { get; set; } = -1;
+		public static bool runInBackground { get; set; }
+		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
+
+		public static RuntimePlatform platform
+		{
+			get
+			{
+				if (OperatingSystem.IsWindows()) return RuntimePlatform.WindowsPlayer;
+				if (OperatingSystem.IsMacOS()) return RuntimePlatform.OSXPlayer;
+				return RuntimePlatform.LinuxPlayer;
+			}
+		}
+
+		public static SystemLanguage systemLanguage
+		{
+			get
+			{
+				string lang = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+				return lang == "nl" ? SystemLanguage.Dutch : SystemLanguage.English;
+			}
+		}
+
+		public static string persistentDataPath
+		{
+			get
+			{
+				string env = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+				string path = !string.IsNullOrEmpty(env) ? env
+					: Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "game-stub");
+				Directory.CreateDirectory(path);
+				return path;
+			}
+		}
+
+		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
+
+		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar); } }
+
+		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
+
+		// The engine would close the player after this frame: here the quit messages run and the process
+		// goes on (the start program or test decides when to stop).
+		public static void Quit()
+		{
+			if (wantsToQuit != null)
+				foreach (Func<bool> f in wantsToQuit.GetInvocationList())
+					if (!f()) return;
+			if (quitting != null) quitting();
+			EngineLoop.SendToAll(ScriptMessages.Message.OnApplicationQuit);
+		}
+
+		public static void Quit(int exitCode) { Quit(); }
+
+		public static void OpenURL(string url) { }
+
+		internal static void RaiseLog(string condition, string stackTrace, LogType type)
+		{
+			LogCallback h = logMessageReceived;
+			if (h != null) h(condition, stackTrace, type);
+			h = logMessageReceivedThreaded;
+			if (h != null) h(condition, stackTrace, type);
+		}
+	}
+}

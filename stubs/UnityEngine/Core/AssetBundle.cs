@@ -1,0 +1,240 @@
+// Stand-in for the Unity engine (UnityEngine.AssetBundle, WWW): an asset bundle is a folder here; its
+// assets are the files inside it, named by their lower-case path relative to the folder, and load like
+// Resources (data files as TextAsset, art as null). WWW reads local file:// URLs only.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+	public sealed class AssetBundle : Object
+	{
+		static readonly List<AssetBundle> loaded = new List<AssetBundle>();
+
+		readonly string folder;
+		readonly Dictionary<string, string> files = new Dictionary<string, string>(StringComparer.Ordinal);
+		readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.Ordinal);
+
+		AssetBundle(string folder)
+		{
+			this.folder = Path.GetFullPath(folder);
+			name = Path.GetFileName(this.folder.TrimEnd(Path.DirectorySeparatorChar));
+			foreach (string f in Directory.GetFiles(this.folder, "*", SearchOption.AllDirectories))
+			{
+				if (f.EndsWith(".meta") || f.EndsWith(".manifest")) continue;
+				string rel = Path.GetRelativePath(this.folder, f).Replace('\\', '/').ToLowerInvariant();
+				files[rel] = f;
+			}
+		}
+
+		public bool isStreamedSceneAssetBundle { get { return false; } }
+
+		public static AssetBundle LoadFromFile(string path)
+		{
+			if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
+			{
+				Debug.LogError("Unable to open archive file: " + path);
+				return null;
+			}
+			string full = Path.GetFullPath(path);
+			foreach (AssetBundle b in loaded)
+				if (b.folder == full)
+				{
+					Debug.LogError("The AssetBundle '" + path + "' can't be loaded because another AssetBundle with the same files is already loaded.");
+					return null;
+				}
+			AssetBundle bundle = new AssetBundle(full);
+			loaded.Add(bundle);
+			return bundle;
+		}
+
+		public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path); }
+
+		public static AssetBundleCreateRequest LoadFromFileAsync(string path)
+		{
+			AssetBundleCreateRequest r = new AssetBundleCreateRequest();
+			r.loader = () => LoadFromFile(path);
+			EngineLoop.AtNextFrame(r.Finish);
+			return r;
+		}
+
+		public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return LoadFromFileAsync(path); }
+
+		// Bundles are folders here: bytes in memory are not one.
+		public static AssetBundle LoadFromMemory(byte[] binary)
+		{
+			Debug.LogError("Error while loading AssetBundle from memory: only folder bundles can be opened.");
+			return null;
+		}
+
+		public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles()
+		{
+			return loaded.ToArray();
+		}
+
+		public static void UnloadAllAssetBundles(bool unloadAllObjects)
+		{
+			foreach (AssetBundle b in loaded.ToArray()) b.Unload(unloadAllObjects);
+			loaded.Clear();
+		}
+
+		internal static IEnumerable<Object> LoadedAssets()
+		{
+			foreach (AssetBundle b in loaded.ToArray())
+				foreach (Object o in b.assets.Values) yield return o;
+		}
+
+		public string[] GetAllAssetNames()
+		{
+			List<string> names = new List<string>(files.Keys);
+			names.Sort(StringComparer.Ordinal);
+			return names.ToArray();
+		}
+
+		public string[] GetAllScenePaths() { return new string[0]; }
+
+		// A full name, a name without extension, or a bare file name (with or without extension).
+		string Resolve(string assetName)
+		{
+			if (assetName == null) return null;
+			string n = assetName.Replace('\\', '/').ToLowerInvariant();
+			if (files.ContainsKey(n)) return n;
+			foreach (string key in GetAllAssetNames())
+			{
+				string noExt = Path.ChangeExtension(key, null);
+				string file = Path.GetFileName(key);
+				if (noExt == n || file == n || Path.GetFileNameWithoutExtension(key) == n) return key;
+			}
+			return null;
+		}
+
+		public bool Contains(string name) { return Resolve(name) != null; }
+
+		Object LoadKey(string key, Type type)
+		{
+			Object o;
+			if (!assets.TryGetValue(key, out o) || !IsAlive(o))
+			{
+				o = AssetFiles.Create(files[key], typeof(Object));
+				if (o != null) assets[key] = o;
+			}
+			return o != null && type.IsInstanceOfType(o) ? o : null;
+		}
+
+		public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
+
+		public Object LoadAsset(string name, Type type)
+		{
+			if (name == null) throw new NullReferenceException("The input asset name cannot be null.");
+			string key = Resolve(name);
+			return key == null ? null : LoadKey(key, type ?? typeof(Object));
+		}
+
+		public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
+
+		public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
+
+		public AssetBundleRequest LoadAssetAsync(string name, Type type)
+		{
+			AssetBundleRequest r = new AssetBundleRequest();
+			r.loader = () => LoadAsset(name, type);
+			r.allLoader = () => { Object o = LoadAsset(name, type); return o != null ? new[] { o } : new Object[0]; };
+			EngineLoop.AtNextFrame(r.Finish);
+			return r;
+		}
+
+		public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
+
+		public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
+
+		public Object[] LoadAllAssets(Type type)
+		{
+			List<Object> list = new List<Object>();
+			foreach (string key in GetAllAssetNames())
+			{
+				Object o = LoadKey(key, type);
+				if (o != null) list.Add(o);
+			}
+			return list.ToArray();
+		}
+
+		public T[] LoadAllAssets<T>() where T : Object
+		{
+			Object[] all = LoadAllAssets(typeof(T));
+			T[] result = new T[all.Length];
+			for (int i = 0; i < all.Length; i++) result[i] = (T)all[i];
+			return result;
+		}
+
+		public AssetBundleRequest LoadAllAssetsAsync() { return LoadAllAssetsAsync(typeof(Object)); }
+
+		public AssetBundleRequest LoadAllAssetsAsync(Type type)
+		{
+			AssetBundleRequest r = new AssetBundleRequest();
+			r.allLoader = () => LoadAllAssets(type);
+			r.loader = () => { Object[] all = LoadAllAssets(type); return all.Length > 0 ? all[0] : null; };
+			EngineLoop.AtNextFrame(r.Finish);
+			return r;
+		}
+
+		public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object { return LoadAllAssetsAsync(typeof(T)); }
+
+		public void Unload(bool unloadAllLoadedObjects)
+		{
+			if (unloadAllLoadedObjects)
+				foreach (Object o in assets.Values) if (IsAlive(o)) o.DestroyInternal();
+			assets.Clear();
+			loaded.Remove(this);
+			DestroyInternal();
+		}
+	}
+
+	public class WWW : CustomYieldInstruction, IDisposable
+	{
+		readonly string localPath;
+		AssetBundle bundle;
+		bool bundleLoaded;
+
+		public WWW(string url)
+		{
+			this.url = url;
+			if (url != null && url.StartsWith("file://"))
+			{
+				localPath = url.Substring("file://".Length);
+				if (!File.Exists(localPath) && !Directory.Exists(localPath))
+					error = "Couldn't open file " + localPath;
+			}
+			else
+				error = "Cannot connect to destination host";
+		}
+
+		public string url { get; }
+		public string error { get; }
+		public bool isDone { get { return true; } }
+		public float progress { get { return 1f; } }
+		public override bool keepWaiting { get { return false; } }
+
+		public byte[] bytes
+		{
+			get { return error == null && File.Exists(localPath) ? File.ReadAllBytes(localPath) : new byte[0]; }
+		}
+
+		public string text { get { return Encoding.UTF8.GetString(bytes); } }
+
+		public AssetBundle assetBundle
+		{
+			get
+			{
+				if (!bundleLoaded)
+				{
+					bundleLoaded = true;
+					if (error == null) bundle = AssetBundle.LoadFromFile(localPath);
+				}
+				return bundle;
+			}
+		}
+
+		public void Dispose() { }
+	}
+}

@@ -1,0 +1,110 @@
+// Stand-in for the Unity engine (UnityEngine.Component, Behaviour): a part attached to a GameObject; its
+// name, tag and component look-ups are those of its GameObject. Behaviour adds the enabled switch.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject attachedTo;
+
+		public Component()
+		{
+			// Unity: a component exists only once the engine attached it to a GameObject.
+			alive = false;
+		}
+
+		public GameObject gameObject { get { return attachedTo; } }
+
+		public Transform transform { get { return attachedTo != null ? attachedTo.transform : null; } }
+
+		internal override string GetObjectName() { return attachedTo != null ? attachedTo.name : base.GetObjectName(); }
+		internal override void SetObjectName(string value)
+		{
+			if (attachedTo != null) attachedTo.name = value;
+			else base.SetObjectName(value);
+		}
+
+		public string tag
+		{
+			get { return attachedTo.tag; }
+			set { attachedTo.tag = value; }
+		}
+
+		public bool CompareTag(string tag) { return attachedTo.CompareTag(tag); }
+
+		public T GetComponent<T>() { return attachedTo.GetComponent<T>(); }
+		public Component GetComponent(Type type) { return attachedTo.GetComponent(type); }
+		public Component GetComponent(string type) { return attachedTo.GetComponent(type); }
+		public bool TryGetComponent<T>(out T component) { return attachedTo.TryGetComponent(out component); }
+
+		public T GetComponentInChildren<T>() { return attachedTo.GetComponentInChildren<T>(false); }
+		public T GetComponentInChildren<T>(bool includeInactive) { return attachedTo.GetComponentInChildren<T>(includeInactive); }
+		public Component GetComponentInChildren(Type t) { return attachedTo.GetComponentInChildren(t, false); }
+		public Component GetComponentInChildren(Type t, bool includeInactive) { return attachedTo.GetComponentInChildren(t, includeInactive); }
+
+		public T GetComponentInParent<T>() { return attachedTo.GetComponentInParent<T>(false); }
+		public T GetComponentInParent<T>(bool includeInactive) { return attachedTo.GetComponentInParent<T>(includeInactive); }
+		public Component GetComponentInParent(Type t) { return attachedTo.GetComponentInParent(t, false); }
+
+		public T[] GetComponents<T>() { return attachedTo.GetComponents<T>(); }
+		public void GetComponents<T>(List<T> results) { attachedTo.GetComponents(results); }
+		public Component[] GetComponents(Type type) { return attachedTo.GetComponents(type); }
+
+		public T[] GetComponentsInChildren<T>() { return attachedTo.GetComponentsInChildren<T>(false); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { return attachedTo.GetComponentsInChildren<T>(includeInactive); }
+		public void GetComponentsInChildren<T>(List<T> results) { attachedTo.GetComponentsInChildren(false, results); }
+		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { attachedTo.GetComponentsInChildren(includeInactive, results); }
+		public Component[] GetComponentsInChildren(Type t) { return attachedTo.GetComponentsInChildren(t, false); }
+		public Component[] GetComponentsInChildren(Type t, bool includeInactive) { return attachedTo.GetComponentsInChildren(t, includeInactive); }
+
+		public T[] GetComponentsInParent<T>() { return attachedTo.GetComponentsInParent<T>(false); }
+		public T[] GetComponentsInParent<T>(bool includeInactive) { return attachedTo.GetComponentsInParent<T>(includeInactive); }
+
+		public void SendMessage(string methodName) { attachedTo.SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+		public void SendMessage(string methodName, object value) { attachedTo.SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+		public void SendMessage(string methodName, SendMessageOptions options) { attachedTo.SendMessage(methodName, null, options); }
+		public void SendMessage(string methodName, object value, SendMessageOptions options) { attachedTo.SendMessage(methodName, value, options); }
+
+		public void SendMessageUpwards(string methodName) { attachedTo.SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
+		public void SendMessageUpwards(string methodName, object value) { attachedTo.SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
+		public void SendMessageUpwards(string methodName, SendMessageOptions options) { attachedTo.SendMessageUpwards(methodName, null, options); }
+		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { attachedTo.SendMessageUpwards(methodName, value, options); }
+
+		public void BroadcastMessage(string methodName) { attachedTo.BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+		public void BroadcastMessage(string methodName, object parameter) { attachedTo.BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { attachedTo.BroadcastMessage(methodName, null, options); }
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { attachedTo.BroadcastMessage(methodName, parameter, options); }
+
+		// Engine hooks: the GameObject's hierarchy turned active / inactive, or the component is going away.
+		internal virtual void OnBecameActiveInHierarchy() { }
+		internal virtual void OnBecameInactiveInHierarchy() { }
+		internal virtual void OnRemoving() { }
+	}
+
+	public class Behaviour : Component
+	{
+		bool enabledFlag = true;
+
+		public bool enabled
+		{
+			get { return enabledFlag; }
+			set
+			{
+				if (enabledFlag == value) return;
+				enabledFlag = value;
+				OnEnabledChanged(value);
+			}
+		}
+
+		public bool isActiveAndEnabled
+		{
+			get { return alive && enabledFlag && attachedTo != null && attachedTo.activeInHierarchy; }
+		}
+
+		internal virtual void OnEnabledChanged(bool nowEnabled) { }
+
+		internal void SetEnabledQuiet(bool value) { enabledFlag = value; }
+	}
+}

@@ -1,0 +1,227 @@
+// Stand-in for the Unity engine (UnityEngine.Resources, TextAsset): assets read from the folder
+// Resources/ beside the running assembly. Text and binary data files (.json .txt .csv .bytes .xml ...)
+// load as TextAsset; art (prefabs, sprites, sounds) is not shipped, so asking for it gives null.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		byte[] data;
+
+		public TextAsset() : this("") { }
+
+		public TextAsset(string text)
+		{
+			data = Encoding.UTF8.GetBytes(text ?? "");
+		}
+
+		internal static TextAsset FromFile(string file)
+		{
+			TextAsset t = new TextAsset();
+			t.data = File.ReadAllBytes(file);
+			t.name = Path.GetFileNameWithoutExtension(file);
+			return t;
+		}
+
+		public byte[] bytes { get { return data; } }
+
+		public string text
+		{
+			get
+			{
+				// A UTF-8 byte order mark is not part of the text.
+				if (data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF)
+					return Encoding.UTF8.GetString(data, 3, data.Length - 3);
+				return Encoding.UTF8.GetString(data);
+			}
+		}
+
+		public long dataSize { get { return data.LongLength; } }
+
+		public override string ToString() { return text; }
+	}
+
+	// Turns a file into the engine object it stands for. Only data files have one here.
+	internal static class AssetFiles
+	{
+		static readonly HashSet<string> textExtensions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+		{
+			".txt", ".json", ".csv", ".bytes", ".xml", ".html", ".htm", ".yaml", ".fnt"
+		};
+
+		internal static bool IsTextAsset(string file)
+		{
+			return textExtensions.Contains(Path.GetExtension(file));
+		}
+
+		// The asset held by the file if it is of the requested type (null when the file is art, which
+		// has no stand-in). ScriptableObject assets would be created here if a job ever ships one.
+		internal static Object Create(string file, Type type)
+		{
+			if (type == null) type = typeof(Object);
+			if (IsTextAsset(file) && type.IsAssignableFrom(typeof(TextAsset)))
+				return TextAsset.FromFile(file);
+			return null;
+		}
+	}
+
+	public static class Resources
+	{
+		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>(StringComparer.Ordinal);
+
+		static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
+
+		internal static void ClearCache() { cache.Clear(); }
+
+		static string Normalize(string path)
+		{
+			return (path ?? "").Replace('\\', '/').Trim('/');
+		}
+
+		// Files of the Resources folder whose path without extension is `path` (case-insensitive).
+		static IEnumerable<string> FilesFor(string path)
+		{
+			string rel = Normalize(path);
+			if (rel.Length == 0) yield break;
+			string dir = Path.GetDirectoryName(Path.Combine(Root, rel.Replace('/', Path.DirectorySeparatorChar)));
+			string nameOnly = Path.GetFileName(rel);
+			if (dir == null || !Directory.Exists(dir)) yield break;
+			foreach (string f in Directory.GetFiles(dir))
+				if (string.Equals(Path.GetFileNameWithoutExtension(f), nameOnly, StringComparison.OrdinalIgnoreCase) && !f.EndsWith(".meta"))
+					yield return f;
+		}
+
+		static Object LoadFile(string file, Type type)
+		{
+			string key = file + "|" + (AssetFiles.IsTextAsset(file) ? "text" : type.FullName);
+			Object cached;
+			if (cache.TryGetValue(key, out cached) && Object.IsAlive(cached))
+				return type.IsInstanceOfType(cached) ? cached : null;
+			Object asset = AssetFiles.Create(file, type);
+			if (asset != null) cache[key] = asset;
+			return asset;
+		}
+
+		public static Object Load(string path) { return Load(path, typeof(Object)); }
+
+		public static Object Load(string path, Type systemTypeInstance)
+		{
+			foreach (string f in FilesFor(path))
+			{
+				Object o = LoadFile(f, systemTypeInstance);
+				if (o != null) return o;
+			}
+			return null;
+		}
+
+		public static T Load<T>(string path) where T : Object
+		{
+			return (T)Load(path, typeof(T));
+		}
+
+		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
+
+		public static Object[] LoadAll(string path, Type systemTypeInstance)
+		{
+			List<Object> found = new List<Object>();
+			string rel = Normalize(path);
+			string dir = rel.Length == 0 ? Root : Path.Combine(Root, rel.Replace('/', Path.DirectorySeparatorChar));
+			List<string> files = new List<string>();
+			if (Directory.Exists(dir)) files.AddRange(Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
+			else files.AddRange(FilesFor(rel));
+			files.Sort(StringComparer.Ordinal);
+			foreach (string f in files)
+			{
+				if (f.EndsWith(".meta")) continue;
+				Object o = LoadFile(f, systemTypeInstance);
+				if (o != null) found.Add(o);
+			}
+			return found.ToArray();
+		}
+
+		public static T[] LoadAll<T>(string path) where T : Object
+		{
+			Object[] all = LoadAll(path, typeof(T));
+			T[] result = new T[all.Length];
+			for (int i = 0; i < all.Length; i++) result[i] = (T)all[i];
+			return result;
+		}
+
+		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
+
+		public static ResourceRequest LoadAsync(string path, Type type)
+		{
+			ResourceRequest r = new ResourceRequest();
+			r.loader = () => Load(path, type);
+			EngineLoop.AtNextFrame(r.Finish);
+			return r;
+		}
+
+		public static ResourceRequest LoadAsync<T>(string path) where T : Object
+		{
+			return LoadAsync(path, typeof(T));
+		}
+
+		public static AsyncOperation UnloadUnusedAssets()
+		{
+			AsyncOperation op = new AsyncOperation();
+			EngineLoop.AtNextFrame(op.Complete);
+			return op;
+		}
+
+		public static void UnloadAsset(Object assetToUnload)
+		{
+			List<string> keys = new List<string>();
+			foreach (KeyValuePair<string, Object> p in cache)
+				if ((object)p.Value == (object)assetToUnload) keys.Add(p.Key);
+			foreach (string k in keys) cache.Remove(k);
+		}
+
+		// Every loaded object of the type: scene objects (also inactive ones), loaded resources and
+		// assets of loaded bundles.
+		public static Object[] FindObjectsOfTypeAll(Type type)
+		{
+			List<Object> found = new List<Object>();
+			HashSet<Object> seen = new HashSet<Object>(ReferenceEqualityComparer.Instance);
+			foreach (Object o in EngineLoop.FindObjects(type, true))
+				if (seen.Add(o)) found.Add(o);
+			foreach (Object o in cache.Values)
+				if (Object.IsAlive(o) && type.IsInstanceOfType(o) && seen.Add(o)) found.Add(o);
+			foreach (Object o in AssetBundle.LoadedAssets())
+				if (Object.IsAlive(o) && type.IsInstanceOfType(o) && seen.Add(o)) found.Add(o);
+			return found.ToArray();
+		}
+
+		public static T[] FindObjectsOfTypeAll<T>() where T : Object
+		{
+			Object[] all = FindObjectsOfTypeAll(typeof(T));
+			T[] result = new T[all.Length];
+			for (int i = 0; i < all.Length; i++) result[i] = (T)all[i];
+			return result;
+		}
+
+		// Built-in engine assets (fonts...) are art: a blank object of the type stands in for one.
+		public static Object GetBuiltinResource(Type type, string path)
+		{
+			try
+			{
+				Object o = (Object)Activator.CreateInstance(type, true);
+				o.name = Path.GetFileNameWithoutExtension(path);
+				return o;
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
+
+		public static T GetBuiltinResource<T>(string path) where T : Object
+		{
+			return (T)GetBuiltinResource(typeof(T), path);
+		}
+	}
+}
