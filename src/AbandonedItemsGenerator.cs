@@ -1,7 +1,6 @@
 using EvsaLin;
 using UnityEngine;
 using System.Collections.Generic;
-using EvsaLin.Pools;
 
 /// <summary>
 /// Fills an unvisited room with non-overlapping cages and scatters random items near them.

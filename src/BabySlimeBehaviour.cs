@@ -1,5 +1,4 @@
 using UnityEngine;
-using LorlaLix;
 
 /// <summary>
 /// Slime that is kept from falling into holes and records its kill under its dungeon culture.

@@ -4,9 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Moonlighter.DLC.Shop;
 using Moonlighter.DLC.Shop.Agents;
-using Moonlighter.Characters;
-using EvsaLin.Gameplay;
-using Moonlighter.Controller.Echoes;
 using EvsaLin.Utils;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using DataPersistence;
 using DG.Tweening;
 using UnityEngine;
 

@@ -183,6 +183,6 @@ public class Bow : MonoBehaviour
 		if (MoonlighterEffectRegistry.GetEffect<EnergyFluxAmuletEffect>() != null) {
 			weaponMasterSecondaryDmgMultiplier = 1;
 		}
-		other.GetComponent<Enemy>().DealDamageToEnemy(HeroMerchant.Instance.heroMerchantStats.strength.Value * weaponMasterSecondaryDmgMultiplier, damageReceiver: null, damageReceivedType: Enemy.EnemyDamageReceivedType.Normal);
+		other.GetComponent<Enemy>().DealDamageToEnemy(HeroMerchant.Instance.heroMerchantStats.strength.Value * weaponMasterSecondaryDmgMultiplier, damageReceiver: null, enemyDamageReceivedType: Enemy.EnemyDamageReceivedType.Normal);
     }
 }

@@ -50,7 +50,7 @@ public class BowArrow : HeroMerchantProjectile {
         if (!alreadyHit) {
             if (other.gameObject.CompareTag("SoftEnemy") || other.gameObject.CompareTag("HardEnemy") || other.CompareTag("EnemyDamageReceiver")) {
                 alreadyHit = true;
-                if ((int)bowArrowAttackType == (int)WeaponCollisionDetection.WeaponAttackType.PRIMARYATTACK) {
+                if ((int)bowArrowAttackType == (int)WeaponCollisionDetection.WeaponAttackType.MAINATTACK) {
                     other.GetComponent<Enemy>().DealDamageToEnemy((float)(projectileOwner).heroMerchantStats.strength.Value, null, Enemy.EnemyDamageReceivedType.Normal);
                 } else {
                     // Secondary damage is strength times the bow multiplier; with the Energy Flux
@@ -68,14 +68,14 @@ public class BowArrow : HeroMerchantProjectile {
     public override void OnCollisionEnter2D (Collision2D other) {
         // Walls, chests, rocks and untagged objects always stop the arrow; enemies stop only a
         // primary shot.
-        if (other.gameObject.CompareTag("LevelBoundary") || other.gameObject.CompareTag("Chest") || other.gameObject.CompareTag("Untagged") || other.gameObject.CompareTag("Rock") || ((int)bowArrowAttackType == (int)WeaponCollisionDetection.WeaponAttackType.PRIMARYATTACK && (other.gameObject.CompareTag("SoftEnemy") || other.gameObject.CompareTag("HardEnemy")))) {
+        if (other.gameObject.CompareTag("LevelBoundary") || other.gameObject.CompareTag("Chest") || other.gameObject.CompareTag("Untagged") || other.gameObject.CompareTag("Rock") || ((int)bowArrowAttackType == (int)WeaponCollisionDetection.WeaponAttackType.MAINATTACK && (other.gameObject.CompareTag("SoftEnemy") || other.gameObject.CompareTag("HardEnemy")))) {
             DarkTonic.MasterAudio.MasterAudio.PlaySound("bow_arrow_hits_wall");
             DestroyAfterTime(timeToDestroyAfterCrash);
         }
     }
 
     public virtual void OnTriggerEnter2D(Collider2D other) {
-        if (other.gameObject.CompareTag("LevelBoundary") || other.gameObject.CompareTag("Untagged") || ((int)bowArrowAttackType == (int)WeaponCollisionDetection.WeaponAttackType.PRIMARYATTACK && (other.gameObject.CompareTag("SoftEnemy") || other.gameObject.CompareTag("HardEnemy")))) {
+        if (other.gameObject.CompareTag("LevelBoundary") || other.gameObject.CompareTag("Untagged") || ((int)bowArrowAttackType == (int)WeaponCollisionDetection.WeaponAttackType.MAINATTACK && (other.gameObject.CompareTag("SoftEnemy") || other.gameObject.CompareTag("HardEnemy")))) {
             DestroyAfterTime(timeToDestroyAfterCrash);
         }
     }

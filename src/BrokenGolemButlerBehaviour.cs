@@ -1,5 +1,4 @@
 using UnityEngine;
-using LorlaLix;
 using DarkTonic.MasterAudio;
 
 /// <summary>

@@ -388,7 +388,7 @@ public class CameraManager : MonoBehaviour
 	}
 
 	Tweener _rumbleTweener;
-	public Tweener Rumble(float duration, float strength, Vector3 direction, int vibration = 0)
+	public Tweener Rumble(float duration, float strength, Vector3 direction, int vibrato = 0)
 	{
 		// The option value is divided by 2, so the default of 4 doubles the requested strength.
 		strength *= (float)OptionsManager.Get("GAME", "Screenshake", 4d) / 2f;
@@ -402,7 +402,7 @@ public class CameraManager : MonoBehaviour
 
 		// The shake moves the camera's own transform, which is then reset to a local position of
 		// zero; this relies on the camera being a child of this object.
-		_rumbleTweener = _camera.transform.DOShakePosition(duration, strength * new Vector3(direction.x, direction.y, 0), vibration, 0, false, true).SetUpdate(false);
+		_rumbleTweener = _camera.transform.DOShakePosition(duration, strength * new Vector3(direction.x, direction.y, 0), vibrato, 0, false, true).SetUpdate(false);
 		_rumbleTweener.OnComplete(() =>
 		{
 			_camera.transform.localPosition = Vector3.zero;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using brirovo.gui;
-using brirovo.tweenings;
 using DG.Tweening;
 using DarkTonic.MasterAudio;
 using EvsaLin;

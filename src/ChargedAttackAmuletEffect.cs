@@ -79,7 +79,7 @@ public class ChargedAttackAmuletEffect : AmuletMoonlighterEffect, IModifyPlayerD
     public float GetPlayerExtraDamageValue(float actualAppliedDamage, Enemy.EnemyDamageReceivedType damageType)
     {
         // Only normal hits get a bonus, and only while a full charge is held.
-        if (!_active || damageType != Enemy.EnemyDamageReceivedType.NORMAL)
+        if (!_active || damageType != Enemy.EnemyDamageReceivedType.Normal)
             return 0f;
 
         var secondsOfEffect = GetCurrentSecondsOfEffect();

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using EvsaLin;
-using EvsaLin.Audio;
 using EvsaLin.Languages.I2;
 using UnityEngine;
 

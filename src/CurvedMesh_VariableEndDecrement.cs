@@ -336,13 +336,13 @@ using Sirenix.OdinInspector;
             }
             else if (i == 0)
             {
-                parallelLine = bezierPoint - bezierEstimationPoints[(i + 2) % bezierEstimationPoints.Count];
+                parallelLine = bezierPoint - (Vector2)bezierEstimationPoints[(i + 2) % bezierEstimationPoints.Count];
             }
             else
             {
                 // With exactly two estimation points (i - 2) is -1 here. C#'s % keeps the sign, so
                 // the index would not wrap.
-                parallelLine = bezierEstimationPoints[(i - 2) % bezierEstimationPoints.Count] - bezierPoint;
+                parallelLine = (Vector2)bezierEstimationPoints[(i - 2) % bezierEstimationPoints.Count] - bezierPoint;
             }
 
             //Calculate the perpendicular to the line, represneting the length of the curve at this Bezier point

@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using JalmeRel;
 using UnityEngine;
 
 /// <summary>

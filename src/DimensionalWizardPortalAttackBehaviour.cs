@@ -111,7 +111,7 @@ public class DimensionalWizardPortalAttackBehaviour : MonoBehaviour
                 // Slot index is nextTimeToSpawnItems divided by the interval. Example: lifetime
                 // 10, 5 items gives interval 2; the first spawn drops the clock to 8, giving slot
                 // 4, then 3, 2, 1, 0.
-                var itemType = spawnBombsIndexPosition.Contains((int)(nextTimeToSpawnItems/ timeBetweenSpawnItems)) ? DimensionalWizardItemBehaviour.DimensionalItemType.Bomb : DimensionalWizardItemBehaviour.DimensionalItemType.FallingItem;
+                var itemType = spawnBombsIndexPosition.Contains((int)(nextTimeToSpawnItems/ timeBetweenSpawnItems)) ? DimensionalWizardItemBehaviour.DimensionalItemType.Bomb : DimensionalWizardItemBehaviour.DimensionalItemType.General;
                 SpawnNewItemFromPortal(itemType);
             }
         }

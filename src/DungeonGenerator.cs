@@ -6,11 +6,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using UnityEngine.SceneManagement;
-using EvsaLin.Tracking.Moonlighter;
 using EvsaLin.Platforms;
 using System.Text;
 using Sirenix.OdinInspector;
-using Moonlighter.UI;
 using DG.Tweening;
 using Moonlighter.DLC;
 
@@ -2501,7 +2499,7 @@ public class DungeonGenerator : MonoBehaviour
 
         if (GenerateSoundsEvent != null)
         {
-            var delegates = GenerateSoundsEvent.GetInvocationList() as GenerateSoundsDelegate[];
+            var delegates = Array.ConvertAll(GenerateSoundsEvent.GetInvocationList(), x => (GenerateSoundsDelegate)x);
 
             if (delegates != null)
             {

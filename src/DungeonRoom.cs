@@ -8,6 +8,7 @@ using System.IO;
 using System;
 using EvsaLin.Platforms;
 using EvsaLin.Utils;
+using Debug = UnityEngine.Debug;
 using Moonlighter.DungeonGeneration;
 using DarkTonic.MasterAudio;
 using System.Linq;

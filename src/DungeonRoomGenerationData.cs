@@ -1,4 +1,3 @@
-using Biodome.Databases;
 using System.Collections.Generic;
 using UnityEngine;
 

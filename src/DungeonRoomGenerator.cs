@@ -84,7 +84,11 @@ public class DungeonRoomGenerator : ScriptableObject
         HOLES,
         ROCKS,
         SLIME,
-        FALLINGROCK
+        FALLINGROCK,
+        SPAWNER,
+        SOLID_OBSTACLE,
+        NON_SOLID_OBSTACLE,
+        ELECTRIC_OBSTACLE
     }
 
     /// <summary>

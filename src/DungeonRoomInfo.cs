@@ -30,7 +30,12 @@ public class DungeonRoomInfo
         Chest = (1 << 5),
         Acid      = (1 << 6),
         Lava      = (1 << 7),
-        Electric  = (1 << 8)
+        Electric  = (1 << 8),
+        // Single names of the obstacle grid values that DungeonRoomGenerator and FallingFloor
+        // read: a hole, a rock and a falling floor tile.
+        Hole = Holes,
+        Rock = Rocks,
+        FallingFloor = FallingFloors
     }
 
     /// <summary>

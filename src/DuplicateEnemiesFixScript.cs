@@ -1,5 +1,4 @@
 using Moonlighter.DungeonGeneration;
-using Moonlighter.DungeonGeneration.Room;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

@@ -193,8 +193,8 @@ public class Enemy : MonoBehaviour
         }
 
         // En el semiboss el num de items/probabilidades depende del tiempo
-        int amountToDrop = TimeManagerV2.Instance.CurrrentDayTime == TimeManagerV2.DayNightState.Day ? Constants.GetInt("championDroppedItems") : Constants.GetInt("championDroppedItemsAtNight");
-        float probabilityToDrop = TimeManagerV2.Instance.CurrrentDayTime == TimeManagerV2.DayNightState.Day ? Constants.GetFloat("championDroppedItemsProb") : Constants.GetFloat("championDroppedItemsProbAtNight");
+        int amountToDrop = TimeManagerV2.Instance.CurrrentDayTime == DayTime.Day ? Constants.GetInt("championDroppedItems") : Constants.GetInt("championDroppedItemsAtNight");
+        float probabilityToDrop = TimeManagerV2.Instance.CurrrentDayTime == DayTime.Day ? Constants.GetFloat("championDroppedItemsProb") : Constants.GetFloat("championDroppedItemsProbAtNight");
 
         // Unlike in Init, this Wanderer drop is not limited to the default dungeon type.
         if (DungeonManager.Instance && DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer)

@@ -114,7 +114,7 @@ public static class Extensions
 	/// <summary>
 	/// A new list with the items that match, in order.
 	/// </summary>
-	public static List<T> Where<T>(List<T> list, Predicate<T> match)
+	public static List<T> Where<T>(this List<T> list, Predicate<T> match)
 	{
 		return list.FindAll(match);
 	}
@@ -258,6 +258,14 @@ public static class Extensions
 	}
 
 	/// <summary>
+	/// The vector turned counterclockwise by the angle in degrees, keeping its length.
+	/// </summary>
+	public static Vector2 Rotate(this Vector2 vector, float angle)
+	{
+		return vector.RotateVector(angle, false);
+	}
+
+	/// <summary>
 	/// The vector turned counterclockwise around the z axis by the angle in degrees; normalized
 	/// unless asked not to be.
 	/// </summary>
@@ -392,6 +400,22 @@ public static class Extensions
 	}
 
 	/// <summary>
+	/// A new child with a RectTransform, placed at the parent's origin.
+	/// </summary>
+	public static GameObject AddRectChild(this GameObject parent, string name)
+	{
+		return parent.AddChild(name, true, typeof(RectTransform));
+	}
+
+	/// <summary>
+	/// Eases a copy of the value to the end value over the duration; the copy is all it changes.
+	/// </summary>
+	public static Tweener DoFloat(this float value, float endValue, float duration)
+	{
+		return DOTween.To(() => value, x => value = x, endValue, duration);
+	}
+
+	/// <summary>
 	/// Zero local position, no local rotation, unit local scale.
 	/// </summary>
 	public static void Reset(this Transform transform)
@@ -420,24 +444,6 @@ public static class Extensions
 	public static RectTransform GetChildRect(this Transform transform, int index)
 	{
 		return transform.GetChild(index) as RectTransform;
-	}
-
-	/// <summary>
-	/// Shows the sprites on the image one after another, in list order, over the duration (or at
-	/// duration frames per second when the tween is speed based). The list is read as the tween
-	/// plays, not copied. The image is the tween's target.
-	/// </summary>
-	public static Tweener DOSprite(this Image image, List<Sprite> sprites, float duration)
-	{
-		float frame = 0f;
-		return DOTween.To(() => frame, x =>
-		{
-			frame = x;
-			if (sprites != null && sprites.Count > 0)
-			{
-				image.sprite = sprites[Mathf.Clamp(Mathf.FloorToInt(x), 0, sprites.Count - 1)];
-			}
-		}, sprites != null ? sprites.Count : 0, duration).SetEase(Ease.Linear).SetTarget(image);
 	}
 
 	#endregion

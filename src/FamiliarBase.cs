@@ -80,7 +80,7 @@ public class FamiliarBase : MonoBehaviour {
     protected Dictionary<int, bool> adjacentTiles = new Dictionary<int, bool>();
 
     protected const string TARGET_KEY = "target";
-    protected const string ATTACK_COOLDOWN_KEY = "attackCooldown";
+    protected readonly string ATTACK_COOLDOWN_KEY = "attackCooldown";
 
 
     [Header("Movement components")]
@@ -379,7 +379,7 @@ public class FamiliarBase : MonoBehaviour {
 
     /// <summary>
     /// Outside the grid returns false. An index past the end of obstaclesGrid counts as passable.
-    /// Otherwise only the NOT, WALL and RISEN_OBSTACLE types pass.
+    /// Otherwise only free tiles (0 or None) and rocks pass; holes and the other tiles end the zone.
     /// </summary>
     private bool CheckPos(int x, int y) {
 
@@ -393,7 +393,7 @@ public class FamiliarBase : MonoBehaviour {
 
         
         int obsugda = CurrentDungeonRoom.obstaclesGrid[x + y * CurrentDungeonRoom.gridSlicesX];
-        return obsugda == (int)DungeonRoomInfo.Type.NOT || obsugda == (int)DungeonRoomInfo.Type.WALL || obsugda == (int)DungeonRoomInfo.Type.RISEN_OBSTACLE;
+        return obsugda == 0 || obsugda == (int)DungeonRoomInfo.DungeonTile.None || obsugda == (int)DungeonRoomInfo.DungeonTile.Rocks;
     }
 
     /// <summary>
@@ -420,7 +420,7 @@ public class FamiliarBase : MonoBehaviour {
 
                 // Projects the point onto the line through the inflated edge. The candidate is
                 // kept only if the segment from the point to it crosses the original edge.
-                Vector2 closestEdgePoint = Vector3.Project(point - p1, p2 - p1) + p1;
+                Vector2 closestEdgePoint = (Vector2)Vector3.Project(point - p1, p2 - p1) + p1;
                 if (PolyNav2D.SegmentsCross(point, closestEdgePoint, p3, p4)
                     && PolyNav2D.current.PointIsValid(closestEdgePoint) && this.IsSameTileZoneThanMineAndValid(closestEdgePoint)) {
                     closestPolygonEdgePoints.Add(closestEdgePoint);

@@ -92,7 +92,7 @@ public static class FamiliarsManager
 
         // Familiars
         UnityEngine.AssetBundleRequest[] resources;
-        AssetBundleUtils.LoadAllAssetContaining<FamiliarSlotGUIResources>(_bundleHandle.bundle, out resources);
+        resources = AssetBundleUtils.LoadAllAssetAsyncContaining<FamiliarSlotGUIResources>(_bundleHandle.bundle, "GUIResources") ?? new UnityEngine.AssetBundleRequest[0];
         bundleHandles.AddRange(resources);
 
         // Wait for all the requests to finish.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DefaultNamespace;
 using DG.Tweening;
 using UnityEngine;
 
@@ -107,7 +106,7 @@ public class ForestSeederBehaviour : EnemyBehaviour
             spawnInfo.enemy.quantity = 1;
             int tileX = 0;
             int tileY = 0;
-            room.TranslatePositionToTile((spawnPosition - room.transform.position), out tileX, out tileY);
+            room.TranslatePositionToTile((spawnPosition - room.transform.position), ref tileX, ref tileY);
             Enemy spawnedEnemy = room.SpawnEnemy(spawnInfo, tileX + tileY + (int) Constants.GetFloat("roomTileCountX"));
             spawnedEnemy.transform.position = spawnPosition;
 

@@ -66,6 +66,17 @@ public class GameManager : MonoBehaviour
         Instance = this;
         // The game-content DLC controllers live on the managers' objects beside this one.
         dlcControllers.AddRange(GetComponentsInChildren<Moonlighter.DLC.IDLCController>(true));
+        // A finished tutorial scene is kept in the slot, so loading it again resumes at the next.
+        TutorialManager.OnTutorialSceneFinished -= KeepTutorialProgress;
+        TutorialManager.OnTutorialSceneFinished += KeepTutorialProgress;
+    }
+
+    private static void KeepTutorialProgress(int scene)
+    {
+        if (Instance && Instance.currentGameSlot != null)
+        {
+            Instance.currentGameSlot.playedTutorial = scene + 1;
+        }
     }
 
     private IEnumerator Start()
@@ -81,7 +92,6 @@ public class GameManager : MonoBehaviour
 
         Platform.Achievements.Init(new MoonlighterAchievements());
         Platform.Achievements.AddExpansion(new MoonlighterAchievementsExpansion1());
-        Platform.Achievements.AddExpansion(new MoonlighterAchievmentsWandererDLC());
 
         Constants.ReadDefaultFile();
         ItemDatabase.ReadDefaultFile();
@@ -383,11 +393,11 @@ public class GameManager : MonoBehaviour
         ItemEffectManager.Instance.Init();
 
         isTownLoadedFromMainmenu = true;
+        yield return SceneManager.LoadSceneAsync(TOWN_SCENE, LoadSceneMode.Additive);
         if (OnTownLoadStarted != null)
         {
             OnTownLoadStarted();
         }
-        yield return SceneManager.LoadSceneAsync(TOWN_SCENE, LoadSceneMode.Additive);
         UnloadMainMenuScene();
 
         if (ShopManager.Instance)
@@ -511,10 +521,6 @@ public class GameManager : MonoBehaviour
     {
         NotLoadingScene = false;
         isTownLoadedFromMainmenu = false;
-        if (OnTownLoadStarted != null)
-        {
-            OnTownLoadStarted();
-        }
         GUIManager.Instance.GoToDungeonLoadingPanel(false);
         if (IsDungeonSceneLoaded())
         {
@@ -522,6 +528,10 @@ public class GameManager : MonoBehaviour
         }
         DeleteAllDroppedItems();
         yield return SceneManager.LoadSceneAsync(TOWN_SCENE, LoadSceneMode.Additive);
+        if (OnTownLoadStarted != null)
+        {
+            OnTownLoadStarted();
+        }
 
         if (PrepareCinematicOnReturnFromDungeonEvent != null)
         {
@@ -641,11 +651,19 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// After the end-game credits, the game goes back to the main menu, where New Game+ is offered.
+    /// After the credits: in the main menu its music comes back; in the town (the end-game credits,
+    /// followed there by the New Game+ offer) the slot, now with the ending reached, is saved.
     /// </summary>
     public void ClosedCreditsPopup()
     {
-        ReturnToMainMenu();
+        if (IsTownSceneLoaded())
+        {
+            SaveAll();
+        }
+        else if (PlaylistManager.Instance)
+        {
+            PlaylistManager.Instance.StartMainMenuPlaylist();
+        }
     }
 
     public void PlayUnlockBossAnimationAfterEmblem(bool isWillDead)

@@ -61,7 +61,7 @@ public class GiantSlimeBehaviour : SlimeBossBehaviour
 
         // Only the main slime drives the music and health bar, so split slimes do not register
         // them again.
-        if (slimeType == SlimeType.MAIN_SLIME)
+        if (slimeType == SlimeType.Giant)
         {
             PlaylistManager.Instance.StartMinibossFightPlaylist();
             SetBossHealthBar();

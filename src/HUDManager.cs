@@ -566,7 +566,7 @@ public class HUDManager : MonoBehaviour {
 		potionQuantityLabel.text         = string.Empty;
 	}
 
-	public void UpdateGoldQuantity(int addedQuantity, float currentQuantity, bool isInit)
+	public void UpdateGoldQuantity(int addedQuantity, float currentQuantity, bool isInit = false)
 	{
 
 		var chunkText = "";
@@ -596,7 +596,7 @@ public class HUDManager : MonoBehaviour {
 	Tweener addedQuantityGoldTweener;
 	Tweener addedQuantitySlimeCoinsTweener;
 
-	public void UpdatedSlimeCoinsQuantity(int addedQuantity, float currentQuantity, bool isInit) {
+	public void UpdatedSlimeCoinsQuantity(int addedQuantity, float currentQuantity, bool isInit = false) {
 		string chunkText = "";
 		Color chunkColor = Color.red;
 		if (addedQuantity > 0) {

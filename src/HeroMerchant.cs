@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using EvsaLin.Timing;
 using CodeStage.AntiCheat.ObscuredTypes;
 using InControl;
 using System.Collections;
@@ -1213,7 +1212,7 @@ public class HeroMerchant : MonoBehaviour {
   }
 
   public enum DamageType {
-    Normal, ItemDrain, Self
+    Normal, ItemDrain, Self, Magic
   }
 
   public enum HeroMerchantMode {

@@ -64,6 +64,7 @@ public partial class HeroMerchantController : MonoBehaviour
 		// This is a static event, so the subscription is tied to the class rather than to this
 		// instance.
 		HeroMerchantInventory.OnItemEquipped += HeroMerchantInventory_OnItemEquipped;
+		HeroMerchantInventory.OnItemUnequipped += HeroMerchantInventory_OnItemUnequipped;
 
 		characterAnimator = gameObject.GetComponent<Animator>();
 
@@ -152,7 +153,7 @@ public partial class HeroMerchantController : MonoBehaviour
 		HeroMerchant.OnFloorChange += OnFloorChanged;
 	}
 
-	private void HeroMerchantInventory_OnItemUnequipped(GameObject itemGO, HeroMerchantInventory.EquipmentSlot slot)
+	private void HeroMerchantInventory_OnItemUnequipped(ItemStack itemStack, HeroMerchantInventory.EquipmentSlot slot)
 	{
 		// Only the slots that belong to the active weapon set clear the current weapon or ability.
 		// An item removed from the inactive set's slots leaves the active state alone, so set 0

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Moonlighter;
-using Moonlighter.Serialization;
 using Moonlighter.Weapons;
 using UnityEngine;
 

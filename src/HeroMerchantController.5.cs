@@ -503,7 +503,7 @@ public partial class HeroMerchantController : MonoBehaviour
         ResetSpeedFactor();
 
         // The room's OnPlayerFallsOnHole result decides whether the usual respawn and damage
-        // happen at the end of the fall; when it is false only bgx is invoked.
+        // happen at the end of the fall; when it is false only OnSpecialHoleFall is raised.
         bool notASpecialRoom = DungeonManager.Instance && DungeonManager.Instance.currentDungeonRoom &&
                                DungeonManager.Instance.currentDungeonRoom.OnPlayerFallsOnHole();
 
@@ -662,7 +662,7 @@ public partial class HeroMerchantController : MonoBehaviour
                 }
                 else
                 {
-                    bgx?.Invoke();
+                    OnSpecialHoleFall?.Invoke();
                 }
             
                 SetDefaultMode();

@@ -411,7 +411,7 @@ public partial class HeroMerchantController : MonoBehaviour {
 	}
 
 	//Invencibility
-	public void StartPlayingInvencibilityEffect(float time, float delay) {
+	public void StartPlayingInvencibilityEffect(float time, float delay = 0f) {
 
 		_tweenDelayedHide = DOVirtual.DelayedCall(delay, HidePlayerArtFromInvincibleEffect, false);
 		DOVirtual.DelayedCall(time, StopPlayingInvencibilityEffect, false);

@@ -4,8 +4,6 @@ using DarkTonic.MasterAudio;
 using DG.Tweening;
 using EvsaLin;
 using EvsaLin.Languages.I2;
-using EvsaLin.Languages.I2.HeroMerchant;
-using DungeonGeneration;
 using UnityEngine;
 using Moonlighter.DLC.WandererDungeon;
 

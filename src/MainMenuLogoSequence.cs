@@ -13,15 +13,6 @@ public class MainMenuLogoSequence : MonoBehaviour {
 		var dlc = Platform.DLC.GetByName(_wandererDLCName.ToUpper());
 		var installed = dlc != null && dlc.IsValid;
 
-		// Also counts as installed if an asset bundle with the exact lowercase name is loaded.
-		if (!installed) {
-			foreach (var bundle in AssetBundle.GetAllLoadedAssetBundles()) {
-				installed = bundle.name == _wandererDLCName;
-				if (installed)
-					break;
-			}
-		}
-
 		if (installed) {
 			_localize.SetTerm(wandererKey);
 		}

@@ -1,7 +1,4 @@
 using JetBrains.Annotations;
-using Moonlighter.Items.Base;
-using Moonlighter.Items.Item_ListType;
-using Moonlighter.Utility;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;

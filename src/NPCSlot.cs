@@ -1,7 +1,4 @@
 using DG.Tweening;
-using Moonlighter.Localization;
-using Moonlighter.Utility;
-using Moonlighter.Utils;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.EventSystems;

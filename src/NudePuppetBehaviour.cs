@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using DG.Tweening;
 using System.Collections;
-using Brimstone;
 using DarkTonic.MasterAudio;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using AldeBex.Moonlighter.Utils;
 using EvsaLin.Languages.I2;
 using EvsaLin.Platforms;
 using System.Collections;

@@ -1,6 +1,5 @@
 using EvsaLin.Platforms;
 using EvsaLin.Languages.I2;
-using EvsaLin.Languages.I2.UI;
 using Moonlighter.DLC.WandererDungeon.Shop;
 using UnityEngine;
 

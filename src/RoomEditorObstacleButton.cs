@@ -1,3 +1,4 @@
+using Moonlighter.DungeonGeneration;
 using UnityEngine;
 
 public class RoomEditorObstacleButton : MonoBehaviour

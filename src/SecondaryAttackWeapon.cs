@@ -37,7 +37,7 @@ public class SecondaryAttackWeapon : MonoBehaviour
         Enemy enemy = other.GetComponent<Enemy>();
         if (enemy)
 		{
-            enemy.DealDamageToEnemy(HeroMerchant.Instance.heroMerchantStats.strength.Value * weaponMasterSecondaryDmgMultiplier, damageReceiver: null, damageReceivedType: Enemy.EnemyDamageReceivedType.Normal);
+            enemy.DealDamageToEnemy(HeroMerchant.Instance.heroMerchantStats.strength.Value * weaponMasterSecondaryDmgMultiplier, damageReceiver: null, enemyDamageReceivedType: Enemy.EnemyDamageReceivedType.Normal);
 		}
     }
 }

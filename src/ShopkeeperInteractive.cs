@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using EvsaLin.Languages.I2;
 using DG.Tweening;
 using I2.Loc;
-using Moonlighter.Localization;
 using UnityEngine;
 using UnityEngine.Events;
 

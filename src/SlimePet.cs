@@ -1,10 +1,6 @@
-using AldeBex.Mods;
-using AldeBex.Moonlighter.Utils;
 using DG.Tweening;
-using EvsaLin.Handlers;
 using EvsaLin.Languages.I2;
 using EvsaLin.Platforms;
-using Moonlighter.DLC.SilentPrincess.Actions;
 using System.Collections.Generic;
 using UnityEngine;
 

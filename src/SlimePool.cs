@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Brimstone;
 using DG.Tweening;
 using UnityEngine;
 

@@ -1,8 +1,7 @@
-using AldeBex.Moonlighter.Utils;
 using EvsaLin.Languages.I2;
 using EvsaLin.Platforms;
 using EvsaLin.Utils;
-using Moonlighter.DLC.SilentPrincess.Actions;
+using Debug = UnityEngine.Debug;
 using Moonlighter.DLC.WandererDungeon;
 using UnityEngine;
 

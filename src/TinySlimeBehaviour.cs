@@ -1,4 +1,3 @@
-using Brimstone;
 using UnityEngine;
 
 public class TinySlimeBehaviour : EnemyBehaviour {

@@ -201,7 +201,7 @@ public class TrickWeaponProjectile : HeroMerchantProjectile
             }
             else
             {
-                other.GetComponent<Enemy>().DealDamageToEnemy((projectileOwner.heroMerchantStats.strength.Value * (damageModifier / 100f)), damageReceiver: null, damageReceivedType: Enemy.EnemyDamageReceivedType.Trick);
+                other.GetComponent<Enemy>().DealDamageToEnemy((projectileOwner.heroMerchantStats.strength.Value * (damageModifier / 100f)), damageReceiver: null, enemyDamageReceivedType: Enemy.EnemyDamageReceivedType.Trick);
             }
         }
     }

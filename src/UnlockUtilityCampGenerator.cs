@@ -52,7 +52,7 @@ public class UnlockUtilityCampGenerator : MonoBehaviour {
         _count = 1;
 
         _isEmblem = DungeonManager.Instance.level == 2;
-        _dialog = Instantiate(Resources.Load("Citizen/CitizenDialog")).GetComponent<CitizenDialog>();
+        _dialog = Instantiate(Resources.Load<GameObject>("Citizen/CitizenDialog")).GetComponent<CitizenDialog>();
 
         myRoom = DungeonManager.Instance.currentDungeonRoom;
 

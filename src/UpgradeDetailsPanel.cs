@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 
 using System;
-using Obvedex.Database;
 using Sirenix.OdinInspector;
 
 #region Utilities

@@ -1,5 +1,4 @@
 using EvsaLin;
-using EvsaLin.Utility;
 using UnityEngine;
 using UnityEngine.Events;
 

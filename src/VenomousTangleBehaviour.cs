@@ -1,6 +1,4 @@
 using UnityEngine;
-using LorlaLix;
-using LorlaLix.HeroMerchantController;
 using DG.Tweening;
 using DarkTonic.MasterAudio;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Serialization;
 using DG.Tweening;
-using EvsaLin.Platforms.Interface;
 using Moonlighter.DLC.Shop.Agents;
 using EvsaLin;
 using DarkTonic.MasterAudio;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using LorlaLix.HeroMerchantController;
-using LorlaLix;
 
 /// <summary>
 /// Sprout that chases the hero and fires a pooled homing projectile once it shares a row or column

@@ -1,7 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
-using LorlaLix;
-using LorlaLix.HeroMerchantController;
+using static HeroMerchantController;
 
 /// <summary>
 /// Projectile that starts along a fixed direction and over half a second bends toward the hero,

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using EvsaLin.Resources;
-using EvsaLin.Saving;
 using Moonlighter.DLC;
 using UnityEngine;
 

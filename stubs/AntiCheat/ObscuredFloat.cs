@@ -45,5 +45,10 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		{
 			return _value.ToString(CultureInfo.CurrentCulture);
 		}
+
+		public string ToString(string format)
+		{
+			return _value.ToString(format, CultureInfo.CurrentCulture);
+		}
 	}
 }

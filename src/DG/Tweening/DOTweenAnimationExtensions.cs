@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace DG.Tweening
 {
@@ -51,6 +53,38 @@ namespace DG.Tweening
                 }
                 target.sizeDelta = start + (Vector2)punch * swing * (1 - f);
             }, 0f, 1f, duration).SetTarget(target);
+        }
+
+        /// <summary>
+        /// Steps the image's sprite through the frames, evenly over the duration. The frames are
+        /// copied when the tween is made, so the caller may reorder its list afterwards. Speed based,
+        /// the duration is read as frames per second.
+        /// </summary>
+        public static Tweener DOSprite(this Image target, IList<Sprite> sprites, float duration)
+        {
+            return DOFrames(target, sprites, duration, x => target.sprite = x);
+        }
+
+        /// <summary>
+        /// As DOSprite, but steps the override sprite, which is drawn over the image's own sprite.
+        /// </summary>
+        public static Tweener DOOverrideSprite(this Image target, IList<Sprite> sprites, float duration)
+        {
+            return DOFrames(target, sprites, duration, x => target.overrideSprite = x);
+        }
+
+        private static Tweener DOFrames(Image target, IList<Sprite> sprites, float duration, System.Action<Sprite> show)
+        {
+            var frames = sprites == null ? new List<Sprite>() : new List<Sprite>(sprites);
+            int frame = 0;
+            return DOTween.To(() => frame, x =>
+            {
+                frame = x;
+                if (frames.Count > 0)
+                {
+                    show(frames[Mathf.Clamp(x, 0, frames.Count - 1)]);
+                }
+            }, frames.Count, duration).SetEase(Ease.Linear).SetTarget(target);
         }
     }
 }

@@ -65,8 +65,8 @@ namespace EvsaLin.Platforms
         }
 
 		/// <summary>
-		/// Tries every file in the "dlc" folder under the install directory as an asset bundle.
-		/// Files that fail to load return null and are skipped. If the folder is missing, nothing
+		/// Tries every entry in the "dlc" folder under the install directory as an asset bundle.
+		/// Entries that fail to load return null and are skipped. If the folder is missing, nothing
 		/// is registered.
 		/// </summary>
 		override protected void LoadFromDefaultPath()
@@ -80,7 +80,7 @@ namespace EvsaLin.Platforms
 				return;
 			}
 
-			string[] bundlesInSteamPath = Directory.GetFiles(appInstallPath);
+			string[] bundlesInSteamPath = Directory.GetFileSystemEntries(appInstallPath);
 			foreach(string path in bundlesInSteamPath)
 			{
 				AssetBundle bundle = AssetBundle.LoadFromFile(path);

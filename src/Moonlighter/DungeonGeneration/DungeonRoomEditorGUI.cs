@@ -1506,6 +1506,65 @@ namespace Moonlighter.DungeonGeneration
 			});
 		}
 
+		// Entry points of the editor's button scripts (DungeonRoomEditorButton, RoomEditor*Button,
+		// RoomEditorPrefabInRoom), handed to the handlers above.
+		public void OnRoomSelected(DungeonRoomEditorButton button)
+		{
+			OnRoomSelected(button.roomInfo != null ? button.roomInfo.name : button.originalName);
+		}
+
+		public void OnCultureChanged(ItemMaster.Culture culture)
+		{
+			OnEnemiesCultureChanged((int)culture);
+		}
+
+		public void OnEnemySelected(RoomEditorEnemyButton button)
+		{
+			OnEnemySelected(GetEnemyByName(button.enemyName));
+		}
+
+		public void OnObstacleSelected(RoomEditorObstacleButton button)
+		{
+			OnObstacleSelected(new ObstacleTileSpritePair() { tile = button.tile, sprite = button.image ? button.image.sprite : null });
+		}
+
+		public void OnPrefabSelected(RoomEditorPrefabButton button)
+		{
+			OnPrefabSelected(prefabs.Find(x => x.name == button.prefabName) ?? wandererPrefabs.Find(x => x.name == button.prefabName));
+		}
+
+		/// <summary>
+		/// A dragged enemy is dropped on the tile under the mouse, as a click there would place it.
+		/// </summary>
+		public void OnReleaseEnemyMove()
+		{
+			OnClickInsideTileView();
+		}
+
+		public void OnDeletedPrefabInRoom(RoomEditorPrefabInRoom prefabInRoom)
+		{
+			edittingRoom.prefabSpawnPacks.Remove(prefabInRoom.info);
+			Destroy(prefabInRoom.gameObject);
+		}
+
+		public void OnPrefabInRoomPositionChangedFromText(RoomEditorPrefabInRoom prefabInRoom)
+		{
+			prefabInRoom.rTransform.anchoredPosition = PrefabSpawnPositionToLocal(prefabInRoom.info.position);
+		}
+
+		/// <summary>
+		/// A dropped marker snaps to the half-tile grid and its spawn, added to the room if new,
+		/// takes that position.
+		/// </summary>
+		public void OnPrefabInRoomPositionChanged(RoomEditorPrefabInRoom prefabInRoom)
+		{
+			Vector2 position = ClampLocalPositionToHalfTile(prefabInRoom.rTransform.anchoredPosition);
+			prefabInRoom.rTransform.anchoredPosition = position;
+			prefabInRoom.info.position = LocalToPrefabSpawnPosition(position);
+			if (!edittingRoom.prefabSpawnPacks.Contains(prefabInRoom.info))
+				edittingRoom.prefabSpawnPacks.Add(prefabInRoom.info);
+		}
+
 		public void OnObstacleTabSelected()
 		{
 			hasObstaclesSelected = true;
@@ -2397,7 +2456,7 @@ namespace Moonlighter.DungeonGeneration
 
 				EvsaLin.Platforms.Platform.DLC.CheckOwnership();
 
-				GameManager.Instance.dlcControllers.ForEach(x => x.Enable());
+				foreach (var handle in EvsaLin.Platforms.Platform.DLC.GetLoadedDLCs()) GameManager.Instance.dlcControllers.FindAll(x => x.CanManageDLC(handle)).ForEach(x => { x.OnSlotLoaded(GameManager.Instance.currentGameSlot); x.Enable(); });
 				GUIManager.Instance.canOpenPanels = false;
 			}
 

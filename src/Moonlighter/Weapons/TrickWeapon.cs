@@ -3,13 +3,8 @@ using System.Linq;
 using EvsaLin;
 using EvsaLin.Languages.I2;
 using Moonlighter;
-using Moonlighter.CharacterControllers;
 using Moonlighter.DungeonGeneration;
-using Moonlighter.ItemSystem;
-using Moonlighter.Items;
-using Moonlighter.Sound;
 using DG.Tweening;
-using MoonlighterManagement;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

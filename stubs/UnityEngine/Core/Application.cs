@@ -32,24 +32,7 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-		public static event LogCallback logMessageReceived;
-		public static event LogCallback logMessageReceivedThreaded;
-		public static event Action quitting;
-		public static event Func<bool> wantsToQuit;
-
-		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isFocused { get { return true; } }
-		public static bool isBatchMode { get { return true; } }
 		public static string version { get { return "1.0"; } }
-		public static string productName { get { return "Game"; } }
-		public static string companyName { get { return "DefaultCompany"; } }
-		public static string identifier { get { return "com.DefaultCompany.Game"; } }
-		public static string unityVersion { get { return "2019.4.0f1"; } }
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
 		public static RuntimePlatform platform
@@ -87,29 +70,11 @@ namespace UnityEngine
 
 		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar); } }
 
-		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
-
 		// The engine would close the player after this frame: here the quit messages run and the process
 		// goes on (the start program or test decides when to stop).
 		public static void Quit()
 		{
-			if (wantsToQuit != null)
-				foreach (Func<bool> f in wantsToQuit.GetInvocationList())
-					if (!f()) return;
-			if (quitting != null) quitting();
 			EngineLoop.SendToAll(ScriptMessages.Message.OnApplicationQuit);
-		}
-
-		public static void Quit(int exitCode) { Quit(); }
-
-		public static void OpenURL(string url) { }
-
-		internal static void RaiseLog(string condition, string stackTrace, LogType type)
-		{
-			LogCallback h = logMessageReceived;
-			if (h != null) h(condition, stackTrace, type);
-			h = logMessageReceivedThreaded;
-			if (h != null) h(condition, stackTrace, type);
 		}
 	}
 }

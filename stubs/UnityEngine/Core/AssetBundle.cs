@@ -28,8 +28,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isStreamedSceneAssetBundle { get { return false; } }
-
 		public static AssetBundle LoadFromFile(string path)
 		{
 			if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
@@ -49,8 +47,6 @@ namespace UnityEngine
 			return bundle;
 		}
 
-		public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path); }
-
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path)
 		{
 			AssetBundleCreateRequest r = new AssetBundleCreateRequest();
@@ -58,8 +54,6 @@ namespace UnityEngine
 			EngineLoop.AtNextFrame(r.Finish);
 			return r;
 		}
-
-		public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return LoadFromFileAsync(path); }
 
 		// Bundles are folders here: bytes in memory are not one.
 		public static AssetBundle LoadFromMemory(byte[] binary)
@@ -92,8 +86,6 @@ namespace UnityEngine
 			return names.ToArray();
 		}
 
-		public string[] GetAllScenePaths() { return new string[0]; }
-
 		// A full name, a name without extension, or a bare file name (with or without extension).
 		string Resolve(string assetName)
 		{
@@ -109,8 +101,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public bool Contains(string name) { return Resolve(name) != null; }
-
 		Object LoadKey(string key, Type type)
 		{
 			Object o;
@@ -122,8 +112,6 @@ namespace UnityEngine
 			return o != null && type.IsInstanceOfType(o) ? o : null;
 		}
 
-		public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-
 		public Object LoadAsset(string name, Type type)
 		{
 			if (name == null) throw new NullReferenceException("The input asset name cannot be null.");
@@ -132,8 +120,6 @@ namespace UnityEngine
 		}
 
 		public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
-
-		public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
 
 		public AssetBundleRequest LoadAssetAsync(string name, Type type)
 		{
@@ -145,40 +131,6 @@ namespace UnityEngine
 		}
 
 		public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
-
-		public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
-
-		public Object[] LoadAllAssets(Type type)
-		{
-			List<Object> list = new List<Object>();
-			foreach (string key in GetAllAssetNames())
-			{
-				Object o = LoadKey(key, type);
-				if (o != null) list.Add(o);
-			}
-			return list.ToArray();
-		}
-
-		public T[] LoadAllAssets<T>() where T : Object
-		{
-			Object[] all = LoadAllAssets(typeof(T));
-			T[] result = new T[all.Length];
-			for (int i = 0; i < all.Length; i++) result[i] = (T)all[i];
-			return result;
-		}
-
-		public AssetBundleRequest LoadAllAssetsAsync() { return LoadAllAssetsAsync(typeof(Object)); }
-
-		public AssetBundleRequest LoadAllAssetsAsync(Type type)
-		{
-			AssetBundleRequest r = new AssetBundleRequest();
-			r.allLoader = () => LoadAllAssets(type);
-			r.loader = () => { Object[] all = LoadAllAssets(type); return all.Length > 0 ? all[0] : null; };
-			EngineLoop.AtNextFrame(r.Finish);
-			return r;
-		}
-
-		public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object { return LoadAllAssetsAsync(typeof(T)); }
 
 		public void Unload(bool unloadAllLoadedObjects)
 		{

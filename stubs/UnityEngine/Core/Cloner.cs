@@ -119,7 +119,6 @@ namespace UnityEngine
 			copy.SetActiveSelfQuiet(src.activeSelf);
 			copy.tag = src.tag;
 			copy.layer = src.layer;
-			copy.isStatic = src.isStatic;
 			copy.hideFlags = src.hideFlags;
 			map[src] = copy;
 			map[st] = tcopy;

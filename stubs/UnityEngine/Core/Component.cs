@@ -36,8 +36,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return attachedTo.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return attachedTo.GetComponent(type); }
-		public Component GetComponent(string type) { return attachedTo.GetComponent(type); }
-		public bool TryGetComponent<T>(out T component) { return attachedTo.TryGetComponent(out component); }
 
 		public T GetComponentInChildren<T>() { return attachedTo.GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return attachedTo.GetComponentInChildren<T>(includeInactive); }
@@ -59,23 +57,10 @@ namespace UnityEngine
 		public Component[] GetComponentsInChildren(Type t) { return attachedTo.GetComponentsInChildren(t, false); }
 		public Component[] GetComponentsInChildren(Type t, bool includeInactive) { return attachedTo.GetComponentsInChildren(t, includeInactive); }
 
-		public T[] GetComponentsInParent<T>() { return attachedTo.GetComponentsInParent<T>(false); }
-		public T[] GetComponentsInParent<T>(bool includeInactive) { return attachedTo.GetComponentsInParent<T>(includeInactive); }
-
 		public void SendMessage(string methodName) { attachedTo.SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { attachedTo.SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { attachedTo.SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { attachedTo.SendMessage(methodName, value, options); }
-
-		public void SendMessageUpwards(string methodName) { attachedTo.SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { attachedTo.SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { attachedTo.SendMessageUpwards(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { attachedTo.SendMessageUpwards(methodName, value, options); }
-
-		public void BroadcastMessage(string methodName) { attachedTo.BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { attachedTo.BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { attachedTo.BroadcastMessage(methodName, null, options); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { attachedTo.BroadcastMessage(methodName, parameter, options); }
 
 		// Engine hooks: the GameObject's hierarchy turned active / inactive, or the component is going away.
 		internal virtual void OnBecameActiveInHierarchy() { }

@@ -1,11 +1,11 @@
-// Stand-in for the Unity engine (UnityEngine.Debug, LogType, ILogHandler): the log. Every message is
+// Stand-in for the Unity engine (UnityEngine.Debug): the log. Every message is
 // written as a line to Console.Out (the engine's player log); warnings, errors and exceptions carry a
-// prefix. Application.logMessageReceived hears every message. Drawing calls have no effect.
+// prefix. Drawing calls have no effect.
 using System;
 
 namespace UnityEngine
 {
-	public enum LogType
+	internal enum LogType
 	{
 		Error = 0,
 		Assert = 1,
@@ -16,10 +16,6 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return false; } }
-
-		public static bool developerConsoleVisible { get; set; }
-
 		static readonly object gate = new object();
 
 		internal static void Write(LogType type, object message, Object context, string stackTrace)
@@ -31,7 +27,6 @@ namespace UnityEngine
 				Console.Out.WriteLine(prefix + text);
 				if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) Console.Out.WriteLine(stackTrace);
 			}
-			Application.RaiseLog(text, stackTrace ?? "", type);
 		}
 
 		public static void Log(object message) { Write(LogType.Log, message, null, null); }
@@ -41,8 +36,6 @@ namespace UnityEngine
 
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null, null); }
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, context, null); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null, null); }
-		public static void LogWarningFormat(Object context, string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), context, null); }
 
 		public static void LogError(object message) { Write(LogType.Error, message, null, null); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, message, context, null); }
@@ -57,15 +50,11 @@ namespace UnityEngine
 			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, context, exception.StackTrace);
 		}
 
-		public static void LogAssertion(object message) { Write(LogType.Assert, message, null, null); }
-		public static void LogAssertion(object message, Object context) { Write(LogType.Assert, message, context, null); }
-
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null, null); }
 		public static void Assert(bool condition, Object context) { if (!condition) Write(LogType.Assert, "Assertion failed", context, null); }
 		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null, null); }
 		public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message, null, null); }
 		public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, message, context, null); }
-		public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args), null, null); }
 
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
@@ -79,7 +68,5 @@ namespace UnityEngine
 
 		// Pauses the editor; a player ignores it.
 		public static void Break() { }
-
-		public static void ClearDeveloperConsole() { }
 	}
 }

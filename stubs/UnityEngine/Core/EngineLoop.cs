@@ -67,18 +67,6 @@ namespace UnityEngine
 			return gameObjects.ToArray();
 		}
 
-		internal static int RootIndex(GameObject go)
-		{
-			int i = 0;
-			foreach (GameObject g in gameObjects)
-			{
-				if (g.transform.parent != null) continue;
-				if (g == (object)go) return i;
-				i++;
-			}
-			return -1;
-		}
-
 		internal static List<GameObject> RootsOfScene(int handle)
 		{
 			List<GameObject> roots = new List<GameObject>();

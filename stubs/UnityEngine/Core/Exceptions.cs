@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine's exception types (UnityEngine.UnityException, MissingReferenceException,
-// MissingComponentException, UnassignedReferenceException).
+// Stand-in for the Unity engine's exception types (UnityEngine.UnityException, MissingReferenceException).
 using System;
 
 namespace UnityEngine
@@ -15,17 +14,5 @@ namespace UnityEngine
 	{
 		public MissingReferenceException() { }
 		public MissingReferenceException(string message) : base(message) { }
-	}
-
-	public class MissingComponentException : Exception
-	{
-		public MissingComponentException() { }
-		public MissingComponentException(string message) : base(message) { }
-	}
-
-	public class UnassignedReferenceException : Exception
-	{
-		public UnassignedReferenceException() { }
-		public UnassignedReferenceException(string message) : base(message) { }
 	}
 }

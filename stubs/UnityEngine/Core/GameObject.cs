@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.GameObject): an object of the scene holding a Transform and
 // components, with its active state, tag, layer, scene, look-ups (Find, FindWithTag, GetComponent...) and
-// SendMessage/BroadcastMessage.
+// SendMessage.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -61,8 +61,6 @@ namespace UnityEngine
 
 		public int layer { get; set; }
 
-		public bool isStatic { get; set; }
-
 		public string tag
 		{
 			get { return tagName; }
@@ -88,8 +86,6 @@ namespace UnityEngine
 			}
 		}
 
-		[Obsolete] public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-
 		internal void SetActiveSelfQuiet(bool value) { activeSelfFlag = value; }
 
 		public void SetActive(bool value)
@@ -105,8 +101,7 @@ namespace UnityEngine
 		// is now (no longer) active in the hierarchy, parents first.
 		internal void PropagateActive(bool nowActive)
 		{
-			if (!alive || !activeSelfFlag) return;
-			if (activeInHierarchy != nowActive) return;
+			if (!alive || activeInHierarchy != nowActive) return;
 			foreach (Component c in components.ToArray())
 			{
 				if (!Object.IsAlive(c) || c.attachedTo != this) continue;
@@ -119,7 +114,7 @@ namespace UnityEngine
 			}
 			if (transformComponent == null) return;
 			foreach (Transform child in transformComponent.children.ToArray())
-				if (child.attachedTo != null) child.attachedTo.PropagateActive(nowActive);
+				if (child.attachedTo != null && child.attachedTo.activeSelfFlag) child.attachedTo.PropagateActive(nowActive);
 		}
 
 		// ---------------------------------------------------------------- components
@@ -190,21 +185,6 @@ namespace UnityEngine
 			foreach (Component c in components)
 				if (Matches(type, c)) return c;
 			return null;
-		}
-
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in components)
-				if (Object.IsAlive(c))
-					for (Type t = c.GetType(); t != null; t = t.BaseType)
-						if (t.Name == type || t.FullName == type) return c;
-			return null;
-		}
-
-		public bool TryGetComponent<T>(out T component)
-		{
-			component = GetComponent<T>();
-			return component != null;
 		}
 
 		public T[] GetComponents<T>()
@@ -308,20 +288,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> list = new List<T>();
-			for (Transform t = transformComponent; t != null; t = t.parentTransform)
-			{
-				if (!includeInactive && !t.attachedTo.activeInHierarchy) continue;
-				foreach (Component c in t.attachedTo.components)
-					if (Matches(typeof(T), c)) list.Add((T)(object)c);
-			}
-			return list.ToArray();
-		}
-
 		// ---------------------------------------------------------------- messages
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
@@ -334,41 +300,6 @@ namespace UnityEngine
 			bool received = Deliver(methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!", this);
-		}
-
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			if (!alive) return;
-			bool received = false;
-			for (Transform t = transformComponent; t != null; t = t.parentTransform)
-				received |= t.attachedTo.Deliver(methodName, value);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!", this);
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			if (!alive) return;
-			bool received = Broadcast(methodName, parameter);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!", this);
-		}
-
-		bool Broadcast(string methodName, object parameter)
-		{
-			if (!activeInHierarchy) return false;
-			bool received = Deliver(methodName, parameter);
-			foreach (Transform child in transformComponent.children.ToArray())
-				received |= child.attachedTo.Broadcast(methodName, parameter);
-			return received;
 		}
 
 		// Messages go to the scripts of an active object, enabled or not (as in the engine).

@@ -15,8 +15,6 @@ namespace UnityEngine
 		internal bool startQueued;
 		internal bool enableCalled;
 
-		public bool useGUILayout { get; set; } = true;
-
 		public static void print(object message)
 		{
 			Debug.Log(message);

@@ -7,20 +7,6 @@ namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-		public enum Axis
-		{
-			Horizontal = 0,
-			Vertical = 1
-		}
-
-		public enum Edge
-		{
-			Left = 0,
-			Right = 1,
-			Top = 2,
-			Bottom = 3
-		}
-
 		Vector2 anchorMinValue = new Vector2(0.5f, 0.5f);
 		Vector2 anchorMaxValue = new Vector2(0.5f, 0.5f);
 		Vector2 pivotValue = new Vector2(0.5f, 0.5f);
@@ -86,23 +72,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector2 offsetMin
-		{
-			get
-			{
-				return new Vector2(anchoredPositionValue.x - sizeDeltaValue.x * pivotValue.x,
-					anchoredPositionValue.y - sizeDeltaValue.y * pivotValue.y);
-			}
-			set
-			{
-				Vector2 cur = offsetMin;
-				float dx = value.x - cur.x, dy = value.y - cur.y;
-				sizeDelta = new Vector2(sizeDeltaValue.x - dx, sizeDeltaValue.y - dy);
-				anchoredPosition = new Vector2(anchoredPositionValue.x + dx * (1f - pivotValue.x),
-					anchoredPositionValue.y + dy * (1f - pivotValue.y));
-			}
-		}
-
 		public Vector2 offsetMax
 		{
 			get
@@ -119,66 +88,5 @@ namespace UnityEngine
 					anchoredPositionValue.y + dy * pivotValue.y);
 			}
 		}
-
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			Rect pr = ParentRect();
-			if (axis == Axis.Horizontal)
-				sizeDelta = new Vector2(size - pr.width * (anchorMaxValue.x - anchorMinValue.x), sizeDeltaValue.y);
-			else
-				sizeDelta = new Vector2(sizeDeltaValue.x, size - pr.height * (anchorMaxValue.y - anchorMinValue.y));
-		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			bool vertical = edge == Edge.Top || edge == Edge.Bottom;
-			bool fromMax = edge == Edge.Top || edge == Edge.Right;
-			float anchor = fromMax ? 1f : 0f;
-			Rect pr = ParentRect();
-			if (!vertical)
-			{
-				anchorMinValue = new Vector2(anchor, anchorMinValue.y);
-				anchorMaxValue = new Vector2(anchor, anchorMaxValue.y);
-				sizeDeltaValue = new Vector2(size, sizeDeltaValue.y);
-				float pos = fromMax ? -inset - size * (1f - pivotValue.x) : inset + size * pivotValue.x;
-				anchoredPositionValue = new Vector2(pos, anchoredPositionValue.y);
-			}
-			else
-			{
-				anchorMinValue = new Vector2(anchorMinValue.x, anchor);
-				anchorMaxValue = new Vector2(anchorMaxValue.x, anchor);
-				sizeDeltaValue = new Vector2(sizeDeltaValue.x, size);
-				float pos = fromMax ? -inset - size * (1f - pivotValue.y) : inset + size * pivotValue.y;
-				anchoredPositionValue = new Vector2(anchoredPositionValue.x, pos);
-			}
-			hasChanged = true;
-		}
-
-		public void GetLocalCorners(Vector3[] fourCornersArray)
-		{
-			if (fourCornersArray == null || fourCornersArray.Length < 4)
-			{
-				Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements.");
-				return;
-			}
-			Rect r = rect;
-			fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-			fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-			fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-			fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-		}
-
-		public void GetWorldCorners(Vector3[] fourCornersArray)
-		{
-			if (fourCornersArray == null || fourCornersArray.Length < 4)
-			{
-				Debug.LogError("Calling GetWorldCorners with an array that is null or has less than 4 elements.");
-				return;
-			}
-			GetLocalCorners(fourCornersArray);
-			for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-		}
-
-		public void ForceUpdateRectTransforms() { }
 	}
 }

@@ -40,8 +40,6 @@ namespace UnityEngine
 			}
 		}
 
-		public long dataSize { get { return data.LongLength; } }
-
 		public override string ToString() { return text; }
 	}
 

@@ -16,12 +16,6 @@ namespace UnityEngine.SceneManagement
 		Additive = 1
 	}
 
-	public enum UnloadSceneOptions
-	{
-		None = 0,
-		UnloadAllEmbeddedSceneObjects = 1
-	}
-
 	public struct Scene
 	{
 		readonly int sceneHandle;
@@ -32,25 +26,8 @@ namespace UnityEngine.SceneManagement
 
 		public int handle { get { return sceneHandle; } }
 		public string name { get { SceneManager.SceneInfo i = Info; return i != null ? i.name : null; } }
-		public string path { get { SceneManager.SceneInfo i = Info; return i != null && i.buildIndex >= 0 ? "Assets/Scenes/" + i.name + ".unity" : ""; } }
-		public int buildIndex { get { SceneManager.SceneInfo i = Info; return i != null ? i.buildIndex : -1; } }
 		public bool isLoaded { get { SceneManager.SceneInfo i = Info; return i != null && i.loaded; } }
-		public bool isDirty { get { return false; } }
 		public bool IsValid() { return Info != null; }
-		public int rootCount { get { return IsValid() ? EngineLoop.RootsOfScene(sceneHandle).Count : 0; } }
-
-		public GameObject[] GetRootGameObjects()
-		{
-			if (!IsValid()) throw new ArgumentException("The scene is invalid.");
-			return EngineLoop.RootsOfScene(sceneHandle).ToArray();
-		}
-
-		public void GetRootGameObjects(List<GameObject> rootGameObjects)
-		{
-			rootGameObjects.Clear();
-			rootGameObjects.AddRange(GetRootGameObjects());
-		}
-
 		public override int GetHashCode() { return sceneHandle; }
 		public override bool Equals(object other) { return other is Scene && ((Scene)other).sceneHandle == sceneHandle; }
 		public static bool operator ==(Scene lhs, Scene rhs) { return lhs.sceneHandle == rhs.sceneHandle; }
@@ -117,8 +94,6 @@ namespace UnityEngine.SceneManagement
 
 		internal static int IndexOfName(string name) { return BuildIndexOf(name); }
 
-		internal static string GetSceneNameOfIndex(int buildIndex) { return NameOfIndex(buildIndex); }
-
 		internal static SceneInfo InfoOf(int handle)
 		{
 			if (handle == DontDestroyHandle) return dontDestroyScene;
@@ -139,30 +114,7 @@ namespace UnityEngine.SceneManagement
 			return scenes.FindAll(s => s.loaded);
 		}
 
-		public static int sceneCount { get { return Loaded().Count; } }
-
-		public static int sceneCountInBuildSettings { get { return buildList.Count; } }
-
 		public static Scene GetActiveScene() { return new Scene(ActiveHandle); }
-
-		public static bool SetActiveScene(Scene scene)
-		{
-			SceneInfo s = scene.Info;
-			if (s == null || !s.loaded || s == dontDestroyScene)
-				throw new ArgumentException("SceneManager.SetActiveScene failed; scene '" + scene.name + "' is not loaded and therefore cannot be set active");
-			if (s == active) return true;
-			Scene old = GetActiveScene();
-			active = s;
-			if (activeSceneChanged != null) activeSceneChanged(old, scene);
-			return true;
-		}
-
-		public static Scene GetSceneAt(int index)
-		{
-			List<SceneInfo> loaded = Loaded();
-			if (index < 0 || index >= loaded.Count) throw new ArgumentException("The scene index is out of range");
-			return new Scene(loaded[index].handle);
-		}
 
 		static bool NameMatches(SceneInfo s, string name)
 		{
@@ -177,8 +129,6 @@ namespace UnityEngine.SceneManagement
 				if (NameMatches(s, name)) return new Scene(s.handle);
 			return new Scene(0);
 		}
-
-		public static Scene GetSceneByPath(string scenePath) { return GetSceneByName(scenePath); }
 
 		public static Scene GetSceneByBuildIndex(int buildIndex)
 		{
@@ -211,7 +161,6 @@ namespace UnityEngine.SceneManagement
 			{
 				Scene old = active != null ? new Scene(active.handle) : new Scene(0);
 				active = scene;
-				Time.levelLoadTime = Time.timeExact;
 				if (activeSceneChanged != null) activeSceneChanged(old, new Scene(scene.handle));
 			}
 			if (sceneLoaded != null) sceneLoaded(new Scene(scene.handle), mode);
@@ -241,13 +190,6 @@ namespace UnityEngine.SceneManagement
 			EngineLoop.AtNextFrame(() => DoLoad(name, mode));
 		}
 
-		public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-		{
-			LoadScene(NameOfIndex(sceneBuildIndex), mode);
-		}
-
 		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
@@ -257,13 +199,6 @@ namespace UnityEngine.SceneManagement
 			AsyncOperation op = new AsyncOperation();
 			EngineLoop.AtNextFrame(() => FinishLoad(op, name, mode));
 			return op;
-		}
-
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single); }
-
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-		{
-			return LoadSceneAsync(NameOfIndex(sceneBuildIndex), mode);
 		}
 
 		// The load is ready after a frame; it waits at 0.9 while allowSceneActivation is false.
@@ -284,17 +219,7 @@ namespace UnityEngine.SceneManagement
 			return UnloadSceneAsync(GetSceneByName(SceneName(sceneName)));
 		}
 
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
-		{
-			return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-		}
-
 		public static AsyncOperation UnloadSceneAsync(Scene scene)
-		{
-			return UnloadSceneAsync(scene, UnloadSceneOptions.None);
-		}
-
-		public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
 		{
 			SceneInfo s = scene.Info;
 			if (s == null || !s.loaded || s == dontDestroyScene)
@@ -321,15 +246,6 @@ namespace UnityEngine.SceneManagement
 			if (go.transform.parent != null) throw new ArgumentException("Gameobject is not a root in a scene");
 			go.sceneHandle = s.handle;
 		}
-
-		public static Scene CreateScene(string sceneName)
-		{
-			foreach (SceneInfo existing in Loaded())
-				if (existing.name == sceneName) throw new ArgumentException("A scene named '" + sceneName + "' already exists.");
-			SceneInfo s = new SceneInfo { handle = nextHandle++, name = sceneName, buildIndex = -1, loaded = true };
-			scenes.Add(s);
-			return new Scene(s.handle);
-		}
 	}
 
 	public static class SceneUtility
@@ -340,12 +256,6 @@ namespace UnityEngine.SceneManagement
 			if (n.EndsWith(".unity")) n = n.Substring(0, n.Length - 6);
 			string name = Path.GetFileName(n);
 			return SceneManager.IndexOfName(name);
-		}
-
-		public static string GetScenePathByBuildIndex(int buildIndex)
-		{
-			try { return "Assets/Scenes/" + SceneManager.GetSceneNameOfIndex(buildIndex) + ".unity"; }
-			catch (ArgumentException) { return ""; }
 		}
 	}
 }

@@ -262,17 +262,6 @@ namespace UnityEngine
 		}
 
 
-		public void DetachChildren()
-		{
-			foreach (Transform c in children.ToArray()) c.SetParent(null, true);
-		}
-
-		public int GetSiblingIndex()
-		{
-			if (parentTransform != null) return parentTransform.children.IndexOf(this);
-			return EngineLoop.RootIndex(attachedTo);
-		}
-
 		public void SetSiblingIndex(int index)
 		{
 			if (parentTransform == null) return;

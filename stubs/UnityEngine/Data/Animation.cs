@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.Animator, AnimatorStateInfo, AnimatorClipInfo,
 // AnimatorControllerParameter(Type), RuntimeAnimatorController, AnimatorOverrideController,
-// AnimationClip, AnimationEvent, Animation): there is no state machine and nothing is animated.
+// AnimationClip, Animation): there is no state machine and nothing is animated.
 // An Animator keeps its parameters (each one is known from its first Set), records the state that
 // Play/CrossFade asked for and reports it back; disabling it resets them, as the engine does.
 using System;
@@ -15,20 +15,6 @@ namespace UnityEngine
 		Int = 3,
 		Bool = 4,
 		Trigger = 9
-	}
-
-	public enum AnimatorUpdateMode
-	{
-		Normal = 0,
-		AnimatePhysics = 1,
-		UnscaledTime = 2
-	}
-
-	public enum AnimatorCullingMode
-	{
-		AlwaysAnimate = 0,
-		CullUpdateTransforms = 1,
-		CullCompletely = 2
 	}
 
 	public class AnimatorControllerParameter
@@ -70,14 +56,8 @@ namespace UnityEngine
 		public bool IsTag(string tag) { return false; }
 
 		public int fullPathHash { get { return m_FullPath; } }
-		public int shortNameHash { get { return m_ShortName; } }
-		public int nameHash { get { return m_FullPath; } }
-		public int tagHash { get { return 0; } }
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }
-		public float speed { get { return m_Speed; } }
-		public float speedMultiplier { get { return 1f; } }
-		public bool loop { get { return false; } }
 	}
 
 	public struct AnimatorClipInfo
@@ -86,38 +66,13 @@ namespace UnityEngine
 		internal float m_Weight;
 
 		public AnimationClip clip { get { return m_Clip; } }
-		public float weight { get { return m_Weight; } }
-	}
-
-	public sealed class AnimationEvent
-	{
-		public string functionName { get; set; } = "";
-		public float time { get; set; }
-		public float floatParameter { get; set; }
-		public int intParameter { get; set; }
-		public string stringParameter { get; set; } = "";
-		public Object objectReferenceParameter { get; set; }
 	}
 
 	public sealed class AnimationClip : Object
 	{
-		readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
-
 		public AnimationClip() { }
 
 		public float length { get; set; }
-		public float frameRate { get; set; } = 60f;
-		public WrapMode wrapMode { get; set; }
-		public bool legacy { get; set; }
-		public bool isLooping { get { return wrapMode == WrapMode.Loop; } }
-
-		public AnimationEvent[] events
-		{
-			get { return m_Events.ToArray(); }
-			set { m_Events.Clear(); if (value != null) m_Events.AddRange(value); }
-		}
-
-		public void AddEvent(AnimationEvent evt) { if (evt != null) m_Events.Add(evt); }
 	}
 
 	public class RuntimeAnimatorController : Object
@@ -130,19 +85,19 @@ namespace UnityEngine
 	public class AnimatorOverrideController : RuntimeAnimatorController
 	{
 		readonly Dictionary<string, AnimationClip> m_Overrides = new Dictionary<string, AnimationClip>();
+		// The controller whose clips are overridden.
+		RuntimeAnimatorController m_Source;
 
 		public AnimatorOverrideController() { }
 
 		public AnimatorOverrideController(RuntimeAnimatorController controller)
 		{
-			runtimeAnimatorController = controller;
+			m_Source = controller;
 		}
-
-		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
 		AnimationClip[] OriginalClips
 		{
-			get { return runtimeAnimatorController != null ? runtimeAnimatorController.animationClips : new AnimationClip[0]; }
+			get { return m_Source != null ? m_Source.animationClips : new AnimationClip[0]; }
 		}
 
 		public AnimationClip this[string name]
@@ -158,14 +113,6 @@ namespace UnityEngine
 			set { m_Overrides[name] = value; }
 		}
 
-		public AnimationClip this[AnimationClip clip]
-		{
-			get { return clip == null ? null : this[clip.name]; }
-			set { if (clip != null) m_Overrides[clip.name] = value; }
-		}
-
-		public int overridesCount { get { return OriginalClips.Length; } }
-
 		public override AnimationClip[] animationClips
 		{
 			get
@@ -178,24 +125,6 @@ namespace UnityEngine
 				}
 				return clips;
 			}
-		}
-
-		public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-		{
-			if (overrides == null) throw new ArgumentNullException("overrides");
-			overrides.Clear();
-			foreach (AnimationClip original in OriginalClips)
-			{
-				AnimationClip o = null;
-				if (original != null) m_Overrides.TryGetValue(original.name, out o);
-				overrides.Add(new KeyValuePair<AnimationClip, AnimationClip>(original, o));
-			}
-		}
-
-		public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> overrides)
-		{
-			if (overrides == null) throw new ArgumentNullException("overrides");
-			foreach (KeyValuePair<AnimationClip, AnimationClip> kv in overrides) this[kv.Key] = kv.Value;
 		}
 	}
 
@@ -298,17 +227,7 @@ namespace UnityEngine
 		}
 
 		public float speed { get; set; } = 1f;
-		public float playbackTime { get; set; }
 		public bool applyRootMotion { get; set; }
-		public bool keepAnimatorControllerStateOnDisable { get; set; }
-		public bool fireEvents { get; set; } = true;
-		public bool logWarnings { get; set; } = true;
-		public AnimatorUpdateMode updateMode { get; set; }
-		public AnimatorCullingMode cullingMode { get; set; }
-		public bool isInitialized { get { return m_Controller != null && isActiveAndEnabled; } }
-		public bool hasBoundPlayables { get { return false; } }
-		public int layerCount { get { return m_Controller != null ? 1 : 0; } }
-		public bool isHuman { get { return false; } }
 
 		internal override void OnEnabledChanged(bool nowEnabled)
 		{
@@ -322,7 +241,6 @@ namespace UnityEngine
 
 		void ResetOnDisable()
 		{
-			if (keepAnimatorControllerStateOnDisable) return;
 			State s = Kept;
 			foreach (Param p in s.parameters)
 			{
@@ -389,8 +307,6 @@ namespace UnityEngine
 
 		public void SetFloat(string name, float value) { FindOrAdd(StringToHash(name), name, AnimatorControllerParameterType.Float).f = value; }
 		public void SetFloat(int id, float value) { FindOrAdd(id, null, AnimatorControllerParameterType.Float).f = value; }
-		public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
-		public void SetFloat(int id, float value, float dampTime, float deltaTime) { SetFloat(id, value); }
 		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
 		public float GetFloat(int id) { Param p = Find(id); return p != null ? p.f : 0f; }
 
@@ -398,9 +314,6 @@ namespace UnityEngine
 		public void SetInteger(int id, int value) { FindOrAdd(id, null, AnimatorControllerParameterType.Int).i = value; }
 		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
 		public int GetInteger(int id) { Param p = Find(id); return p != null ? p.i : 0; }
-
-		public bool IsParameterControlledByCurve(string name) { return false; }
-		public bool IsParameterControlledByCurve(int id) { return false; }
 
 		// ---------------------------------------------------------------- states
 
@@ -421,25 +334,10 @@ namespace UnityEngine
 			s.normalizedTime = float.IsNegativeInfinity(normalizedTime) || float.IsNaN(normalizedTime) ? 0f : normalizedTime;
 		}
 
-		public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-		public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
-		public void Play(string stateName, int layer, float normalizedTime) { Record(stateName, normalizedTime); }
-		public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
-		public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
+		public void Play(string stateName) { Record(stateName, float.NegativeInfinity); }
 		public void Play(int stateNameHash, int layer, float normalizedTime) { Record(stateNameHash, stateNameHash, normalizedTime); }
 
-		public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) { Record(stateName, 0f); }
-		public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity) { Record(stateNameHash, stateNameHash, 0f); }
-
-		public void CrossFade(string stateName, float normalizedTransitionDuration) { CrossFade(stateName, normalizedTransitionDuration, -1, float.NegativeInfinity); }
-		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { CrossFade(stateName, normalizedTransitionDuration, layer, float.NegativeInfinity); }
-		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Record(stateName, normalizedTimeOffset); }
-		public void CrossFade(int stateHashName, float normalizedTransitionDuration) { CrossFade(stateHashName, normalizedTransitionDuration, -1, float.NegativeInfinity); }
-		public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer) { CrossFade(stateHashName, normalizedTransitionDuration, layer, float.NegativeInfinity); }
 		public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Record(stateHashName, stateHashName, normalizedTimeOffset); }
-
-		public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) { Record(stateName, 0f); }
-		public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration) { Record(stateHashName, stateHashName, 0f); }
 
 		AnimationClip CurrentClip()
 		{
@@ -467,7 +365,6 @@ namespace UnityEngine
 			return info;
 		}
 
-		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
 		public bool IsInTransition(int layerIndex) { return false; }
 
 		// The clip of the recorded state, when the controller has a clip of that name.
@@ -478,64 +375,15 @@ namespace UnityEngine
 			return new AnimatorClipInfo[] { new AnimatorClipInfo { m_Clip = clip, m_Weight = 1f } };
 		}
 
-		public int GetCurrentAnimatorClipInfoCount(int layerIndex) { return GetCurrentAnimatorClipInfo(layerIndex).Length; }
-		public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
-
-		public bool HasState(int layerIndex, int stateID) { return false; }
-
-		// Advances the recorded state's normalized time when its clip length is known.
-		public void Update(float deltaTime)
-		{
-			AnimationClip clip = CurrentClip();
-			if (clip == null || clip.length <= 0f) return;
-			Kept.normalizedTime += deltaTime * speed / clip.length;
-		}
-
-		public void Rebind()
-		{
-			ResetOnDisableForced();
-		}
-
-		void ResetOnDisableForced()
-		{
-			bool keep = keepAnimatorControllerStateOnDisable;
-			keepAnimatorControllerStateOnDisable = false;
-			ResetOnDisable();
-			keepAnimatorControllerStateOnDisable = keep;
-		}
-
-		public void StopPlayback() { }
-		public void StartPlayback() { }
-
-		public float GetLayerWeight(int layerIndex) { return layerIndex == 0 ? 1f : 0f; }
-		public void SetLayerWeight(int layerIndex, float weight) { }
-		public string GetLayerName(int layerIndex) { return layerIndex == 0 ? "Base Layer" : ""; }
-		public int GetLayerIndex(string layerName) { return layerName == "Base Layer" ? 0 : -1; }
-
 		// State machine behaviours live in the controller asset, which is not here.
 		public T[] GetBehaviours<T>() where T : StateMachineBehaviour { return new T[0]; }
 	}
 
 	public sealed class Animation : Behaviour
 	{
-		string m_Playing;
 
-		public AnimationClip clip { get; set; }
-		public bool playAutomatically { get; set; } = true;
-		public WrapMode wrapMode { get; set; }
-		public bool isPlaying { get { return m_Playing != null; } }
-
-		public bool Play() { return Play(clip != null ? clip.name : null); }
-		public bool Play(string animation)
-		{
-			if (animation == null) return false;
-			m_Playing = animation;
-			return true;
-		}
-		public void Stop() { m_Playing = null; }
-		public void Stop(string name) { if (m_Playing == name) m_Playing = null; }
-		public bool IsPlaying(string name) { return m_Playing != null && m_Playing == name; }
-		public void Rewind() { }
-		public void Sample() { }
+		// The animation's clips are set up in the scene, which is not here: there is nothing to play.
+		public bool Play() { return false; }
+		public void Stop() { }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Audio.AudioMixer, AudioMixerGroup, AudioMixerSnapshot): a
+// Stand-in for the Unity engine (UnityEngine.Audio.AudioMixer, AudioMixerSnapshot): a
 // mixer keeps the values of its exposed parameters (set ones only, as the mixer asset is not here).
 using System.Collections.Generic;
 
@@ -7,8 +7,6 @@ namespace UnityEngine.Audio
 	public class AudioMixer : Object
 	{
 		readonly Dictionary<string, float> exposed = new Dictionary<string, float>();
-
-		public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
 		public bool SetFloat(string name, float value)
 		{
@@ -24,21 +22,11 @@ namespace UnityEngine.Audio
 			return false;
 		}
 
-		public bool ClearFloat(string name) { return name != null && exposed.Remove(name); }
-
 		public AudioMixerSnapshot FindSnapshot(string name) { return null; }
-		public AudioMixerGroup[] FindMatchingGroups(string subPath) { return new AudioMixerGroup[0]; }
-		public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach) { }
-	}
-
-	public class AudioMixerGroup : Object
-	{
-		public AudioMixer audioMixer { get; internal set; }
 	}
 
 	public class AudioMixerSnapshot : Object
 	{
-		public AudioMixer audioMixer { get; internal set; }
 		public void TransitionTo(float timeToReach) { }
 	}
 }

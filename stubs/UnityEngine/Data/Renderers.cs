@@ -1,22 +1,14 @@
 // Stand-in for the Unity engine (UnityEngine.Renderer, SpriteRenderer, SpriteMask, MeshRenderer,
-// MeshFilter, Mesh, LineRenderer, TrailRenderer and their enums): components that keep what they
+// MeshFilter, Mesh, LineRenderer, TrailRenderer, SpriteMaskInteraction): components that keep what they
 // would draw (sprite, colour, materials, sorting, points); nothing is drawn.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum SpriteDrawMode
-	{
-		Simple = 0,
-		Sliced = 1,
-		Tiled = 2
-	}
-
 	public enum SpriteMaskInteraction
 	{
 		None = 0,
-		VisibleInsideMask = 1,
 		VisibleOutsideMask = 2
 	}
 
@@ -29,12 +21,8 @@ namespace UnityEngine
 		bool m_Enabled = true;
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-		// Nothing is rendered, so no camera ever sees a renderer.
-		public bool isVisible { get { return false; } }
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
-		public int sortingLayerID { get; set; }
-		public int rendererPriority { get; set; }
 
 		internal virtual string DefaultShaderName { get { return "Standard"; } }
 
@@ -50,12 +38,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Material[] sharedMaterials
-		{
-			get { return (Material[])m_Materials.Clone(); }
-			set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_InstancedFor = 0; }
-		}
-
 		// The first read makes this renderer's own copy of its materials, as the engine does.
 		public Material material
 		{
@@ -67,20 +49,6 @@ namespace UnityEngine
 			set
 			{
 				sharedMaterial = value;
-				m_InstancedFor = GetInstanceID();
-			}
-		}
-
-		public Material[] materials
-		{
-			get
-			{
-				MakeInstances();
-				return (Material[])m_Materials.Clone();
-			}
-			set
-			{
-				sharedMaterials = value;
 				m_InstancedFor = GetInstanceID();
 			}
 		}
@@ -108,7 +76,7 @@ namespace UnityEngine
 			lock (Defaults)
 			{
 				Material m;
-				if (!Defaults.TryGetValue(DefaultShaderName, out m))
+				if (!Defaults.TryGetValue(DefaultShaderName, out m) || m == null)
 				{
 					m = new Material(Shader.Find(DefaultShaderName));
 					m.name = DefaultShaderName.Replace('/', '-');
@@ -124,52 +92,14 @@ namespace UnityEngine
 		{
 			get { return new Bounds(transform != null ? transform.position : Vector3.zero, Vector3.zero); }
 		}
-
-		MaterialPropertyBlock m_Block;
-
-		public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block = properties == null ? null : properties.Copy(); }
-		public void GetPropertyBlock(MaterialPropertyBlock dest)
-		{
-			if (dest == null) throw new ArgumentNullException("dest");
-			dest.CopyFrom(m_Block);
-		}
-	}
-
-	public sealed class MaterialPropertyBlock
-	{
-		readonly Dictionary<string, object> values = new Dictionary<string, object>();
-
-		public bool isEmpty { get { return values.Count == 0; } }
-		public void Clear() { values.Clear(); }
-
-		public void SetColor(string name, Color value) { values[name] = value; }
-		public void SetColor(int nameID, Color value) { SetColor(Shader.IdToName(nameID), value); }
-		public Color GetColor(string name) { object v; return values.TryGetValue(name, out v) && v is Color ? (Color)v : new Color(0f, 0f, 0f, 0f); }
-		public void SetFloat(string name, float value) { values[name] = value; }
-		public void SetFloat(int nameID, float value) { SetFloat(Shader.IdToName(nameID), value); }
-		public float GetFloat(string name) { object v; return values.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
-		public void SetTexture(string name, Texture value) { values[name] = value; }
-		public void SetVector(string name, Vector4 value) { values[name] = value; }
-
-		internal MaterialPropertyBlock Copy()
-		{
-			MaterialPropertyBlock b = new MaterialPropertyBlock();
-			b.CopyFrom(this);
-			return b;
-		}
-
-		internal void CopyFrom(MaterialPropertyBlock other)
-		{
-			values.Clear();
-			if (other == null) return;
-			foreach (KeyValuePair<string, object> kv in other.values) values[kv.Key] = kv.Value;
-		}
 	}
 
 	public sealed class SpriteRenderer : Renderer
 	{
 		Sprite m_Sprite;
 		Vector2 m_Size = Vector2.one;
+		// Set once the game gives a size of its own (as for a sliced sprite); until then the sprite's size.
+		bool m_SizeSet;
 
 		public SpriteRenderer() { SetDefaultMaterial(); }
 
@@ -181,20 +111,19 @@ namespace UnityEngine
 			set
 			{
 				m_Sprite = value;
-				if (drawMode == SpriteDrawMode.Simple && value != null) m_Size = value.bounds.size;
+				if (!m_SizeSet && value != null) m_Size = value.bounds.size;
 			}
 		}
 
 		public Color color { get; set; } = Color.white;
 		public bool flipX { get; set; }
 		public bool flipY { get; set; }
-		public SpriteDrawMode drawMode { get; set; }
 		public SpriteMaskInteraction maskInteraction { get; set; }
 
 		public Vector2 size
 		{
 			get { return m_Size; }
-			set { m_Size = value; }
+			set { m_Size = value; m_SizeSet = true; }
 		}
 
 		public override Bounds bounds
@@ -206,7 +135,7 @@ namespace UnityEngine
 				Vector3 scale = transform != null ? transform.lossyScale : Vector3.one;
 				Bounds local = m_Sprite.bounds;
 				Vector3 center = local.center;
-				Vector3 size = drawMode == SpriteDrawMode.Simple ? local.size : new Vector3(m_Size.x, m_Size.y, local.size.z);
+				Vector3 size = new Vector3(m_Size.x, m_Size.y, local.size.z);
 				if (flipX) center.x = -center.x;
 				if (flipY) center.y = -center.y;
 				return new Bounds(position + Vector3.Scale(center, scale),
@@ -222,10 +151,6 @@ namespace UnityEngine
 		internal override string DefaultShaderName { get { return "Sprites/Mask"; } }
 
 		public Sprite sprite { get; set; }
-		public float alphaCutoff { get; set; } = 0.2f;
-		public bool isCustomRangeActive { get; set; }
-		public int frontSortingOrder { get; set; }
-		public int backSortingOrder { get; set; }
 	}
 
 	public class MeshRenderer : Renderer
@@ -296,8 +221,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		public int vertexCount { get { return m_Vertices.Length; } }
-
 		public Vector3[] vertices
 		{
 			get { return (Vector3[])m_Vertices.Clone(); }
@@ -307,9 +230,7 @@ namespace UnityEngine
 				RecalculateBounds();
 			}
 		}
-		public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = value == null ? new Vector3[0] : (Vector3[])value.Clone(); } }
 		public Vector2[] uv { get { return (Vector2[])m_Uv.Clone(); } set { m_Uv = value == null ? new Vector2[0] : (Vector2[])value.Clone(); } }
-		public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = value == null ? new Color[0] : (Color[])value.Clone(); } }
 
 		public int[] triangles
 		{
@@ -328,17 +249,6 @@ namespace UnityEngine
 
 		public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
 
-		public void Clear() { Clear(true); }
-		public void Clear(bool keepVertexLayout)
-		{
-			m_Vertices = new Vector3[0];
-			m_Normals = new Vector3[0];
-			m_Uv = new Vector2[0];
-			m_Colors = new Color[0];
-			m_Triangles = new int[0];
-			m_Bounds = new Bounds();
-		}
-
 		public void MarkDynamic() { }
 
 		public void RecalculateBounds()
@@ -348,27 +258,6 @@ namespace UnityEngine
 			for (int i = 1; i < m_Vertices.Length; i++) b.Encapsulate(m_Vertices[i]);
 			m_Bounds = b;
 		}
-
-		public void RecalculateNormals()
-		{
-			Vector3[] n = new Vector3[m_Vertices.Length];
-			for (int i = 0; i + 2 < m_Triangles.Length; i += 3)
-			{
-				int a = m_Triangles[i], b = m_Triangles[i + 1], c = m_Triangles[i + 2];
-				Vector3 face = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-				n[a] += face; n[b] += face; n[c] += face;
-			}
-			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-			m_Normals = n;
-		}
-	}
-
-	public enum LineTextureMode
-	{
-		Stretch = 0,
-		Tile = 1,
-		DistributePerSegment = 2,
-		RepeatPerSegment = 3
 	}
 
 	public class LineRenderer : Renderer
@@ -396,8 +285,6 @@ namespace UnityEngine
 			m_Positions = p;
 		}
 
-		public Vector3 GetPosition(int index) { return m_Positions[index]; }
-
 		public void SetPositions(Vector3[] positions)
 		{
 			if (positions == null) return;
@@ -405,22 +292,6 @@ namespace UnityEngine
 			Array.Copy(positions, p, Math.Min(p.Length, positions.Length));
 			m_Positions = p;
 		}
-
-		public int GetPositions(Vector3[] positions)
-		{
-			int n = Math.Min(positions.Length, m_Positions.Length);
-			Array.Copy(m_Positions, positions, n);
-			return n;
-		}
-
-		public bool useWorldSpace { get; set; } = true;
-		public bool loop { get; set; }
-		public float startWidth { get; set; } = 1f;
-		public float endWidth { get; set; } = 1f;
-		public float widthMultiplier { get; set; } = 1f;
-		public Color startColor { get; set; } = Color.white;
-		public Color endColor { get; set; } = Color.white;
-		public LineTextureMode textureMode { get; set; }
 	}
 
 	public sealed class TrailRenderer : Renderer
@@ -428,14 +299,5 @@ namespace UnityEngine
 		internal override string DefaultShaderName { get { return "Sprites/Default"; } }
 
 		public float time { get; set; } = 5f;
-		public float startWidth { get; set; } = 1f;
-		public float endWidth { get; set; } = 1f;
-		public float widthMultiplier { get; set; } = 1f;
-		public Color startColor { get; set; } = Color.white;
-		public Color endColor { get; set; } = Color.white;
-		public bool emitting { get; set; } = true;
-		public float minVertexDistance { get; set; } = 0.1f;
-		public int positionCount { get { return 0; } }
-		public void Clear() { }
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.Texture, Texture2D, Sprite, TextureFormat, FilterMode,
-// TextureWrapMode, SpriteMeshType, ImageConversion): image assets that keep their pixels in memory
+// SpriteMeshType, ImageConversion): image assets that keep their pixels in memory
 // (nothing is drawn); Texture2D reads and writes real pixels and EncodeToPNG writes a real PNG.
 using System;
 using System.IO;
@@ -9,29 +9,14 @@ namespace UnityEngine
 {
 	public enum TextureFormat
 	{
-		Alpha8 = 1,
-		ARGB4444 = 2,
-		RGB24 = 3,
 		RGBA32 = 4,
-		ARGB32 = 5,
-		RGB565 = 7,
-		BGRA32 = 14,
-		RGBAFloat = 20
+		ARGB32 = 5
 	}
 
 	public enum FilterMode
 	{
 		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
-	}
-
-	public enum TextureWrapMode
-	{
-		Repeat = 0,
-		Clamp = 1,
-		Mirror = 2,
-		MirrorOnce = 3
+		Bilinear = 1
 	}
 
 	public enum SpriteMeshType
@@ -48,8 +33,6 @@ namespace UnityEngine
 		public virtual int width { get { return m_Width; } set { m_Width = value; } }
 		public virtual int height { get { return m_Height; } set { m_Height = value; } }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-		public int anisoLevel { get; set; } = 1;
 	}
 
 	public class Texture2D : Texture
@@ -63,36 +46,17 @@ namespace UnityEngine
 			if (width < 0 || height < 0) throw new ArgumentException("Texture dimensions must not be negative.");
 			m_Width = width;
 			m_Height = height;
-			format = textureFormat;
 			pixels = new Color32[width * height];
 		}
-
-		public TextureFormat format { get; private set; }
-		public bool isReadable { get { return true; } }
 
 		public override int width { get { return m_Width; } set { throw new InvalidOperationException("Texture2D width is read-only; use Resize."); } }
 		public override int height { get { return m_Height; } set { throw new InvalidOperationException("Texture2D height is read-only; use Resize."); } }
 
-		public bool Resize(int width, int height)
-		{
-			m_Width = width;
-			m_Height = height;
-			pixels = new Color32[width * height];
-			return true;
-		}
-
 		int Index(int x, int y)
 		{
-			if (wrapMode == TextureWrapMode.Repeat)
-			{
-				x = ((x % m_Width) + m_Width) % m_Width;
-				y = ((y % m_Height) + m_Height) % m_Height;
-			}
-			else
-			{
-				x = Mathf.Clamp(x, 0, m_Width - 1);
-				y = Mathf.Clamp(y, 0, m_Height - 1);
-			}
+			// Coordinates outside the texture repeat it (the engine's default wrap mode).
+			x = ((x % m_Width) + m_Width) % m_Width;
+			y = ((y % m_Height) + m_Height) % m_Height;
 			return y * m_Width + x;
 		}
 
@@ -109,7 +73,6 @@ namespace UnityEngine
 		}
 
 		public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
-		public Color32[] GetPixels32(int miplevel) { return GetPixels32(); }
 
 		public void SetPixels32(Color32[] colors)
 		{
@@ -118,24 +81,8 @@ namespace UnityEngine
 			Array.Copy(colors, pixels, pixels.Length);
 		}
 
-		public Color[] GetPixels()
-		{
-			Color[] result = new Color[pixels.Length];
-			for (int i = 0; i < pixels.Length; i++) result[i] = pixels[i];
-			return result;
-		}
-
-		public void SetPixels(Color[] colors)
-		{
-			if (colors == null || colors.Length != pixels.Length)
-				throw new ArgumentException("Array size must be at least width*height");
-			for (int i = 0; i < pixels.Length; i++) pixels[i] = colors[i];
-		}
-
 		// Uploads to the graphics card in the engine; here the pixels already are the texture.
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 	}
 
 	public static class ImageConversion
@@ -215,19 +162,9 @@ namespace UnityEngine
 
 		Sprite() { }
 
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-		{
-			return Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight);
-		}
-
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
 		{
 			return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight);
-		}
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude)
-		{
-			return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight);
 		}
 
 		// pivot is given relative to the rect (0..1), as in the engine; Sprite.pivot reports it in pixels.
@@ -246,8 +183,6 @@ namespace UnityEngine
 
 		public Texture2D texture { get { return m_Texture; } }
 		public Rect rect { get { return m_Rect; } }
-		public Rect textureRect { get { return m_Rect; } }
-		public Vector2 pivot { get { return m_Pivot; } }
 		public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
 
 		public Bounds bounds

@@ -1,15 +1,9 @@
-// Stand-in for the Unity engine (UnityEngine.Gradient, GradientColorKey, GradientAlphaKey, GradientMode):
-// colour and alpha keys evaluated by blending (or stepping) between neighbouring keys.
+// Stand-in for the Unity engine (UnityEngine.Gradient, GradientColorKey, GradientAlphaKey):
+// colour and alpha keys evaluated by blending between neighbouring keys.
 using System;
 
 namespace UnityEngine
 {
-	public enum GradientMode
-	{
-		Blend = 0,
-		Fixed = 1
-	}
-
 	[Serializable]
 	public struct GradientColorKey
 	{
@@ -34,38 +28,6 @@ namespace UnityEngine
 		GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
 		GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-		public GradientMode mode { get; set; }
-
-		public GradientColorKey[] colorKeys
-		{
-			get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-			set { m_ColorKeys = Sorted(value); }
-		}
-		public GradientAlphaKey[] alphaKeys
-		{
-			get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-			set { m_AlphaKeys = Sorted(value); }
-		}
-
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-		{
-			this.colorKeys = colorKeys;
-			this.alphaKeys = alphaKeys;
-		}
-
-		static GradientColorKey[] Sorted(GradientColorKey[] keys)
-		{
-			GradientColorKey[] copy = keys == null ? new GradientColorKey[0] : (GradientColorKey[])keys.Clone();
-			Array.Sort(copy, (a, b) => a.time.CompareTo(b.time));
-			return copy;
-		}
-		static GradientAlphaKey[] Sorted(GradientAlphaKey[] keys)
-		{
-			GradientAlphaKey[] copy = keys == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])keys.Clone();
-			Array.Sort(copy, (a, b) => a.time.CompareTo(b.time));
-			return copy;
-		}
-
 		public Color Evaluate(float time)
 		{
 			time = Mathf.Clamp01(time);
@@ -80,8 +42,7 @@ namespace UnityEngine
 					int i = 0;
 					while (time > m_ColorKeys[i + 1].time) i++;
 					GradientColorKey k0 = m_ColorKeys[i], k1 = m_ColorKeys[i + 1];
-					if (mode == GradientMode.Fixed) c = k1.color;
-					else c = Color.LerpUnclamped(k0.color, k1.color, (time - k0.time) / (k1.time - k0.time));
+					c = Color.LerpUnclamped(k0.color, k1.color, (time - k0.time) / (k1.time - k0.time));
 				}
 			}
 			float alpha = 1f;
@@ -95,8 +56,7 @@ namespace UnityEngine
 					int i = 0;
 					while (time > m_AlphaKeys[i + 1].time) i++;
 					GradientAlphaKey k0 = m_AlphaKeys[i], k1 = m_AlphaKeys[i + 1];
-					if (mode == GradientMode.Fixed) alpha = k1.alpha;
-					else alpha = Mathf.LerpUnclamped(k0.alpha, k1.alpha, (time - k0.time) / (k1.time - k0.time));
+					alpha = Mathf.LerpUnclamped(k0.alpha, k1.alpha, (time - k0.time) / (k1.time - k0.time));
 				}
 			}
 			c.a = alpha;

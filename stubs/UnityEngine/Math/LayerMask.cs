@@ -26,20 +26,12 @@ namespace UnityEngine
 			return names;
 		}
 
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
 		public static implicit operator LayerMask(int intVal)
 		{
 			LayerMask mask;
 			mask.m_Mask = intVal;
 			return mask;
-		}
-
-		public static string LayerToName(int layer)
-		{
-			if (layer < 0 || layer >= 32) return "";
-			lock (Sync) return Names[layer] ?? "";
 		}
 
 		public static int NameToLayer(string layerName)

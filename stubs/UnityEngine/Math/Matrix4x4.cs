@@ -1,58 +1,16 @@
 // Stand-in for the Unity engine (UnityEngine.Matrix4x4): 4x4 transform matrix (column vectors, as in the engine).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
 	[Serializable]
-	public struct Matrix4x4 : IEquatable<Matrix4x4>
+	public struct Matrix4x4
 	{
 		public float m00, m10, m20, m30;
 		public float m01, m11, m21, m31;
 		public float m02, m12, m22, m32;
 		public float m03, m13, m23, m33;
 
-		public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-		{
-			m00 = column0.x; m10 = column0.y; m20 = column0.z; m30 = column0.w;
-			m01 = column1.x; m11 = column1.y; m21 = column1.z; m31 = column1.w;
-			m02 = column2.x; m12 = column2.y; m22 = column2.z; m32 = column2.w;
-			m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
-		}
-
-		public float this[int row, int column]
-		{
-			get { return this[row + column * 4]; }
-			set { this[row + column * 4] = value; }
-		}
-
-		public float this[int index]
-		{
-			get
-			{
-				switch (index)
-				{
-					case 0: return m00; case 1: return m10; case 2: return m20; case 3: return m30;
-					case 4: return m01; case 5: return m11; case 6: return m21; case 7: return m31;
-					case 8: return m02; case 9: return m12; case 10: return m22; case 11: return m32;
-					case 12: return m03; case 13: return m13; case 14: return m23; case 15: return m33;
-					default: throw new IndexOutOfRangeException("Invalid matrix index!");
-				}
-			}
-			set
-			{
-				switch (index)
-				{
-					case 0: m00 = value; break; case 1: m10 = value; break; case 2: m20 = value; break; case 3: m30 = value; break;
-					case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
-					case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
-					case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; case 15: m33 = value; break;
-					default: throw new IndexOutOfRangeException("Invalid matrix index!");
-				}
-			}
-		}
-
-		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
 		public static Matrix4x4 identity
 		{
 			get
@@ -63,194 +21,17 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
-		public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-		public void SetColumn(int index, Vector4 column) { this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w; }
-		public void SetRow(int index, Vector4 row) { this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w; }
-
-		public static Matrix4x4 Translate(Vector3 vector)
-		{
-			Matrix4x4 m = identity;
-			m.m03 = vector.x; m.m13 = vector.y; m.m23 = vector.z;
-			return m;
-		}
-
-		public static Matrix4x4 Scale(Vector3 vector)
-		{
-			Matrix4x4 m = identity;
-			m.m00 = vector.x; m.m11 = vector.y; m.m22 = vector.z;
-			return m;
-		}
-
-		public static Matrix4x4 Rotate(Quaternion q)
+		// Translation * rotation * scale.
+		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
 			float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
 			float xx = q.x * x, yy = q.y * y, zz = q.z * z;
 			float xy = q.x * y, xz = q.x * z, yz = q.y * z;
 			float wx = q.w * x, wy = q.w * y, wz = q.w * z;
-			Matrix4x4 m = identity;
-			m.m00 = 1f - (yy + zz); m.m10 = xy + wz; m.m20 = xz - wy;
-			m.m01 = xy - wz; m.m11 = 1f - (xx + zz); m.m21 = yz + wx;
-			m.m02 = xz + wy; m.m12 = yz - wx; m.m22 = 1f - (xx + yy);
-			return m;
-		}
-
-		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
-		{
-			return Translate(pos) * Rotate(q) * Scale(s);
-		}
-
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
-		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			Matrix4x4 r = new Matrix4x4();
-			for (int row = 0; row < 4; row++)
-			{
-				for (int col = 0; col < 4; col++)
-				{
-					r[row, col] = lhs[row, 0] * rhs[0, col] + lhs[row, 1] * rhs[1, col] + lhs[row, 2] * rhs[2, col] + lhs[row, 3] * rhs[3, col];
-				}
-			}
-			return r;
-		}
-
-		public static Vector4 operator *(Matrix4x4 lhs, Vector4 v)
-		{
-			return new Vector4(
-				lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
-				lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
-				lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
-				lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-		}
-
-		public Vector3 MultiplyPoint(Vector3 point)
-		{
-			Vector4 r = this * new Vector4(point.x, point.y, point.z, 1f);
-			float w = r.w == 0f ? 1f : 1f / r.w;
-			return new Vector3(r.x * w, r.y * w, r.z * w);
-		}
-
-		public Vector3 MultiplyPoint3x4(Vector3 point)
-		{
-			return new Vector3(
-				m00 * point.x + m01 * point.y + m02 * point.z + m03,
-				m10 * point.x + m11 * point.y + m12 * point.z + m13,
-				m20 * point.x + m21 * point.y + m22 * point.z + m23);
-		}
-
-		public Vector3 MultiplyVector(Vector3 vector)
-		{
-			return new Vector3(
-				m00 * vector.x + m01 * vector.y + m02 * vector.z,
-				m10 * vector.x + m11 * vector.y + m12 * vector.z,
-				m20 * vector.x + m21 * vector.y + m22 * vector.z);
-		}
-
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 r = new Matrix4x4();
-				for (int row = 0; row < 4; row++)
-					for (int col = 0; col < 4; col++)
-						r[row, col] = this[col, row];
-				return r;
-			}
-		}
-
-		public float determinant
-		{
-			get
-			{
-				double[] a = ToArray();
-				return (float)Det(a, 4);
-			}
-		}
-
-		// General 4x4 inverse by Gauss-Jordan elimination; a singular matrix gives the zero matrix.
-		public Matrix4x4 inverse
-		{
-			get
-			{
-				double[,] a = new double[4, 8];
-				for (int r = 0; r < 4; r++)
-				{
-					for (int c = 0; c < 4; c++) a[r, c] = this[r, c];
-					a[r, 4 + r] = 1.0;
-				}
-				for (int col = 0; col < 4; col++)
-				{
-					int pivot = col;
-					for (int r = col + 1; r < 4; r++)
-						if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col])) pivot = r;
-					if (Math.Abs(a[pivot, col]) < 1e-12) return zero;
-					if (pivot != col)
-					{
-						for (int c = 0; c < 8; c++) { double t = a[col, c]; a[col, c] = a[pivot, c]; a[pivot, c] = t; }
-					}
-					double p = a[col, col];
-					for (int c = 0; c < 8; c++) a[col, c] /= p;
-					for (int r = 0; r < 4; r++)
-					{
-						if (r == col) continue;
-						double f = a[r, col];
-						if (f == 0.0) continue;
-						for (int c = 0; c < 8; c++) a[r, c] -= f * a[col, c];
-					}
-				}
-				Matrix4x4 m = new Matrix4x4();
-				for (int r = 0; r < 4; r++)
-					for (int c = 0; c < 4; c++)
-						m[r, c] = (float)a[r, 4 + c];
-				return m;
-			}
-		}
-
-		double[] ToArray()
-		{
-			double[] a = new double[16];
-			for (int r = 0; r < 4; r++)
-				for (int c = 0; c < 4; c++)
-					a[r * 4 + c] = this[r, c];
-			return a;
-		}
-
-		static double Det(double[] a, int n)
-		{
-			if (n == 1) return a[0];
-			double sum = 0;
-			for (int col = 0; col < n; col++)
-			{
-				double[] minor = new double[(n - 1) * (n - 1)];
-				int k = 0;
-				for (int r = 1; r < n; r++)
-					for (int c = 0; c < n; c++)
-						if (c != col) minor[k++] = a[r * n + c];
-				sum += ((col & 1) == 0 ? 1 : -1) * a[col] * Det(minor, n - 1);
-			}
-			return sum;
-		}
-
-		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) { return lhs.Equals(rhs); }
-		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !lhs.Equals(rhs); }
-
-		public override bool Equals(object other) { return other is Matrix4x4 && Equals((Matrix4x4)other); }
-		public bool Equals(Matrix4x4 other)
-		{
-			for (int i = 0; i < 16; i++) if (this[i] != other[i]) return false;
-			return true;
-		}
-		public override int GetHashCode()
-		{
-			return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
-		}
-
-		public override string ToString()
-		{
-			return string.Format(CultureInfo.InvariantCulture,
-				"{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n{4:F5}\t{5:F5}\t{6:F5}\t{7:F5}\n{8:F5}\t{9:F5}\t{10:F5}\t{11:F5}\n{12:F5}\t{13:F5}\t{14:F5}\t{15:F5}\n",
-				m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33);
+			m00 = (1f - (yy + zz)) * s.x; m10 = (xy + wz) * s.x; m20 = (xz - wy) * s.x; m30 = 0f;
+			m01 = (xy - wz) * s.y; m11 = (1f - (xx + zz)) * s.y; m21 = (yz + wx) * s.y; m31 = 0f;
+			m02 = (xz + wy) * s.z; m12 = (yz - wx) * s.z; m22 = (1f - (xx + yy)) * s.z; m32 = 0f;
+			m03 = pos.x; m13 = pos.y; m23 = pos.z; m33 = 1f;
 		}
 	}
 }

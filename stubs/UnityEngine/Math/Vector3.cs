@@ -17,32 +17,6 @@ namespace UnityEngine
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 		public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
-		public float this[int index]
-		{
-			get
-			{
-				switch (index)
-				{
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-				}
-			}
-			set
-			{
-				switch (index)
-				{
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-				}
-			}
-		}
-
-		public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-
 		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
 		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
 		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
@@ -51,46 +25,33 @@ namespace UnityEngine
 		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
 		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
 		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
-		public static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
-		public static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
 
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
-		public Vector3 normalized { get { return Normalize(this); } }
-
-		public static float Magnitude(Vector3 v) { return v.magnitude; }
-		public static float SqrMagnitude(Vector3 v) { return v.sqrMagnitude; }
-		public static Vector3 Normalize(Vector3 value)
+		public Vector3 normalized
 		{
-			float mag = value.magnitude;
-			if (mag > kEpsilon) return value / mag;
-			return zero;
+			get
+			{
+				float mag = magnitude;
+				return mag > kEpsilon ? this / mag : zero;
+			}
 		}
-		public void Normalize() { this = Normalize(this); }
 
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
 		{
 			t = Mathf.Clamp01(t);
 			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
 		}
-		public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
-		{
-			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-		}
-		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-		{
-			float dx = target.x - current.x, dy = target.y - current.y, dz = target.z - current.z;
-			float sq = dx * dx + dy * dy + dz * dz;
-			if (sq == 0f || (maxDistanceDelta >= 0f && sq <= maxDistanceDelta * maxDistanceDelta)) return target;
-			float dist = (float)Math.Sqrt(sq);
-			return new Vector3(current.x + dx / dist * maxDistanceDelta, current.y + dy / dist * maxDistanceDelta, current.z + dz / dist * maxDistanceDelta);
-		}
 		// Rotates current towards target by at most maxRadiansDelta (angle) and maxMagnitudeDelta (length).
 		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
 		{
 			float curMag = current.magnitude, tarMag = target.magnitude;
 			if (curMag <= kEpsilon || tarMag <= kEpsilon)
-				return MoveTowards(current, target, maxMagnitudeDelta);
+			{
+				Vector3 d = target - current;
+				float dist = d.magnitude;
+				return dist <= maxMagnitudeDelta || dist == 0f ? target : current + d / dist * maxMagnitudeDelta;
+			}
 			Vector3 from = current / curMag, to = target / tarMag;
 			float angle = (float)Math.Acos(Mathf.Clamp(Dot(from, to), -1f, 1f));
 			float newMag = Mathf.MoveTowards(curMag, tarMag, maxMagnitudeDelta);
@@ -105,18 +66,7 @@ namespace UnityEngine
 			Vector3 dir = Quaternion.AngleAxis(step * Mathf.Rad2Deg, axis.normalized) * from;
 			return dir.normalized * newMag;
 		}
-		public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			float aMag = a.magnitude, bMag = b.magnitude;
-			if (aMag <= kEpsilon || bMag <= kEpsilon) return Lerp(a, b, t);
-			Vector3 from = a / aMag, to = b / bMag;
-			float angle = (float)Math.Acos(Mathf.Clamp(Dot(from, to), -1f, 1f));
-			Vector3 dir = RotateTowards(from, to, angle * t, 0f);
-			return dir * (aMag + (bMag - aMag) * t);
-		}
 		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-		public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
 		public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
 		{
 			return new Vector3(lhs.y * rhs.z - lhs.z * rhs.y, lhs.z * rhs.x - lhs.x * rhs.z, lhs.x * rhs.y - lhs.y * rhs.x);
@@ -133,20 +83,12 @@ namespace UnityEngine
 			if (sqrMag < Mathf.Epsilon) return zero;
 			return onNormal * (Dot(vector, onNormal) / sqrMag);
 		}
-		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) { return vector - Project(vector, planeNormal); }
 		public static float Angle(Vector3 from, Vector3 to)
 		{
 			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
 			if (denominator < kEpsilonNormalSqrt) return 0f;
 			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
 			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-		}
-		public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-		{
-			float unsigned = Angle(from, to);
-			Vector3 c = Cross(from, to);
-			float sign = Mathf.Sign(axis.x * c.x + axis.y * c.y + axis.z * c.z);
-			return unsigned * sign;
 		}
 		public static float Distance(Vector3 a, Vector3 b)
 		{

@@ -48,7 +48,7 @@ namespace Moonlighter.DLC.Shop
             Debug.AddLine("HasToSpawn(time) is {0}".FormatAs(HasToSpawn(time).ToString()));
 
             // At most maxHaggleVisitors hagglers can be in the shop at once.
-            int haggleVisitorAlreadyInShop = _visitorGenerator.generatedVisitors.FindAll(x => x.Mind() is HaggleVisitorMind).Count;
+            int haggleVisitorAlreadyInShop = _visitorGenerator.generatedVisitors.FindAll(x => x.Mind() is WandererDungeon.Shop.HaggleVisitorMind).Count;
             Debug.AddLine("haggleVisitorAlreadyInShop is {0}".FormatAs(haggleVisitorAlreadyInShop.ToString()));
 
             if (HasToSpawn(time)

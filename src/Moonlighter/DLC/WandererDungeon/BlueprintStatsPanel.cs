@@ -100,7 +100,7 @@ namespace Moonlighter.DLC.WandererDungeon
         private void UpdateOldStatsInfo(InventorySlotGUI slot)
         {
             var heroMerchantInventory = HeroMerchant.Instance.heroMerchantInventory;
-            var weaponType = (HeroMerchantInventory.EquipmentSlot)(heroMerchantInventory.GetEquippedWeaponSet() == 0 ? HeroMerchantInventory.EquipmentSlot.WEAPON1 : HeroMerchantInventory.EquipmentSlot.WEAPON2);
+            var weaponType = (HeroMerchantInventory.EquipmentSlot)(heroMerchantInventory.GetEquippedWeaponSet() == 0 ? HeroMerchantInventory.EquipmentSlot.Weapon1 : HeroMerchantInventory.EquipmentSlot.Weapon2);
             var equipedItem = heroMerchantInventory.GetEquippedItemByType(weaponType);
 
             if (equipedItem == null)
@@ -165,7 +165,7 @@ namespace Moonlighter.DLC.WandererDungeon
             newStats.Speed.text = (speed <= 0 ? string.Empty : "+") + speed.ToString();
 
             var heroMerchantInventory = HeroMerchant.Instance.heroMerchantInventory;
-            var weaponType = (HeroMerchantInventory.EquipmentSlot)(heroMerchantInventory.GetEquippedWeaponSet() == 0 ? HeroMerchantInventory.EquipmentSlot.WEAPON1 : HeroMerchantInventory.EquipmentSlot.WEAPON2);
+            var weaponType = (HeroMerchantInventory.EquipmentSlot)(heroMerchantInventory.GetEquippedWeaponSet() == 0 ? HeroMerchantInventory.EquipmentSlot.Weapon1 : HeroMerchantInventory.EquipmentSlot.Weapon2);
             var equipedItem = heroMerchantInventory.GetEquippedItemByType(weaponType);
 
             if (equipedItem == null)

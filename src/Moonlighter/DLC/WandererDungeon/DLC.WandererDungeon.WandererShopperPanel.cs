@@ -3,7 +3,6 @@ using System.Linq;
 using DarkTonic.MasterAudio;
 using DG.Tweening;
 using EvsaLin.Languages.I2;
-using Moonlighter.GUI_v3.Scripts;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using EvsaLin;
-using EvsaLin.Rand;
 using UnityEngine;
 using Sirenix.OdinInspector;
 

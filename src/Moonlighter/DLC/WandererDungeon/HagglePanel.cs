@@ -7,7 +7,7 @@ using Moonlighter.DLC.WandererDungeon.Town;
 using Moonlighter.DLC.WandererDungeon.Shop;
 using EvsaLin.Languages.I2;
 using Sirenix.OdinInspector;
-using static Moonlighter.DLC.WandererDungeon.Shop.HaggleOffer;
+using static Moonlighter.DLC.WandererDungeon.HaggleOffer;
 
 namespace Moonlighter.DLC.WandererDungeon
 {

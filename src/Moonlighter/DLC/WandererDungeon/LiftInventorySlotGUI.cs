@@ -1,4 +1,3 @@
-using Engine.Data;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

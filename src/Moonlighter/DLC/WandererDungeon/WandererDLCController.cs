@@ -21,7 +21,7 @@ namespace Moonlighter.DLC.WandererDungeon
 {
     public class WandererDLCController : MonoBehaviour, IDLCController,IDLCControllerSeasonalSpawner,IDLCControllerOverrideRoom, IDLCControllerFamiliarsManager, IDLCNotebookController,IResourceManager_Bundles
     {
-        public WandererDLCSaveInfo saveInfo;
+        public WandererDLCSaveInfo saveInfo = new WandererDLCSaveInfo();
         [BoxGroup("TESTING")] public int testDungeonLevel = -1;
         public static WandererDLCController Instance { get; private set; }
         
@@ -84,7 +84,7 @@ namespace Moonlighter.DLC.WandererDungeon
         {
             // Caches the handle used by Enable and bundle loading. Only a handle with the Wanderer
             // id is stored.
-            var result = handle.info.internalId == WandererDLCID;
+            var result = handle != null && handle.info.internalId == WandererDLCID;
             if (result) _handle = handle;
             return result;
         }
@@ -135,15 +135,15 @@ namespace Moonlighter.DLC.WandererDungeon
 
             HeroMerchant.OnFloorChange += HeroMerchant_OnFloorChange;
             TimeManagerV2.Instance.OnDayTimeChange += TimeManagerV2_OnDayTimeChange;
-            // Bit for culture N is 1 << (N - 1), so the mask assumes culture values start at 1.
-            // For example, a culture value of 3 maps to mask 4.
-            int iCTCulture = (int) 1 << ((int) ItemMaster.Culture.ICT - 1);
+            // Bit for culture N is 1 << N; the end-game cinematic sets the Developer bit when the
+            // base game is finished.
+            int iCTCulture = (int) 1 << (int) ItemMaster.Culture.Developer;
             var iCTCultureDefeated = (GameManager.Instance.currentGameSlot.culturesDefeated & iCTCulture) > 0;
             // Instance must be set before SubscribeToIntroductionTriggers, because that method
             // subscribes the popup through Instance.
             Instance = this;
 
-            // Players who already beat the ICT culture can start the intro right away. Everyone
+            // Players who already finished the base game can start the intro right away. Everyone
             // else waits for the end-game cinematic, which then subscribes the triggers without
             // the wake-up popup.
             if (iCTCultureDefeated)
@@ -167,6 +167,9 @@ namespace Moonlighter.DLC.WandererDungeon
         [ContextMenu("Disable"), DisableIf("IsDisabled"), Button]
         public void Disable()
         {
+            // GameManager disables every controller before a slot loads; one never enabled has
+            // nothing to undo.
+            if (IsDisabled) return;
             GameManager.OnTownLoadStarted -= GameManager_OnTownLoadStarted;
             GameManager.Instance.OnSaveToDungeon -= GameManager_OnSaveToDungeon;
             GameManager.Instance.OnSaveFromDungeon -= GameManager_OnSaveFromDungeon;
@@ -200,7 +203,8 @@ namespace Moonlighter.DLC.WandererDungeon
         public DungeonRoomInfo GetOverridenRoomInfo(ItemMaster.Culture roomCulture, string roomName, int roomLevel)
         {
             // The room database is loaded lazily from the bundle's "rooms" asset and then cached
-            // for later calls. The roomLevel argument is ignored.
+            // for later calls. The roomLevel argument is ignored. A disabled DLC overrides nothing.
+            if (IsDisabled) return null;
             if (roomDatabase == null)
             {
                 var bundle = _handle.bundle;
@@ -336,10 +340,10 @@ namespace Moonlighter.DLC.WandererDungeon
 
         private void GameManager_OnTownLoadStarted()
         {
-            int iCTCulture = (int)1 << ((int) ItemMaster.Culture.ICT - 1);
+            int iCTCulture = (int)1 << (int) ItemMaster.Culture.Developer;
             var iCTCultureDefeated = (GameManager.Instance.currentGameSlot.culturesDefeated & iCTCulture) > 0;
-            // DLC town content only appears after ICT is defeated and the intro has played. Before
-            // the intro ends, the intro itself spawns the spawners.
+            // DLC town content only appears after the base game is finished and the intro has
+            // played. Before the intro ends, the intro itself spawns the spawners.
             if (iCTCultureDefeated && saveInfo.hasPlayedDLCIntro)
             {
                 SpawnDLCSpawners();
@@ -769,8 +773,8 @@ namespace Moonlighter.DLC.WandererDungeon
             // The name includes culture and floor, for identification in the hierarchy.
             var generatorName = $"[DungeonGenerator - {data.culture}- {floor.ToString()}]";
             
-            GameObject generatorGO = new GameObject(generatorName, typeof(DungeonGenerator));
-            DungeonGenerator generator = generatorGO.GetComponent<DungeonGenerator>();
+            GameObject generatorGO = new GameObject(generatorName, typeof(Moonlighter.DungeonGeneration.DungeonGenerator));
+            var generator = generatorGO.GetComponent<Moonlighter.DungeonGeneration.DungeonGenerator>();
 
             SceneManager.MoveGameObjectToScene(generator.gameObject, dungeon);
 
@@ -824,8 +828,8 @@ namespace Moonlighter.DLC.WandererDungeon
             Scene dungeon = SceneManager.GetSceneByName("Dungeon");
 
             var generatorName = $"[DungeonGenerator - {data.culture}]";
-            GameObject generatorGO = new GameObject(generatorName, typeof(DungeonGenerator));
-            DungeonGenerator generator = generatorGO.GetComponent<DungeonGenerator>();
+            GameObject generatorGO = new GameObject(generatorName, typeof(Moonlighter.DungeonGeneration.DungeonGenerator));
+            var generator = generatorGO.GetComponent<Moonlighter.DungeonGeneration.DungeonGenerator>();
 
             SceneManager.MoveGameObjectToScene(generator.gameObject, dungeon);
 
@@ -992,6 +996,7 @@ namespace Moonlighter.DLC.WandererDungeon
 
         public T LoadFromBundle<T>(string path) where T : UnityEngine.Object
         {
+            if (IsDisabled) return null;
             var bundles = AssetBundle.GetAllLoadedAssetBundles();
 
             foreach (var bundle in bundles)

@@ -473,7 +473,7 @@ namespace Moonlighter.DLC.WandererDungeon
             if (quantityDif == 0 || originalStack == null)
                 return;
 
-            var stackAux = originalStack.Clone(quantity: quantityDif);            
+            var stackAux = originalStack.Clone(howMany: quantityDif);            
             // The result of TryAddItem is not checked, so a full bag gets no separate handling
             // here.
             HeroMerchant.Instance.heroMerchantInventory.TryAddItem(stackAux);

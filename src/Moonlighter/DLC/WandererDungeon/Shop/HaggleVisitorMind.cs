@@ -1,6 +1,5 @@
 using Sirenix.OdinInspector;
 using Moonlighter.Shop;
-using Moonlighter.Achievements;
 using UnityEngine;
 using EvsaLin;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using EvsaLin.Languages.I2;
-using EvsaLin.Tutorials;
-using EvsaLin.Tween;
 using DG.Tweening;
 using UnityEngine;
 

@@ -6,8 +6,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static HaggleManager;
-using static WandererHagglerPanel;
+using static Moonlighter.DLC.WandererDungeon.HaggleManager;
+using static Moonlighter.DLC.WandererDungeon.WandererHagglerPanel;
 
 namespace Moonlighter.DLC.WandererDungeon.Town {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Moonlighter.Debug;
 using UnityEngine;
 using Sirenix.OdinInspector;
 using EvsaLin.Languages.I2;
