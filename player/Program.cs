@@ -7,25 +7,49 @@ using UnityEngine.SceneManagement;
 
 public static class Program
 {
-    private const int MaxFrames = 60 * 60;
+    public const int MaxBootFrames = 60 * 60;
 
     public static int Main(string[] args)
     {
+        CreateManagers();
+        int frames = StepUntilMainMenu(MaxBootFrames);
+        if (frames < 0)
+        {
+            Console.WriteLine("Start - the boot did not reach the main menu");
+            return 1;
+        }
+        Console.WriteLine("Start - main menu reached after {0} frames", frames);
+        return 0;
+    }
+
+    /// <summary>
+    /// The boot objects of the "Managers" scene, as components on one GameObject.
+    /// </summary>
+    public static GameObject CreateManagers()
+    {
         var managers = new GameObject("Managers");
-        managers.AddComponent<GameManager>();
         managers.AddComponent<ItemEffectManager>();
         managers.AddComponent<InputActionsManager>();
+        managers.AddComponent<GUIManager>();
+        managers.AddComponent<SoundManager>();
+        managers.AddComponent<Moonlighter.DLC.WandererDungeon.WandererDLCController>();
+        managers.AddComponent<GameManager>();
+        return managers;
+    }
 
-        for (int frame = 0; frame < MaxFrames; frame++)
+    /// <summary>
+    /// Steps frames until the main menu is loaded; the frames it took, or -1.
+    /// </summary>
+    public static int StepUntilMainMenu(int maxFrames)
+    {
+        for (int frame = 1; frame <= maxFrames; frame++)
         {
             FrameStepper.Step();
             if (SceneManager.GetSceneByName(GameManager.MAIN_MENU_SCENE).isLoaded)
             {
-                Console.WriteLine("Start - main menu reached after {0} frames", frame + 1);
-                return 0;
+                return frame;
             }
         }
-        Console.WriteLine("Start - the boot did not reach the main menu");
-        return 1;
+        return -1;
     }
 }

@@ -212,12 +212,12 @@ public class AngelAmuletEffect : AmuletMoonlighterEffect, IModifyEnemyDamage {
 	}
 
 	/// <summary>
-	/// Once the revive has started, returning the negated damage cancels incoming damage for the
-	/// rest of this instance's life.
+	/// Adds nothing until the revive has started; then returning the negated damage cancels incoming
+	/// damage for the rest of this instance's life.
 	/// </summary>
 	public float GetEnemyExtraDamageValue (float actualAppliedDamage, HeroMerchant.DamageType damageType) {
 		if (!usingAmulet) {
-			return actualAppliedDamage;
+			return 0;
 		}
 
 		return -actualAppliedDamage;

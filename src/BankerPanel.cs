@@ -489,7 +489,7 @@ public class BankerPanel : InventoryPanel
 
         // Subtracting the day of the week gives the first day of this week, so every day in the
         // week gets the same array.
-        int startingDay = MoonlighterCalendar.TotalDays - MoonlighterCalendar.Day;
+        int startingDay = MoonlighterCalendar.TotalDays - MoonlighterCalendar.DayOfTheWeek;
 
         int goodDaysCount = 0;
         int badDaysCount = 0;

@@ -49,6 +49,10 @@ public class Chest : MonoBehaviour, IActionable
         public float prob = 1.0f;
     }
 
+    public Chest()
+    {
+    }
+
     public Chest(int cap, chestType typ)
     {
         type = typ;
@@ -492,7 +496,7 @@ public class Chest : MonoBehaviour, IActionable
             {
                 int index = list[i];
                 ItemStack itemStack = _chestContent[index].GetComponent<ItemStack>();
-                int amount = Mathf.Max(0, Mathf.Min(itemStack.Quantity, quantity - removed));
+                int amount = Mathf.Max(0, Mathf.Min(itemStack.Quantity, quantity));
                 if (quantity <= -1)
                 {
                     amount = itemStack.Quantity;

@@ -105,7 +105,7 @@ public class DungeonManager : MonoBehaviour
     {
         // The generator is always reloaded from Resources, replacing any value assigned in the
         // inspector.
-        roomGenerator = Resources.Load("DungeonRoomGenerator") as DungeonRoomGenerator;
+        roomGenerator = Resources.Load<DungeonRoomGenerator>("DungeonRoomGenerator");
         _instance = this;
         
         // The inspector lists are paired by index, so breakableObjectNames and

@@ -60,6 +60,7 @@ public class GameManager : MonoBehaviour
     private Tween _gameSpeedTween;
     private bool _isPlayingGlitchForRazer;
     private bool _isPlayingGlitchForLogitech;
+    private float _playTime;
 
     private void Awake()
     {
@@ -79,6 +80,20 @@ public class GameManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Counts the time played in the loaded slot, in whole seconds.
+    /// </summary>
+    private void Update()
+    {
+        if (currentGameSlot == null || !(IsTownSceneLoaded() || IsDungeonSceneLoaded()))
+        {
+            return;
+        }
+        _playTime += Time.unscaledDeltaTime;
+        currentGameSlot.achievements.totalPlayTime += (long)_playTime;
+        _playTime -= (long)_playTime;
+    }
+
     private IEnumerator Start()
     {
         Platform.Init();
@@ -92,6 +107,8 @@ public class GameManager : MonoBehaviour
 
         Platform.Achievements.Init(new MoonlighterAchievements());
         Platform.Achievements.AddExpansion(new MoonlighterAchievementsExpansion1());
+        // The platform's services are components added by Init; they start on the next frame.
+        yield return null;
 
         Constants.ReadDefaultFile();
         ItemDatabase.ReadDefaultFile();
@@ -208,6 +225,7 @@ public class GameManager : MonoBehaviour
         }
         SaveCultureInfo();
         SaveLastPrizePerItem();
+        SaveRecipesSeen();
         SaveStats();
         currentGameSlot.timeLastSave = DateTime.UtcNow;
         SerializeGameSlot();
@@ -227,9 +245,19 @@ public class GameManager : MonoBehaviour
         {
             OnSaveToDungeon(currentGameSlot);
         }
+        SaveRecipesSeen();
         SaveStats();
         currentGameSlot.timeLastSave = DateTime.UtcNow;
         SerializeGameSlot();
+    }
+
+    /// <summary>
+    /// The recipes and enchantments the player has seen, by item name, for RecipeManager.Init.
+    /// </summary>
+    private void SaveRecipesSeen()
+    {
+        currentGameSlot.recipesSeen = RecipeManager.Instance.GetSeenRecipes().ConvertAll(x => new RecipeDiscoverSaveInfo() { name = x.craftedItemName, seen = true });
+        currentGameSlot.enchantmentsSeen = RecipeManager.Instance.GetSeenEnchantments().ConvertAll(x => new RecipeDiscoverSaveInfo() { name = x.itemName, seen = true });
     }
 
     private void SaveStats()
@@ -388,6 +416,9 @@ public class GameManager : MonoBehaviour
         }
 
         CultureManager.Instance.Init(slot);
+        // The recipe files are scaled by the slot's game type, so they are read per slot.
+        RecipeManager.Instance.LoadFromFile("recipes");
+        RecipeManager.Instance.LoadNewGamePlusRecipes();
         RecipeManager.Instance.Init(slot);
         ItemPriceManager.Instance.Init();
         ItemEffectManager.Instance.Init();
@@ -887,9 +918,9 @@ public class RichTextColorTable : ScriptableObject
             // other tags too, like images)
             if (!string.IsNullOrEmpty(colorHexEnd))
             {
-                // An odd number of paired tokens leaves this at -1, and the Substring call below
-                // then throws.
                 tokenIndex = sentence.IndexOf(token, initialIndex);
+                // An odd number of paired tokens colours the rest of the sentence.
+                if (tokenIndex == -1) return newSentence + sentence.Substring(initialIndex) + colorHexEnd;
                 newSentence += sentence.Substring(initialIndex, tokenIndex - initialIndex);
                 newSentence += colorHexEnd;
 

@@ -1049,7 +1049,8 @@ public class HeroMerchant : MonoBehaviour {
         heroMerchantStats.absorption.Value -= leftoverDamage;
         leftoverDamage = missingDamage;
 
-        if (type != DamageType.Self) {
+        // What the absorption can't hold goes on to health below, which locks it itself.
+        if (type != DamageType.Self && leftoverDamage <= 0) {
           MasterAudio.PlaySound("will_damaged");
 
           heroMerchantStats.SetInvencible(1);

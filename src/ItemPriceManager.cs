@@ -150,7 +150,7 @@ public class ItemPriceManager : ScriptableObject , ISerializationCallbackReceive
                     lastUnitPrice = Mathf.Max(lastUnitPrice, item.unitSellingPrice);
                     break;
                 case ItemPriceValoration.TooExpensive:
-                    mustSave = item.unitSellingPrice < lastUnitPrice;
+                    mustSave = lastUnitPrice <= 0 || item.unitSellingPrice < lastUnitPrice;
                     // A stored 0 means no too-expensive price has been seen yet. Taking the
                     // minimum with 0 would pin the value at 0 forever, so the first sighting is
                     // stored directly.

@@ -80,7 +80,10 @@ public class RazerChromaController : MonoBehaviour
             case RazerAnimationRegistry.Glitch:
                 _lastActivatedAnimation = _glitch;
                 break;
-            // None and any unlisted value throw here, after _lastAnimation has already changed.
+            // None only switches the last animation off; any unlisted value throws here.
+            case RazerAnimationRegistry.None:
+                _lastActivatedAnimation = null;
+                return;
             default:
                 throw new System.Exception("Animation not registered");
         }

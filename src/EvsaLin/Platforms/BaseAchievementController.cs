@@ -172,9 +172,9 @@ namespace EvsaLin.Platforms
 
         private void UpdateAchievementProgressIfNeeded(Achievement achievement, float value)
         {
-            // Progress is the percentage of StatRequirement, truncated by the uint cast. For
-            // example, value 7 with requirement 20 gives 35.
-            uint achievementProgress = (uint)((value / achievement.StatRequirement) * 100);
+            // Progress is the percentage of StatRequirement, truncated by the uint cast and held at
+            // 100 once the requirement is reached. For example, value 7 with requirement 20 gives 35.
+            uint achievementProgress = (uint)System.Math.Min(100f, (value / achievement.StatRequirement) * 100);
 
             if (achievementProgress != this.achievementProgression[achievement])
             {

@@ -271,7 +271,7 @@ namespace EvsaLin.Platforms
         /// </summary>
         public void DisplaySteamAchievementsAndStatsState()
 		{
-            if (!controller.Initialized)
+            if (!Platform.IsControllerInitialized)
             {
                 Debug.Log("Steamworks not Initialized");
 				return;

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.AssetBundle, WWW): an asset bundle is a folder here; its
 // assets are the files inside it, named by their lower-case path relative to the folder, and load like
-// Resources (data files as TextAsset, art as null). WWW reads local file:// URLs only.
+// Resources (data files as TextAsset, .asset files as the requested ScriptableObject type, art as null).
+// WWW reads local file:// URLs only.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -106,7 +107,7 @@ namespace UnityEngine
 			Object o;
 			if (!assets.TryGetValue(key, out o) || !IsAlive(o))
 			{
-				o = AssetFiles.Create(files[key], typeof(Object));
+				o = AssetFiles.Create(files[key], type);
 				if (o != null) assets[key] = o;
 			}
 			return o != null && type.IsInstanceOfType(o) ? o : null;

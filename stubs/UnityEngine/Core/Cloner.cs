@@ -61,6 +61,26 @@ namespace UnityEngine
 					if (!f.IsStatic) yield return f;
 		}
 
+		// As the engine's serializer leaves them on a new script: no serialized list, array, string or
+		// [Serializable] class field is null (nested classes up to the serializer's depth limit).
+		internal static void FillDefaults(object obj, int depth = 0)
+		{
+			if (depth > 7) return;
+			for (Type t = obj.GetType(); t != null && t.Assembly != EngineAssembly && t != typeof(object); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(Declared))
+				{
+					if (!IsSerializedField(f) || f.FieldType.IsValueType || typeof(Object).IsAssignableFrom(f.FieldType) || f.GetValue(obj) != null) continue;
+					object value;
+					if (f.FieldType == typeof(string)) value = string.Empty;
+					else if (f.FieldType.IsArray) value = Array.CreateInstance(f.FieldType.GetElementType(), 0);
+					else value = NewInstance(f.FieldType);
+					if (!f.FieldType.IsArray && f.FieldType != typeof(string) && !(value is IList)) FillDefaults(value, depth + 1);
+					f.SetValue(obj, value);
+				}
+			}
+		}
+
 		internal static object NewInstance(Type t)
 		{
 			if (t.IsValueType) return Activator.CreateInstance(t);

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.GameObject): an object of the scene holding a Transform and
 // components, with its active state, tag, layer, scene, look-ups (Find, FindWithTag, GetComponent...) and
-// SendMessage.
+// SendMessage. AddComponent honours RequireComponent and, like the engine's serializer, leaves no
+// serialized list, array, string or [Serializable] class field of a new script null.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -148,6 +149,7 @@ namespace UnityEngine
 					if (needed != null && GetComponent(needed) == null) AddComponent(needed);
 
 			Component comp = (Component)Activator.CreateInstance(componentType, true);
+			SerializationRules.FillDefaults(comp);
 			comp.attachedTo = this;
 			comp.alive = true;
 			components.Add(comp);

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine.Resources, TextAsset): assets read from the folder
 // Resources/ beside the running assembly. Text and binary data files (.json .txt .csv .bytes .xml ...)
-// load as TextAsset; art (prefabs, sprites, sounds) is not shipped, so asking for it gives null.
+// load as TextAsset; a ScriptableObject asset (.asset file holding the object's fields as JSON text)
+// loads as the requested ScriptableObject type; art is not shipped: a material or sprite asked for by
+// its type is a blank placeholder, anything else missing (prefabs, sounds) gives null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,13 +59,27 @@ namespace UnityEngine
 		}
 
 		// The asset held by the file if it is of the requested type (null when the file is art, which
-		// has no stand-in). ScriptableObject assets would be created here if a job ever ships one.
+		// has no stand-in). A .asset file holds a ScriptableObject's fields as JSON; the file does not
+		// name its class, so it loads only when a concrete ScriptableObject type is asked for.
 		internal static Object Create(string file, Type type)
 		{
 			if (type == null) type = typeof(Object);
 			if (IsTextAsset(file) && type.IsAssignableFrom(typeof(TextAsset)))
 				return TextAsset.FromFile(file);
+			if (IsScriptableAsset(file) && typeof(ScriptableObject).IsAssignableFrom(type) && type != typeof(ScriptableObject) && !type.IsAbstract)
+			{
+				ScriptableObject so = ScriptableObject.CreateInstance(type);
+				if (so == null) return null;
+				JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
+				so.name = Path.GetFileNameWithoutExtension(file);
+				return so;
+			}
 			return null;
+		}
+
+		internal static bool IsScriptableAsset(string file)
+		{
+			return string.Equals(Path.GetExtension(file), ".asset", StringComparison.OrdinalIgnoreCase);
 		}
 	}
 
@@ -113,7 +129,23 @@ namespace UnityEngine
 				Object o = LoadFile(f, systemTypeInstance);
 				if (o != null) return o;
 			}
-			return null;
+			return Placeholder(path, systemTypeInstance);
+		}
+
+		// Missing art asked for by its type (a material or a sprite): a blank placeholder of that
+		// type, named after the path, the same object on every load.
+		static Object Placeholder(string path, Type type)
+		{
+			string key = "placeholder|" + Normalize(path) + "|" + type.FullName;
+			Object cached;
+			if (cache.TryGetValue(key, out cached) && Object.IsAlive(cached)) return cached;
+			Object art = null;
+			if (type == typeof(Material)) art = new Material(Shader.Find("Sprites/Default"));
+			else if (type == typeof(Sprite)) art = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f), 100f);
+			if (art == null) return null;
+			art.name = Path.GetFileName(Normalize(path));
+			cache[key] = art;
+			return art;
 		}
 
 		public static T Load<T>(string path) where T : Object

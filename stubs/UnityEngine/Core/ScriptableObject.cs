@@ -37,6 +37,7 @@ namespace UnityEngine
 				return null;
 			}
 			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+			SerializationRules.FillDefaults(so);
 			so.Wake();
 			return so;
 		}

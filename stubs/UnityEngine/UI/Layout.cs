@@ -8,6 +8,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public abstract class LayoutGroup : UIBehaviour
 	{
 		[SerializeField] protected RectOffset m_Padding = new RectOffset();
@@ -147,6 +148,7 @@ namespace UnityEngine.UI
 		}
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class ScrollRect : UIBehaviour
 	{
 		[Serializable]

@@ -1,0 +1,350 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using EvsaLin.Platforms;
+using FullSerializer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Issue 5: GameManager as the start joins it: the boot, the slot menu's jobs, save and load,
+    /// pause, and the travel between town and dungeon; then the rules they rest on.
+    /// </summary>
+    public class BootTests
+    {
+        private static readonly DateTime Day = new DateTime(2024, 3, 1, 12, 0, 0, DateTimeKind.Utc);
+
+        /// <summary>
+        /// A slot saved once, as a finished save stands in the file.
+        /// </summary>
+        private static GameSlot SavedSlot(GameManager game, int index, int daysAfter, GameSlot.GameType type = GameSlot.GameType.Normal)
+        {
+            game.ResetSlot(index);
+            GameSlot slot = game.gameSaveData.gameSlots[index];
+            slot.gameType = type;
+            slot.timeLastSave = Day.AddDays(daysAfter);
+            return slot;
+        }
+
+        /// <summary>
+        /// StartGamePanel's new game: a reset slot of type Normal, loaded until the town is up.
+        /// </summary>
+        private static GameSlot StartNewGame(GameManager game, int index)
+        {
+            game.ResetSlot(index);
+            GameSlot slot = game.gameSaveData.gameSlots[index];
+            slot.gameType = GameSlot.GameType.Normal;
+            game.LoadSlot(slot);
+            TestGame.StepUntil(() => game.IsTownSceneLoaded() && game.NotLoadingScene, 600);
+            return slot;
+        }
+
+        private static string Json(GameSlot slot)
+        {
+            fsData data;
+            FsJSONManager.Serialize(slot, out data);
+            return fsJsonPrinter.CompressedJson(data);
+        }
+
+        [Fact]
+        public void Boot_ReachesMainMenu_WithDataReadAndEmptySlots()
+        {
+            GameManager game = TestGame.Boot();
+
+            Assert.True(SceneManager.GetSceneByName(GameManager.MAIN_MENU_SCENE).isLoaded);
+            Assert.True(Platform.IsControllerInitialized);
+            Assert.Equal(0.1f, Constants.GetFloat("damagedEffectTimeScaleDuration"));
+            Assert.Equal(100, ItemDatabase.GetItemByName("Training Sword").goldValue);
+            Assert.Equal(GameManager.SLOT_COUNT, game.gameSaveData.gameSlots.Length);
+            Assert.All(game.gameSaveData.gameSlots, Assert.Null);
+            Assert.Null(game.currentGameSlot);
+            Assert.False(game.IsTownSceneLoaded());
+        }
+
+        [Fact]
+        public void NewGame_ResetNormalSlotLoaded_TownUpWithSlotCurrent()
+        {
+            GameManager game = TestGame.Boot();
+            int raised = 0;
+            game.OnTownLoadedFromMainMenu += () => raised++;
+
+            GameSlot slot = StartNewGame(game, 1);
+
+            Assert.Equal(1, raised);
+            Assert.Same(slot, game.currentGameSlot);
+            Assert.NotEqual(0, slot.seed);
+            Assert.True(game.isTownLoadedFromMainmenu);
+            // The main menu unloads over the next frame.
+            TestGame.StepUntil(() => !SceneManager.GetSceneByName(GameManager.MAIN_MENU_SCENE).isLoaded, 2);
+        }
+
+        [Fact]
+        public void Continue_MostRecentSlot_IsNewestValidOne()
+        {
+            GameManager game = TestGame.Boot();
+            SavedSlot(game, 0, 1);
+            GameSlot newest = SavedSlot(game, 2, 3);
+            // A slot reset but never given a type is not a save, however late its time.
+            SavedSlot(game, 1, 9, GameSlot.GameType.Empty);
+
+            Assert.Same(newest, game.GetMostRecentSlot());
+
+            // Read back from the file, the newest slot is the one the menu continues.
+            game.SerializeGameSlot();
+            game.PreloadGameSlot();
+            Assert.Same(game.gameSaveData.gameSlots[2], game.currentGameSlot);
+            Assert.Equal(newest.seed, game.currentGameSlot.seed);
+        }
+
+        [Fact]
+        public void CopyAndErase_CopyIsIndependent_EraseLeavesMostRecentOfTheRest()
+        {
+            GameManager game = TestGame.Boot();
+            GameSlot source = SavedSlot(game, 0, 1);
+            source.willGold = 500;
+            source.townboardSaveInfo.UpgradeShop(1);
+            GameSlot other = SavedSlot(game, 1, 2);
+
+            // The panel's copy (reached only through its slot GUI): a FullSerializer round trip.
+            typeof(StartGamePanel).GetMethod("CopySlot", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { 0, 2 });
+            GameSlot copy = game.gameSaveData.gameSlots[2];
+            Assert.NotSame(source, copy);
+            Assert.Equal(Json(source), Json(copy));
+            copy.willGold = 1;
+            copy.townboardSaveInfo.UpgradeShop(3);
+            Assert.Equal(500, source.willGold);
+            Assert.Equal(1, source.townboardSaveInfo.GetShopLevel());
+
+            // Erasing the slot in play: its entry becomes null and the newest remaining one takes over.
+            game.currentGameSlot = other;
+            game.gameSaveData.gameSlots[1] = null;
+            game.currentGameSlot = game.GetMostRecentSlot();
+            game.SerializeGameSlot();
+            Assert.Same(source, game.currentGameSlot);
+
+            game.PreloadGameSlot();
+            Assert.Null(game.gameSaveData.gameSlots[1]);
+            Assert.Equal(1, game.gameSaveData.gameSlots[2].willGold);
+        }
+
+        [Fact]
+        public void NewGamePlus_Upgrade_SellsGoodsAtHalfValue_KeepsEquipment_ResetsProgress()
+        {
+            GameManager game = TestGame.Boot();
+            GameSlot slot = SavedSlot(game, 0, 1);
+            slot.willGold = 1000;
+            slot.bankerSaveInfo.moneyInvested = 2000;
+            slot.culturesDefeated = 1 | 2 | 4 | 8 | 16;
+            slot.willInventory.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Tech Bolt"), 1));
+            slot.willInventory.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Cloth Hat"), 1));
+            slot.willInventory.Add(new ItemSaveInfo());
+            for (int i = 0; i <= (int)HeroMerchantInventory.EquipmentSlot.Weapon2; i++)
+            {
+                slot.willEquippedItems.Add(new ItemSaveInfo());
+            }
+            slot.willEquippedItems[(int)HeroMerchantInventory.EquipmentSlot.Weapon1] = new ItemSaveInfo(ItemDatabase.GetItemByName("Soldier Sword"), 1);
+            slot.shopSaveInfo.salesBox.items.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Iron Bar"), 1));
+            slot.shopSaveInfo.bedChest.items.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Golem Shard"), 1));
+            slot.shopSaveInfo.shopShowcases.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Forest Seed"), 1));
+            var chest = new ChestSaveInfo();
+            chest.items.Add(null);
+            chest.items.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Desert Glass"), 1));
+            slot.shopSaveInfo.shopChests.Add(chest);
+            slot.townboardSaveInfo.UpgradeShop(3);
+            slot.townboardSaveInfo.UnlockWitch();
+            slot.emblemDungeon = new DungeonSaveInfo();
+
+            StartGamePanel.UpdateSlotToNewGamePlus(slot);
+
+            // Half of each good's value, rounded down: Tech Bolt 250, Iron Bar 25, Golem Shard 60,
+            // Forest Seed 90, Desert Glass 150; plus the banker's investment back.
+            Assert.Equal(1000 + 2000 + 125 + 12 + 30 + 45 + 75, slot.willGold);
+            Assert.Equal(new[] { "Cloth Hat", string.Empty, "Broom Spear", "Soldier Sword" }, slot.willInventory.ConvertAll(x => x.name));
+            ItemSaveInfo weapon = slot.willEquippedItems[(int)HeroMerchantInventory.EquipmentSlot.Weapon1];
+            Assert.Equal("Training Sword", weapon.name);
+            Assert.Equal(1, weapon.plusLevel);
+            Assert.Empty(slot.shopSaveInfo.salesBox.items);
+            Assert.Empty(slot.shopSaveInfo.shopChests);
+            Assert.Equal(0, slot.townboardSaveInfo.GetShopLevel());
+            Assert.False(slot.townboardSaveInfo.witchAvailable);
+            Assert.Equal(0, slot.bankerSaveInfo.moneyInvested);
+            Assert.Equal(1, slot.culturesDefeated);
+            Assert.False(slot.wasDlcCompleted);
+            Assert.Null(slot.emblemDungeon);
+        }
+
+        [Fact]
+        public void NewGamePlus_AfterAGameWasPlayed_CraftedGoodRefundsHalfItsRecipeCost()
+        {
+            GameManager game = TestGame.Boot();
+            StartNewGame(game, 0);
+            game.ReturnToMainMenu();
+            TestGame.StepUntil(() => SceneManager.GetSceneByName(GameManager.MAIN_MENU_SCENE).isLoaded && !game.IsTownSceneLoaded(), 600);
+
+            GameSlot slot = SavedSlot(game, 1, 1);
+            for (int i = 0; i <= (int)HeroMerchantInventory.EquipmentSlot.Weapon2; i++)
+            {
+                slot.willEquippedItems.Add(new ItemSaveInfo());
+            }
+            slot.shopSaveInfo.salesBox.items.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("HP Potion I"), 1));
+
+            StartGamePanel.UpdateSlotToNewGamePlus(slot);
+
+            // Its recipe: 10 gold of labour and a Rich Jelly (5), so 15 >> 1 = 7, not goldValue 20 >> 1.
+            Assert.Equal(7, slot.willGold);
+        }
+
+        [Fact]
+        public void SaveAndLoad_SaveAllWritesFile_PreloadReadsSlotBackEqual()
+        {
+            GameManager game = TestGame.Boot();
+            GameSlot slot = SavedSlot(game, 1, 0);
+            slot.willGold = 777;
+            slot.daysPassed = 4;
+            slot.willInventory.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Iron Bar"), 7));
+            slot.townboardSaveInfo.UnlockBlacksmith();
+            slot.bankerSaveInfo.moneyInvested = 300;
+            game.currentGameSlot = slot;
+
+            game.SaveAll();
+
+            string file = Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_PATH"), "steam-remote", GameManager.SAVE_FILE);
+            Assert.True(File.Exists(file));
+            Assert.True(slot.timeLastSave > Day);
+            string saved = Json(slot);
+
+            game.PreloadGameSlot();
+            GameSlot back = game.gameSaveData.gameSlots[1];
+            Assert.NotSame(slot, back);
+            Assert.Same(back, game.currentGameSlot);
+            Assert.Equal(777, back.willGold);
+            Assert.Equal(7, back.willInventory[0].quantity);
+            Assert.Equal(saved, Json(back));
+        }
+
+        [Fact]
+        public void Pause_StopsTimeAndRaisesOnGamePaused_UnpauseRestoresGameSpeed()
+        {
+            GameManager game = TestGame.Boot();
+            var raised = new List<bool>();
+            Action<bool> handler = raised.Add;
+            GameManager.OnGamePaused += handler;
+            try
+            {
+                game.SetGameSpeed(1.5f);
+                game.PauseGame();
+                float time = Time.time;
+                TestGame.Step(10);
+                Assert.True(game.isGamePaused);
+                Assert.Equal(0f, Time.timeScale);
+                Assert.Equal(time, Time.time);
+
+                // A speed change while paused waits for the unpause.
+                game.SetGameSpeed(2f);
+                Assert.Equal(0f, Time.timeScale);
+
+                game.UnpauseGame();
+                Assert.False(game.isGamePaused);
+                Assert.Equal(2f, Time.timeScale);
+                Assert.Equal(new[] { true, false }, raised);
+            }
+            finally
+            {
+                GameManager.OnGamePaused -= handler;
+            }
+        }
+
+        [Fact]
+        public void Travel_TownDungeonAndEmblemPortal_FlagsAndEvents()
+        {
+            GameManager game = TestGame.Boot();
+            GameSlot slot = StartNewGame(game, 0);
+            var dungeonLoads = new List<bool>();
+            int townLoads = 0;
+            game.OnDungeonLoaded += dungeonLoads.Add;
+            game.OnTownLoaded += () => townLoads++;
+
+            game.LoadDungeonScene(ItemMaster.Culture.Golem, 0, false);
+            Assert.False(game.NotLoadingScene);
+            TestGame.StepUntil(() => dungeonLoads.Count == 1, 600);
+            Assert.True(game.IsDungeonSceneLoaded() && !game.IsTownSceneLoaded());
+            Assert.False(dungeonLoads[0]);
+            Assert.False(game.isSceneLoadedFromEmblemPortal || game.isTownLoadedFromMainmenu);
+            Assert.True(slot.IsValid, "entering the dungeon saves the slot");
+
+            game.LoadTownSceneFromDungeon(false);
+            TestGame.StepUntil(() => townLoads == 1, 600);
+            Assert.True(game.IsTownSceneLoaded() && !game.IsDungeonSceneLoaded() && game.NotLoadingScene);
+            Assert.False(game.isSceneLoadedFromEmblemPortal);
+
+            slot.emblemDungeon = new DungeonSaveInfo() { culture = ItemMaster.Culture.Golem, floor = 1 };
+            game.LoadDungeonSceneFromEmblemPortal();
+            TestGame.StepUntil(() => dungeonLoads.Count == 2, 600);
+            Assert.True(game.IsDungeonSceneLoaded() && game.isSceneLoadedFromEmblemPortal);
+
+            game.LoadTownSceneFromEmblemPortal();
+            TestGame.StepUntil(() => townLoads == 2, 600);
+            Assert.True(game.IsTownSceneLoaded() && !game.IsDungeonSceneLoaded() && game.isSceneLoadedFromEmblemPortal);
+        }
+
+        [Theory]
+        [InlineData(GameSlot.GameType.Normal, true, 0)]
+        [InlineData(GameSlot.GameType.NewGamePlus, false, 1)]
+        [InlineData(GameSlot.GameType.NewGamePlus, true, 2)]
+        public void GamePlusLevel_FromSlotTypeAndDlcCompleted(GameSlot.GameType type, bool dlcCompleted, int level)
+        {
+            GameManager game = TestGame.Boot();
+            GameSlot slot = SavedSlot(game, 0, 0, type);
+            slot.wasDlcCompleted = dlcCompleted;
+            game.currentGameSlot = slot;
+
+            Assert.Equal(level, game.GetCurrentGamePlusLevel());
+        }
+
+        [Fact]
+        public void PreloadGameSlot_SlotNeedingUnownedOrUnknownDlc_IsMarkedInvalid()
+        {
+            GameManager game = TestGame.Boot();
+            // The bundle of this DLC is installed (test data) but the platform reports it unpaid.
+            SavedSlot(game, 0, 0).dlc.Add(new DLCSaveInfo() { id = "WANDERER_DLC", data = string.Empty });
+            SavedSlot(game, 1, 0).dlc.Add(new DLCSaveInfo() { id = "NO_SUCH_DLC", data = string.Empty });
+            SavedSlot(game, 2, 0);
+            game.SerializeGameSlot();
+
+            game.PreloadGameSlot();
+
+            GameSlot[] slots = game.gameSaveData.gameSlots;
+            Assert.True(slots[0].hasInvalidDLC);
+            Assert.Equal("WANDERER_DLC", Assert.Single(slots[0].invalidDLC).info.internalId);
+            Assert.True(slots[1].hasInvalidDLC);
+            Assert.Equal(new[] { "NO_SUCH_DLC" }, slots[1].notFoundDLCs);
+            Assert.False(slots[2].hasInvalidDLC);
+        }
+
+        [Fact]
+        public void SetGameSpeedForTime_RestoresGameSpeedAfterRealTime_UnlessPaused()
+        {
+            GameManager game = TestGame.Boot();
+
+            game.SetGameSpeedForTime(0.1f, 0.5f);
+            Assert.Equal(0.1f, Time.timeScale);
+            TestGame.Step(20);
+            Assert.Equal(0.1f, Time.timeScale);
+            // A second hit that must not override leaves the running one.
+            game.SetGameSpeedForTime(0.5f, 5f, false);
+            Assert.Equal(0.1f, Time.timeScale);
+            TestGame.StepUntil(() => Time.timeScale == 1f, 30);
+
+            // Paused when the moment ends: the pause holds.
+            game.SetGameSpeedForTime(0.1f, 0.5f);
+            game.PauseGame();
+            TestGame.Step(60);
+            Assert.Equal(0f, Time.timeScale);
+            game.UnpauseGame();
+        }
+    }
+}

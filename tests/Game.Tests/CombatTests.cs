@@ -1,0 +1,664 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Moonlighter.Weapons;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Hero, weapons, enemies, bosses, familiars and amulets (issue 11), through the game's classes.
+    /// </summary>
+    public class CombatTests
+    {
+        #region Builder
+
+        /// <summary>
+        /// What the town and dungeon scenes hold for combat, built on the booted GameManager with a
+        /// new slot: the scene managers and HUD, a prefab register (item stack, weapon art), the
+        /// hero and, on demand, a dungeon floor and enemies.
+        /// </summary>
+        sealed class Arena
+        {
+            public GameManager game;
+            public PrefabRegister prefabs;
+            public HeroMerchant hero;
+            public DungeonManager dungeon;
+
+            public HeroMerchantStats Stats { get { return hero.heroMerchantStats; } }
+
+            public static Arena Boot()
+            {
+                var a = new Arena();
+                a.game = TestGame.Boot();
+                a.game.ResetSlot(0);
+                a.game.currentGameSlot = a.game.gameSaveData.gameSlots[0];
+
+                var scene = new GameObject("SceneManagers");
+                a.prefabs = scene.AddComponent<PrefabRegister>();
+                a.prefabs.prefabs = new List<UnityEngine.Object> { ItemStackPrefab() };
+                foreach (string weapon in new[] { "BareHands", "TrainingSword", "TrainingBigSword" })
+                {
+                    a.prefabs.prefabs.Add(WeaponArt(weapon));
+                }
+                Wire(scene.AddComponent<TimeManagerV2>());
+                Wire(scene.AddComponent<CameraManager>());
+                Wire(scene.AddComponent<PlaylistManager>());
+                var indicators = Wire(scene.AddComponent<QuantitytIndicatorManager>());
+                indicators.floatingDamageIndicatorPrefab = Prefab<FloatingDamageIndicator>("FloatingDamage", typeof(Text));
+                indicators.floatingDamageSriteIndicatorPrefab = Prefab<FloatingDamageSpriteIndicator>("FloatingDamageSprite");
+                indicators.floatingDeathSpriteIndicatorPrefab = Prefab<FloatingDamageSpriteIndicator>("FloatingDeathSprite");
+                var gui = Wire(GUIManager.Instance != null ? GUIManager.Instance : new GameObject("GUI").AddComponent<GUIManager>());
+                typeof(GUIManager).GetField("dungeonWelcomeScroll", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(gui, Wire(new GameObject("WelcomeScroll").AddComponent<DungeonWelcomeScroll>()));
+                var hud = gui.HUDSPanel = Wire(new GameObject("HUD").AddComponent<HUDManager>());
+                hud.pendantShortcutHUD = Wire(hud.gameObject.AddComponent<PendantShortcutHUD>());
+                hud.wandererFeedback = Wire(new GameObject("WandererFeedback").AddComponent<WandererFeedback>());
+                hud.minimap = Wire(new GameObject("Minimap").AddComponent<MinimapPanel>());
+                hud.goldHUDText.text = hud.slimeCoinsHUDText.text = "0";
+                for (int i = 0; i < 2; i++)
+                {
+                    hud.goldBagImage.Add(new GameObject("GoldBag").AddComponent<Image>());
+                }
+                hud.goldBagSprites.Add(null);
+                var canvas = new GameObject("ItemCanvas");
+                canvas.tag = "ItemCanvas";
+                return a;
+            }
+
+            /// <summary>
+            /// A prefab of the scene: a parked object holding the component (and engine parts).
+            /// </summary>
+            static GameObject Prefab<T>(string name, params Type[] parts) where T : Component
+            {
+                var go = new GameObject(name);
+                go.AddComponent<RectTransform>();
+                foreach (Type part in parts)
+                {
+                    go.AddComponent(part);
+                }
+                Wire(go.AddComponent<T>());
+                return go;
+            }
+
+            /// <summary>
+            /// A weapon's in-game art: its animator and sprite.
+            /// </summary>
+            static GameObject WeaponArt(string name)
+            {
+                var go = new GameObject(name);
+                go.AddComponent<Animator>();
+                var sprite = new GameObject("Sprite");
+                sprite.transform.SetParent(go.transform);
+                sprite.AddComponent<SpriteRenderer>();
+                Wire(sprite.AddComponent<SpriteDepthOrderRender>());
+                return go;
+            }
+
+            static GameObject ItemStackPrefab()
+            {
+                var go = new GameObject("ItemStack");
+                new GameObject("Logic").transform.SetParent(go.transform);
+                var stack = Wire(go.AddComponent<ItemStack>());
+                stack.pickOnWalk = new GameObject("Pick").AddComponent<PickOnWalk>();
+                stack.pickOnWalk.transform.SetParent(go.transform);
+                return go;
+            }
+
+            /// <summary>
+            /// The hero as its prefab holds it: stats, inventory and controller with their child
+            /// objects, then HeroMerchant.Init as the slot load does it.
+            /// </summary>
+            public HeroMerchant Hero()
+            {
+                var go = new GameObject("HeroMerchant");
+                go.tag = "Player";
+                foreach (string child in new[] { "HeroMerchantArt", "Weapon", "Head", "Body", "Boots" })
+                {
+                    new GameObject(child).transform.SetParent(go.transform);
+                }
+                var trail = new GameObject("AbilityGhostEffect");
+                trail.transform.SetParent(go.transform);
+                Wire(trail.AddComponent<GhostEffect>());
+                go.AddComponent<Rigidbody2D>();
+                go.AddComponent<BoxCollider2D>();
+                go.AddComponent<Animator>();
+                Wire(go.AddComponent<SMAnimatorHandler>());
+                Wire(go.AddComponent<HeroMerchantStats>());
+                Wire(go.AddComponent<HeroMerchantInventory>());
+                var controller = Wire(go.AddComponent<HeroMerchantController>());
+                foreach (GameObject area in new[] { controller.leftActionArea, controller.rightActionArea, controller.frontActionArea, controller.backActionArea })
+                {
+                    Wire(area.AddComponent<ActionArea>());
+                }
+                hero = Wire(go.AddComponent<HeroMerchant>());
+                hero.depthOrderer = Wire(go.transform.Find("HeroMerchantArt").gameObject.AddComponent<SpriteDepthOrderRender>());
+                hero.willShieldLossAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
+                hero.willShieldLossWaveAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
+                hero.Init();
+                return hero;
+            }
+
+            /// <summary>
+            /// A dungeon floor of a culture with its current room, and the dungeon scene loaded. (Its
+            /// Init, which sends a death to the results panel, is left out: that panel is scene
+            /// content.)
+            /// </summary>
+            public DungeonManager Dungeon(ItemMaster.Culture culture, int level)
+            {
+                if (!SceneManager.GetSceneByName(GameManager.DUNGEON_SCENE).isLoaded)
+                {
+                    SceneManager.LoadScene(GameManager.DUNGEON_SCENE, LoadSceneMode.Additive);
+                    TestGame.Step();
+                }
+                dungeon = new GameObject("DungeonManager").AddComponent<DungeonManager>();
+                dungeon.SetDungeonAsNormal(culture, level);
+                dungeon.currentDungeonRoom = Wire(new GameObject("Room").AddComponent<DungeonRoom>());
+                dungeon.dungeonRooms = new List<DungeonRoom> { dungeon.currentDungeonRoom };
+                return dungeon;
+            }
+
+            /// <summary>
+            /// An enemy as a room spawns it: its stats read by name, no health bar.
+            /// </summary>
+            public Enemy Enemy(string name, Type behaviour = null)
+            {
+                var go = new GameObject(name);
+                go.tag = "SoftEnemy";
+                new GameObject("Art").AddComponent<SpriteRenderer>().transform.SetParent(go.transform);
+                go.AddComponent<Rigidbody2D>();
+                Wire((EnemyBehaviour)go.AddComponent(behaviour ?? typeof(EnemyBehaviour)));
+                var enemy = Wire(go.AddComponent<Enemy>());
+                enemy.showHealthBar = false;
+                enemy.itemDrops = new List<ItemDrop>();
+                enemy.Init(name);
+                return enemy;
+            }
+        }
+
+        /// <summary>
+        /// Fills the null references of a scene object to engine and plug-in types with blank
+        /// objects, and its lists with empty ones, as its scene or prefab would hold them.
+        /// </summary>
+        static T Wire<T>(T component) where T : Component
+        {
+            for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = f.IsPublic || f.GetCustomAttribute<SerializeField>() != null;
+                    if (!serialized || f.IsStatic || f.GetValue(component) != null)
+                    {
+                        continue;
+                    }
+                    if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        f.SetValue(component, Activator.CreateInstance(f.FieldType));
+                        continue;
+                    }
+                    if (f.FieldType.IsArray)
+                    {
+                        f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                        continue;
+                    }
+                    if (f.FieldType.Assembly != typeof(GameObject).Assembly)
+                    {
+                        continue;
+                    }
+                    var child = new GameObject(f.Name);
+                    child.AddComponent<RectTransform>();
+                    child.transform.SetParent(component.transform);
+                    if (f.FieldType == typeof(GameObject))
+                    {
+                        f.SetValue(component, child);
+                    }
+                    else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
+                    {
+                        f.SetValue(component, typeof(Transform).IsAssignableFrom(f.FieldType) ? child.transform : child.AddComponent(f.FieldType));
+                    }
+                    else
+                    {
+                        UnityEngine.Object.DestroyImmediate(child);
+                    }
+                }
+            }
+            return component;
+        }
+
+        #endregion
+
+        #region Jobs
+
+        static ItemStack Item(string name, int quantity = 1)
+        {
+            ItemStack stack = ItemStack.Create(ItemDatabase.GetItemByName(name), quantity);
+            Assert.NotNull(stack);
+            return stack;
+        }
+
+        /// <summary>
+        /// Steps until the enemy's hit flash, which keeps it from further hits, has ended.
+        /// </summary>
+        static void AfterHit(Enemy enemy)
+        {
+            TestGame.StepUntil(() => !enemy.enemyBehaviour.IsEnemyPlayingDamagedEffect(), 600);
+        }
+
+        /// <summary>
+        /// An amulet the game's item data doesn't list, with its effect in the prefab register.
+        /// </summary>
+        static ItemStack Amulet<T>(Arena a, Action<T> prefab = null) where T : AmuletMoonlighterEffect
+        {
+            var effect = new GameObject(typeof(T).Name);
+            T component = Wire(effect.AddComponent<T>());
+            component.effectName = typeof(T).Name;
+            prefab?.Invoke(component);
+            a.prefabs.prefabs.Add(effect);
+            var master = new AmuletEquipmentMaster { name = typeof(T).Name, amuletEffectName = typeof(T).Name, equipmentSlot = EquipmentItemMaster.EquipmentSlot.Amulet, stats = new StatsModificator() };
+            return ItemStack.Create(master, 1);
+        }
+
+        [Fact]
+        public void Hero_TakesDamage_DiesAndKeepsOnlyHisPockets()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            var hero = a.Hero();
+            var inventory = hero.heroMerchantInventory;
+            ItemStack pocket = Item("Golem Shard"), bag = Item("Iron Bar");
+            inventory.SetItem(pocket, 0);
+            inventory.SetItem(bag, Constants.GetInt("pocketSize"));
+            bool died = false;
+            Action onDie = () => died = true;
+            HeroMerchant.OnDie += onDie;
+            try
+            {
+                hero.DealDamageToPlayer(40f, "GolemSoldier");
+                Assert.Equal(60f, (float)a.Stats.currentHealth.Value);
+                hero.DealDamageToPlayer(40f, "GolemSoldier");
+                Assert.Equal(60f, (float)a.Stats.currentHealth.Value); // the invincibility window after a hit
+                TestGame.Step(70);
+
+                hero.DealDamageToPlayer(500f, "GolemSoldier");
+                Assert.Equal(0f, (float)a.Stats.currentHealth.Value);
+                Assert.True(a.Stats.isDead);
+                hero.OnWillDeathAnimationEnded();
+                Assert.True(died);
+            }
+            finally
+            {
+                HeroMerchant.OnDie -= onDie;
+            }
+
+            // The results panel (scene content) then empties what isn't in a pocket and loads the town.
+            inventory.RemoveAllNotSafeItems();
+            Assert.Same(pocket, inventory.slots[0].item);
+            Assert.Null(inventory.slots[Constants.GetInt("pocketSize")].item);
+            a.game.LoadTownSceneFromDungeon(false);
+            TestGame.StepUntil(() => a.game.IsTownSceneLoaded() && a.game.NotLoadingScene, 600);
+            Assert.False(a.game.IsDungeonSceneLoaded());
+        }
+
+        [Fact]
+        public void Pendant_CostsByCultureAndFloor_PaidOnlyWhenAffordable()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 2);
+            var hero = a.Hero();
+            hero.currentDungeonLevel = 2;
+
+            int cost = HeroMerchant.GetPendantCost();
+            Assert.Equal((int)(Constants.GetIntArray("merchantPendantNeededMoney")[(int)ItemMaster.Culture.Golem] * (1f + Constants.GetFloat("pendantIncrementPerLevel") * 2)), cost);
+            hero.addGold(cost - 1);
+            Assert.False(hero.CanUsePendant);
+            hero.UseMerchantPendant();
+            Assert.Equal(cost - 1, hero.GetCurrentGold());
+
+            hero.addGold(11);
+            Assert.True(hero.CanUsePendant);
+            hero.UseMerchantPendant();
+            Assert.Equal(10, hero.GetCurrentGold());
+            Assert.True(a.game.isGamePaused); // while the pendant's animation takes the hero home
+        }
+
+        [Fact]
+        public void Weapon_ComboAndChargedAttack_DamageEnemyByItsStats()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            var hero = a.Hero();
+            ItemStack sword = Item("Training Big Sword");
+            float strength = a.Stats.strength.Value;
+            hero.heroMerchantInventory.SetEquippedItemByType(sword, HeroMerchantInventory.EquipmentSlot.Weapon1);
+            Assert.Equal(strength + 18f, (float)a.Stats.strength.Value);
+            strength = a.Stats.strength.Value;
+
+            Enemy enemy = a.Enemy("GolemWarrior");
+            float health = enemy.enemyStats.CurrentHealth, defense = enemy.enemyStats.defense;
+            hero.heroMerchantController.comboCounter = 1;
+            sword.Weapon.SendMainAttackHit(enemy.gameObject);
+            Assert.Equal(health -= enemy.CalcHitDamage(strength, defense), enemy.enemyStats.CurrentHealth);
+
+            AfterHit(enemy);
+            hero.heroMerchantController.comboCounter = hero.heroMerchantController.maxComboCounter;
+            sword.Weapon.SendMainAttackHit(enemy.gameObject);
+            Assert.Equal(health -= enemy.CalcHitDamage(strength * hero.heroMerchantController.lastComboHitDamageMultiplier, defense), enemy.enemyStats.CurrentHealth);
+
+            AfterHit(enemy);
+            sword.Weapon.SendSecondaryAttackHit(enemy.gameObject);
+            float multiplier = ((WeaponEquipmentMaster)sword.master).secondaryAttackDamageMultiplier;
+            Assert.Equal(health - enemy.CalcHitDamage(strength * multiplier, defense), enemy.enemyStats.CurrentHealth);
+        }
+
+        [Fact]
+        public void EnemyStats_ScaleByFloorAndDifficulty()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            Enemy first = a.Enemy("GolemSoldier");
+            Assert.Equal(80f, first.enemyStats.maxHealth);
+            Assert.Equal(12f, first.enemyStats.strength);
+
+            a.dungeon.SetDungeonAsNormal(ItemMaster.Culture.Golem, 2);
+            OptionsManager.Set("GAME", "Difficulty", 2);
+            Enemy third = a.Enemy("GolemSoldier");
+            float hard = Constants.GetFloatArray("difficultyMod")[2], leveling = Constants.GetFloat("floorLevelingValue");
+            Assert.Equal(80f * (1 + leveling * 2) * hard, third.enemyStats.maxHealth, 3);
+            Assert.Equal(12f * (1 + leveling * (Mathf.Pow(2, 0.6f) - 0.5f)) * hard, third.enemyStats.strength, 3);
+            Assert.Equal(third.enemyStats.maxHealth, third.enemyStats.CurrentHealth);
+        }
+
+        [Fact]
+        public void Enemy_Killed_DropsItsLoot()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            a.Hero();
+            Enemy enemy = a.Enemy("GolemSoldier");
+            enemy.itemDrops.Add(new ItemDrop { item = "Golem Shard", dropProbability = 1f, minDropRate = 2, maxDropRate = 2 });
+            enemy.DealDamageToEnemy(1000f);
+            Assert.False(enemy.enemyStats.isAlive);
+
+            TestGame.StepUntil(() => enemy == null, 120);
+            var drops = a.dungeon.currentDungeonRoom.GetComponentsInChildren<ItemStack>();
+            Assert.Equal(2, Array.FindAll(drops, x => x.master.name == "Golem Shard").Length);
+        }
+
+        [Fact]
+        public void Boss_Death_ShowsTheChest_WhoseClosingOpensThePortal()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 2);
+            a.Hero();
+            a.game.bossDefeatedCulture = ItemMaster.Culture.Developer; // none this run
+            var roomGo = new GameObject("BossRoom");
+            roomGo.SetActive(false);
+            var room = Wire(roomGo.AddComponent<DungeonBossRoom>());
+            room.roomInfo = new DungeonRoomInfo { culture = ItemMaster.Culture.Golem };
+            var key = new GameObject("BossKey");
+            key.AddComponent<TrailRenderer>();
+            key.AddComponent<SpriteRenderer>();
+            room.bossKeyPrefab = key;
+            room.bossChest = Wire(new GameObject("BossChest").AddComponent<Chest>());
+            room.bossChest.gameObject.SetActive(false);
+            var roomPortal = new GameObject("RoomPortal");
+            roomPortal.SetActive(false);
+            room.portal = roomPortal.AddComponent<EmblemPortal>();
+            Enemy boss = a.Enemy("GolemWarrior", typeof(BossBehaviour));
+            var spawn = new GameObject("EnemySpawn");
+            spawn.transform.SetParent(new GameObject("RoomEnemies").transform);
+            boss.transform.SetParent(spawn.transform);
+            boss.enemyRoom = room;
+            room.Boss = (BossBehaviour)boss.enemyBehaviour;
+            a.dungeon.currentDungeonRoom = room;
+
+            room.StartBossAwakeAnimation();
+            room.Boss.EndedBossStartAnimation();
+            boss.DealDamageToEnemy(10000f);
+            Assert.False(boss.enemyStats.isAlive);
+            room.Boss.EndedBossDieAnimation(); // the death animation's end
+            Assert.Equal(ItemMaster.Culture.Golem, a.game.bossDefeatedCulture);
+            Assert.True(room.bossChest.gameObject.activeSelf);
+            Assert.False(a.hero.canUsePendant);
+
+            var emblemPortal = new GameObject("EmblemPortal").AddComponent<EmblemPortal>();
+            a.game._dungeonPortal = emblemPortal;
+            room.OnClosedBossChest();
+            TestGame.Step();
+            // The emblem's portal gives way to the boss portal, which GameManager spawns from its
+            // prefab (art, which this engine doesn't hold).
+            Assert.True(emblemPortal == null);
+        }
+
+        [Fact]
+        public void Familiar_EggHatchesAfterItsCycles_UnlocksAndIsEquipped()
+        {
+            var a = Arena.Boot();
+            a.Hero();
+            var time = TimeManagerV2.Instance;
+            FamiliarsManager.StartHatching(FamiliarBase.Familiars.GOLEM_TURRET);
+            Assert.True(FamiliarsManager.IsHatching(FamiliarBase.Familiars.GOLEM_TURRET));
+            Assert.Equal(FamiliarsManager.GetTotalHatchingCycles(FamiliarBase.Familiars.GOLEM_TURRET), FamiliarsManager.GetRemainingHatchCycles(FamiliarBase.Familiars.GOLEM_TURRET));
+
+            // The yard waits for the shop, whose level prefab is art this engine doesn't hold.
+            var shop = Wire(new GameObject("Shop").AddComponent<ShopManager>());
+            typeof(ShopManager).GetProperty("IsShopInited").SetValue(shop, true);
+            Wire(new GameObject("FamiliarsYard").AddComponent<FamiliarsYard>());
+            TestGame.Step(2);
+            for (int cycle = 1; cycle < FamiliarsManager.GetTotalHatchingCycles(FamiliarBase.Familiars.GOLEM_TURRET); cycle++)
+            {
+                time.SwapDayTime();
+                Assert.False(FamiliarsManager.IsUnlocked(FamiliarBase.Familiars.GOLEM_TURRET));
+            }
+            time.SwapDayTime();
+            Assert.True(FamiliarsManager.IsUnlocked(FamiliarBase.Familiars.GOLEM_TURRET));
+            Assert.False(FamiliarsManager.IsHatching(FamiliarBase.Familiars.GOLEM_TURRET));
+
+            FamiliarsManager.SetEquippedFamiliar(FamiliarBase.Familiars.GOLEM_TURRET);
+            Assert.True(FamiliarsManager.IsEquipped(FamiliarBase.Familiars.GOLEM_TURRET));
+            Assert.Equal(FamiliarBase.Familiars.GOLEM_TURRET, FamiliarsManager.GetFamiliarInSaveSlot());
+        }
+
+        [Fact]
+        public void Familiar_Hit_DamagesEnemyByHeroStrength()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            a.Hero();
+            var go = new GameObject("GraafGenerator");
+            go.SetActive(false);
+            go.AddComponent<Rigidbody2D>();
+            var familiar = Wire(go.AddComponent<GraafGeneratorFamiliar>());
+            familiar.familiarMovementTown = Wire(go.AddComponent<FlyingFamiliarMovement>());
+            familiar.familiarMovementDungeon = familiar.familiarMovementTown;
+            familiar.attackModifier = 0.5f;
+            go.SetActive(true);
+
+            Enemy enemy = a.Enemy("GolemSoldier");
+            float health = enemy.enemyStats.CurrentHealth;
+            go.SendMessage("OnTriggerEnter2D", enemy.gameObject.AddComponent<BoxCollider2D>());
+            Assert.Equal(health - a.Stats.strength.Value * 0.5f, enemy.enemyStats.CurrentHealth);
+        }
+
+        [Fact]
+        public void Amulet_EquippedAppliesItsEffect_RemovedUndoesIt()
+        {
+            var a = Arena.Boot();
+            var hero = a.Hero();
+            hero.heroMerchantInventory.SetEquippedItemByType(Item("Cloth Tunic"), HeroMerchantInventory.EquipmentSlot.Body);
+            ItemStack amulet = Amulet<GolemKingAmuletEffect>(a, x => { x.effectHealthToAddPercent = 0.2f; x.effectSpeedToSubstractPercent = 0.5f; });
+            float maxHealth = a.Stats.currentHealth.maxValue, speed = a.Stats.speed.Value;
+
+            hero.heroMerchantInventory.SetEquippedItemByType(amulet, HeroMerchantInventory.EquipmentSlot.Amulet1);
+            var effect = MoonlighterEffectRegistry.GetEffect<GolemKingAmuletEffect>();
+            Assert.NotNull(effect);
+            Assert.Equal(maxHealth + (Constants.GetFloat("kBaseHealth") + 20f) * 0.2f, (float)a.Stats.currentHealth.maxValue, 3);
+            Assert.Equal(speed - Constants.GetFloat("kBaseSpeed") * 0.5f, (float)a.Stats.speed.Value, 3);
+
+            hero.heroMerchantInventory.SetEquippedItemByType(null, HeroMerchantInventory.EquipmentSlot.Amulet1);
+            Assert.Null(MoonlighterEffectRegistry.GetEffect<GolemKingAmuletEffect>());
+            Assert.Equal(maxHealth, (float)a.Stats.currentHealth.maxValue);
+            Assert.Equal(speed, (float)a.Stats.speed.Value);
+        }
+
+        [Fact]
+        public void AmuletModifiers_ChangeDamageDealtAndTaken()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            var hero = a.Hero();
+            var inventory = hero.heroMerchantInventory;
+            ItemStack sword = Item("Training Sword");
+            inventory.SetEquippedItemByType(sword, HeroMerchantInventory.EquipmentSlot.Weapon1);
+            inventory.SetEquippedItemByType(Amulet<ChargedAttackAmuletEffect>(a), HeroMerchantInventory.EquipmentSlot.Amulet1);
+
+            // Dealt: a fully charged secondary attack makes the next normal hits stronger.
+            Enemy enemy = a.Enemy("GolemWarrior");
+            float health = enemy.enemyStats.CurrentHealth;
+            sword.Weapon.SecondaryAttackFullyCharged();
+            enemy.DealDamageToEnemy(10f);
+            Assert.Equal(health - enemy.CalcHitDamage(10f, enemy.enemyStats.defense) * 1.2f, enemy.enemyStats.CurrentHealth, 3);
+            sword.Weapon.SecondaryAttackFinished();
+            AfterHit(enemy);
+            health = enemy.enemyStats.CurrentHealth;
+            enemy.DealDamageToEnemy(10f);
+            Assert.Equal(health - enemy.CalcHitDamage(10f, enemy.enemyStats.defense), enemy.enemyStats.CurrentHealth, 3);
+
+            // Taken: the life-drain amulet adds its share to each hit; the angel amulet adds nothing
+            // until its revive.
+            inventory.SetEquippedItemByType(Amulet<Moonlighter.DLC.WandererDungeon.LifeDrainAmuletEffect>(a, x => x.increasedDamagePercent = 50f), HeroMerchantInventory.EquipmentSlot.Amulet2);
+            hero.DealDamageToPlayer(10f, "GolemSoldier");
+            Assert.Equal(85f, (float)a.Stats.currentHealth.Value);
+            inventory.SetEquippedItemByType(Amulet<AngelAmuletEffect>(a), HeroMerchantInventory.EquipmentSlot.Amulet2);
+            TestGame.Step(70); // past the invincibility window after a hit
+            hero.DealDamageToPlayer(10f, "GolemSoldier");
+            Assert.Equal(75f, (float)a.Stats.currentHealth.Value);
+        }
+
+        [Fact]
+        public void TrickWeapon_StrengthScalesByFloor()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Wanderer, 0);
+            a.Hero();
+            var master = new TrickWeaponMaster { name = "Trick Sword", equipmentSlot = EquipmentItemMaster.EquipmentSlot.Weapon, weaponType = WeaponEquipmentMaster.WeaponType.ShortSword, stats = new StatsModificator { strength = 100 } };
+            float[] perLevel = Constants.GetFloatArray("trickWeaponsPerLevelStrength");
+            Assert.Equal(1.2f, perLevel[2]);
+            foreach (int level in new[] { 0, 2 })
+            {
+                a.dungeon.SetDungeonAsNormal(ItemMaster.Culture.Wanderer, level);
+                ItemStack trick = ItemStack.Create(master, 1);
+                Assert.NotNull(trick.TrickWeapon);
+                Assert.Equal(level == 0 ? 100 : 120, trick.Equipment.GetEquipmentStats().modificator.strength);
+            }
+        }
+
+        #endregion
+
+        #region Rules
+
+        [Theory]
+        [InlineData(40f, 25f, 30f)]   // a quarter of 40 is held off
+        [InlineData(25f, 10f, 23f)]   // 2.5 rounds to the even 2
+        [InlineData(25f, 30f, 17f)]   // 7.5 rounds to 8
+        [InlineData(10f, 150f, 0f)]   // defense over 100 never heals
+        public void HitDamage_DefenseHoldsOffARoundedShare(float hit, float defense, float damage)
+        {
+            TestGame.NewWorld();
+            Assert.Equal(damage, new GameObject("Hero").AddComponent<HeroMerchant>().CalcHitDamage(hit, defense));
+            Assert.Equal(damage, new GameObject("Enemy").AddComponent<Enemy>().CalcHitDamage(hit, defense));
+        }
+
+        [Fact]
+        public void Stat_ClampsToItsLimits_AndALockedStatRefusesWrites()
+        {
+            var stat = new Stat(100f, 0f, 50f);
+            var heard = new List<float>();
+            stat.OnStateUpdated += heard.Add;
+            stat.Value = 150f;
+            stat.Value = -5f;
+            Assert.Equal(new List<float> { 100f, 0f }, heard);
+            stat.Value = 80f;
+            stat.maxValue = 60f;
+            Assert.Equal(60f, (float)stat.Value);
+            stat.variableStat = false;
+            stat.Value = 10f;
+            Assert.Equal(60f, (float)stat.Value);
+        }
+
+        [Fact]
+        public void HeroDamage_ShieldThenAbsorptionThenHealth()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            var hero = a.Hero();
+            a.Stats.shield.maxValue = 1;
+            a.Stats.shield.Value = 1;
+            hero.SetAbsorption(15f);
+
+            hero.DealDamageToPlayer(20f, "GolemSoldier");
+            Assert.Equal(0f, (float)a.Stats.shield.Value);
+            Assert.Equal(15f, (float)a.Stats.absorption.Value);
+            Assert.Equal(100f, (float)a.Stats.currentHealth.Value);
+            TestGame.Step(70);
+
+            hero.DealDamageToPlayer(20f, "GolemSoldier");
+            Assert.Equal(0f, (float)a.Stats.absorption.Value);
+            Assert.Equal(95f, (float)a.Stats.currentHealth.Value);
+            TestGame.Step(70);
+
+            // Self damage skips defense and the invincibility window.
+            a.Stats.defense.Value = 50f;
+            hero.DealDamageToPlayer(10f, "Trick", HeroMerchant.DamageType.Self);
+            hero.DealDamageToPlayer(10f, "Trick", HeroMerchant.DamageType.Self);
+            Assert.Equal(75f, (float)a.Stats.currentHealth.Value);
+        }
+
+        [Fact]
+        public void EnemyStatModificator_AddsOnceAndRemovesByKey()
+        {
+            var a = Arena.Boot();
+            Enemy enemy = a.Enemy("GolemSoldier");
+            EnemyStats stats = enemy.enemyStats;
+            stats.CurrentHealth = 40f;
+            var boost = new EnemyStatModificator { maxHealth = 80f, strength = 3f };
+            Assert.True(stats.AddModificator("boost", boost));
+            Assert.False(stats.AddModificator("boost", boost));
+            Assert.Equal(160f, stats.maxHealth);
+            Assert.Equal(80f, stats.CurrentHealth); // the health share is kept
+            Assert.Equal(15f, stats.strength);
+
+            Assert.True(stats.RemoveModificator("boost"));
+            Assert.False(stats.RemoveModificator("boost"));
+            Assert.Equal(80f, stats.maxHealth);
+            Assert.Equal(12f, stats.strength);
+            Assert.Equal(80f, stats.CurrentHealth);
+        }
+
+        [Fact]
+        public void ChargedAttackAmulet_MultiplierGrowsWithTheHeldCharge()
+        {
+            var a = Arena.Boot();
+            var hero = a.Hero();
+            ItemStack sword = Item("Training Sword");
+            hero.heroMerchantInventory.SetEquippedItemByType(Amulet<ChargedAttackAmuletEffect>(a), HeroMerchantInventory.EquipmentSlot.Amulet1);
+            var effect = MoonlighterEffectRegistry.GetEffect<ChargedAttackAmuletEffect>();
+
+            Assert.Equal(0f, effect.GetPlayerExtraDamageValue(10f, Enemy.EnemyDamageReceivedType.Normal));
+            sword.Weapon.SecondaryAttackFullyCharged();
+            Assert.Equal(2f, effect.GetPlayerExtraDamageValue(10f, Enemy.EnemyDamageReceivedType.Normal), 3);
+            Assert.Equal(0f, effect.GetPlayerExtraDamageValue(10f, Enemy.EnemyDamageReceivedType.Effect));
+            TestGame.Step(130);
+            Assert.Equal(5f, effect.GetPlayerExtraDamageValue(10f, Enemy.EnemyDamageReceivedType.Normal), 3);
+            TestGame.Step(60);
+            Assert.Equal(10f, effect.GetPlayerExtraDamageValue(10f, Enemy.EnemyDamageReceivedType.Normal), 3);
+            sword.Weapon.SecondaryAttackFinished();
+            Assert.Equal(0f, effect.GetPlayerExtraDamageValue(10f, Enemy.EnemyDamageReceivedType.Normal));
+        }
+
+        #endregion
+    }
+}

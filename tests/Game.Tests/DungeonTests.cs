@@ -1,0 +1,567 @@
+using System.Collections.Generic;
+using System.Linq;
+using Moonlighter.DungeonGeneration;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Dungeon floors (issue 10): the layout miners, the room database, the floor plan, and the
+    /// floor jobs built the way the generator prefab and the room prefab would hold them.
+    /// </summary>
+    public class DungeonTests
+    {
+        // ---------- rules: the miners ----------
+
+        /// <summary>
+        /// The global generator's layout: five common miners grow a cave from an entrance room whose
+        /// door side is blocked. Every room is reachable, links are both ways between neighbours,
+        /// nothing is dug through the blocked side and pathFromInit leads from the entrance.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CommonMiners_DigAConnectedCaveAroundTheBlockedEntrance(bool namespacedPath)
+        {
+            TestGame.NewWorld();
+            Random.InitState(7);
+            var cave = new CaveGenerator();
+            cave.Init();
+            for (int i = 0; i < 5; i++)
+            {
+                cave.CreateMiner(new CommonRoomMiner());
+            }
+            var init = new SingleCaveRoom();
+            init.units[0].blockedSouth = true;
+            if (namespacedPath)
+            {
+                init.pathFromInit = new List<Vector2> { init.position };
+            }
+            cave.AddRoom(init);
+
+            for (int i = 0; i < 200 && cave.rooms.Count < 20 && cave.areMinersAlive; i++)
+            {
+                cave.IterateMinners();
+            }
+
+            Assert.True(cave.rooms.Count >= 20);
+            Assert.True(cave.miners.Count <= CommonRoomMiner.maxCommonMiners);
+            Assert.Null(init.units[0].connectedSouth);
+            Assert.False(cave.usedRoomUnits.TryGetValue(Vector2.down, out var below) && below.connectedNorth == init);
+            Assert.Equal(cave.rooms.Count, Reachable(init).Count);
+            foreach (var room in cave.rooms)
+            {
+                AssertLinksBothWays(cave, room);
+                var path = room.pathFromInit;
+                if (room == init)
+                {
+                    continue;
+                }
+                Assert.Equal(Vector2.zero, path[0]);
+                for (int i = 1; i < path.Count; i++)
+                {
+                    Assert.Equal(1f, Vector2.Distance(path[i - 1], path[i]));
+                }
+                if (namespacedPath)
+                {
+                    Assert.Equal(room.position, path[path.Count - 1]);
+                }
+                else
+                {
+                    Assert.Equal(1f, Vector2.Distance(room.position, path[path.Count - 1]));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A fixed-steps miner digs one corridor of its steps and dies, so the namespaced loop
+        /// "while miners are alive" ends; walled in, it dies at once without digging.
+        /// </summary>
+        [Fact]
+        public void FixedStepsMiner_DigsItsStepsThenDies()
+        {
+            TestGame.NewWorld();
+            var cave = new CaveGenerator();
+            cave.Init();
+            cave.AddRoom(new SingleCaveRoom());
+            var miner = new FixedStepsMiner();
+            miner.Init(4);
+            cave.CreateMiner(miner);
+
+            for (int i = 0; i < 50 && cave.areMinersAlive; i++)
+            {
+                cave.IterateMinners();
+            }
+
+            Assert.True(miner.isDead);
+            Assert.False(cave.areMinersAlive);
+            Assert.Equal(5, cave.rooms.Count);
+            Assert.Equal(5, Reachable(cave.rooms[0]).Count);
+
+            var walled = new CaveGenerator();
+            walled.Init();
+            foreach (var cell in new[] { Vector2.zero, Vector2.up, Vector2.down, Vector2.left, Vector2.right })
+            {
+                walled.AddRoom(new SingleCaveRoom { position = cell });
+            }
+            var stuck = new FixedStepsMiner();
+            stuck.Init(3);
+            walled.CreateMiner(stuck);
+            walled.IterateMinners();
+            Assert.True(stuck.isDead);
+            Assert.Equal(5, walled.rooms.Count);
+        }
+
+        /// <summary>
+        /// The last floor's boss room: the boss miner climbs from a miner's cell until the six-cell
+        /// room fits above it, linked down to the room under its entrance cell.
+        /// </summary>
+        [Fact]
+        public void BossRoomMiner_PlacesTheBossRoomAboveALinkedRoom()
+        {
+            TestGame.NewWorld();
+            Random.InitState(3);
+            var cave = new CaveGenerator();
+            cave.Init();
+            for (int i = 0; i < 5; i++)
+            {
+                cave.CreateMiner(new CommonRoomMiner());
+            }
+            var init = new SingleCaveRoom();
+            cave.AddRoom(init);
+            for (int i = 0; i < 100 && cave.rooms.Count < 15; i++)
+            {
+                cave.IterateMinners();
+            }
+            cave.KillAllMiners();
+
+            cave.CreateMiner(new BossRoomMiner());
+            for (int i = 0; i < 100 && cave.areMinersAlive; i++)
+            {
+                cave.IterateMinners();
+            }
+
+            var boss = cave.rooms.Find(x => x is BossCaveRoom);
+            Assert.NotNull(boss);
+            var entrance = boss.units.Find(x => x.localPos == Vector2.zero);
+            var below = cave.usedRoomUnits[boss.position + Vector2.down];
+            Assert.Same(below.room, entrance.connectedSouth);
+            Assert.Same(boss, below.connectedNorth);
+            foreach (var unit in boss.units)
+            {
+                Assert.False(cave.usedRoomUnits.ContainsKey(boss.position + unit.localPos));
+            }
+            Assert.Equal(boss.position + Vector2.down, boss.pathFromInit[boss.pathFromInit.Count - 1]);
+            Assert.Contains(boss, Reachable(init));
+        }
+
+        // ---------- rules: the room database and the floor plan ----------
+
+        /// <summary>
+        /// The generator's room lists: common rooms without timed or chest rooms, by culture and
+        /// floor (slot level + 1), the timed and chest rooms apart, corrupted rooms from the other
+        /// cultures, and nothing (an empty list) for a culture with no rooms.
+        /// </summary>
+        [Fact]
+        public void RoomDatabase_FiltersRoomsByCultureFloorAndKind()
+        {
+            TestGame.NewWorld();
+            var database = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
+            database.ReadFromString(Resources.Load<TextAsset>("rooms").text);
+            var golem = ItemMaster.Culture.Golem;
+
+            var common0 = Names(database.GetRoomsByCulture(golem, 0));
+            Assert.Contains("GOLEM_ROOM_01", common0);
+            Assert.DoesNotContain("GOLEM_ROOM_05", common0);
+            Assert.Contains("GOLEM_ROOM_05", Names(database.GetRoomsByCulture(golem, 1)));
+            Assert.DoesNotContain(common0, x => x.StartsWith("GOLEM_CHEST") || x.StartsWith("GOLEM_TIMED") || x.StartsWith("GOLEM_MINIBOSS") || x.StartsWith("FOREST"));
+            Assert.All(database.GetTimedChestRoomsByCulture(golem, 0), x => Assert.True(x.isTimedRoom));
+            var chestRooms = database.GetChestRoomsByCulture(golem, 2);
+            Assert.Subset(new HashSet<string>(Names(chestRooms)), new HashSet<string> { "GOLEM_CHEST_01", "GOLEM_CHEST_02", "GOLEM_CHEST_03" });
+            Assert.All(chestRooms, x => Assert.Contains(x.obstaclesSpawnPacks[0].spawns, y => y.tile == DungeonRoomInfo.DungeonTile.Chest));
+            var corrupted = database.GetCorruptedRooms(golem);
+            Assert.NotEmpty(corrupted);
+            Assert.All(corrupted, x => Assert.Equal(ItemMaster.Culture.Forest, x.culture));
+            Assert.Empty(database.GetRoomsByCulture(ItemMaster.Culture.Desert, 0));
+            Assert.Null(database.GetRoomsByCultureAndLevel(golem, 3));
+        }
+
+        /// <summary>
+        /// LoadFromJSON re-reads both shipped files: the special room infos the generator places,
+        /// the culture's special room, the miniboss names, and the by-name lookup of a saved floor.
+        /// </summary>
+        [Fact]
+        public void RoomDatabase_LoadFromJSON_GivesSpecialRoomsAndLookups()
+        {
+            TestGame.NewWorld();
+            var database = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
+            database.LoadFromJSON();
+
+            Assert.Equal(new[] { "INITIAL", "ONSEN", "CRAZY_PETE", "WAVES", "DUNGEON_TO_HOME", "WANDERER_NEST", "ABANDONED_ITEMS" },
+                Names(new List<DungeonRoomInfo> { database.initRoomInfo, database.healingRoomInfo, database.campRoomInfo, database.waveRoomInfo,
+                    database.sendToHomeRoomInfo, database.wandererNestRoomInfo, database.abandonedItemsRoomInfo }));
+            Assert.Equal("SPECIAL_GOLEM", database.GetSpecialDungeonRoom(ItemMaster.Culture.Golem).name);
+            Assert.Null(database.GetSpecialDungeonRoom(ItemMaster.Culture.Tech));
+            Assert.Equal("GOLEM_MINIBOSS", database.database.GolemMinibossRoomName);
+            Assert.NotNull(database.database.rooms.Find(x => x.name == database.database.CorruptedGolemMinibossRoomName));
+
+            Assert.Equal("GOLEM_TIMED_01", database.GetRoomByName(ItemMaster.Culture.Golem, "GOLEM_TIMED_01").name);
+            Assert.Null(database.GetRoomByName(ItemMaster.Culture.Forest, "GOLEM_ROOM_01"));
+            database.initRoomInfo.culture = ItemMaster.Culture.Golem;
+            Assert.Same(database.initRoomInfo, database.GetRoomByName(ItemMaster.Culture.Golem, "INITIAL"));
+
+            var before = database.GetRoomsByCulture(ItemMaster.Culture.Golem, 0)[0];
+            before.weight = 0.001f;
+            database.LoadFromJSON();
+            Assert.Equal(1f, database.GetRoomByName(ItemMaster.Culture.Golem, before.name).weight);
+        }
+
+        /// <summary>
+        /// The run's floor plan: two different secret-room kinds on two different floors (0..2),
+        /// the other two kinds on no floor, and the corrupted room on one of the three floors.
+        /// </summary>
+        [Fact]
+        public void FloorPlan_RollsTwoSecretRoomsOnTwoFloors()
+        {
+            TestGame.NewWorld();
+            for (int seed = 0; seed < 40; seed++)
+            {
+                Random.InitState(seed);
+                var plan = new DungeonGenerator.FloorGenerationSaveInfo();
+                plan.ResetValues();
+                var floors = new[] { plan.dungeonToHomeFloor, plan.wavesRoomFloor, plan.abandonedItemsFloor, plan.wandererNestRoomFloor };
+                var placed = System.Array.FindAll(floors, x => x != -1);
+                Assert.Equal(2, placed.Length);
+                Assert.NotEqual(placed[0], placed[1]);
+                Assert.All(placed, x => Assert.InRange(x, 0, 2));
+                Assert.InRange(plan.corruptedRoomFloor, 0, 2);
+            }
+        }
+
+
+        // ---------- jobs: floors ----------
+
+        /// <summary>
+        /// A base-game floor: connected rooms, the entrance room with its level door on the south,
+        /// an exit room holding the next-level door, the onsen and the secret rooms of the floors
+        /// rolled in the run's plan.
+        /// </summary>
+        [Fact]
+        public void GenerateFloor_BuildsConnectedRoomsWithEntranceExitAndSpecialRooms()
+        {
+            using (var log = new LogCapture())
+            {
+                TestGame.Boot();
+                Floor.Start(ItemMaster.Culture.Golem, 0);
+                var manager = Floor.WaitUntilBuilt();
+
+                Assert.True(manager.dungeonRooms.Count >= Constants.GetInt("roomsInFloor1"), log.Text);
+                Assert.True(manager.initialDungeonRoom.isInit);
+                Assert.Equal(1, manager.initialDungeonRoom.specialRoomIndex);
+                var exit = manager.dungeonRooms.Find(x => x.isEnd);
+                Assert.IsType<NextLevelDoor>(exit.GetSpecialDoor());
+                Assert.NotNull(manager.healingDungeonRoom);
+                var main = manager.dungeonRooms.FindAll(x => !x.isSecret);
+                Assert.Equal(main.Count, Floor.Reachable(manager.initialDungeonRoom).Count);
+                var plan = DungeonGenerator.floorGenerationSaveInfo;
+                int secretsPlanned = new[] { plan.dungeonToHomeFloor, plan.wavesRoomFloor, plan.abandonedItemsFloor, plan.wandererNestRoomFloor }
+                    .Count(x => x == 0);
+                Assert.Equal(secretsPlanned, manager.dungeonRooms.Count(x => x.isSecret));
+                Assert.Equal(plan.wavesRoomFloor == 0, manager.dungeonRooms.Exists(x => x.isSecret && x.roomInfo.name == "WAVES"));
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        /// <summary>
+        /// Going down: the second floor keeps the run's plan and opens on the side opposite the
+        /// first floor's next-level door, with the last-level door there.
+        /// </summary>
+        [Fact]
+        public void GoDownAFloor_EntranceFacesThePreviousExit()
+        {
+            using (var log = new LogCapture())
+            {
+                TestGame.Boot();
+                Floor.Start(ItemMaster.Culture.Golem, 0);
+                Floor.WaitUntilBuilt();
+                var plan = DungeonGenerator.floorGenerationSaveInfo;
+                int exitSide = plan.lastDoorDirectionIndex;
+                int waves = plan.wavesRoomFloor;
+
+                Floor.Start(ItemMaster.Culture.Golem, 1);
+                var manager = Floor.WaitUntilBuilt();
+
+                Assert.Equal(1, manager.level);
+                Assert.Same(plan, DungeonGenerator.floorGenerationSaveInfo);
+                Assert.Equal(waves, plan.wavesRoomFloor);
+                Assert.Equal(exitSide ^ 1, manager.initialDungeonRoom.specialRoomIndex);
+                Assert.False(manager.initialDungeonRoom.roomDoors[exitSide ^ 1]);
+                Assert.NotNull(manager.initialDungeonRoom.GetComponentInChildren<DungeonLastLevelDoor>(true));
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        /// <summary>
+        /// Leaving through the emblem portal: the floor's DungeonSaveInfo holds every room by name
+        /// and cell with its links, the entrance and exit doors and the run's plan, survives the
+        /// save's JSON, and names rooms the database finds again for the rebuild.
+        /// </summary>
+        [Fact]
+        public void EmblemPortal_SavesTheFloorToResumeIt()
+        {
+            using (var log = new LogCapture())
+            {
+                TestGame.Boot();
+                Floor.Start(ItemMaster.Culture.Golem, 0);
+                var manager = Floor.WaitUntilBuilt();
+                manager.currentDungeonRoom = manager.healingDungeonRoom;
+
+                var saved = JsonUtility.FromJson<DungeonSaveInfo>(JsonUtility.ToJson(new DungeonSaveInfo(manager)));
+
+                Assert.Equal(ItemMaster.Culture.Golem, saved.culture);
+                Assert.Equal(manager.dungeonRooms.Count, saved.rooms.Count);
+                Assert.Equal(manager.dungeonRooms.IndexOf(manager.healingDungeonRoom), saved.portalRoomIndex);
+                Assert.Equal(DungeonGenerator.floorGenerationSaveInfo.wavesRoomFloor, saved.wavesRoomFloor);
+                var entrance = saved.rooms[manager.dungeonRooms.IndexOf(manager.initialDungeonRoom)];
+                Assert.Equal(1, entrance.lastLevelDoorIndex);
+                Assert.Equal(DungeonGenerator.floorGenerationSaveInfo.lastDoorDirectionIndex, saved.rooms.Single(x => x.nextLevelDoorIndex != -1).nextLevelDoorIndex);
+                Assert.Equal(manager.dungeonRooms.Count(x => x.isSecret), saved.rooms.Count(x => x.isSecret));
+                foreach (var room in saved.rooms)
+                {
+                    Assert.NotNull(DungeonGenerator.roomDatabase.GetRoomByName(room.culture, room.roomInfoName));
+                    foreach (int other in room.connections)
+                    {
+                        var next = saved.rooms[other];
+                        Assert.Equal(1, System.Math.Abs(next.x - room.x) + System.Math.Abs(next.y - room.y));
+                        Assert.Contains(saved.rooms.IndexOf(room), next.connections);
+                    }
+                }
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        // ---------- helpers ----------
+
+        /// <summary>
+        /// What the generator prefab of a culture and level, the room prefab of the room database
+        /// and the dungeon scene would hold, built as GameObjects with the game's own components.
+        /// The prefabs sit under an inactive holder, as assets do, and are copied by Instantiate.
+        /// </summary>
+        static class Floor
+        {
+            public static DungeonGenerator Start(ItemMaster.Culture culture, int level)
+            {
+                if (!UnityEngine.SceneManagement.SceneManager.GetSceneByName("Dungeon").isLoaded)
+                {
+                    UnityEngine.SceneManagement.SceneManager.LoadScene("Dungeon", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+                    TestGame.Step();
+                }
+                var prefabs = new GameObject("Prefabs");
+                prefabs.SetActive(false);
+                var database = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
+                database.dungeonRoomPrefab = Room(prefabs.transform);
+                database.LoadFromJSON();
+                DungeonGenerator.roomDatabase = database;
+
+                if (!Object.FindObjectOfType<PrefabRegister>())
+                {
+                    var scene = new GameObject("SceneManagers");
+                    scene.AddComponent<PrefabRegister>().prefabs = new List<Object>();
+                    scene.AddComponent<TimeManagerV2>();
+                    new GameObject("HUD").AddComponent<HUDManager>().wandererFeedback = new GameObject("WandererFeedback").AddComponent<WandererFeedback>();
+                }
+                if (!Object.FindObjectOfType<PolyNav2D>())
+                {
+                    var nav = new GameObject("PolyNav");
+                    nav.AddComponent<BoxCollider2D>();
+                    nav.AddComponent<PolyNav2D>();
+                }
+
+                var generator = new GameObject("GolemDungeonGenerator-" + level).AddComponent<DungeonGenerator>();
+                generator.culture = culture;
+                generator.level = level;
+                generator.firstLevelDoor = LevelDoor(prefabs.transform);
+                generator.lastLevelDoor = LevelDoor(prefabs.transform);
+                generator.nextLevelDoor = Door<NextLevelDoor>(prefabs.transform, "NextLevelDoor").gameObject;
+                generator.nextLevelDoor.GetComponent<NextLevelDoor>().doorAnimator = generator.nextLevelDoor.GetComponent<Animator>();
+                generator.ropePrefab = Child(prefabs.transform, "Rope");
+                generator.ropePrefab.AddComponent<DungeonRoomSecretRope>().ropeTransform = Child(generator.ropePrefab.transform, "RopeArt").transform;
+                generator.secretRoomAdvisorPrefab = Child(prefabs.transform, "Advisor");
+                generator.secretRoomAdvisorPrefab.AddComponent<DungeonRoomSecretAdvisor>().particles = generator.secretRoomAdvisorPrefab.AddComponent<ParticleSystem>();
+                generator.corruptedEffect = Child(prefabs.transform, "Corrupted").AddComponent<ParticleSystem>();
+                generator.doorAnimator = new RuntimeAnimatorController();
+                generator.corruptedDoorAnimators = new List<RuntimeAnimatorController>();
+                for (int i = 0; i < 10; i++)
+                {
+                    generator.corruptedDoorAnimators.Add(new RuntimeAnimatorController());
+                }
+                var register = generator.gameObject.AddComponent<DungeonPrefabRegister>();
+                register.corruptedDoors = new List<GameObject>();
+                for (int i = 1; i <= 4; i++)
+                {
+                    register.corruptedDoors.Add(Child(prefabs.transform, "CorruptedDoor" + i));
+                }
+                generator.Init();
+                generator.GenerateDungeonEditor();
+                return generator;
+            }
+
+            public static DungeonManager WaitUntilBuilt()
+            {
+                for (int i = 0; i < 2000 && Object.FindObjectOfType<DungeonGenerator>(); i++)
+                {
+                    TestGame.Step();
+                }
+                Assert.True(DungeonManager.Instance && !Object.FindObjectOfType<DungeonGenerator>(), "the floor was not built\n" + LogCapture.Exceptions);
+                return DungeonManager.Instance;
+            }
+
+            static GameObject Room(Transform parent)
+            {
+                var room = Child(parent, "DungeonRoom").AddComponent<DungeonRoom>();
+                var doors = Child(room.transform, "Doors").transform;
+                var background = Child(room.transform, "Background").transform;
+                Child(background, "Floor");
+                Child(background, "Wall");
+                room.cameraObjective = Child(room.transform, "CameraObjective").transform;
+                foreach (var side in new[] { "North", "South", "West", "East" })
+                {
+                    var door = Door<DungeonDoor>(doors, side + "Door");
+                    door.doorRoom = room;
+                    room.roomDoors.Add(door);
+                    room.roomDoorsBoundaries.Add(Child(room.transform, side + "Boundary"));
+                }
+                return room.gameObject;
+            }
+
+            static T Door<T>(Transform parent, string name) where T : DungeonDoor
+            {
+                var door = Child(parent, name);
+                door.AddComponent<BoxCollider2D>();
+                door.AddComponent<Animator>();
+                var result = door.AddComponent<T>();
+                result.playerEnterDestinyRoomPoint = Child(door.transform, "EnterPoint").transform;
+                return result;
+            }
+
+            static GameObject LevelDoor(Transform parent)
+            {
+                var door = Child(parent, "LevelDoor");
+                door.AddComponent<DungeonLastLevelDoor>().doorAnimator = door.AddComponent<Animator>();
+                return door;
+            }
+
+            static GameObject Child(Transform parent, string name)
+            {
+                var child = new GameObject(name);
+                child.transform.SetParent(parent);
+                return child;
+            }
+
+            public static HashSet<DungeonRoom> Reachable(DungeonRoom start)
+            {
+                var seen = new HashSet<DungeonRoom> { start };
+                var open = new Queue<DungeonRoom>(seen);
+                while (open.Count > 0)
+                {
+                    foreach (var door in open.Dequeue().roomDoors)
+                    {
+                        if (door && door.destinationRoom && seen.Add(door.destinationRoom))
+                        {
+                            open.Enqueue(door.destinationRoom);
+                        }
+                    }
+                }
+                return seen;
+            }
+        }
+
+        /// <summary>
+        /// The engine's log (the console) while a test runs, to show why a floor went wrong.
+        /// </summary>
+        sealed class LogCapture : System.IDisposable
+        {
+            readonly System.IO.TextWriter previous = System.Console.Out;
+            readonly System.IO.StringWriter writer = new System.IO.StringWriter();
+
+            static LogCapture current;
+
+            public static string Exceptions
+            {
+                get { return current == null ? "" : string.Join("\n", current.Text.Split("Exception: ").Skip(1).Select(x => string.Join("\n", x.Split("\n").Take(6)))); }
+            }
+
+            public LogCapture()
+            {
+                current = this;
+                System.Console.SetOut(writer);
+            }
+
+            public string Text
+            {
+                get { return writer.ToString(); }
+            }
+
+            /// <summary>
+            /// An exception logged from the dungeon's code (the scene managers built bare may log
+            /// their own).
+            /// </summary>
+            public bool HasException
+            {
+                get { return Text.Split("Exception: ").Skip(1).Any(x => x.Split("\n").Take(4).Any(y => y.Contains(" Dungeon"))); }
+            }
+
+            public void Dispose()
+            {
+                current = null;
+                System.Console.SetOut(previous);
+            }
+        }
+
+        static List<string> Names(List<DungeonRoomInfo> rooms)
+        {
+            return rooms.ConvertAll(x => x.name);
+        }
+
+        static HashSet<CaveRoom> Reachable(CaveRoom start)
+        {
+            var seen = new HashSet<CaveRoom> { start };
+            var open = new Queue<CaveRoom>(seen);
+            while (open.Count > 0)
+            {
+                foreach (var unit in open.Dequeue().units)
+                {
+                    foreach (var next in new[] { unit.connectedNorth, unit.connectedSouth, unit.connectedEast, unit.connectedWest })
+                    {
+                        if (next != null && seen.Add(next))
+                        {
+                            open.Enqueue(next);
+                        }
+                    }
+                }
+            }
+            return seen;
+        }
+
+        static void AssertLinksBothWays(CaveGenerator cave, CaveRoom room)
+        {
+            foreach (var unit in room.units)
+            {
+                var cell = room.position + unit.localPos;
+                var links = new[] { (unit.connectedNorth, Vector2.up), (unit.connectedSouth, Vector2.down), (unit.connectedEast, Vector2.right), (unit.connectedWest, Vector2.left) };
+                foreach (var (other, side) in links)
+                {
+                    if (other == null)
+                    {
+                        continue;
+                    }
+                    var neighbour = cave.usedRoomUnits[cell + side];
+                    Assert.Same(other, neighbour.room);
+                    var back = side == Vector2.up ? neighbour.connectedSouth : side == Vector2.down ? neighbour.connectedNorth : side == Vector2.right ? neighbour.connectedWest : neighbour.connectedEast;
+                    Assert.Same(room, back);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,196 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Items, bag, chests, potions and stats (issue 9), through the game's classes on the town
+    /// that ShopTests builds.
+    /// </summary>
+    public class ItemsTests
+    {
+        #region Jobs
+
+        [Fact]
+        public void Bag_StacksEquipsSwapsWeaponSetsAndRemoves()
+        {
+            var t = ShopTests.Town.Load();
+            var bag = t.Bag;
+            var jelly = ItemDatabase.GetItemByName("Rich Jelly");
+            Assert.True(bag.TryAddItem(ItemStack.Create(jelly, 7)));
+            Assert.True(bag.TryAddItem(ItemStack.Create(jelly, 7)));
+            Assert.Equal(14, bag.GetBagItemCount(jelly));
+            Assert.Equal(2, bag.GetItemIndexes(jelly).Count);
+
+            var helmet = t.Stack("Iron Helmet");
+            bag.TryAddItem(helmet);
+            Assert.True(bag.Equip(bag.GetFirstBagIndexEqualTo(helmet.master)));
+            Assert.Same(helmet, bag.GetEquippedItemByType(HeroMerchantInventory.EquipmentSlot.Head));
+
+            var sword = t.Stack("Soldier Sword");
+            bag.TryAddItem(sword);
+            bag.ToggleWeaponSet();
+            Assert.True(bag.Equip(bag.GetFirstBagIndexEqualTo(sword.master)));
+            Assert.Same(sword, bag.GetEquippedItemByType(HeroMerchantInventory.EquipmentSlot.Weapon2));
+
+            Assert.Equal(9, bag.RemoveItem(jelly, 9));
+            Assert.Equal(5, bag.GetBagItemCount(jelly));
+        }
+
+        [Fact]
+        public void Curses_MarkNeighbourSlotsWhilePlaced()
+        {
+            var t = ShopTests.Town.Load();
+            var cursed = t.Stack("Rich Jelly");
+            var effect = new GameObject("Curse").AddComponent<Effect>();
+            var action = effect.gameObject.AddComponent<InventorySlotAction>();
+            action.affectedDirections = (int)(InventorySlotAction.Direction.Right | InventorySlotAction.Direction.Bottom);
+            action.blockAffectedSlots = true;
+            effect.transform.SetParent(cursed.transform);
+            cursed.effect = effect;
+            effect.Init();
+            action.SetItem(cursed);
+
+            t.Bag.SetItem(cursed, 4);
+            action.SetSlotIndex(4);
+            effect.SetActive(true);
+            Assert.True(t.Bag.slots[9].isAffected);
+            Assert.True(t.Bag.IsSlotBlocked(9));
+            Assert.False(t.Bag.slots[5].isAffected, "slot 4 is the row's last column");
+            Assert.False(t.Bag.CanPlaceItemAt(t.Stack("Rich Jelly"), 4, true), "a cursed stack only stacks with an equal curse");
+
+            effect.SetActive(false);
+            Assert.False(t.Bag.slots[9].isAffected);
+            Assert.False(t.Bag.IsSlotBlocked(9));
+        }
+
+        [Fact]
+        public void Chests_StoreAndSaveTheirContentBySlot()
+        {
+            var t = ShopTests.Town.Load();
+            var chest = ShopTests.NewChest("Storage", 4);
+            var glass = ItemDatabase.GetItemByName("Desert Glass");
+            Assert.True(chest.TryAddItem(ItemStack.Create(glass, 8)));
+            Assert.True(chest.TryAddItem(ItemStack.Create(glass, 5)));
+            Assert.Equal(13, chest.GetItemCount(glass));
+            Assert.Equal(3, chest.ChestContent[1].Quantity);
+
+            var save = new ChestSaveInfo(chest);
+            Assert.Equal(4, save.items.Count);
+            Assert.Equal(new[] { 10, 3 }, new[] { save.items[0].quantity, save.items[1].quantity });
+            Assert.Equal(string.Empty, save.items[2].name);
+            Assert.Equal(13, ShopManager.GetItemCountFromChestSave(glass, save));
+
+            Assert.Equal(11, chest.RemoveItem(glass, 11));
+            Assert.Equal(2, chest.GetItemCount(glass));
+        }
+
+        [Fact]
+        public void ItemCatalogue_PlusLevelsScaleValueAndStacksMergeUpToTheirMax()
+        {
+            var t = ShopTests.Town.Load();
+            var sword = ItemDatabase.GetItemByName("Soldier Sword");
+            var sword1 = ItemDatabase.GetItemByName("Soldier Sword", 1);
+            Assert.Equal(1, sword1.plusLevel);
+            Assert.Equal((int)(sword.goldValue * Constants.GetFloat("ngpItemsValueFactor")), sword1.goldValue);
+            Assert.Equal((int)(((EquipmentItemMaster)sword).stats.strength * Constants.GetFloat("ngpWeaponsStrengthFactor")), ((EquipmentItemMaster)sword1).stats.strength);
+            Assert.Null(ItemDatabase.GetItemByName("No Such Item"));
+
+            var a = t.Stack("Iron Bar", 6);
+            var b = t.Stack("Iron Bar", 7);
+            Assert.True(a.CanStackWith(b));
+            Assert.False(a.CanStackWith(ItemStack.Create(ItemDatabase.GetItemByName("Iron Bar", 1))));
+            a.MergeWith(b);
+            Assert.Equal(new[] { 10, 3 }, new[] { a.Quantity, b.Quantity });
+            var split = ItemStack.CreateFrom(a, 4);
+            Assert.Equal(new[] { 6, 4 }, new[] { a.Quantity, split.Quantity });
+        }
+
+        [Fact]
+        public void Potion_HealsOnlyWhenHurtInTheDungeon()
+        {
+            var t = ShopTests.Town.Load();
+            var potion = t.Stack("HP Potion I", 2);
+            var stats = t.hero.heroMerchantStats;
+            stats.currentHealth.Value = stats.currentHealth.maxValue - 30;
+            Assert.False(potion.Consumable.SendConsumeEvent(), "not in town");
+
+            SceneManager.LoadScene(GameManager.DUNGEON_SCENE, LoadSceneMode.Additive);
+            TestGame.Step();
+            float health = stats.currentHealth.Value;
+            Assert.True(potion.Consumable.SendConsumeEvent());
+            Assert.Equal(health + Constants.GetFloat("HPPotionI"), (float)stats.currentHealth.Value, 3);
+            Assert.Equal(1, potion.Quantity);
+        }
+
+        [Fact]
+        public void Stats_EquipmentModifiersApplyOnlyTheirDifferenceAndComeOff()
+        {
+            var t = ShopTests.Town.Load();
+            var stats = t.hero.heroMerchantStats;
+            float strength = stats.strength.Value;
+            var equipment = new GameObject("Gear").AddComponent<EquipmentStats>();
+            equipment.AddModificator(new StatsModificator { strength = 5, health = 10 });
+            equipment.AddToHeroMerchant(stats);
+            equipment.AddToHeroMerchant(stats);
+            Assert.Equal(strength + 5, (float)stats.strength.Value);
+
+            equipment.AddModificator(new StatsModificator { strength = 2 });
+            Assert.Equal(strength + 7, (float)stats.strength.Value);
+            equipment.SubtractToHeroMerchant(stats);
+            Assert.Equal(strength, (float)stats.strength.Value);
+        }
+
+        #endregion
+
+        #region Rules
+
+        [Theory]
+        [InlineData(0, InventorySlotAction.Direction.Left, false)]
+        [InlineData(0, InventorySlotAction.Direction.Right, true)]
+        [InlineData(4, InventorySlotAction.Direction.TopRight, false)]
+        [InlineData(5, InventorySlotAction.Direction.BottomLeft, false)]
+        [InlineData(7, InventorySlotAction.Direction.Top, true)]
+        public void CurseDirections_DoNotWrapAroundBagRows(int index, InventorySlotAction.Direction direction, bool affects)
+        {
+            Assert.Equal(affects, InventorySlotAction.CanAffectSlotFrom(index, direction));
+        }
+
+        [Fact]
+        public void CurseDirections_OffsetsFollowTheFiveColumnBag()
+        {
+            Assert.Equal(new[] { -5, -4, 1, 6, 5, 4, -1, -6 }, new[]
+            {
+                InventorySlotAction.GetIndexByDirection(InventorySlotAction.Direction.Top),
+                InventorySlotAction.GetIndexByDirection(InventorySlotAction.Direction.TopRight),
+                InventorySlotAction.GetIndexByDirection(InventorySlotAction.Direction.Right),
+                InventorySlotAction.GetIndexByDirection(InventorySlotAction.Direction.BottomRight),
+                InventorySlotAction.GetIndexByDirection(InventorySlotAction.Direction.Bottom),
+                InventorySlotAction.GetIndexByDirection(InventorySlotAction.Direction.BottomLeft),
+                InventorySlotAction.GetIndexByDirection(InventorySlotAction.Direction.Left),
+                InventorySlotAction.GetIndexByDirection(InventorySlotAction.Direction.TopLeft),
+            });
+        }
+
+        [Fact]
+        public void Stat_ClampsToItsRangeAndReportsTheStoredValue()
+        {
+            var stat = new Stat(100, 0, 50);
+            var reported = new List<float>();
+            stat.OnStateUpdated += reported.Add;
+            stat.Value = 150;
+            stat.Value = -5;
+            stat.Value = 30;
+            stat.maxValue = 20;
+            Assert.Equal(new List<float> { 100, 0, 30 }, reported);
+            Assert.Equal(20f, (float)stat.Value);
+            stat.variableStat = false;
+            stat.Value = 10;
+            Assert.Equal(20f, (float)stat.Value);
+        }
+
+        #endregion
+    }
+}

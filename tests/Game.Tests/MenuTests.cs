@@ -1,0 +1,668 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using DarkTonic.MasterAudio;
+using EvsaLin.Languages.I2;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Issue 12: GUI routing and the HUD, text and localization, the notebook, the tutorial start,
+    /// credits, the debug give-item, analytics, Razer lighting and music.
+    /// </summary>
+    public class MenuTests
+    {
+        #region Jobs
+
+        [Fact]
+        public void PauseWithPopUp_RoutesInputAndReturnsToTheGame()
+        {
+            var gm = TestGame.Boot();
+            var scene = Ui.Scene(gm);
+            var gui = scene.Gui;
+
+            gui.GoToPausePanel();
+            Assert.Same(scene.Pause, gui.currentInventory);
+            Assert.True(gm.isGamePaused);
+            Assert.Equal(0f, Time.timeScale);
+            TestGame.StepUntil(() => scene.Pause.receiveInput, 120);
+
+            // A pop-up over the pause panel takes the input, and gives it back when closed.
+            gui.ShowImageConfirmationPopUp(Ui.Sprite(), 0.5f);
+            Assert.Same(scene.Confirm, gui.CurrentPanel);
+            Assert.False(scene.Pause.receiveInput);
+            TestGame.StepUntil(() => scene.Confirm.receiveInput, 120);
+            scene.Confirm.OnAButtonPressed();
+            Assert.Null(gui.currentPopUp);
+            Assert.Same(scene.Pause, gui.CurrentPanel);
+            Assert.True(scene.Pause.receiveInput);
+
+            // Resume closes the pause panel after its animation and restores the time scale.
+            Assert.True(scene.Pause.OnBButtonPressed());
+            TestGame.StepUntil(() => gui.currentInventory == null, 120);
+            Assert.False(gm.isGamePaused);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(scene.Pause.IsActive());
+        }
+
+        [Fact]
+        public void HudCounters_FollowGoldAndSlimeCoins()
+        {
+            var gm = TestGame.Boot();
+            gm.ResetSlot(0);
+            gm.currentGameSlot = gm.gameSaveData.gameSlots[0];
+            gm.currentGameSlot.willGold = 100;
+            var scene = Ui.Scene(gm);
+            TestGame.Step(90);
+            Assert.Equal("100", scene.Hud.goldHUDText.text);
+
+            scene.Hero.addGold(250);
+            scene.Hero.AddSlimeCoins(40);
+            TestGame.Step(240);
+            Assert.Equal("350", scene.Hud.goldHUDText.text);
+            Assert.Equal("40", scene.Hud.slimeCoinsHUDText.text);
+            Assert.Equal("+40", scene.Hud.addedSlimeCoinsHUDText.text);
+
+            // Spending more than there is empties the purse; the counter follows down to zero.
+            scene.Hero.addGold(-1000);
+            scene.Hero.AddSlimeCoins(-5);
+            TestGame.Step(240);
+            Assert.Equal("0", scene.Hud.goldHUDText.text);
+            Assert.Equal("-1000", scene.Hud.addedGolHUDText.text);
+            Assert.Equal("35", scene.Hud.slimeCoinsHUDText.text);
+        }
+
+        [Fact]
+        public void QuestTable_IsReadAtBootIntoQuestObjects()
+        {
+            TestGame.Boot();
+
+            var quests = QuestManager.GetQuests();
+            Assert.NotEmpty(quests);
+            Assert.Equal(ItemMaster.Culture.Golem, quests[0].culture);
+            Assert.Equal("Iron Bar", quests[0].target);
+            Assert.Equal(3, quests[0].quantity);
+            Assert.Equal(150, quests[0].reward);
+            Assert.Equal("BRING_IRON_BARS", quests[0].description);
+            Assert.Equal(QuestVisitorMind.QuestVisitorType.Hero, quests[1].giverType);
+        }
+
+        [Fact]
+        public void LocalizedDialog_IsWrappedColouredAndTyped()
+        {
+            TestGame.NewWorld();
+            var gui = Ui.Gui();
+            var source = new LanguageSourceData();
+            source.AddLanguage("English", "en");
+            source.AddTerm("TUTORIAL/MOVE").SetTranslation(0, "Walk to the #door# and press :A: to open it");
+            LocalizationManager.AddSource(source);
+            try
+            {
+                var table = ScriptableObject.CreateInstance<RichTextColorTable>();
+                table.colorTable = new List<RichTextColorTable.RichTextColorTableEntry>
+                {
+                    new RichTextColorTable.RichTextColorTableEntry { key = "#", color = new Color32(66, 41, 9, 255) }
+                };
+                table.spriteTable = new List<RichTextColorTable.RichTextSpriteTableEntry>
+                {
+                    new RichTextColorTable.RichTextSpriteTableEntry { key = ":A:", spriteName = "button_a" }
+                };
+                var dialog = Ui.Dialog(table);
+
+                dialog.ShowDialog(Localization.Get("TUTORIAL/MOVE"), 0f);
+                var text = dialog.GetComponentInChildren<Text>();
+                TestGame.Step(400);
+
+                Assert.Equal("Walk to the <color=#422909FF>door</color> and\npress <sprite=\"button_a\" index=0> to open it", text.text);
+            }
+            finally
+            {
+                LocalizationManager.RemoveSource(source);
+            }
+        }
+
+        [Fact]
+        public void AnalyticsEvent_ReachesTheAnalyticsManager()
+        {
+            TestGame.NewWorld();
+            var go = new GameObject("Analytics");
+            go.SetActive(false);
+            var manager = go.AddComponent<GoogleAnalyticsManager>();
+            manager.googleAnalytics = go.AddComponent<GoogleAnalyticsV4>();
+            go.SetActive(true);
+            TestGame.Step();
+
+            MoonlighterAnalytics.DungeonLoadedLogEvent(2);
+
+            var hits = (List<object>)typeof(GoogleAnalyticsV4).GetField("pendingHits", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager.googleAnalytics);
+            var hit = Assert.IsType<EventHitBuilder>(Assert.Single(hits));
+            Assert.Equal("Dungeon", hit.EventCategory);
+            Assert.Equal("DungeonLoaded", hit.EventAction);
+            Assert.Equal("Floor 2", hit.EventLabel);
+            Assert.Equal(2, hit.EventValue);
+        }
+
+        [Fact]
+        public void RazerGlitch_LightsTheGlitchAnimationAndStops()
+        {
+            TestGame.NewWorld();
+            var gm = Ui.BareGameManager();
+            var razer = Ui.Razer();
+
+            gm.StartGlitchEffectForRazen(true);
+            Assert.True(gm.IsPlayingGlitchEffectForRazen());
+            Assert.True(razer.transform.Find("Random_Keyboard").gameObject.activeSelf);
+
+            gm.StopGlitchEffectForRazen();
+            Assert.False(gm.IsPlayingGlitchEffectForRazen());
+            Assert.False(razer.transform.Find("Random_Keyboard").gameObject.activeSelf);
+
+            gm.SetDamageRedFlashLightsForRazer();
+            Assert.True(razer.transform.Find("Hit").gameObject.activeSelf);
+        }
+
+
+        [Fact]
+        public void Notebook_DiscoversMarksSeenSavesAndUnlocksTheCollection()
+        {
+            var gm = TestGame.Boot();
+            var slot = Ui.NewSlot(gm);
+            var notebook = CultureManager.Instance;
+            notebook.Init(slot);
+            var spear = ItemDatabase.GetItemByName("Training Spear");
+            // Every other spear was crafted earlier in this slot.
+            slot.achievements.weaponsDiscovered.AddRange(new[] { "Warrior Spear", "Wood's Spear", "Monkey Spear", "Fighter Spear", "Golem Drill Spear", "Venom Sting Spear", "Hell Spear", "Lightning Rod Spear" });
+            Assert.False(notebook.IsItemDiscovered(spear));
+
+            notebook.DiscoverItem(spear);
+            Assert.True(notebook.IsItemDiscovered(spear));
+            Assert.False(notebook.IsSeen(spear));
+            notebook.MarkAsSeen(spear);
+            Assert.True(notebook.IsSeen(spear));
+            bool achieved;
+            Steamworks.SteamUserStats.GetAchievement("CRAFT_ALL_SPEARS", out achieved);
+            Assert.True(achieved);
+
+            // Saved into the slot, and read back as discovered and seen.
+            gm.SaveCultureInfo();
+            Assert.Contains(slot.itemsDiscovered, x => x.name == "Training Spear");
+            notebook.Init(slot);
+            Assert.True(notebook.IsItemDiscovered(spear));
+            Assert.True(notebook.IsSeen(spear));
+            Assert.False(notebook.IsItemDiscovered(ItemDatabase.GetItemByName("Iron Bar")));
+        }
+
+        [Fact]
+        public void NewSlot_StartsTheTutorialAndKeepsItsProgress()
+        {
+            var gm = TestGame.Boot();
+            var slot = Ui.NewSlot(gm);
+
+            gm.LoadSlot(slot);
+            TestGame.StepUntil(() => gm.NotLoadingScene && gm.IsTownSceneLoaded(), 600);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<TutorialManager>());
+            // The finished scene is kept in the slot.
+            TutorialManager.OnTutorialSceneFinished(0);
+            Assert.Equal(1, slot.playedTutorial);
+
+            // A slot that has played all of it starts none.
+            gm = TestGame.Boot();
+            var done = Ui.NewSlot(gm);
+            done.playedTutorial = TutorialManager.SCENE_COUNT;
+            gm.LoadSlot(done);
+            TestGame.StepUntil(() => gm.NotLoadingScene && gm.IsTownSceneLoaded(), 600);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<TutorialManager>());
+        }
+
+        [Fact]
+        public void DebugGiveItem_PutsTheStackInTheBag()
+        {
+            var gm = TestGame.Boot();
+            var scene = Ui.Scene(gm);
+            var ironBar = ItemDatabase.GetItemByName("Iron Bar");
+
+            HUDDebug.GiveItemToWill("Iron Bar", true);
+            HUDDebug.GiveItemToWill("Golem Shard", false);
+            HUDDebug.GiveItemToWill("No Such Item", true);
+
+            var bag = scene.Hero.heroMerchantInventory;
+            Assert.Equal(ironBar.maxStack, bag.GetBagItemCount(ironBar));
+            Assert.Equal(1, bag.GetBagItemCount(ItemDatabase.GetItemByName("Golem Shard")));
+            Assert.Equal(2, bag.GetAllItems().Count);
+        }
+
+        [Fact]
+        public void Music_FollowsTownDayTimeAndDungeon()
+        {
+            var gm = TestGame.Boot();
+            Ui.NewSlot(gm).dayTime = DayTime.Morning;
+            Ui.Hero(false);
+            var music = Ui.Music();
+            var time = new GameObject("TimeManager").AddComponent<TimeManagerV2>();
+            TestGame.Step();
+            time.Init();
+
+            // Each return to town swaps the time of day, and the town track follows it.
+            gm.LoadTownSceneFromDungeon(false);
+            TestGame.StepUntil(() => gm.NotLoadingScene && gm.IsTownSceneLoaded(), 600);
+            Assert.Equal(DayTime.Afternoon, time.CurrrentDayTime);
+            Assert.Equal(PlaylistController.PlaylistStates.Playing, music.townNightPlaylistController.PlaylistState);
+            Assert.Equal(1f, music.townNightPlaylistController.PlaylistVolume);
+            Assert.Equal(0f, music.townPlaylistController.PlaylistVolume);
+
+            gm.LoadTownSceneFromDungeon(false);
+            TestGame.StepUntil(() => gm.NotLoadingScene && time.CurrrentDayTime == DayTime.Morning, 600);
+            Assert.Equal(PlaylistController.PlaylistStates.Playing, music.townPlaylistController.PlaylistState);
+            Assert.Equal(1f, music.townPlaylistController.PlaylistVolume);
+            Assert.Equal(PlaylistController.PlaylistStates.Stopped, music.townNightPlaylistController.PlaylistState);
+
+            // In the dungeon (started by its welcome scroll) the culture's track fades in.
+            music.StartDungeonPlaylist(0, ItemMaster.Culture.Golem);
+            TestGame.Step(60);
+            Assert.Equal(PlaylistController.PlaylistStates.Playing, music.golemDungeonPlaylistController.PlaylistState);
+            Assert.Equal(1f, music.golemDungeonPlaylistController.PlaylistVolume);
+            Assert.Equal(0f, music.forestDungeonPlaylistController.PlaylistVolume);
+        }
+
+        [Fact]
+        public void EndGameCredits_OfferNewGamePlusThenTheSlotIsUpgraded()
+        {
+            var gm = TestGame.Boot();
+            var slot = Ui.NewSlot(gm);
+            slot.culturesDefeated = 1 | 2 | 4 | 8 | 16 | 128;
+            // As Will's bag saved it: one entry per equipment slot, a spear in hand.
+            for (int i = 0; i < (int)HeroMerchantInventory.EquipmentSlot.Count; i++)
+            {
+                slot.willEquippedItems.Add(new ItemSaveInfo((ItemStack)null));
+            }
+            slot.willEquippedItems[(int)HeroMerchantInventory.EquipmentSlot.Weapon1] = new ItemSaveInfo(ItemDatabase.GetItemByName("Training Spear"), 1);
+            var music = Ui.Music();
+            var credits = Ui.Credits();
+            var popUp = Ui.InfoPopUp();
+            var source = new LanguageSourceData();
+            source.AddLanguage("English", "en");
+            source.AddTerm("GUI/NEW_GAME_PLUS_POPUP_INFO").SetTranslation(0, "The merchant rests. A New Game+ waits in the menu.");
+            LocalizationManager.AddSource(source);
+            try
+            {
+                // The end cinematic hands over to the credits.
+                gm.GoToCreditsEndGame();
+                Assert.True(credits.IsActive());
+                Assert.Equal(PlaylistController.PlaylistStates.Playing, music.creditsPlaylistController.PlaylistState);
+
+                // Once they have scrolled by, they close and offer New Game+.
+                TestGame.StepUntil(() => !credits.IsActive(), 1200);
+                Assert.True(InfoPopUp.Active);
+                Assert.Equal("The merchant rests.\nA New Game+ waits in the menu.\n", popUp.textInfo.text);
+                Assert.False(credits.fromEndGame);
+            }
+            finally
+            {
+                LocalizationManager.RemoveSource(source);
+            }
+
+            // Taken from the slot menu: the slot starts again past the tutorial, keeping whether
+            // the expansion was completed.
+            StartGamePanel.UpdateSlotToNewGamePlus(slot);
+            Assert.Equal(3, slot.playedTutorial);
+            Assert.True(slot.wasDlcCompleted);
+            Assert.Equal(1, slot.culturesDefeated);
+            Assert.Equal("Training Sword", slot.willEquippedItems[(int)HeroMerchantInventory.EquipmentSlot.Weapon1].name);
+            Assert.Contains(slot.willInventory, x => x.name == "Training Spear");
+        }
+
+        #endregion
+
+        #region Rules
+
+        [Fact]
+        public void CheckTable_PairsColourTokensAndReplacesSpriteTokens()
+        {
+            var table = ScriptableObject.CreateInstance<RichTextColorTable>();
+            table.colorTable = new List<RichTextColorTable.RichTextColorTableEntry>
+            {
+                new RichTextColorTable.RichTextColorTableEntry { key = "**", color = new Color32(255, 0, 0, 255) },
+                new RichTextColorTable.RichTextColorTableEntry { key = "*", color = new Color32(0, 0, 255, 128) }
+            };
+            table.spriteTable = new List<RichTextColorTable.RichTextSpriteTableEntry>
+            {
+                new RichTextColorTable.RichTextSpriteTableEntry { key = "[gold]", spriteName = "coin" }
+            };
+
+            // Pairs open and close in order; a longer key listed first is consumed before its
+            // substring.
+            Assert.Equal("<color=#FF0000FF>a</color> <color=#0000FF80>b</color> <color=#0000FF80>c</color>",
+                table.CheckTable("**a** *b* *c*"));
+            // Sprite tags have no closing tag: every token is replaced.
+            Assert.Equal("<sprite=\"coin\" index=0>5 <sprite=\"coin\" index=0>", table.CheckTable("[gold]5 [gold]"));
+            // No token, no change.
+            Assert.Equal("plain", table.CheckTable("plain"));
+            // An unpaired colour token colours the rest of the sentence instead of throwing.
+            Assert.Equal("x <color=#0000FF80>y</color>", table.CheckTable("x *y"));
+        }
+
+        [Fact]
+        public void SplitLines_WrapsWordsAndCutsLongOnes()
+        {
+            Assert.Equal(new[] { "one two", "three" }, "one two three".SplitLines(7));
+            // Existing breaks are kept, each paragraph wrapped on its own.
+            Assert.Equal(new[] { "ab", "cd ef" }, "ab\ncd ef".SplitLines(5));
+            // A word longer than the limit is cut into pieces of the limit.
+            Assert.Equal(new[] { "go", "abcd", "efgh", "ij" }, "go abcdefghij".SplitLines(4));
+            // A text ending in a break (the pop-ups' "." → ".\n") gives an empty last line.
+            Assert.Equal(new[] { "Sure?", "" }, "Sure?\n".SplitLines(35));
+            Assert.Empty(((string)null).SplitLines(5));
+            // Localization.Get joins the lines; a missing term is empty.
+            Assert.Equal(string.Empty, Localization.Get("NO/SUCH_TERM", 10));
+        }
+
+        [Fact]
+        public void CsvParser_SkipsCommentsAndRowsThatDoNotFit()
+        {
+            var rows = new List<Quest>();
+            // Too few columns, no separator, comment blocks, a trailing line comment, CRLF ends and
+            // an unclosed block: skipped or trimmed.
+            CSVParser.ParseText("Golem;1;x\nnothing here\r\n/* Forest;2;Vine;1;1;1;;;Hero;OUT\n*/\nTech;0;t;1;1;1;;;Merchant;D // note\r\n/* open", rows, ';');
+
+            var quest = Assert.Single(rows);
+            Assert.Equal(ItemMaster.Culture.Tech, quest.culture);
+            Assert.Equal("D", quest.description);
+            // A value that is not a number stops the parse.
+            Assert.ThrowsAny<FormatException>(() => CSVParser.ParseText("Tech;one;t;1;1;1;;;Merchant;D", rows, ';'));
+        }
+
+        #endregion
+
+        /// <summary>
+        /// The scene objects that the tests need, built from the game's own components as the
+        /// "Managers" scene would hold them.
+        /// </summary>
+        private static class Ui
+        {
+            public static GameObject Child(GameObject parent, string name, params Type[] components)
+            {
+                var go = new GameObject(name, components);
+                if (parent != null)
+                {
+                    go.transform.SetParent(parent.transform, false);
+                }
+                return go;
+            }
+
+            public static Sprite Sprite()
+            {
+                return UnityEngine.Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f), 16f);
+            }
+
+            /// <summary>
+            /// Adds T on a new inactive child and gives every unset engine-type field (images, texts,
+            /// canvases, rect transforms, sprites...) an object of its own, as the scene would.
+            /// The caller activates it once the rest is set.
+            /// </summary>
+            public static T Wired<T>(GameObject parent, string name) where T : Component
+            {
+                var go = Child(parent, name, typeof(RectTransform));
+                go.SetActive(false);
+                return Wire(go.AddComponent<T>());
+            }
+
+            public static T Wire<T>(T component) where T : Component
+            {
+                var go = Serialized(component).gameObject;
+                for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+                {
+                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        var value = field.GetValue(component);
+                        if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || value != null && !(value is IList list && list.Count == 0))
+                        {
+                            continue;
+                        }
+                        var ft = field.FieldType;
+                        if (ft == typeof(Sprite))
+                        {
+                            field.SetValue(component, Sprite());
+                        }
+                        else if (ft == typeof(List<Sprite>))
+                        {
+                            field.SetValue(component, new List<Sprite> { Sprite() });
+                        }
+                        else if (ft == typeof(List<Image>))
+                        {
+                            field.SetValue(component, new List<Image>
+                            {
+                                Child(go, field.Name + "0", typeof(RectTransform), typeof(Image)).GetComponent<Image>(),
+                                Child(go, field.Name + "1", typeof(RectTransform), typeof(Image)).GetComponent<Image>()
+                            });
+                        }
+                        else if (typeof(Component).IsAssignableFrom(ft) && ft.Namespace != null && ft.Namespace.StartsWith("UnityEngine"))
+                        {
+                            var child = Child(go, field.Name, typeof(RectTransform));
+                            field.SetValue(component, ft == typeof(RectTransform) ? child.transform : child.AddComponent(ft));
+                            if (ft == typeof(Canvas))
+                            {
+                                child.AddComponent<CanvasGroup>();
+                            }
+                        }
+                    }
+                }
+                return component;
+            }
+
+            public class Managers
+            {
+                public GUIManager Gui;
+                public HUDManager Hud;
+                public PausePanel Pause;
+                public ImageConfirmationPanel Confirm;
+                public HeroMerchant Hero;
+            }
+
+            /// <summary>
+            /// GUIManager with its HUD and panels as children, and the hero, after GameManager's
+            /// boot; stepped once so every Start (and GUIManager's panel Init) has run.
+            /// </summary>
+            public static Managers Scene(GameManager gm)
+            {
+                if (gm.currentGameSlot == null)
+                {
+                    NewSlot(gm);
+                }
+                new GameObject("EventSystem", typeof(EventSystem));
+                var m = new Managers();
+                // The boot's GUIManager, given the art and panels that the scene holds under it.
+                m.Gui = GUIManager.Instance;
+                var root = m.Gui.gameObject;
+                m.Gui.fade = Child(root, "Fade", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+                m.Gui.dynamicForeground = Child(root, "Foreground", typeof(RectTransform)).GetRectTransform();
+                var scroll = Wired<DungeonWelcomeScroll>(root, "DungeonWelcomeScroll");
+                typeof(GUIManager).GetField("dungeonWelcomeScroll", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m.Gui, scroll);
+                scroll.gameObject.SetActive(true);
+
+                m.Hud = Wired<HUDManager>(root, "HUD");
+                m.Hud.goldHUDText.text = "0";
+                m.Hud.slimeCoinsHUDText.text = "0";
+                m.Hud.wandererFeedback = Wired<WandererFeedback>(m.Hud.gameObject, "WandererFeedback");
+                m.Hud.wandererFeedback.gameObject.SetActive(true);
+                m.Hud.gameObject.SetActive(true);
+                m.Gui.HUDSPanel = m.Hud;
+
+                m.Pause = Wired<PausePanel>(root, "PausePanel");
+                Child(m.Pause.rectMask.gameObject, "Frame", typeof(RectTransform));
+                foreach (var name in new[] { "Resume", "Options", "Menu", "Exit" })
+                {
+                    m.Pause.buttons.Add(Child(m.Pause.gameObject, name, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
+                }
+                m.Pause.gameObject.SetActive(true);
+                m.Confirm = Wired<ImageConfirmationPanel>(root, "ImageConfirmationPanel");
+                m.Confirm.gameObject.SetActive(true);
+                foreach (var panel in root.GetComponentsInChildren<Panel>(true))
+                {
+                    panel.Init();
+                }
+
+                var stack = new GameObject("ItemStack");
+                Child(stack, "Logic");
+                stack.SetActive(false);
+                Wire(stack.AddComponent<ItemStack>()).pickOnWalk = Child(stack, "Pick").AddComponent<PickOnWalk>();
+                new GameObject("PrefabRegister").AddComponent<PrefabRegister>().prefabs = new List<UnityEngine.Object> { stack };
+                m.Hero = Hero(true);
+                TestGame.Step();
+                return m;
+            }
+
+            /// <summary>
+            /// As the engine loads a scene object: its serialized lists are empty, never null.
+            /// </summary>
+            public static T Serialized<T>(T component) where T : Component
+            {
+                foreach (var field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    var ft = field.FieldType;
+                    if ((field.IsPublic || field.GetCustomAttribute<SerializeField>() != null) && ft.IsGenericType
+                        && ft.GetGenericTypeDefinition() == typeof(List<>) && field.GetValue(component) == null)
+                    {
+                        field.SetValue(component, Activator.CreateInstance(ft));
+                    }
+                }
+                return component;
+            }
+
+            /// <summary>
+            /// The credits panel under the GUIManager, scrolling fast so that a test sees its end.
+            /// </summary>
+            public static CreditsPanel Credits()
+            {
+                new GameObject("EventSystem", typeof(EventSystem));
+                var credits = Wired<CreditsPanel>(GUIManager.Instance.gameObject, "CreditsPanel");
+                credits.gameObject.AddComponent<Canvas>();
+                credits.backerNameParent.gameObject.AddComponent<LayoutElement>();
+                credits.scroll.content = Child(credits.scroll.gameObject, "Content", typeof(RectTransform)).GetRectTransform();
+                credits.backerNamePrefab = Child(credits.gameObject, "BackerName", typeof(RectTransform), typeof(Text));
+                credits.backerNamePrefab.GetRectTransform().sizeDelta = new Vector2(100, 10);
+                credits.speed = 100000f;
+                credits.gameObject.SetActive(true);
+                credits.Init();
+                GUIManager.Instance.creditsPanel = credits;
+                return credits;
+            }
+
+            public static InfoPopUp InfoPopUp()
+            {
+                var popUp = Wired<InfoPopUp>(GUIManager.Instance.gameObject, "InfoPopUp");
+                popUp.gameObject.AddComponent<CanvasGroup>();
+                popUp.textInfo.font = new Font();
+                popUp.gameObject.SetActive(true);
+                popUp.Init();
+                return popUp;
+            }
+
+            public static GameSlot NewSlot(GameManager gm, int index = 0)
+            {
+                // As the slot menu starts a new game.
+                gm.ResetSlot(index);
+                gm.currentGameSlot = gm.gameSaveData.gameSlots[index];
+                gm.currentGameSlot.gameType = GameSlot.GameType.Normal;
+                gm.currentGameSlot.timeLastSave = DateTime.UtcNow;
+                return gm.currentGameSlot;
+            }
+
+            /// <summary>
+            /// Will with his stats and bag; init as his Init does it for these two (needs the HUD).
+            /// </summary>
+            public static HeroMerchant Hero(bool init)
+            {
+                var go = new GameObject("Will");
+                go.SetActive(false);
+                var hero = go.AddComponent<HeroMerchant>();
+                hero.heroMerchantStats = go.AddComponent<HeroMerchantStats>();
+                hero.heroMerchantInventory = Serialized(go.AddComponent<HeroMerchantInventory>());
+                hero.heroMerchantInventory.bagInventoryParent = Child(go, "Bag");
+                go.SetActive(true);
+                if (init)
+                {
+                    hero.heroMerchantStats.Init();
+                    hero.heroMerchantInventory.Init();
+                }
+                return hero;
+            }
+
+            /// <summary>
+            /// PlaylistManager with a playlist controller of its own for every area.
+            /// </summary>
+            public static PlaylistManager Music()
+            {
+                var go = new GameObject("PlaylistManager");
+                go.SetActive(false);
+                var music = go.AddComponent<PlaylistManager>();
+                foreach (var field in typeof(PlaylistManager).GetFields())
+                {
+                    if (field.FieldType == typeof(PlaylistController))
+                    {
+                        field.SetValue(music, Child(go, field.Name, typeof(PlaylistController)).GetComponent<PlaylistController>());
+                    }
+                }
+                go.SetActive(true);
+                return music;
+            }
+
+            public static GameManager BareGameManager()
+            {
+                // A GameManager without its boot (the object stays inactive, so Start never runs).
+                var go = new GameObject("GameManager");
+                go.SetActive(false);
+                var gm = go.AddComponent<GameManager>();
+                GameManager.Instance = gm;
+                return gm;
+            }
+
+            public static GUIManager Gui()
+            {
+                if (EventSystem.current == null)
+                {
+                    new GameObject("EventSystem", typeof(EventSystem));
+                }
+                var go = new GameObject("GUIManager");
+                go.SetActive(false);
+                var gui = go.AddComponent<GUIManager>();
+                gui.fade = Child(go, "Fade", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+                gui.dynamicForeground = Child(go, "Foreground", typeof(RectTransform)).GetRectTransform();
+                gui.dynamicBackground = Child(go, "Background", typeof(RectTransform)).GetRectTransform();
+                go.SetActive(true);
+                return gui;
+            }
+
+            public static TutorialDialog Dialog(RichTextColorTable table)
+            {
+                var go = new GameObject("Dialog", typeof(RectTransform), typeof(CanvasGroup));
+                go.SetActive(false);
+                Child(go, "Tail", typeof(RectTransform), typeof(Image));
+                Child(go, "Background", typeof(RectTransform), typeof(Image));
+                Child(go, "Text", typeof(RectTransform), typeof(Text), typeof(CanvasGroup));
+                var dialog = go.AddComponent<TutorialDialog>();
+                dialog.colorTable = table;
+                go.SetActive(true);
+                return dialog;
+            }
+
+            public static RazerChromaController Razer()
+            {
+                var go = new GameObject("Razer");
+                go.SetActive(false);
+                foreach (var name in new[] { "Unknown", "Town", "GolemDungeon", "DesertDungeon", "ForestDungeon", "TechDungeon", "Hit", "Random_Keyboard" })
+                {
+                    Child(go, name).SetActive(false);
+                }
+                var razer = go.AddComponent<RazerChromaController>();
+                go.SetActive(true);
+                return razer;
+            }
+        }
+    }
+}
