@@ -28,12 +28,12 @@ public class BrokenGolemButlerBehaviour : EnemyBehaviour
     {
         // Repeats every 2.5 seconds while enabled; OnDisable cancels it so pooled or disabled
         // golems stop turning.
-        InvokeRepeating("LookToPlayer", 2.5f, 2.5f);
+        InvokeRepeating("LookToPosition", 2.5f, 2.5f);
     }
 
     void OnDisable()
     {
-        CancelInvoke("LookToPlayer");
+        CancelInvoke("LookToPosition");
     }
 
     #region Overrides

@@ -428,7 +428,7 @@ public class DungeonGenerator : MonoBehaviour
                 handle = EvsaLin.Resources.ResourceController.GetBundle("dungeon_unknown");
                 handle.LoadBundleAsync();
                 yield return handle;
-                prefab = handle.LoadAssetContaining<GameObject>("DungeonGeneration/UknownDungeonGenerator");
+                prefab = handle.LoadAssetContaining<GameObject>("DungeonGeneration/UknownDungeonGenerator-" + level);
                 break;
             default:
                 prefab = null;

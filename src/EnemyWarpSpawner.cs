@@ -143,6 +143,8 @@ public class EnemyWarpSpawner : MonoBehaviour
 			Enemy enemy = room.SpawnEnemy(enemySpawnInfo, posTileX + posTileY + (int)Constants.GetFloat("roomTileCountX"));
 			enemy.transform.position = position;
 			enemy.enemyBehaviour.StartTargetingPlayer();
+			currentEnemies.Add(enemy);
+			enemy.enemyStats.OnDeath += OnEnemyDeath;
 
 			if (spawnEffect)
 				spawnEffect.Play();

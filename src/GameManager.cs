@@ -116,6 +116,9 @@ public class GameManager : MonoBehaviour
         EnemyStatManager.Instance.ReadDefaultFile();
         OptionsManager.ReadDefaultFile();
 
+        yield return FamiliarsManager.LoadBundle();
+        yield return FamiliarsManager.LoadResources();
+
         PreloadGameSlot();
         Platform.Achievements.LoadStats(new Dictionary<string, float>(), gameSaveData.globalAchievementStats);
 
@@ -448,6 +451,11 @@ public class GameManager : MonoBehaviour
             HeroMerchant.Instance.Init();
         }
 
+        // A new game's first tutorial scene closes the loading panel itself.
+        if (slot.playedTutorial > 0)
+        {
+            CloseLoadingPanel();
+        }
         NotLoadingScene = true;
         if (OnTownLoadedFromMainMenu != null)
         {
@@ -486,6 +494,8 @@ public class GameManager : MonoBehaviour
 
     public void LoadDungeonScene(ItemMaster.Culture culture, int level, bool showLoading = true, bool isTest = false, bool saveOnEnter = true)
     {
+        // Wanderer floors are built by WandererDLCController, which answers the same calls.
+        if (culture == ItemMaster.Culture.Wanderer) return;
         this.isTest = isTest;
         isSceneLoadedFromEmblemPortal = false;
         isTownLoadedFromMainmenu = false;
@@ -580,6 +590,7 @@ public class GameManager : MonoBehaviour
         currentGameSlot.timeLastSave = DateTime.UtcNow;
         SerializeGameSlot();
 
+        CloseLoadingPanel();
         NotLoadingScene = true;
         if (OnTownLoaded != null)
         {
@@ -644,9 +655,26 @@ public class GameManager : MonoBehaviour
         StartCoroutine(ReturnToMainMenuCoroutine());
     }
 
+    /// <summary>
+    /// The loading panel that covered a town load closes once the town is up.
+    /// </summary>
+    private static void CloseLoadingPanel()
+    {
+        var gui = GUIManager.Instance;
+        if (gui && gui.dungeonLoadingPanel && gui.currentInventory == gui.dungeonLoadingPanel)
+        {
+            gui.DisableCurrentPanel();
+        }
+    }
+
     private IEnumerator ReturnToMainMenuCoroutine()
     {
         UnpauseGame();
+        // The panel the game was left from (the pause panel) doesn't stay over the main menu.
+        if (GUIManager.Instance)
+        {
+            GUIManager.Instance.DisableCurrentPanel();
+        }
         if (OnExitToMainMenu != null)
         {
             OnExitToMainMenu();

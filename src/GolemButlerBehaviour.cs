@@ -19,12 +19,12 @@ public class GolemButlerBehaviour : EnemyBehaviour
         ForbidEnemyMovement();
         //Initial orientation
         LookToPosition();
-        InvokeRepeating("LookToPlayer", 0.1f, 2.5f);
+        InvokeRepeating("LookToPosition", 0.1f, 2.5f);
     }
 
     private void OnDisable()
     {
-        CancelInvoke("LookToPlayer");
+        CancelInvoke("LookToPosition");
     }
 
     public override void Init()

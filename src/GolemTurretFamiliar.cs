@@ -332,9 +332,7 @@ public class GolemTurretFamiliar : FamiliarBase
     {
         GameObject projectileArt = DungeonManager.Instance.poolManager.GetObject(projectilePooledName);
         projectileArt.transform.SetParent(CurrentDungeonRoom.transform);
-        // The stored value is an enum but is read here as a Vector2 with a default of zero. If the
-        // read falls back to zero, the projectile spawns at the turret's centre.
-        projectileArt.transform.position = this.transform.position + ((Vector3)GetData(SHOOT_DIRECTION_KEY, Vector2.zero) * spawnOffset);
+        projectileArt.transform.position = this.transform.position + ((Vector3)TranslateDirectionEnumToVector(GetData(SHOOT_DIRECTION_KEY, HeroMerchantController.Direction.Front)) * spawnOffset);
         projectileArt.transform.rotation = Quaternion.identity;
         projectileArt.transform.localScale = this.transform.localScale; 
         

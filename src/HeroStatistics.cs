@@ -980,7 +980,7 @@ public class HeroStatistics : ScriptableObject
 		oscillatorKilledThisRun++;
 		totalOscillatorsKilled++;
 		
-		EvsaLin.Platforms.Platform.Achievements.AddToStatValue("OSCILLATOR_DEFEAT_TIMES", 1f);
+		EvsaLin.Platforms.Platform.Achievements.AddToStatValue("OSCILLATOR_DEFEATS_NUM", 1f);
 	}
 
     /// <summary>
@@ -992,7 +992,7 @@ public class HeroStatistics : ScriptableObject
 		oscillatorCorruptedKilledThisRun++;
 		totalCorruptedOscillatorsKilled++;
 		
-		EvsaLin.Platforms.Platform.Achievements.AddToStatValue("CORRUPTED_OSCILLATOR_DEFEAT_TIMES", 1f);
+		EvsaLin.Platforms.Platform.Achievements.AddToStatValue("CORRUPTED_OSCILLATOR_DEFEATS_NUM", 1f);
 	}
 	/////////Wanderer DLC///////
     public void RegisterGasSuitDeath()

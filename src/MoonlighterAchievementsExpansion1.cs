@@ -94,7 +94,7 @@ public class MoonlighterAchievementsExpansion1 : EvsaLin.Platforms.AchievementDa
 			},
 			new EvsaLin.Platforms.Achievement
 			{
-				Id = "HEXA_DEFE/AT_TIMES",
+				Id = "HEXA_DEFEAT_TIMES",
 				Name = "Forger",
 				Description = "Defeat Hexa 5 times",
 				StatID = "HEXA_DEFEATS_NUM",

@@ -35,11 +35,12 @@ public class TimeManagerV2 : MonoBehaviour
     }
 
     /// <summary>
-    /// Restores the saved day time and notifies listeners without advancing the calendar.
+    /// Restores the saved day time and day count and notifies listeners without advancing the calendar.
     /// </summary>
     public void Init()
     {
         currentDayTime = GameManager.Instance.currentGameSlot.dayTime;
+        MoonlighterCalendar.Instance.Init(GameManager.Instance.currentGameSlot.daysPassed);
         if (OnDayTimeChange != null)
             OnDayTimeChange(currentDayTime);
     }

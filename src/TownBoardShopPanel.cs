@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
-using DarkTonic.MasterAudio;
 using EvsaLin.Languages.I2;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -13,7 +10,7 @@ using UnityEngine.UI;
 /// come with the bosses defeated (level L after L bosses); furniture tiers run one level behind the
 /// shop (RefreshAvailability). Looking at an entry marks it as seen.
 /// </summary>
-public class TownBoardShopPanel : MonoBehaviour
+public class TownBoardShopPanel : TownBoardPage<TownBoardShopPanel.TownBoardShopEntry>
 {
 	public enum Furniture { Shop, Bed, BedChest, CashMachine, SalesBox }
 
@@ -21,36 +18,17 @@ public class TownBoardShopPanel : MonoBehaviour
 	public const int FurnitureTiers = 3;
 
 	[Serializable]
-	public class TownBoardShopEntry
+	public class TownBoardShopEntry : TownBoardEntry
 	{
 		public Furniture furniture;
 		public int tier;
-		public int cost;
 		public TownBoardShopData data;
-
-		[Header("GUI")]
-		public SelectableEvents selectable;
-		public Image image;
-		public Text textCost;
-		public GameObject newMark;
-		public GameObject boughtMark;
 	}
 
-	public List<TownBoardShopEntry> entries = new List<TownBoardShopEntry>();
-
 	[Header("Tooltip")]
-	public GameObject tooltip;
 	public Image imageTooltipPreview;
-	public Text textTooltipTitle;
-	public Text textTooltipDescription;
 	public Text textTooltipShowcases;
 	public Text textTooltipChests;
-
-	[Header("Confirmation")]
-	public ShoperConfirmationPanel confirmationPanel;
-	[I2.Loc.TermsPopup] public string confirmLocKey;
-
-	private TownBoardShopEntry _pending;
 
 	#region Rules
 
@@ -187,79 +165,20 @@ public class TownBoardShopPanel : MonoBehaviour
 
 	#endregion
 
-	private static TownboardSaveInfo Info
+	protected override void RefreshOffers()
 	{
-		get { return GameManager.Instance.currentGameSlot.townboardSaveInfo; }
-	}
-
-	public void Enable()
-	{
-		gameObject.SetActive(true);
 		RefreshAvailability(GameManager.Instance.currentGameSlot);
-
-		foreach (TownBoardShopEntry entry in entries)
-		{
-			TownBoardShopEntry e = entry;
-			if (e.selectable)
-			{
-				e.selectable.Init(() => OnEntrySelected(e), DisableTooltip, () => OnEntryClicked(e));
-			}
-			RefreshEntry(e);
-		}
-
-		if (entries.Count > 0 && entries[0].selectable && EventSystem.current)
-		{
-			EventSystem.current.SetSelectedGameObject(entries[0].selectable.gameObject);
-		}
 	}
 
-	public void Disable()
+	protected override bool CanBuy(TownBoardShopEntry entry)
 	{
-		_pending = null;
-		if (confirmationPanel && confirmationPanel.IsActive())
-		{
-			confirmationPanel.Hide();
-		}
-		DisableTooltip();
-		gameObject.SetActive(false);
+		return CanBuy(Info, entry.furniture, entry.tier);
 	}
 
-	/// <summary>
-	/// False while a confirmation is open (B closes it instead of going back to the staff page).
-	/// </summary>
-	public bool OnBPressed()
-	{
-		if (confirmationPanel && confirmationPanel.IsActive())
-		{
-			_pending = null;
-			confirmationPanel.OnCancel();
-			return false;
-		}
-		return true;
-	}
-
-	public void DisableTooltip()
-	{
-		if (tooltip)
-		{
-			tooltip.SetActive(false);
-		}
-	}
-
-	private void RefreshEntry(TownBoardShopEntry entry)
+	protected override void RefreshEntry(TownBoardShopEntry entry)
 	{
 		TownboardSaveInfo info = Info;
-		bool available = IsAvailable(info, entry.furniture, entry.tier);
-		bool bought = IsBought(info, entry.furniture, entry.tier);
-
-		if (entry.image)
-			entry.image.material = available ? null : TownBoardPanel.materialLocked;
-		if (entry.textCost)
-			entry.textCost.text = available && !bought ? entry.cost.ToString("0.") : string.Empty;
-		if (entry.newMark)
-			entry.newMark.SetActive(available && !bought && IsNew(info, entry));
-		if (entry.boughtMark)
-			entry.boughtMark.SetActive(bought);
+		ShowEntry(entry, IsAvailable(info, entry.furniture, entry.tier), IsBought(info, entry.furniture, entry.tier), IsNew(info, entry));
 	}
 
 	private static bool IsNew(TownboardSaveInfo info, TownBoardShopEntry entry)
@@ -275,7 +194,7 @@ public class TownBoardShopPanel : MonoBehaviour
 		return false;
 	}
 
-	private void OnEntrySelected(TownBoardShopEntry entry)
+	protected override void OnEntrySelected(TownBoardShopEntry entry)
 	{
 		TownboardSaveInfo info = Info;
 		bool available = IsAvailable(info, entry.furniture, entry.tier);
@@ -297,36 +216,10 @@ public class TownBoardShopPanel : MonoBehaviour
 		}
 	}
 
-	private void OnEntryClicked(TownBoardShopEntry entry)
-	{
-		if (!CanBuy(Info, entry.furniture, entry.tier) || HeroMerchant.Instance.heroMerchantStats.gold.Value < entry.cost)
-		{
-			MasterAudio.PlaySound("gui_selector_error");
-			return;
-		}
-
-		if (!confirmationPanel)
-		{
-			Buy(entry);
-			return;
-		}
-		_pending = entry;
-		confirmationPanel.Show(confirmLocKey, true, new KeyValuePair<string, string>("PRICE", entry.cost.ToString()));
-		confirmationPanel.SetAcceptCallback(() =>
-		{
-			if (_pending != null)
-			{
-				Buy(_pending);
-			}
-			_pending = null;
-		});
-		confirmationPanel.SetCancelCallback(() => { _pending = null; });
-	}
-
 	/// <summary>
 	/// Pays, records the new level and builds it in the shop.
 	/// </summary>
-	public bool Buy(TownBoardShopEntry entry)
+	public override bool Buy(TownBoardShopEntry entry)
 	{
 		if (HeroMerchant.Instance.heroMerchantStats.gold.Value < entry.cost || !Upgrade(Info, entry.furniture, entry.tier))
 		{

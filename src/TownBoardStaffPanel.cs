@@ -1,10 +1,6 @@
 using System;
-using System.Collections.Generic;
 using EvsaLin.Languages.I2;
-using DarkTonic.MasterAudio;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 /// <summary>
 /// Staff page of the town board: pay to bring a townsperson (blacksmith, witch, rival, banker,
@@ -12,42 +8,21 @@ using UnityEngine.UI;
 /// buying sets them unlocked and plays the building cinematic, after which VillageManager shows
 /// them. Availability follows the shop level (RefreshAvailability); it is never taken back.
 /// </summary>
-public class TownBoardStaffPanel : MonoBehaviour
+public class TownBoardStaffPanel : TownBoardPage<TownBoardStaffPanel.TownBoardStaffEntry>
 {
 	[Serializable]
-	public class TownBoardStaffEntry
+	public class TownBoardStaffEntry : TownBoardEntry
 	{
 		public enum Type { Blacksmith, Witch, Rival, Banker, Hawker }
 
 		public Type type;
-		public int cost;
 		/// <summary>
 		/// The building the handyman walks to in the unlock cinematic.
 		/// </summary>
 		public GameObject building;
 		[I2.Loc.TermsPopup] public string titleLocKey;
 		[I2.Loc.TermsPopup] public string descriptionLocKey;
-
-		[Header("GUI")]
-		public SelectableEvents selectable;
-		public Image image;
-		public Text textCost;
-		public GameObject newMark;
-		public GameObject boughtMark;
 	}
-
-	public List<TownBoardStaffEntry> entries = new List<TownBoardStaffEntry>();
-
-	[Header("Tooltip")]
-	public GameObject tooltip;
-	public Text textTooltipTitle;
-	public Text textTooltipDescription;
-
-	[Header("Confirmation")]
-	public ShoperConfirmationPanel confirmationPanel;
-	[I2.Loc.TermsPopup] public string confirmLocKey;
-
-	private TownBoardStaffEntry _pending;
 
 	#region Rules
 
@@ -147,82 +122,22 @@ public class TownBoardStaffPanel : MonoBehaviour
 
 	#endregion
 
-	private static TownboardSaveInfo Info
+	protected override void RefreshOffers()
 	{
-		get { return GameManager.Instance.currentGameSlot.townboardSaveInfo; }
-	}
-
-	public void Enable()
-	{
-		gameObject.SetActive(true);
 		RefreshAvailability(Info);
-
-		foreach (TownBoardStaffEntry entry in entries)
-		{
-			TownBoardStaffEntry e = entry;
-			if (e.selectable)
-			{
-				e.selectable.Init(() => OnEntrySelected(e), DisableTooltip, () => OnEntryClicked(e));
-			}
-			RefreshEntry(e);
-		}
-
-		if (entries.Count > 0 && entries[0].selectable && EventSystem.current)
-		{
-			EventSystem.current.SetSelectedGameObject(entries[0].selectable.gameObject);
-		}
 	}
 
-	public void Disable()
+	protected override bool CanBuy(TownBoardStaffEntry entry)
 	{
-		_pending = null;
-		if (confirmationPanel && confirmationPanel.IsActive())
-		{
-			confirmationPanel.Hide();
-		}
-		DisableTooltip();
-		gameObject.SetActive(false);
+		return CanUnlock(Info, entry.type);
 	}
 
-	/// <summary>
-	/// False while a confirmation is open (B closes it instead of leaving the page).
-	/// </summary>
-	public bool OnBPressed()
+	protected override void RefreshEntry(TownBoardStaffEntry entry)
 	{
-		if (confirmationPanel && confirmationPanel.IsActive())
-		{
-			_pending = null;
-			confirmationPanel.OnCancel();
-			return false;
-		}
-		return true;
+		ShowEntry(entry, IsAvailable(Info, entry.type), IsUnlocked(Info, entry.type), true);
 	}
 
-	public void DisableTooltip()
-	{
-		if (tooltip)
-		{
-			tooltip.SetActive(false);
-		}
-	}
-
-	private void RefreshEntry(TownBoardStaffEntry entry)
-	{
-		TownboardSaveInfo info = Info;
-		bool available = IsAvailable(info, entry.type);
-		bool unlocked = IsUnlocked(info, entry.type);
-
-		if (entry.image)
-			entry.image.material = available ? null : TownBoardPanel.materialLocked;
-		if (entry.textCost)
-			entry.textCost.text = available && !unlocked ? entry.cost.ToString("0.") : string.Empty;
-		if (entry.newMark)
-			entry.newMark.SetActive(available && !unlocked);
-		if (entry.boughtMark)
-			entry.boughtMark.SetActive(unlocked);
-	}
-
-	private void OnEntrySelected(TownBoardStaffEntry entry)
+	protected override void OnEntrySelected(TownBoardStaffEntry entry)
 	{
 		if (!tooltip)
 			return;
@@ -234,36 +149,10 @@ public class TownBoardStaffPanel : MonoBehaviour
 			textTooltipDescription.text = available ? Localization.Get(entry.descriptionLocKey) : string.Empty;
 	}
 
-	private void OnEntryClicked(TownBoardStaffEntry entry)
-	{
-		if (!CanUnlock(Info, entry.type) || HeroMerchant.Instance.heroMerchantStats.gold.Value < entry.cost)
-		{
-			MasterAudio.PlaySound("gui_selector_error");
-			return;
-		}
-
-		if (!confirmationPanel)
-		{
-			Buy(entry);
-			return;
-		}
-		_pending = entry;
-		confirmationPanel.Show(confirmLocKey, true, new KeyValuePair<string, string>("PRICE", entry.cost.ToString()));
-		confirmationPanel.SetAcceptCallback(() =>
-		{
-			if (_pending != null)
-			{
-				Buy(_pending);
-			}
-			_pending = null;
-		});
-		confirmationPanel.SetCancelCallback(() => { _pending = null; });
-	}
-
 	/// <summary>
 	/// Pays, records the unlock and plays the building cinematic (which closes the board).
 	/// </summary>
-	public bool Buy(TownBoardStaffEntry entry)
+	public override bool Buy(TownBoardStaffEntry entry)
 	{
 		if (HeroMerchant.Instance.heroMerchantStats.gold.Value < entry.cost || !Unlock(Info, entry.type))
 		{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using EvsaLin.Platforms;
-using FullSerializer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -41,13 +40,6 @@ namespace Game.Tests
             game.LoadSlot(slot);
             TestGame.StepUntil(() => game.IsTownSceneLoaded() && game.NotLoadingScene, 600);
             return slot;
-        }
-
-        private static string Json(GameSlot slot)
-        {
-            fsData data;
-            FsJSONManager.Serialize(slot, out data);
-            return fsJsonPrinter.CompressedJson(data);
         }
 
         [Fact]
@@ -113,7 +105,7 @@ namespace Game.Tests
             typeof(StartGamePanel).GetMethod("CopySlot", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { 0, 2 });
             GameSlot copy = game.gameSaveData.gameSlots[2];
             Assert.NotSame(source, copy);
-            Assert.Equal(Json(source), Json(copy));
+            Assert.Equal(TestGame.Json(source), TestGame.Json(copy));
             copy.willGold = 1;
             copy.townboardSaveInfo.UpgradeShop(3);
             Assert.Equal(500, source.willGold);
@@ -215,7 +207,7 @@ namespace Game.Tests
             string file = Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_PATH"), "steam-remote", GameManager.SAVE_FILE);
             Assert.True(File.Exists(file));
             Assert.True(slot.timeLastSave > Day);
-            string saved = Json(slot);
+            string saved = TestGame.Json(slot);
 
             game.PreloadGameSlot();
             GameSlot back = game.gameSaveData.gameSlots[1];
@@ -223,7 +215,7 @@ namespace Game.Tests
             Assert.Same(back, game.currentGameSlot);
             Assert.Equal(777, back.willGold);
             Assert.Equal(7, back.willInventory[0].quantity);
-            Assert.Equal(saved, Json(back));
+            Assert.Equal(saved, TestGame.Json(back));
         }
 
         [Fact]

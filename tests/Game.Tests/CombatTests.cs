@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Moonlighter.Weapons;
 using Xunit;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
@@ -34,38 +34,18 @@ namespace Game.Tests
             {
                 var a = new Arena();
                 a.game = TestGame.Boot();
-                a.game.ResetSlot(0);
-                a.game.currentGameSlot = a.game.gameSaveData.gameSlots[0];
-
-                var scene = new GameObject("SceneManagers");
-                a.prefabs = scene.AddComponent<PrefabRegister>();
-                a.prefabs.prefabs = new List<UnityEngine.Object> { ItemStackPrefab() };
+                NewSlot(a.game);
+                a.prefabs = SceneManagers();
                 foreach (string weapon in new[] { "BareHands", "TrainingSword", "TrainingBigSword" })
                 {
                     a.prefabs.prefabs.Add(WeaponArt(weapon));
                 }
-                Wire(scene.AddComponent<TimeManagerV2>());
-                Wire(scene.AddComponent<CameraManager>());
-                Wire(scene.AddComponent<PlaylistManager>());
-                var indicators = Wire(scene.AddComponent<QuantitytIndicatorManager>());
+                Wire(a.prefabs.gameObject.AddComponent<PlaylistManager>());
+                var indicators = a.prefabs.GetComponent<QuantitytIndicatorManager>();
                 indicators.floatingDamageIndicatorPrefab = Prefab<FloatingDamageIndicator>("FloatingDamage", typeof(Text));
                 indicators.floatingDamageSriteIndicatorPrefab = Prefab<FloatingDamageSpriteIndicator>("FloatingDamageSprite");
                 indicators.floatingDeathSpriteIndicatorPrefab = Prefab<FloatingDamageSpriteIndicator>("FloatingDeathSprite");
-                var gui = Wire(GUIManager.Instance != null ? GUIManager.Instance : new GameObject("GUI").AddComponent<GUIManager>());
-                typeof(GUIManager).GetField("dungeonWelcomeScroll", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .SetValue(gui, Wire(new GameObject("WelcomeScroll").AddComponent<DungeonWelcomeScroll>()));
-                var hud = gui.HUDSPanel = Wire(new GameObject("HUD").AddComponent<HUDManager>());
-                hud.pendantShortcutHUD = Wire(hud.gameObject.AddComponent<PendantShortcutHUD>());
-                hud.wandererFeedback = Wire(new GameObject("WandererFeedback").AddComponent<WandererFeedback>());
-                hud.minimap = Wire(new GameObject("Minimap").AddComponent<MinimapPanel>());
-                hud.goldHUDText.text = hud.slimeCoinsHUDText.text = "0";
-                for (int i = 0; i < 2; i++)
-                {
-                    hud.goldBagImage.Add(new GameObject("GoldBag").AddComponent<Image>());
-                }
-                hud.goldBagSprites.Add(null);
-                var canvas = new GameObject("ItemCanvas");
-                canvas.tag = "ItemCanvas";
+                Hud();
                 return a;
             }
 
@@ -74,12 +54,7 @@ namespace Game.Tests
             /// </summary>
             static GameObject Prefab<T>(string name, params Type[] parts) where T : Component
             {
-                var go = new GameObject(name);
-                go.AddComponent<RectTransform>();
-                foreach (Type part in parts)
-                {
-                    go.AddComponent(part);
-                }
+                var go = new GameObject(name, parts);
                 Wire(go.AddComponent<T>());
                 return go;
             }
@@ -98,48 +73,9 @@ namespace Game.Tests
                 return go;
             }
 
-            static GameObject ItemStackPrefab()
-            {
-                var go = new GameObject("ItemStack");
-                new GameObject("Logic").transform.SetParent(go.transform);
-                var stack = Wire(go.AddComponent<ItemStack>());
-                stack.pickOnWalk = new GameObject("Pick").AddComponent<PickOnWalk>();
-                stack.pickOnWalk.transform.SetParent(go.transform);
-                return go;
-            }
-
-            /// <summary>
-            /// The hero as its prefab holds it: stats, inventory and controller with their child
-            /// objects, then HeroMerchant.Init as the slot load does it.
-            /// </summary>
             public HeroMerchant Hero()
             {
-                var go = new GameObject("HeroMerchant");
-                go.tag = "Player";
-                foreach (string child in new[] { "HeroMerchantArt", "Weapon", "Head", "Body", "Boots" })
-                {
-                    new GameObject(child).transform.SetParent(go.transform);
-                }
-                var trail = new GameObject("AbilityGhostEffect");
-                trail.transform.SetParent(go.transform);
-                Wire(trail.AddComponent<GhostEffect>());
-                go.AddComponent<Rigidbody2D>();
-                go.AddComponent<BoxCollider2D>();
-                go.AddComponent<Animator>();
-                Wire(go.AddComponent<SMAnimatorHandler>());
-                Wire(go.AddComponent<HeroMerchantStats>());
-                Wire(go.AddComponent<HeroMerchantInventory>());
-                var controller = Wire(go.AddComponent<HeroMerchantController>());
-                foreach (GameObject area in new[] { controller.leftActionArea, controller.rightActionArea, controller.frontActionArea, controller.backActionArea })
-                {
-                    Wire(area.AddComponent<ActionArea>());
-                }
-                hero = Wire(go.AddComponent<HeroMerchant>());
-                hero.depthOrderer = Wire(go.transform.Find("HeroMerchantArt").gameObject.AddComponent<SpriteDepthOrderRender>());
-                hero.willShieldLossAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
-                hero.willShieldLossWaveAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
-                hero.Init();
-                return hero;
+                return hero = DungeonHero();
             }
 
             /// <summary>
@@ -173,59 +109,9 @@ namespace Game.Tests
                 Wire((EnemyBehaviour)go.AddComponent(behaviour ?? typeof(EnemyBehaviour)));
                 var enemy = Wire(go.AddComponent<Enemy>());
                 enemy.showHealthBar = false;
-                enemy.itemDrops = new List<ItemDrop>();
                 enemy.Init(name);
                 return enemy;
             }
-        }
-
-        /// <summary>
-        /// Fills the null references of a scene object to engine and plug-in types with blank
-        /// objects, and its lists with empty ones, as its scene or prefab would hold them.
-        /// </summary>
-        static T Wire<T>(T component) where T : Component
-        {
-            for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    bool serialized = f.IsPublic || f.GetCustomAttribute<SerializeField>() != null;
-                    if (!serialized || f.IsStatic || f.GetValue(component) != null)
-                    {
-                        continue;
-                    }
-                    if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-                    {
-                        f.SetValue(component, Activator.CreateInstance(f.FieldType));
-                        continue;
-                    }
-                    if (f.FieldType.IsArray)
-                    {
-                        f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-                        continue;
-                    }
-                    if (f.FieldType.Assembly != typeof(GameObject).Assembly)
-                    {
-                        continue;
-                    }
-                    var child = new GameObject(f.Name);
-                    child.AddComponent<RectTransform>();
-                    child.transform.SetParent(component.transform);
-                    if (f.FieldType == typeof(GameObject))
-                    {
-                        f.SetValue(component, child);
-                    }
-                    else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
-                    {
-                        f.SetValue(component, typeof(Transform).IsAssignableFrom(f.FieldType) ? child.transform : child.AddComponent(f.FieldType));
-                    }
-                    else
-                    {
-                        UnityEngine.Object.DestroyImmediate(child);
-                    }
-                }
-            }
-            return component;
         }
 
         #endregion
@@ -570,23 +456,6 @@ namespace Game.Tests
             TestGame.NewWorld();
             Assert.Equal(damage, new GameObject("Hero").AddComponent<HeroMerchant>().CalcHitDamage(hit, defense));
             Assert.Equal(damage, new GameObject("Enemy").AddComponent<Enemy>().CalcHitDamage(hit, defense));
-        }
-
-        [Fact]
-        public void Stat_ClampsToItsLimits_AndALockedStatRefusesWrites()
-        {
-            var stat = new Stat(100f, 0f, 50f);
-            var heard = new List<float>();
-            stat.OnStateUpdated += heard.Add;
-            stat.Value = 150f;
-            stat.Value = -5f;
-            Assert.Equal(new List<float> { 100f, 0f }, heard);
-            stat.Value = 80f;
-            stat.maxValue = 60f;
-            Assert.Equal(60f, (float)stat.Value);
-            stat.variableStat = false;
-            stat.Value = 10f;
-            Assert.Equal(60f, (float)stat.Value);
         }
 
         [Fact]

@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using EvsaLin.Platforms;
 using Moonlighter.DLC.Shop;
 using Moonlighter.DLC.WandererDungeon;
 using Moonlighter.Shop;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -290,11 +294,394 @@ namespace Game.Tests
                 var go = new GameObject("HeroMerchant");
                 var hero = go.AddComponent<HeroMerchant>();
                 hero.heroMerchantStats = go.AddComponent<HeroMerchantStats>();
+            hero.wishlistManager = new WishlistManager();
                 hero.heroMerchantStats.currentHealth = new Stat(100f, 0f, health);
                 var amulet = new GameObject("Amulet").AddComponent<EmergencyDamageAmuletEffect>();
 
                 Assert.Equal(extra, amulet.GetPlayerExtraDamageValue(50f, default(Enemy.EnemyDamageReceivedType)), 3);
             }
+        }
+
+        [Fact]
+        public void WandererShopper_BlueprintCraftCostRisesEveryTwoFloors()
+        {
+            using (var e = Expansion.Load(true))
+            {
+                var hero = Scene(1000, 100);
+                var blueprint = ItemDatabase.GetItemByName("Wanderer Sword Blueprint") as WandererBlueprintItemMaster;
+                Assert.True(hero.heroMerchantInventory.TryAddItem(ItemStack.Create(blueprint, 1)));
+                new GameObject("DungeonManager").AddComponent<DungeonManager>().SetDungeonAsNormal(ItemMaster.Culture.Wanderer, 5);
+                var panel = ShopperPanel();
+
+                GUIManager.Instance.GoToWandererShopperPanel();
+                TestGame.StepUntil(() => panel.receiveInput, 120);
+                // Floor 5: two steps of the factor over the blueprint's 100 gold and 50 slime.
+                float factor = 1 + Constants.GetFloat("wandererWeaponsCostIncrementalFactorEachTwoFloors") * 2;
+                Assert.Equal(((int)(100 * factor)).ToString(), panel.goldCost.text);
+                Assert.Equal(((int)(50 * factor)).ToString(), panel.slimeCost.text);
+
+                Assert.True(panel.OnAButtonPressed());
+                TestGame.Step(10);
+                panel.GetComponentInChildren<ShoperConfirmationPanel>().OnAccept();
+
+                Assert.Equal(1000 - (int)(100 * factor), hero.GetCurrentGold());
+                Assert.Equal(100 - (int)(50 * factor), hero.GetCurrentSlimeCoins());
+                Assert.Contains(blueprint.unlockedWeaponName, e.Save.unlockedWeapons);
+                Assert.Equal(0, hero.heroMerchantInventory.GetBagItemCount(blueprint));
+            }
+        }
+
+        [Fact]
+        public void RestRoomWitch_StockDropsByTheQuantityBought_RefillsOnTheNextFloor()
+        {
+            using (var e = Expansion.Load(true))
+            {
+                var hero = Scene(1000, 100);
+                new GameObject("DungeonManager").AddComponent<DungeonManager>().SetDungeonAsNormal(ItemMaster.Culture.Wanderer, 3);
+                var panel = WitchPanel();
+                Assert.Equal(5, panel.maxQuantityToSell);
+
+                GUIManager.Instance.GoToWandererWitchPanel();
+                TestGame.StepUntil(() => panel.receiveInput, 120);
+                // Two potions: up once on the quantity picker, then A and the confirmation's yes.
+                panel.potionQuantityPanel.itemToCraftImage.GetComponent<SelectableEvents>().OnMove(new AxisEventData(EventSystem.current) { moveVector = Vector2.up });
+                Assert.True(panel.OnAButtonPressed());
+                TestGame.Step(10);
+                panel.GetComponentInChildren<ShoperConfirmationPanel>().OnAccept();
+
+                Assert.Equal(3, panel.maxQuantityToSell);
+                Assert.Equal(1000 - 2 * 100, hero.GetCurrentGold());
+                Assert.Equal(100 - 2 * 3, hero.GetCurrentSlimeCoins());
+                Assert.Equal(2, hero.heroMerchantInventory.GetBagItemCount(ItemDatabase.GetItemByName("HP Potion II")));
+
+                // The next floor (the hero going down) refills it.
+                hero.currentDungeonLevel = 3;
+                hero.LoadNextLevelDungeonScene(ItemMaster.Culture.Wanderer);
+                Assert.Equal(5, panel.maxQuantityToSell);
+                // Closing drops its hold on the quantity picker's static event.
+                panel.Disable();
+            }
+        }
+
+        [Fact]
+        public void Haggle_MinimumRejectionUsesOneTry_InsultUsesTwo()
+        {
+            using (var e = Expansion.Load(true))
+            {
+                var hero = Scene(0, 0);
+                // The shop counts the player's items: its (empty) chests and the bag's 30 bars.
+                new GameObject("RescuedItems");
+                var shop = new GameObject("Shop").AddComponent<ShopManager>();
+                shop.references = shop.gameObject.AddComponent<ShopReferences>();
+                shop.references.shopChests = new List<Chest>();
+                shop.bedChest = Wire(Inactive<Chest>(shop.gameObject, "BedChest"));
+                shop.bedChest.capacity = 8;
+                shop.bedChest.gameObject.SetActive(true);
+                var bar = ItemDatabase.GetItemByName("Iron Bar", 0);
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.True(hero.heroMerchantInventory.TryAddItem(ItemStack.Create(bar, 10)));
+                }
+                var ict = ItemDatabase.GetDLCItems(WandererId).Find(x => x.culture == ItemMaster.Culture.ICT);
+                // 40 bars of 25 gold asked: 30 is below the minimum (800), 20 an insult (500).
+                var offer = new HaggleOffer(ict, 1, bar, 40, 40);
+                offer.CalculateOffer(0.8f, 0.5f);
+                offer.SetTries(3);
+                var panel = HagglePanel();
+                var tries = panel.infoRefsThreePatience.tryRefs;
+                bool? ended = null;
+                panel.OnHaggleEnded += x => ended = x;
+
+                GUIManager.Instance.GoToHagglePanel(offer, null);
+                TestGame.StepUntil(() => panel.receiveInput, 120);
+
+                // 30 bars: a minimum rejection takes the first try only.
+                Offer(panel);
+                Assert.Null(ended);
+                Assert.Equal(panel.infoRefsThreePatience.colorTryBad, tries[0].imageTry.color);
+                Assert.Equal(panel.infoRefsThreePatience.colorTryNeutral, tries[1].imageTry.color);
+
+                // 20 bars: the insult takes the second and third tries; the haggle ends, failed.
+                Offer(panel);
+                Assert.Equal(panel.infoRefsThreePatience.colorTryBad, tries[1].imageTry.color);
+                Assert.Equal(panel.infoRefsThreePatience.colorTryBad, tries[2].imageTry.color);
+                Assert.False(ended);
+            }
+        }
+
+        /// <summary>
+        /// The wanderer floor's generation as the town's door starts it: the slot is saved on going
+        /// in from the surface only, the deepest floor is kept, and the scene swap begins (panels
+        /// locked). The rooms themselves are not built here: the expansion's generator
+        /// (Moonlighter.DungeonGeneration.DungeonGenerator) takes its room, door and effect prefabs
+        /// from the asset bundles by name only, and the engine stand-in loads no prefabs (art) from
+        /// a bundle.
+        /// </summary>
+        [Theory]
+        [InlineData(0, true)]
+        [InlineData(2, false)]
+        public void WandererFloorGeneration_SavesOnlyOnGoingInFromTown(int floor, bool saved)
+        {
+            using (var e = Expansion.Load(true))
+            {
+                Scene(0, 0);
+                e.slot.maxDungeonLevelVisited[(int)ItemMaster.Culture.Wanderer] = 1;
+                e.Save.unlockedLiftToFloors = 1 << 3;
+
+                WandererWorldDungeonDoor.OnDungeonPortalActivate(ItemMaster.Culture.Wanderer, floor);
+
+                var entry = e.slot.dlc.Find(x => x.id == WandererId);
+                Assert.Equal(saved, JsonUtility.FromJson<WandererDLCSaveInfo>(entry.data).unlockedLiftToFloors == 1 << 3);
+                Assert.Equal(System.Math.Max(1, floor), e.slot.maxDungeonLevelVisited[(int)ItemMaster.Culture.Wanderer]);
+                Assert.False(GUIManager.Instance.canOpenPanels);
+                Assert.False(e.game.NotLoadingScene);
+            }
+        }
+
+        /// <summary>
+        /// Lowers the offered quantity by ten (the tens digit), then offers it and says yes.
+        /// </summary>
+        static void Offer(HagglePanel panel)
+        {
+            panel.haggleRefs.buttonsQuantity[1].OnMove(new AxisEventData(EventSystem.current) { moveVector = Vector2.down });
+            Assert.True(panel.OnAButtonPressed());
+            TestGame.Step(10);
+            panel.GetComponentInChildren<ShoperConfirmationPanel>().OnAccept();
+        }
+
+        #endregion
+
+        #region Scene
+
+        /// <summary>
+        /// The event system, the boot's GUIManager with its HUD, and the hero with his bag, gold and
+        /// slime coins.
+        /// </summary>
+        static HeroMerchant Scene(int gold, int slime)
+        {
+            new GameObject("EventSystem", typeof(EventSystem));
+            var gui = GUIManager.Instance;
+            var hud = Wire(Inactive<HUDManager>(gui.gameObject, "HUD"));
+            hud.goldHUDText.text = "0";
+            hud.slimeCoinsHUDText.text = "0";
+            hud.goldBagImage.Add(Child<Image>(hud.gameObject, "GoldBag"));
+            hud.wandererFeedback = Wire(Inactive<WandererFeedback>(hud.gameObject, "WandererFeedback"));
+            hud.wandererFeedback.gameObject.SetActive(true);
+            hud.gameObject.SetActive(true);
+            gui.HUDSPanel = hud;
+            // In the dungeon, where these panels open, no panel is up and panels may open.
+            gui.currentInventory = null;
+            gui.canOpenPanels = true;
+
+            // The item stack prefab the bag's stacks are copied from.
+            var stack = new GameObject("ItemStack");
+            Child<Transform>(stack, "Logic");
+            stack.SetActive(false);
+            Wire(stack.AddComponent<ItemStack>()).pickOnWalk = Child<PickOnWalk>(stack, "Pick");
+            new GameObject("PrefabRegister").AddComponent<PrefabRegister>().prefabs = new List<UnityEngine.Object> { stack };
+
+            var go = new GameObject("HeroMerchant");
+            var hero = go.AddComponent<HeroMerchant>();
+            // The controller's movement switches only; its frame loop (input, art) stays off.
+            hero.heroMerchantController = Inactive<HeroMerchantController>(go, "Controller");
+            hero.heroMerchantStats = go.AddComponent<HeroMerchantStats>();
+            hero.wishlistManager = new WishlistManager();
+            hero.heroMerchantInventory = Wire(go.AddComponent<HeroMerchantInventory>());
+            hero.heroMerchantStats.Init();
+            hero.heroMerchantInventory.Init();
+            hero.heroMerchantStats.gold.Value = gold;
+            hero.heroMerchantStats.slimeCoins.Value = slime;
+            return hero;
+        }
+
+        static WandererShopperPanel ShopperPanel()
+        {
+            var panel = Wire(Child<WandererShopperPanel>(GUIManager.Instance.gameObject, "WandererShopperPanel", typeof(CanvasGroup)));
+            panel.shoperConfirmationPanelPrefab = ConfirmationPrefab();
+            panel.statsPanel = Wire(Inactive<BlueprintStatsPanel>(panel.gameObject, "Stats"));
+            var anim = Child<Animator>(panel.gameObject, "CraftAnimation", typeof(Image));
+            panel.craftAnimationController = anim.gameObject.AddComponent<WandererBlueprintSlotCraftAnimationController>();
+            Wire(panel.craftAnimationController);
+            Child<CustomScrollbar>(panel.gameObject, "Content/Selector&Details/EquipmentSelector/Slots/Scrollbar");
+            var selector = Inactive<ItemSelector>(panel.gameObject, "Selector");
+            selector.slots = new List<InventorySlotGUI>();
+            for (int i = 0; i < 4; i++)
+            {
+                var slot = Wire(Child<InventorySlotGUI>(selector.gameObject, "Slot" + i, typeof(Image)));
+                slot.data = ScriptableObject.CreateInstance<InventorySlotGUIData>();
+                selector.slots.Add(slot);
+            }
+            selector.textSelectedTabName = Child<Text>(selector.gameObject, "Tab");
+            selector.gameObject.SetActive(true);
+            panel.itemSelector = selector;
+            panel.Init();
+            return panel;
+        }
+
+        static WandererWitchPanel WitchPanel()
+        {
+            var panel = Inactive<WandererWitchPanel>(GUIManager.Instance.gameObject, "WandererWitchPanel", typeof(CanvasGroup));
+            // The crafting image sits in a frame of its own, which the panel shows and hides.
+            panel.CraftingImage = Child<Image>(panel.gameObject, "CraftingFrame/CraftingImage");
+            Wire(panel);
+            panel.shoperConfirmationPanelPrefab = ConfirmationPrefab();
+            var quantity = Wire(Inactive<ShoperQuantityPanel>(panel.gameObject, "Quantity"));
+            Localized(quantity.confirmationTiteText);
+            quantity.SetPanelBlack(Child<RectTransform>(panel.gameObject, "Black").gameObject);
+            quantity.gameObject.SetActive(true);
+            panel.potionQuantityPanel = quantity;
+            var anim = Child<Animator>(panel.gameObject, "CraftAnimation", typeof(Image));
+            panel.craftAnimationController = Wire(anim.gameObject.AddComponent<WandererPotionSlotCraftAnimationController>());
+            panel.gameObject.SetActive(true);
+            panel.Init();
+            return panel;
+        }
+
+        static HagglePanel HagglePanel()
+        {
+            var panel = Wire(Inactive<HagglePanel>(GUIManager.Instance.gameObject, "HagglePanel", typeof(Canvas), typeof(CanvasGroup)));
+            panel.shoperConfirmationPanelPrefab = ConfirmationPrefab();
+            foreach (var refs in new[] { panel.infoRefsThreePatience, panel.infoRefsTwoPatience })
+            {
+                refs.tryRefs = new HagglePanel.InfoReferences.TryReferences[3];
+                for (int i = 0; i < 3; i++)
+                {
+                    refs.tryRefs[i] = Fill(new HagglePanel.InfoReferences.TryReferences(), Child<RectTransform>(panel.gameObject, "Try" + i).gameObject);
+                }
+                refs.colorTryNeutral = Color.white;
+                refs.colorTryGood = Color.green;
+                refs.colorTryBad = Color.red;
+            }
+            panel.haggleRefs.buttonsQuantity = new ButtonPrizeHandler[2];
+            for (int i = 0; i < 2; i++)
+            {
+                panel.haggleRefs.buttonsQuantity[i] = Child<ButtonPrizeHandler>(panel.gameObject, "Digit" + i, typeof(Image), typeof(Button));
+                panel.haggleRefs.buttonsQuantity[i].amount = i == 0 ? 1 : 10;
+            }
+            panel.forNPCTintScript = Child<HagglerTintAplhaAccessor>(panel.gameObject, "NPCTint");
+            panel.forWillTintScript = Child<HagglerTintAplhaAccessor>(panel.gameObject, "WillTint");
+            panel.gameObject.SetActive(true);
+            panel.Init();
+            return panel;
+        }
+
+        /// <summary>
+        /// The yes/no confirmation prefab the shop panels copy: a loose asset, under an inactive
+        /// holder.
+        /// </summary>
+        static GameObject ConfirmationPrefab()
+        {
+            var holder = new GameObject("Prefabs");
+            holder.SetActive(false);
+            var confirm = Child<ShoperConfirmationPanel>(holder, "ShoperConfirmationPanel");
+            Wire(confirm);
+            Localized(confirm.text);
+            foreach (var button in new[] { confirm.buttonAccept, confirm.buttonCancel })
+            {
+                button.gameObject.AddComponent<Image>();
+                button.targetGraphic = button.GetComponent<Image>();
+            }
+            return confirm.gameObject;
+        }
+
+        static void Localized(Text text)
+        {
+            text.gameObject.AddComponent<I2.Loc.Localize>();
+            text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
+        }
+
+        static T Child<T>(GameObject parent, string path, params Type[] more) where T : Component
+        {
+            return Make<T>(parent, path, true, more);
+        }
+
+        /// <summary>
+        /// A child left inactive, so its Awake waits until the test has set its references.
+        /// </summary>
+        static T Inactive<T>(GameObject parent, string path, params Type[] more) where T : Component
+        {
+            return Make<T>(parent, path, false, more);
+        }
+
+        static T Make<T>(GameObject parent, string path, bool active, Type[] more) where T : Component
+        {
+            var at = parent.transform;
+            foreach (var name in path.Split('/'))
+            {
+                var next = at.Find(name);
+                if (next == null)
+                {
+                    var go = new GameObject(name, typeof(RectTransform));
+                    go.transform.SetParent(at);
+                    next = go.transform;
+                }
+                at = next;
+            }
+            at.gameObject.SetActive(active);
+            foreach (var type in more)
+            {
+                at.gameObject.AddComponent(type);
+            }
+            return at.GetComponent<T>() ?? at.gameObject.AddComponent<T>();
+        }
+
+        static T Wire<T>(T component) where T : Component
+        {
+            return Fill(component, component.gameObject);
+        }
+
+        /// <summary>
+        /// Gives every unset serialized engine reference of the object (and of its [Serializable]
+        /// parts) a blank object of its own under host, as the prefab would hold it.
+        /// </summary>
+        static T Fill<T>(T target, GameObject host)
+        {
+            for (var type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
+            {
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
+                    {
+                        continue;
+                    }
+                    var ft = f.FieldType;
+                    var value = f.GetValue(target);
+                    if (value is UnityEngine.Object o ? o : value != null)
+                    {
+                        // A [Serializable] part of the game's own (class or struct): its fields too.
+                        if (ft.IsSerializable && !ft.IsPrimitive && !ft.IsEnum && !(value is UnityEngine.Object) && !(value is System.Collections.IEnumerable)
+                            && ft.Namespace?.StartsWith("System") != true && ft.Namespace?.StartsWith("UnityEngine") != true)
+                        {
+                            f.SetValue(target, Fill(value, host));
+                        }
+                        continue;
+                    }
+                    if (ft == typeof(GameObject))
+                    {
+                        f.SetValue(target, Child<RectTransform>(host, f.Name).gameObject);
+                    }
+                    else if (ft == typeof(Sprite))
+                    {
+                        f.SetValue(target, Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f), 16f));
+                    }
+                    else if (ft == typeof(SpriteAnimationData))
+                    {
+                        var data = ScriptableObject.CreateInstance<SpriteAnimationData>();
+                        data.sprites.Add(Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f), 16f));
+                        f.SetValue(target, data);
+                    }
+                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && ft.Namespace != null && ft.Namespace.StartsWith("UnityEngine"))
+                    {
+                        var child = Child<RectTransform>(host, f.Name);
+                        f.SetValue(target, ft == typeof(RectTransform) || ft == typeof(Transform) ? child : child.gameObject.AddComponent(ft));
+                        if (ft == typeof(Canvas))
+                        {
+                            child.gameObject.AddComponent<CanvasGroup>();
+                        }
+                    }
+                }
+            }
+            return target;
         }
 
         #endregion

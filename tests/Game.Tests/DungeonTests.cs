@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Moonlighter.DungeonGeneration;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -341,6 +344,289 @@ namespace Game.Tests
             }
         }
 
+        // ---------- jobs: in the floor ----------
+
+        /// <summary>
+        /// Moving through rooms: entering a dead-end room that holds enemies closes its doors and
+        /// puts the hero in combat; the doors stay shut until the last enemy dies, then open, and
+        /// the room left behind is switched off.
+        /// </summary>
+        [Fact]
+        public void MoveThroughRooms_DoorsStayShutUntilTheEnemiesAreDead()
+        {
+            TestGame.NewWorld();
+            using (var log = new LogCapture())
+            {
+                var manager = Scene.Floor();
+                var room = manager.dungeonRooms.Find(x => !x.isSecret && !x.isInit && x.isDeadEnd && x.roomEnemies.Count > 0);
+                Assert.NotNull(room);
+                var door = manager.dungeonRooms.SelectMany(x => x.roomDoors).First(x => x && x.destinationRoom == room);
+                var from = door.doorRoom;
+                manager.currentDungeonRoom = from;
+                from.gameObject.SetActive(true);
+
+                manager.ChangeRoomTo(room, door);
+                TestGame.Step(60);
+
+                var exits = room.roomDoors.FindAll(x => x && x.destinationRoom);
+                Assert.Same(room, manager.currentDungeonRoom);
+                Assert.True(room.gameObject.activeSelf);
+                Assert.False(from.gameObject.activeSelf);
+                Assert.True(HeroMerchant.Instance.IsInCombat);
+                Assert.All(room.roomEnemies, x => Assert.True(x.gameObject.activeSelf));
+                Assert.All(exits, x => Assert.False(x.isOpened));
+
+                var enemies = room.roomEnemies.ToList();
+                foreach (var enemy in enemies.Skip(1))
+                {
+                    enemy.enemyStats.CurrentHealth = 0;
+                }
+                Assert.All(exits, x => Assert.False(x.isOpened));
+                enemies[0].enemyStats.CurrentHealth = 0;
+
+                Assert.Empty(room.roomEnemies);
+                Assert.True(room.isRoomCleared);
+                Assert.False(HeroMerchant.Instance.IsInCombat);
+                Assert.All(exits, x => Assert.True(x.isOpened));
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        /// <summary>
+        /// The waves shrine: a long press opens portals at three doors that send the wave's
+        /// enemies; the wave's chest (the first wave's is wooden) stays locked until they are all
+        /// dead and the shrine has closed; the next wave relocks it and earns the iron one.
+        /// </summary>
+        [Fact]
+        public void WavesShrine_GivesTheWaveChestAfterItsEnemies()
+        {
+            TestGame.NewWorld();
+            using (var log = new LogCapture())
+            {
+                var manager = Scene.Floor();
+                var room = manager.initialDungeonRoom;
+                manager.currentDungeonRoom = room;
+                room.EnterRoom();
+                var shrine = Scene.WavesShrine(room);
+                TestGame.Step();
+
+                shrine.OnButtonLongPressed();
+                shrine.SendMessage("ChestSpawn");
+                var chest = room.GetComponentsInChildren<Chest>().Single();
+                Assert.Equal("WoodChest(Clone)", chest.name);
+                Assert.True(chest.isLocked);
+                shrine.SendMessage("OnOpennedPortals");
+                var warps = room.GetComponentsInChildren<EnemyWarpSpawner>();
+                Assert.Equal(3, warps.Length);
+                foreach (var warp in warps)
+                {
+                    warp.OnAppearAnimationCompleted();
+                }
+
+                int killed = 0;
+                for (int i = 1; i < 3000 && (warps.Any(x => x.isActive) || room.roomEnemies.Count > 0); i++)
+                {
+                    TestGame.Step();
+                    Assert.True(room.roomEnemies.Count <= warps.Length);
+                    if (i % 30 == 0)
+                    {
+                        foreach (var enemy in room.roomEnemies.ToList())
+                        {
+                            enemy.enemyStats.CurrentHealth = 0;
+                            killed++;
+                        }
+                    }
+                }
+                Assert.False(HeroMerchant.Instance.IsInCombat);
+                Assert.Equal(3 * 2, killed);
+                Assert.True(chest.isLocked);
+
+                shrine.SendMessage("OnShrineClosed");
+                Assert.False(chest.isLocked);
+                TestGame.Step(90);
+                Assert.False(shrine.IsLongPressedActionBlocked());
+
+                shrine.OnButtonLongPressed();
+                Assert.True(chest.isLocked);
+                shrine.SendMessage("ChestSpawn");
+                TestGame.Step();
+                Assert.Equal("IronChest(Clone)", room.GetComponentsInChildren<Chest>().Single().name);
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        /// <summary>
+        /// Dungeon chest loot from the shipped items: only items of the chest's culture that may
+        /// appear in chests, of the tiers its type rolls (wood: 1-2, gold: 1-3, magic: 2-4), each
+        /// item once, within the chest's capacity.
+        /// </summary>
+        [Fact]
+        public void ChestLoot_FollowsCultureAndChestType()
+        {
+            TestGame.Boot();
+            Scene.Hero();
+            new GameObject("Dungeon").AddComponent<DungeonManager>().SetDungeonAsNormal(ItemMaster.Culture.Golem, 0);
+            ChestGeneration.RefreshWeightLists();
+            var seen = new Dictionary<Chest.chestType, HashSet<ItemMaster.Tier>>();
+            var tiers = new Dictionary<Chest.chestType, ItemMaster.Tier[]>
+            {
+                [Chest.chestType.WOOD] = new[] { ItemMaster.Tier.Tier1, ItemMaster.Tier.Tier2 },
+                [Chest.chestType.GOLD] = new[] { ItemMaster.Tier.Tier1, ItemMaster.Tier.Tier2, ItemMaster.Tier.Tier3 },
+                [Chest.chestType.BLUE] = new[] { ItemMaster.Tier.Tier2, ItemMaster.Tier.Tier3, ItemMaster.Tier.Tier4 },
+            };
+
+            for (int seed = 0; seed < 30; seed++)
+            {
+                Random.InitState(seed);
+                foreach (var culture in new[] { ItemMaster.Culture.Golem, ItemMaster.Culture.Forest })
+                {
+                    foreach (var type in tiers.Keys)
+                    {
+                        var chest = new GameObject("Chest").AddComponent<Chest>();
+                        chest.type = type;
+                        chest.GenerateChestContent(culture);
+
+                        var items = chest.ChestContent.Where(x => x).Select(x => x.master).ToList();
+                        Assert.Equal(chest.capacity, chest.ChestContent.Count);
+                        Assert.Equal(items.Count, items.Distinct().Count());
+                        Assert.All(items, x => Assert.True(x.culture == culture && x.canAppearInChest && tiers[type].Contains(x.tier), x.name));
+                        if (culture == ItemMaster.Culture.Golem)
+                        {
+                            (seen.TryGetValue(type, out var s) ? s : seen[type] = new HashSet<ItemMaster.Tier>()).UnionWith(items.Select(x => x.tier));
+                        }
+                        Object.Destroy(chest.gameObject);
+                    }
+                }
+            }
+            Assert.Contains(ItemMaster.Tier.Tier3, seen[Chest.chestType.GOLD]);
+            Assert.DoesNotContain(ItemMaster.Tier.Tier1, seen[Chest.chestType.BLUE]);
+        }
+
+        /// <summary>
+        /// The results panel's lost and kept items. Its EndResult is private UI code behind the
+        /// panel's animations, so this drives the HeroMerchantInventory rule it calls: after a
+        /// death only the pocket slots (and a slot made safe in the run) keep their items; the
+        /// safe slots then go back to the pockets. A return by pendant or emblem (hero alive)
+        /// calls no removal, so the bag is kept.
+        /// </summary>
+        [Fact]
+        public void ResultsPanel_DeathKeepsOnlyThePockets()
+        {
+            TestGame.Boot();
+            var hero = Scene.Hero();
+            var bag = hero.heroMerchantInventory;
+            int pocket = Constants.GetInt("pocketSize");
+            var jelly = ItemDatabase.GetItemByName("Rich Jelly");
+            foreach (int slot in new[] { 0, pocket - 1, pocket, pocket + 1, bag.slots.Length - 1 })
+            {
+                bag.SetItem(ItemStack.Create(jelly, 2), slot);
+            }
+            bag.SecureSlot(pocket + 1);
+
+            Assert.Equal(new[] { pocket, bag.slots.Length - 1 }, Enumerable.Range(0, bag.slots.Length).Where(i => bag.slots[i].item && !bag.slots[i].isSafe));
+            bag.RemoveAllNotSafeItems();
+            bag.SetDefaultSafeCondition();
+
+            Assert.Equal(new[] { 0, pocket - 1, pocket + 1 }, Enumerable.Range(0, bag.slots.Length).Where(i => bag.slots[i].item));
+            Assert.False(bag.slots[pocket + 1].isSafe);
+            Assert.True(bag.slots[pocket - 1].isSafe);
+        }
+
+        /// <summary>
+        /// The room editor: loading the "rooms" database lists its rooms; edits (a door removed,
+        /// enemies painted twice on a tile) are saved as JSON, one enemy per tile and the old
+        /// level flags folded into floor ranges, into the file of the selected search result,
+        /// and read back as a room database.
+        /// </summary>
+        [Fact]
+        public void RoomEditor_LoadsEditsAndSavesTheDatabase()
+        {
+            string dir = TestGame.NewWorld();
+            var editor = Scene.Wire(new GameObject("RoomEditor").AddComponent<DungeonRoomEditorGUI>());
+            var references = editor.databaseReferences;
+            new GameObject("Scroll").AddComponent<ScrollRect>().transform.SetParent(references.parentRooms.parent);
+            references.parentRooms.SetParent(references.parentRooms.parent.Find("Scroll"));
+            editor.DatabaseInit();
+            string file = Path.Combine(dir, "rooms.json");
+            references.dropdownSearchResults.AddOptions(new List<string> { Path.GetRelativePath(Application.dataPath, file) });
+            references.dropdownSearchResults.value = 1;
+
+            references.inputDatabaseName.text = "rooms";
+            editor.LoadDatabase();
+            Assert.Equal(Names(Loaded().rooms), Enumerable.Range(0, references.parentRooms.childCount).Select(i => references.parentRooms.GetChild(i).name).ToList());
+            editor.OnToggleNorthChanged(false);
+            var spawns = ((List<DungeonRoomInfo>)typeof(DungeonRoomEditorGUI).GetField("edittingRooms", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor))[0].enemiesSpawnPacks[0].spawns;
+            spawns.Clear();
+            foreach (int tile in new[] { 40, 40, 41, 40 })
+            {
+                spawns.Add(new DungeonRoomInfo.EnemySpawn { index = tile, enemy = new PrefabSpawnInfo { name = "BabySlime", quantity = 1 } });
+            }
+            editor.SaveDatabase();
+
+            var saved = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(file), saved);
+            var original = Loaded();
+            Assert.Equal(Names(original.rooms), Names(saved.rooms));
+            Assert.DoesNotContain(DungeonRoomInfo.Doors.North, saved.rooms[0].availableDoors);
+            Assert.Contains(DungeonRoomInfo.Doors.North, saved.rooms[1].availableDoors);
+            Assert.All(saved.rooms, x => Assert.False(x.isOnLevel1 || x.isOnLevel2 || x.isOnLevel3));
+            Assert.Equal(new[] { 40, 41 }, saved.rooms[0].enemiesSpawnPacks[0].spawns.Select(x => x.index).OrderBy(x => x));
+        }
+
+        static DungeonRoomDatabase Loaded()
+        {
+            var database = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
+            JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("rooms").text, database);
+            return database;
+        }
+
+        /// <summary>
+        /// Resuming from the emblem portal: the saved floor, rebuilt by the generator the prefab
+        /// holds, has the same rooms on the same cells with the same links, the hero's room
+        /// current, the entrance and exit doors and the run's plan, and no enemy left in the
+        /// room the hero reappears in.
+        /// </summary>
+        [Fact]
+        public void EmblemPortal_ResumesTheSameFloor()
+        {
+            TestGame.NewWorld();
+            using (var log = new LogCapture())
+            {
+                var manager = Scene.Floor();
+                var portalRoom = manager.dungeonRooms.Find(x => !x.isInit && !x.isSecret && x.roomEnemies.Count > 0);
+                manager.currentDungeonRoom = portalRoom;
+                string json = JsonUtility.ToJson(new DungeonSaveInfo(manager));
+                var rooms = manager.dungeonRooms.ConvertAll(x => (x.roomInfo.name, x.x, x.y, x.isSecret, Links(x)));
+                int waves = DungeonGenerator.floorGenerationSaveInfo.wavesRoomFloor;
+                Object.Destroy(manager.gameObject);
+                TestGame.Step();
+
+                var generator = Floor.Generator(ItemMaster.Culture.Golem, 0);
+                typeof(DungeonGenerator).GetMethod("Init", BindingFlags.Instance | BindingFlags.NonPublic, new[] { typeof(DungeonSaveInfo) })
+                    .Invoke(generator, new object[] { JsonUtility.FromJson<DungeonSaveInfo>(json) });
+                for (int i = 0; i < 2000 && !(DungeonManager.Instance && DungeonManager.Instance != manager && !generator.IsGeneratingDungeon); i++)
+                {
+                    TestGame.Step();
+                }
+                Assert.False(generator.IsGeneratingDungeon, LogCapture.Exceptions);
+
+                var resumed = DungeonManager.Instance;
+                Assert.Equal(rooms, resumed.dungeonRooms.ConvertAll(x => (x.roomInfo.name, x.x, x.y, x.isSecret, Links(x))));
+                Assert.Equal(manager.dungeonRooms.IndexOf(portalRoom), resumed.dungeonRooms.IndexOf(resumed.currentDungeonRoom));
+                Assert.Empty(resumed.currentDungeonRoom.roomEnemies);
+                Assert.True(resumed.initialDungeonRoom.isInit);
+                Assert.NotNull(resumed.initialDungeonRoom.GetComponentInChildren<DungeonLastLevelDoor>(true));
+                Assert.IsType<NextLevelDoor>(resumed.dungeonRooms.Single(x => x.isEnd).GetSpecialDoor());
+                Assert.Equal(waves, DungeonGenerator.floorGenerationSaveInfo.wavesRoomFloor);
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        static string Links(DungeonRoom room)
+        {
+            return string.Join(",", room.roomDoors.Select(x => x && x.destinationRoom ? x.destinationRoom.x + ":" + x.destinationRoom.y : "-"));
+        }
+
         // ---------- helpers ----------
 
         /// <summary>
@@ -351,6 +637,17 @@ namespace Game.Tests
         static class Floor
         {
             public static DungeonGenerator Start(ItemMaster.Culture culture, int level)
+            {
+                var generator = Generator(culture, level);
+                generator.Init();
+                generator.GenerateDungeonEditor();
+                return generator;
+            }
+
+            /// <summary>
+            /// The culture's generator prefab copied into the dungeon scene, not started.
+            /// </summary>
+            public static DungeonGenerator Generator(ItemMaster.Culture culture, int level)
             {
                 if (!UnityEngine.SceneManagement.SceneManager.GetSceneByName("Dungeon").isLoaded)
                 {
@@ -402,8 +699,6 @@ namespace Game.Tests
                 {
                     register.corruptedDoors.Add(Child(prefabs.transform, "CorruptedDoor" + i));
                 }
-                generator.Init();
-                generator.GenerateDungeonEditor();
                 return generator;
             }
 
@@ -474,6 +769,225 @@ namespace Game.Tests
                     }
                 }
                 return seen;
+            }
+        }
+
+        /// <summary>
+        /// What the dungeon scene, the hero prefab and the bundles' enemy, chest and shrine prefabs
+        /// hold, built as GameObjects with the game's own components (art left blank).
+        /// </summary>
+        static class Scene
+        {
+            static readonly string[] Enemies = { "BabySlime", "GolemSoldier", "GolemTurret", "GolemWarrior", "GolemWarriorCorrupted", "ForestSlime", "BladeTreeSprout" };
+
+            /// <summary>
+            /// A booted game with a slot, a built Golem floor whose rooms spawned their enemies
+            /// from the prefab register, and the hero, camera, music and minimap of the scene.
+            /// </summary>
+            public static DungeonManager Floor()
+            {
+                var game = TestGame.Boot();
+                game.ResetSlot(0);
+                game.currentGameSlot = game.gameSaveData.gameSlots[0];
+                Random.InitState(11);
+                DungeonTests.Floor.Start(ItemMaster.Culture.Golem, 0);
+                Prefabs();
+                var scene = PrefabRegister.Instance.gameObject;
+                Wire(scene.AddComponent<CameraManager>());
+                Wire(scene.AddComponent<PlaylistManager>());
+                var minimap = new GameObject("Minimap");
+                Child(minimap, "Content");
+                var panel = HUDManager.Instance.minimap = Wire(minimap.AddComponent<MinimapPanel>());
+                panel.roomWidth = panel.roomHeight = 32;
+                panel.corruptedRoomEffect.AddComponent<ParticleSystem>();
+                foreach (var f in typeof(MinimapPanel).GetFields().Where(x => x.FieldType == typeof(Sprite)))
+                {
+                    f.SetValue(panel, Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), Vector2.zero, 1));
+                }
+                Hero();
+                return DungeonTests.Floor.WaitUntilBuilt();
+            }
+
+            /// <summary>
+            /// The prefab register's item stack, chests and enemies (an enemy prefab: its stats
+            /// read by name when spawned, no health bar art).
+            /// </summary>
+            public static void Prefabs()
+            {
+                if (!Object.FindObjectOfType<PrefabRegister>())
+                {
+                    new GameObject("SceneManagers").AddComponent<PrefabRegister>().prefabs = new List<Object>();
+                }
+                var holder = new GameObject("BundlePrefabs");
+                holder.SetActive(false);
+                var prefabs = PrefabRegister.Instance.prefabs;
+
+                var stack = Child(holder, "ItemStack");
+                Child(stack, "Logic");
+                var item = Wire(stack.AddComponent<ItemStack>());
+                item.pickOnWalk = Child(stack, "Pick").AddComponent<PickOnWalk>();
+                prefabs.Add(stack);
+
+                foreach (string name in Constants.GetStringArray("ChestsIDs"))
+                {
+                    var chest = Child(holder, name);
+                    chest.AddComponent<Animator>();
+                    var trigger = Child(chest, "Trigger");
+                    trigger.AddComponent<BoxCollider2D>();
+                    Wire(trigger.AddComponent<ActionTrigger>());
+                    Wire(Child(chest, "Art").AddComponent<SpriteDepthOrderRender>());
+                    Wire(chest.AddComponent<Chest>()).type = (Chest.chestType)System.Array.IndexOf(Constants.GetStringArray("ChestsIDs"), name);
+                    prefabs.Add(chest);
+                }
+
+                foreach (string name in Enemies)
+                {
+                    var enemy = Child(holder, name);
+                    enemy.tag = "SoftEnemy";
+                    Child(enemy, "Art").AddComponent<SpriteRenderer>();
+                    enemy.AddComponent<Rigidbody2D>();
+                    Wire(enemy.AddComponent<EnemyBehaviour>());
+                    Wire(enemy.AddComponent<Enemy>()).showHealthBar = false;
+                    prefabs.Add(enemy);
+                }
+            }
+
+            /// <summary>
+            /// The waves shrine as its prefab holds it, placed in the room: animator, action
+            /// trigger, portal prefab sending baby slimes, the three portal effects, the chest
+            /// animation holder and the outline.
+            /// </summary>
+            public static EnemyWavesShrine WavesShrine(DungeonRoom room)
+            {
+                var holder = new GameObject("ShrinePrefabs");
+                holder.SetActive(false);
+                var warp = Child(holder, "EnemyWarpSpawner");
+                warp.AddComponent<Animator>();
+                var spawner = Wire(warp.AddComponent<EnemyWarpSpawner>());
+                spawner.golemSpawnNamesPack = new List<string> { "BabySlime" };
+                spawner.cooldown = 0.2f;
+                spawner.maxConcurrentEnemies = 1;
+
+                var go = Child(room.gameObject, "EnemyWavesShrine");
+                go.AddComponent<Animator>();
+                var trigger = Child(go, "Trigger");
+                trigger.AddComponent<BoxCollider2D>();
+                Wire(trigger.AddComponent<ActionTrigger>());
+                var shrine = go.AddComponent<EnemyWavesShrine>();
+                shrine.warpPrefab = warp;
+                shrine.effects = Enumerable.Range(0, 3).Select(i => Child(go, "Effect" + i).AddComponent<ParticleSystem>()).ToList();
+                shrine.chestAnimationParent = Child(go, "ChestAnimation");
+                Wire(shrine.chestAnimationParent.AddComponent<SpriteDepthOrderRender>());
+                shrine.shrineBaseOutline = Child(go, "Outline").AddComponent<SpriteRenderer>();
+                return shrine;
+            }
+
+            /// <summary>
+            /// The hero as its prefab holds it, then HeroMerchant.Init as the slot load does it.
+            /// </summary>
+            public static HeroMerchant Hero()
+            {
+                if (!Object.FindObjectOfType<PrefabRegister>())
+                {
+                    Prefabs();
+                }
+                var game = GameManager.Instance;
+                if (game.currentGameSlot == null)
+                {
+                    game.ResetSlot(0);
+                    game.currentGameSlot = game.gameSaveData.gameSlots[0];
+                }
+                var hud = Wire(HUDManager.Instance ? HUDManager.Instance : new GameObject("HUD").AddComponent<HUDManager>());
+                GUIManager.Instance.HUDSPanel = hud;
+                hud.goldHUDText.text = hud.slimeCoinsHUDText.text = "0";
+                hud.goldBagImage.Add(new GameObject("GoldBag").AddComponent<Image>());
+                hud.goldBagImage.Add(new GameObject("GoldBag").AddComponent<Image>());
+                hud.goldBagSprites.Add(null);
+                if (!Object.FindObjectOfType<TimeManagerV2>())
+                {
+                    Wire(new GameObject("Time").AddComponent<TimeManagerV2>());
+                }
+                var go = new GameObject("HeroMerchant");
+                go.tag = "Player";
+                foreach (string child in new[] { "HeroMerchantArt", "Weapon", "Head", "Body", "Boots" })
+                {
+                    Child(go, child);
+                }
+                Wire(Child(go, "AbilityGhostEffect").AddComponent<GhostEffect>());
+                go.AddComponent<Rigidbody2D>();
+                go.AddComponent<BoxCollider2D>();
+                go.AddComponent<Animator>();
+                Wire(go.AddComponent<SMAnimatorHandler>());
+                Wire(go.AddComponent<HeroMerchantStats>());
+                Wire(go.AddComponent<HeroMerchantInventory>());
+                var controller = Wire(go.AddComponent<HeroMerchantController>());
+                foreach (GameObject area in new[] { controller.leftActionArea, controller.rightActionArea, controller.frontActionArea, controller.backActionArea })
+                {
+                    Wire(area.AddComponent<ActionArea>());
+                }
+                var hero = Wire(go.AddComponent<HeroMerchant>());
+                hero.depthOrderer = Wire(go.transform.Find("HeroMerchantArt").gameObject.AddComponent<SpriteDepthOrderRender>());
+                hero.willShieldLossAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
+                hero.willShieldLossWaveAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
+                hero.Init();
+                return hero;
+            }
+
+            static GameObject Child(GameObject parent, string name)
+            {
+                var child = new GameObject(name);
+                child.transform.SetParent(parent.transform);
+                return child;
+            }
+
+            /// <summary>
+            /// Fills the null references of a scene object (and of its serialized reference
+            /// groups) to engine types with blank child objects, as its scene would hold them.
+            /// </summary>
+            public static T Wire<T>(T component) where T : Component
+            {
+                Fill(component, component, component.transform);
+                return component;
+            }
+
+            static void Fill(object target, Component owner, Transform parent)
+            {
+                for (System.Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+                {
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!(f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
+                        {
+                            continue;
+                        }
+                        object value = f.GetValue(target);
+                        var type = f.FieldType;
+                        if (value != null && type.IsClass && type.GetCustomAttribute<System.SerializableAttribute>() != null && type.Assembly == owner.GetType().Assembly && !typeof(Object).IsAssignableFrom(type))
+                        {
+                            Fill(value, owner, parent);
+                            continue;
+                        }
+                        if ((value is Object o && o) || (value != null && !(value is Object)) || type.Assembly != typeof(GameObject).Assembly)
+                        {
+                            continue;
+                        }
+                        var child = new GameObject(f.Name);
+                        child.AddComponent<RectTransform>();
+                        child.transform.SetParent(parent);
+                        if (type == typeof(GameObject))
+                        {
+                            f.SetValue(target, child);
+                        }
+                        else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+                        {
+                            f.SetValue(target, typeof(Transform).IsAssignableFrom(type) ? child.transform : child.AddComponent(type));
+                        }
+                        else
+                        {
+                            Object.DestroyImmediate(child);
+                        }
+                    }
+                }
             }
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using DarkTonic.MasterAudio;
@@ -9,6 +8,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
@@ -34,7 +34,7 @@ namespace Game.Tests
             TestGame.StepUntil(() => scene.Pause.receiveInput, 120);
 
             // A pop-up over the pause panel takes the input, and gives it back when closed.
-            gui.ShowImageConfirmationPopUp(Ui.Sprite(), 0.5f);
+            gui.ShowImageConfirmationPopUp(TestScene.Sprite(), 0.5f);
             Assert.Same(scene.Confirm, gui.CurrentPanel);
             Assert.False(scene.Pause.receiveInput);
             TestGame.StepUntil(() => scene.Confirm.receiveInput, 120);
@@ -55,9 +55,7 @@ namespace Game.Tests
         public void HudCounters_FollowGoldAndSlimeCoins()
         {
             var gm = TestGame.Boot();
-            gm.ResetSlot(0);
-            gm.currentGameSlot = gm.gameSaveData.gameSlots[0];
-            gm.currentGameSlot.willGold = 100;
+            NewSlot(gm).willGold = 100;
             var scene = Ui.Scene(gm);
             TestGame.Step(90);
             Assert.Equal("100", scene.Hud.goldHUDText.text);
@@ -172,7 +170,7 @@ namespace Game.Tests
         public void Notebook_DiscoversMarksSeenSavesAndUnlocksTheCollection()
         {
             var gm = TestGame.Boot();
-            var slot = Ui.NewSlot(gm);
+            var slot = NewSlot(gm);
             var notebook = CultureManager.Instance;
             notebook.Init(slot);
             var spear = ItemDatabase.GetItemByName("Training Spear");
@@ -202,7 +200,7 @@ namespace Game.Tests
         public void NewSlot_StartsTheTutorialAndKeepsItsProgress()
         {
             var gm = TestGame.Boot();
-            var slot = Ui.NewSlot(gm);
+            var slot = NewSlot(gm);
 
             gm.LoadSlot(slot);
             TestGame.StepUntil(() => gm.NotLoadingScene && gm.IsTownSceneLoaded(), 600);
@@ -213,7 +211,7 @@ namespace Game.Tests
 
             // A slot that has played all of it starts none.
             gm = TestGame.Boot();
-            var done = Ui.NewSlot(gm);
+            var done = NewSlot(gm);
             done.playedTutorial = TutorialManager.SCENE_COUNT;
             gm.LoadSlot(done);
             TestGame.StepUntil(() => gm.NotLoadingScene && gm.IsTownSceneLoaded(), 600);
@@ -241,8 +239,8 @@ namespace Game.Tests
         public void Music_FollowsTownDayTimeAndDungeon()
         {
             var gm = TestGame.Boot();
-            Ui.NewSlot(gm).dayTime = DayTime.Morning;
-            Ui.Hero(false);
+            NewSlot(gm).dayTime = DayTime.Morning;
+            TownHero(false);
             var music = Ui.Music();
             var time = new GameObject("TimeManager").AddComponent<TimeManagerV2>();
             TestGame.Step();
@@ -274,7 +272,7 @@ namespace Game.Tests
         public void EndGameCredits_OfferNewGamePlusThenTheSlotIsUpgraded()
         {
             var gm = TestGame.Boot();
-            var slot = Ui.NewSlot(gm);
+            var slot = NewSlot(gm);
             slot.culturesDefeated = 1 | 2 | 4 | 8 | 16 | 128;
             // As Will's bag saved it: one entry per equipment slot, a spear in hand.
             for (int i = 0; i < (int)HeroMerchantInventory.EquipmentSlot.Count; i++)
@@ -385,76 +383,6 @@ namespace Game.Tests
         /// </summary>
         private static class Ui
         {
-            public static GameObject Child(GameObject parent, string name, params Type[] components)
-            {
-                var go = new GameObject(name, components);
-                if (parent != null)
-                {
-                    go.transform.SetParent(parent.transform, false);
-                }
-                return go;
-            }
-
-            public static Sprite Sprite()
-            {
-                return UnityEngine.Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f), 16f);
-            }
-
-            /// <summary>
-            /// Adds T on a new inactive child and gives every unset engine-type field (images, texts,
-            /// canvases, rect transforms, sprites...) an object of its own, as the scene would.
-            /// The caller activates it once the rest is set.
-            /// </summary>
-            public static T Wired<T>(GameObject parent, string name) where T : Component
-            {
-                var go = Child(parent, name, typeof(RectTransform));
-                go.SetActive(false);
-                return Wire(go.AddComponent<T>());
-            }
-
-            public static T Wire<T>(T component) where T : Component
-            {
-                var go = Serialized(component).gameObject;
-                for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-                {
-                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        var value = field.GetValue(component);
-                        if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || value != null && !(value is IList list && list.Count == 0))
-                        {
-                            continue;
-                        }
-                        var ft = field.FieldType;
-                        if (ft == typeof(Sprite))
-                        {
-                            field.SetValue(component, Sprite());
-                        }
-                        else if (ft == typeof(List<Sprite>))
-                        {
-                            field.SetValue(component, new List<Sprite> { Sprite() });
-                        }
-                        else if (ft == typeof(List<Image>))
-                        {
-                            field.SetValue(component, new List<Image>
-                            {
-                                Child(go, field.Name + "0", typeof(RectTransform), typeof(Image)).GetComponent<Image>(),
-                                Child(go, field.Name + "1", typeof(RectTransform), typeof(Image)).GetComponent<Image>()
-                            });
-                        }
-                        else if (typeof(Component).IsAssignableFrom(ft) && ft.Namespace != null && ft.Namespace.StartsWith("UnityEngine"))
-                        {
-                            var child = Child(go, field.Name, typeof(RectTransform));
-                            field.SetValue(component, ft == typeof(RectTransform) ? child.transform : child.AddComponent(ft));
-                            if (ft == typeof(Canvas))
-                            {
-                                child.AddComponent<CanvasGroup>();
-                            }
-                        }
-                    }
-                }
-                return component;
-            }
-
             public class Managers
             {
                 public GUIManager Gui;
@@ -476,28 +404,15 @@ namespace Game.Tests
                 }
                 new GameObject("EventSystem", typeof(EventSystem));
                 var m = new Managers();
-                // The boot's GUIManager, given the art and panels that the scene holds under it.
+                // The boot's GUIManager, given the art, HUD and panels that the scene holds under it.
+                m.Hud = Hud();
                 m.Gui = GUIManager.Instance;
                 var root = m.Gui.gameObject;
-                m.Gui.fade = Child(root, "Fade", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
-                m.Gui.dynamicForeground = Child(root, "Foreground", typeof(RectTransform)).GetRectTransform();
-                var scroll = Wired<DungeonWelcomeScroll>(root, "DungeonWelcomeScroll");
-                typeof(GUIManager).GetField("dungeonWelcomeScroll", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m.Gui, scroll);
-                scroll.gameObject.SetActive(true);
-
-                m.Hud = Wired<HUDManager>(root, "HUD");
-                m.Hud.goldHUDText.text = "0";
-                m.Hud.slimeCoinsHUDText.text = "0";
-                m.Hud.wandererFeedback = Wired<WandererFeedback>(m.Hud.gameObject, "WandererFeedback");
-                m.Hud.wandererFeedback.gameObject.SetActive(true);
-                m.Hud.gameObject.SetActive(true);
-                m.Gui.HUDSPanel = m.Hud;
-
                 m.Pause = Wired<PausePanel>(root, "PausePanel");
                 Child(m.Pause.rectMask.gameObject, "Frame", typeof(RectTransform));
                 foreach (var name in new[] { "Resume", "Options", "Menu", "Exit" })
                 {
-                    m.Pause.buttons.Add(Child(m.Pause.gameObject, name, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
+                    m.Pause.buttons.Add(Child(m.Pause.gameObject, name, typeof(Image), typeof(Button)).GetComponent<Button>());
                 }
                 m.Pause.gameObject.SetActive(true);
                 m.Confirm = Wired<ImageConfirmationPanel>(root, "ImageConfirmationPanel");
@@ -507,31 +422,10 @@ namespace Game.Tests
                     panel.Init();
                 }
 
-                var stack = new GameObject("ItemStack");
-                Child(stack, "Logic");
-                stack.SetActive(false);
-                Wire(stack.AddComponent<ItemStack>()).pickOnWalk = Child(stack, "Pick").AddComponent<PickOnWalk>();
-                new GameObject("PrefabRegister").AddComponent<PrefabRegister>().prefabs = new List<UnityEngine.Object> { stack };
-                m.Hero = Hero(true);
+                new GameObject("PrefabRegister").AddComponent<PrefabRegister>().prefabs.Add(ItemStackPrefab());
+                m.Hero = TownHero();
                 TestGame.Step();
                 return m;
-            }
-
-            /// <summary>
-            /// As the engine loads a scene object: its serialized lists are empty, never null.
-            /// </summary>
-            public static T Serialized<T>(T component) where T : Component
-            {
-                foreach (var field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    var ft = field.FieldType;
-                    if ((field.IsPublic || field.GetCustomAttribute<SerializeField>() != null) && ft.IsGenericType
-                        && ft.GetGenericTypeDefinition() == typeof(List<>) && field.GetValue(component) == null)
-                    {
-                        field.SetValue(component, Activator.CreateInstance(ft));
-                    }
-                }
-                return component;
             }
 
             /// <summary>
@@ -544,7 +438,7 @@ namespace Game.Tests
                 credits.gameObject.AddComponent<Canvas>();
                 credits.backerNameParent.gameObject.AddComponent<LayoutElement>();
                 credits.scroll.content = Child(credits.scroll.gameObject, "Content", typeof(RectTransform)).GetRectTransform();
-                credits.backerNamePrefab = Child(credits.gameObject, "BackerName", typeof(RectTransform), typeof(Text));
+                credits.backerNamePrefab = Child(credits.gameObject, "BackerName", typeof(Text));
                 credits.backerNamePrefab.GetRectTransform().sizeDelta = new Vector2(100, 10);
                 credits.speed = 100000f;
                 credits.gameObject.SetActive(true);
@@ -563,52 +457,13 @@ namespace Game.Tests
                 return popUp;
             }
 
-            public static GameSlot NewSlot(GameManager gm, int index = 0)
-            {
-                // As the slot menu starts a new game.
-                gm.ResetSlot(index);
-                gm.currentGameSlot = gm.gameSaveData.gameSlots[index];
-                gm.currentGameSlot.gameType = GameSlot.GameType.Normal;
-                gm.currentGameSlot.timeLastSave = DateTime.UtcNow;
-                return gm.currentGameSlot;
-            }
-
-            /// <summary>
-            /// Will with his stats and bag; init as his Init does it for these two (needs the HUD).
-            /// </summary>
-            public static HeroMerchant Hero(bool init)
-            {
-                var go = new GameObject("Will");
-                go.SetActive(false);
-                var hero = go.AddComponent<HeroMerchant>();
-                hero.heroMerchantStats = go.AddComponent<HeroMerchantStats>();
-                hero.heroMerchantInventory = Serialized(go.AddComponent<HeroMerchantInventory>());
-                hero.heroMerchantInventory.bagInventoryParent = Child(go, "Bag");
-                go.SetActive(true);
-                if (init)
-                {
-                    hero.heroMerchantStats.Init();
-                    hero.heroMerchantInventory.Init();
-                }
-                return hero;
-            }
-
             /// <summary>
             /// PlaylistManager with a playlist controller of its own for every area.
             /// </summary>
             public static PlaylistManager Music()
             {
-                var go = new GameObject("PlaylistManager");
-                go.SetActive(false);
-                var music = go.AddComponent<PlaylistManager>();
-                foreach (var field in typeof(PlaylistManager).GetFields())
-                {
-                    if (field.FieldType == typeof(PlaylistController))
-                    {
-                        field.SetValue(music, Child(go, field.Name, typeof(PlaylistController)).GetComponent<PlaylistController>());
-                    }
-                }
-                go.SetActive(true);
+                var music = Wired<PlaylistManager>(null, "PlaylistManager");
+                music.gameObject.SetActive(true);
                 return music;
             }
 
@@ -630,10 +485,7 @@ namespace Game.Tests
                 }
                 var go = new GameObject("GUIManager");
                 go.SetActive(false);
-                var gui = go.AddComponent<GUIManager>();
-                gui.fade = Child(go, "Fade", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
-                gui.dynamicForeground = Child(go, "Foreground", typeof(RectTransform)).GetRectTransform();
-                gui.dynamicBackground = Child(go, "Background", typeof(RectTransform)).GetRectTransform();
+                var gui = Wire(go.AddComponent<GUIManager>());
                 go.SetActive(true);
                 return gui;
             }
@@ -642,9 +494,9 @@ namespace Game.Tests
             {
                 var go = new GameObject("Dialog", typeof(RectTransform), typeof(CanvasGroup));
                 go.SetActive(false);
-                Child(go, "Tail", typeof(RectTransform), typeof(Image));
-                Child(go, "Background", typeof(RectTransform), typeof(Image));
-                Child(go, "Text", typeof(RectTransform), typeof(Text), typeof(CanvasGroup));
+                Child(go, "Tail", typeof(Image));
+                Child(go, "Background", typeof(Image));
+                Child(go, "Text", typeof(Text), typeof(CanvasGroup));
                 var dialog = go.AddComponent<TutorialDialog>();
                 dialog.colorTable = table;
                 go.SetActive(true);

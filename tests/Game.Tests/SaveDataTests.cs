@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using EvsaLin.SaveData;
-using FullSerializer;
 using UnityEngine;
 using Xunit;
 
@@ -26,13 +25,6 @@ namespace Game.Tests
             var chest = new ChestSaveInfo();
             chest.items.AddRange(items);
             return chest;
-        }
-
-        private static string Json<T>(T value)
-        {
-            fsData data;
-            FsJSONManager.Serialize(value, out data);
-            return fsJsonPrinter.CompressedJson(data);
         }
 
         [Fact]
@@ -110,7 +102,7 @@ namespace Game.Tests
             Assert.Equal(3, dungeon.rooms[1].nextLevelDoorIndex);
 
             // Every other field too: the slot read back writes the same JSON as the one saved.
-            Assert.Equal(Json(slot), Json(back));
+            Assert.Equal(TestGame.Json(slot), TestGame.Json(back));
         }
 
         /// <summary>

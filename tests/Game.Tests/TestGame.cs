@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using FullSerializer;
 using UnityEngine;
 using Xunit;
 
@@ -50,6 +51,16 @@ namespace Game.Tests
                 FrameStepper.Step();
             }
             Assert.True(condition(), "condition not reached in " + maxFrames + " frames");
+        }
+
+        /// <summary>
+        /// A save object as the save file writes it.
+        /// </summary>
+        public static string Json<T>(T value)
+        {
+            fsData data;
+            FsJSONManager.Serialize(value, out data);
+            return fsJsonPrinter.CompressedJson(data);
         }
     }
 }

@@ -123,7 +123,7 @@ namespace Moonlighter.DungeonGeneration
             roomRegistry.Init();
             // The cave starts from the door the player came through (LastDoorindex), so the
             // initial room never gets a door in that direction.
-            CaveGenerator cave = GenerateCave(data.LastDoorindex, roomNumber, dungeonFloorData.minPathLength, dungeonFloorData.minPathLength, dungeonFloorData.initialMiners, dungeonFloorData.maxMiners);
+            CaveGenerator cave = GenerateCave(data.LastDoorindex, roomNumber, dungeonFloorData.minPathLength, dungeonFloorData.probMinerRandomPos, dungeonFloorData.initialMiners, dungeonFloorData.maxMiners);
 
             // PostProcessCave can add rooms and can flip the cave, so it must run before the
             // isFlipped check below and before any prefab is spawned.
@@ -132,7 +132,7 @@ namespace Moonlighter.DungeonGeneration
             // mirror rooms and doors if needed
             if (cave.isFlipped)
             {
-                if (data.LastDoorindex <= 2)
+                if (data.LastDoorindex < 2)
                 {
                     data.LastDoorindex = (data.LastDoorindex + 1) % 2;
                 }
@@ -606,7 +606,7 @@ namespace Moonlighter.DungeonGeneration
             holeData = floorData.holeData;
 
             GameObject generatedDungeon = CreateDungeonParent(roomInfo.culture, 0);
-            BundleHandle dungeonGenerationResources = ResourceController.GetBundle("dungeon_generation");
+            BundleHandle dungeonGenerationResources = ResourceController.GetBundle("dungeon_common");
             dungeonGenerationResources.LoadBundleAsync();
             yield return dungeonGenerationResources;
             yield return (this.StartCoroutine(EnemiesPrefabRegister.LoadCommonBundle()));
@@ -1459,7 +1459,8 @@ namespace Moonlighter.DungeonGeneration
         /// <summary>
         /// Adds or marks the special rooms. The end room is added first, because the onsen rooms
         /// are placed along its path. Secret and chest rooms are marked last, so they can only take
-        /// rooms left unmarked. Floor settings are one-based (floorNumber = floor + 1).
+        /// rooms left unmarked. The miniboss step and chest floor ranges are one-based
+        /// (floorNumber = floor + 1); the secret-room floors from ResetFloorStats are floor indexes.
         /// </summary>
         void PostProcessCave(DungeonGenerationData data, int floor, CaveGenerator cave)
         {
@@ -1531,27 +1532,27 @@ namespace Moonlighter.DungeonGeneration
                 }
             }
 
-            if (floorNumber == data.DungeonToHomeRoomFloor)
+            if (floor == data.DungeonToHomeRoomFloor)
             {
                 GenerateSecretRoom(cave, dungeonToHomeID, 2);
             }
 
-            if (floorNumber == data.WavesRoomFloor)
+            if (floor == data.WavesRoomFloor)
             {
                 GenerateSecretRoom(cave, wavesID, 2);
             }
 
-            if (floorNumber == data.AbandonedItemsRoomFloor)
+            if (floor == data.AbandonedItemsRoomFloor)
             {
                 GenerateSecretRoom(cave, abandonedItemsID, 2);
             }
 
-            if (floorNumber == data.WandererNestRoomFloor)
+            if (floor == data.WandererNestRoomFloor)
             {
                 GenerateSecretRoom(cave, wandererNestID, 2);
             }
 
-            if (floorNumber == data.CorruptedRoomFloor)
+            if (floor == data.CorruptedRoomFloor)
             {
                 GenerateSecretRoom(cave, corruptedID, 2);
             }

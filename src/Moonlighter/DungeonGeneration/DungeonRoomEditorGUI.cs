@@ -2210,9 +2210,9 @@ namespace Moonlighter.DungeonGeneration
 							continue;
 						indexesToRemove.AddRange(enemySpawns.FindAllIndexes(x => x.index == enemySpawns[i].index && x != (enemySpawns[i])));
 					}
-					// The indices are removed in the order they were collected. Because of how
-					// they are gathered, this is not strictly descending, so earlier removals can
+					// The indices are removed from the highest down, so earlier removals cannot
 					// shift the positions of later ones.
+					indexesToRemove.Sort((a, b) => b.CompareTo(a));
 					indexesToRemove.ForEach(x => { enemySpawns.RemoveAt(x); });
 				}
 			}

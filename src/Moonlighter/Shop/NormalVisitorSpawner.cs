@@ -44,6 +44,7 @@ namespace Moonlighter.Shop
             {
                 // Passes true so the speed and patience shop stats apply to this visitor.
                 var spawnedVisitor = _visitorGenerator.SpawnVisitor(selectedVisitor.gameObject, true);
+                HeroStatistics.Instance.RegisterCustomerEnter();
                 return true;
             }
 

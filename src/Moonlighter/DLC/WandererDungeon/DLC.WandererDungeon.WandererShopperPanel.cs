@@ -76,8 +76,9 @@ namespace Moonlighter.DLC.WandererDungeon
         {
             base.Enable();
             GetComponent<CanvasGroup>().alpha = 0;
-            // Input is enabled only after the fade-in, so a press during the fade does nothing.
-            GetComponent<CanvasGroup>().DOFade(1f, 0.25f).OnComplete(() =>
+            // Input is enabled only after the fade-in, so a press during the fade does nothing;
+            // the fade runs on unscaled time, as the game is paused below.
+            GetComponent<CanvasGroup>().DOFade(1f, 0.25f).SetUpdate(true).OnComplete(() =>
                                                                      {
                                                                          receiveInput = true;
                                                                          itemSelector.DeselectSlot();
@@ -179,10 +180,8 @@ namespace Moonlighter.DLC.WandererDungeon
                 selectedItemName.text = Localization.Get(eimaster.nameKey);
                 selectedItemImage.overrideSprite = ItemDatabase.GetSprite(eimaster);
 
-                goldCostValue = 0;
-                // Blueprints show no gold cost and an unscaled slime cost here, but the accept
-                // step scales the slime price and also charges scaled goldValue.
-                slimCoinsCostValue = blueprintItemMaster.slimeCost;
+                goldCostValue = GetCurrentFloorCost(blueprintItemMaster.goldValue);
+                slimCoinsCostValue = GetCurrentFloorCost(blueprintItemMaster.slimeCost);
                 
                 blueprintMaster = blueprintItemMaster;
                 blueprintSprite = ItemDatabase.GetSprite(blueprintItemMaster);
@@ -414,7 +413,8 @@ namespace Moonlighter.DLC.WandererDungeon
                 _shopperConfirmationPanel.Show(i2Key, false);
             }
 
-            // Runs on both branches, so the failure message shown above is hidden straight away.
+            // Runs on both branches; Show enables the panel 0.1 s later, so the failure message
+            // above still appears and stays until A hides it.
             _shopperConfirmationPanel.Hide();
             // Stops the button press that closed the dialog from also reaching the panel
             // underneath.

@@ -711,6 +711,7 @@ namespace Moonlighter.DLC.WandererDungeon
         {
             HideConfirmationPanel();
 
+            _isFirstTry = _tries == 0;
             // Reactions without a handler in the map fall back to the default delegate, which does
             // nothing, so such an offer uses no try.
             HaggleReaction reaction = _haggleOffer.GetReaction(_quantity);

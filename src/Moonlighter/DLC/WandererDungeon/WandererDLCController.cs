@@ -120,6 +120,7 @@ namespace Moonlighter.DLC.WandererDungeon
             EnemyStatManager.Instance.ReadFromDLC(_handle);
             ItemDatabase.ReadFromDLC(_handle);
             RecipeManager.ReadFromDLC(_handle);
+            LoadFamiliarGUIResource();
 
             Platform.Achievements.AddExpansion(new MoonlighterAchievmentsWandererDLC());
             GameManager.OnTownLoadStarted += GameManager_OnTownLoadStarted;

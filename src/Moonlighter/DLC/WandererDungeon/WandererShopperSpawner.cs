@@ -317,6 +317,7 @@ namespace Moonlighter.DLC.WandererDungeon
             GetComponent<CanvasGroup>().alpha = 0f;
             GetComponent<CanvasGroup>()
                 .DOFade(1f, 0.25f)
+                .SetUpdate(true) // the game is paused above
                 .OnComplete(() =>
                 {
                     blockInput = false;

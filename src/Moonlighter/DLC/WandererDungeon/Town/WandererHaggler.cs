@@ -187,8 +187,8 @@ namespace Moonlighter.DLC.WandererDungeon.Town {
         }
 
         /// <summary>
-        /// Stock counts as present when the haggle generator, given these fixed parameters and the
-        /// quantity constants, returns at least one offer.
+        /// Stock counts as present when at least one offer the haggle generator returns, given
+        /// these fixed parameters and the quantity constants, still has units left.
         /// </summary>
         bool HasItemsToSell() {
             HaggleParams p = new HaggleParams() {
@@ -210,7 +210,7 @@ namespace Moonlighter.DLC.WandererDungeon.Town {
 
             HaggleOffer[] availableOfferings = GetHagglerOffers(p, Constants.GetInt("HaggleNPCMinQuantity"), Constants.GetInt("HaggleNPCMaxQuantity"));
 
-            return availableOfferings.Length > 0;
+            return Array.Exists(availableOfferings, x => x.ItemForWillQuantity > 0);
         }
 
         protected void OpenGUIPanel() {

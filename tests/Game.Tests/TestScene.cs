@@ -1,0 +1,213 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// What the scenes and prefabs hold beyond what AddComponent makes, built from the game's own
+    /// components: the blank engine objects a scene object refers to, and the pieces that several
+    /// parts' tests build alike (slot, GUI with its HUD, scene managers, item stack, the hero).
+    /// </summary>
+    public static class TestScene
+    {
+        public static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var go = new GameObject(name, components);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent.transform, false);
+            }
+            return go;
+        }
+
+        public static Sprite Sprite()
+        {
+            return UnityEngine.Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f), 16f);
+        }
+
+        /// <summary>
+        /// Gives every unset serialized reference of a scene object to an engine or plug-in object
+        /// (game objects, transforms, images, texts, canvases, sprites...) a blank one of its own,
+        /// on a child, and its empty image and sprite lists two images and a sprite, as its scene
+        /// or prefab would hold them.
+        /// </summary>
+        public static T Wire<T>(T component) where T : Component
+        {
+            var go = component.gameObject;
+            for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    object value = field.GetValue(component);
+                    Type ft = field.FieldType;
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || value != null && !(value is IList list && list.Count == 0))
+                    {
+                        continue;
+                    }
+                    if (ft == typeof(List<Sprite>))
+                    {
+                        field.SetValue(component, new List<Sprite> { Sprite() });
+                    }
+                    else if (ft == typeof(List<Image>))
+                    {
+                        field.SetValue(component, new List<Image>
+                        {
+                            Child(go, field.Name + "0", typeof(Image)).GetComponent<Image>(),
+                            Child(go, field.Name + "1", typeof(Image)).GetComponent<Image>()
+                        });
+                    }
+                    else if (value != null || ft.Assembly != typeof(GameObject).Assembly)
+                    {
+                        continue;
+                    }
+                    else if (ft == typeof(Sprite))
+                    {
+                        field.SetValue(component, Sprite());
+                    }
+                    else if (ft == typeof(GameObject))
+                    {
+                        field.SetValue(component, Child(go, field.Name, typeof(RectTransform)));
+                    }
+                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
+                    {
+                        var child = Child(go, field.Name, typeof(RectTransform));
+                        field.SetValue(component, typeof(Transform).IsAssignableFrom(ft) ? child.transform : child.AddComponent(ft));
+                        if (ft == typeof(Canvas))
+                        {
+                            child.AddComponent<CanvasGroup>();
+                        }
+                    }
+                }
+            }
+            return component;
+        }
+
+        /// <summary>
+        /// Adds T on a new inactive child and wires it; the caller activates it once the rest is set.
+        /// </summary>
+        public static T Wired<T>(GameObject parent, string name) where T : Component
+        {
+            var go = Child(parent, name, typeof(RectTransform));
+            go.SetActive(false);
+            return Wire(go.AddComponent<T>());
+        }
+
+        /// <summary>
+        /// The item stack prefab that ItemStack.Create instantiates.
+        /// </summary>
+        public static GameObject ItemStackPrefab()
+        {
+            var go = new GameObject("ItemStack");
+            Child(go, "Logic");
+            Wire(go.AddComponent<ItemStack>()).pickOnWalk = Child(go, "Pick").AddComponent<PickOnWalk>();
+            return go;
+        }
+
+        /// <summary>
+        /// A new slot as the slot menu starts a new game, made the current one.
+        /// </summary>
+        public static GameSlot NewSlot(GameManager gm, int index = 0)
+        {
+            gm.ResetSlot(index);
+            gm.currentGameSlot = gm.gameSaveData.gameSlots[index];
+            gm.currentGameSlot.gameType = GameSlot.GameType.Normal;
+            gm.currentGameSlot.timeLastSave = DateTime.UtcNow;
+            return gm.currentGameSlot;
+        }
+
+        /// <summary>
+        /// The town's scene managers (time, camera, damage indicators) and its prefab register,
+        /// holding the item stack.
+        /// </summary>
+        public static PrefabRegister SceneManagers()
+        {
+            var scene = new GameObject("SceneManagers");
+            var prefabs = scene.AddComponent<PrefabRegister>();
+            prefabs.prefabs.Add(ItemStackPrefab());
+            Wire(scene.AddComponent<TimeManagerV2>());
+            Wire(scene.AddComponent<CameraManager>());
+            Wire(scene.AddComponent<QuantitytIndicatorManager>());
+            return prefabs;
+        }
+
+        /// <summary>
+        /// The boot's GUIManager (or a new one) given what the scene holds under it: its art, the
+        /// dungeon welcome scroll, the HUD (its counters at zero) and the item canvas.
+        /// </summary>
+        public static HUDManager Hud()
+        {
+            var gui = Wire(GUIManager.Instance != null ? GUIManager.Instance : new GameObject("GUI").AddComponent<GUIManager>());
+            var scroll = Wired<DungeonWelcomeScroll>(gui.gameObject, "DungeonWelcomeScroll");
+            typeof(GUIManager).GetField("dungeonWelcomeScroll", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gui, scroll);
+            var hud = gui.HUDSPanel = Wired<HUDManager>(gui.gameObject, "HUD");
+            hud.pendantShortcutHUD = Wire(hud.gameObject.AddComponent<PendantShortcutHUD>());
+            hud.wandererFeedback = Wired<WandererFeedback>(hud.gameObject, "WandererFeedback");
+            hud.minimap = Wired<MinimapPanel>(hud.gameObject, "Minimap");
+            hud.goldHUDText.text = hud.slimeCoinsHUDText.text = "0";
+            foreach (var part in new Component[] { scroll, hud.wandererFeedback, hud.minimap, hud })
+            {
+                part.gameObject.SetActive(true);
+            }
+            new GameObject("ItemCanvas").tag = "ItemCanvas";
+            return hud;
+        }
+
+        /// <summary>
+        /// Will's town side: stats and bag (read from the slot if init, as HeroMerchant.Init starts)
+        /// and his wishlist; the controller and art are combat's.
+        /// </summary>
+        public static HeroMerchant TownHero(bool init = true)
+        {
+            var go = new GameObject("HeroMerchant");
+            go.tag = "Player";
+            go.SetActive(false);
+            var hero = go.AddComponent<HeroMerchant>();
+            hero.heroMerchantStats = go.AddComponent<HeroMerchantStats>();
+            hero.heroMerchantInventory = Wire(go.AddComponent<HeroMerchantInventory>());
+            hero.wishlistManager = new WishlistManager();
+            go.SetActive(true);
+            if (init)
+            {
+                hero.heroMerchantStats.Init();
+                hero.heroMerchantInventory.Init();
+            }
+            return hero;
+        }
+
+        /// <summary>
+        /// Will as his prefab holds him for the dungeon: stats, inventory and controller with their
+        /// child objects and art, then HeroMerchant.Init as the slot load does it.
+        /// </summary>
+        public static HeroMerchant DungeonHero()
+        {
+            var go = new GameObject("HeroMerchant");
+            go.tag = "Player";
+            foreach (string child in new[] { "HeroMerchantArt", "Weapon", "Head", "Body", "Boots" })
+            {
+                Child(go, child);
+            }
+            Wire(Child(go, "AbilityGhostEffect").AddComponent<GhostEffect>());
+            go.AddComponent<Rigidbody2D>();
+            go.AddComponent<BoxCollider2D>();
+            go.AddComponent<Animator>();
+            Wire(go.AddComponent<SMAnimatorHandler>());
+            Wire(go.AddComponent<HeroMerchantStats>());
+            Wire(go.AddComponent<HeroMerchantInventory>());
+            var controller = Wire(go.AddComponent<HeroMerchantController>());
+            foreach (GameObject area in new[] { controller.leftActionArea, controller.rightActionArea, controller.frontActionArea, controller.backActionArea })
+            {
+                Wire(area.AddComponent<ActionArea>());
+            }
+            var hero = Wire(go.AddComponent<HeroMerchant>());
+            hero.depthOrderer = Wire(go.transform.Find("HeroMerchantArt").gameObject.AddComponent<SpriteDepthOrderRender>());
+            hero.willShieldLossAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
+            hero.willShieldLossWaveAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
+            hero.Init();
+            return hero;
+        }
+    }
+}
