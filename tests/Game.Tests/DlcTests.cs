@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
 using EvsaLin.Platforms;
 using Moonlighter.DLC.Shop;
 using Moonlighter.DLC.WandererDungeon;
@@ -10,6 +8,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
@@ -206,10 +205,7 @@ namespace Game.Tests
             {
                 new GameObject("RescuedItems");
                 new GameObject("Shop").AddComponent<ShopManager>();
-                var hero = new GameObject("HeroMerchant").AddComponent<HeroMerchant>();
-                hero.heroMerchantInventory = hero.gameObject.AddComponent<HeroMerchantInventory>();
-                hero.heroMerchantInventory.slots = new InventorySlot[0];
-                hero.heroMerchantInventory.equippedItems = new System.Collections.Generic.List<ItemStack>(new ItemStack[(int)HeroMerchantInventory.EquipmentSlot.Count]);
+                TownHero(false).heroMerchantInventory.Init();
                 var p = new HaggleManager.HaggleParams { hasToClampItemForVisitorQuantity = true, initialClamp = 20, minRandomClamp = 5, maxRandomClamp = 15 };
                 int restock = Constants.GetInt("NPCHaggleDaysToRestock");
 
@@ -270,7 +266,6 @@ namespace Game.Tests
             {
                 var shop = new GameObject("Shop");
                 var spawner = shop.AddComponent<HaggleVisitorSpawner>();
-                spawner.haggleVisitorGeneration = new AnimatorVisitorGenerationParams[0];
                 spawner.SetVisitorGenerator(shop.AddComponent<VisitorGenerator>());
 
                 spawner.CalculateSpawns(4);
@@ -291,10 +286,7 @@ namespace Game.Tests
         {
             using (var e = Expansion.Load(true))
             {
-                var go = new GameObject("HeroMerchant");
-                var hero = go.AddComponent<HeroMerchant>();
-                hero.heroMerchantStats = go.AddComponent<HeroMerchantStats>();
-            hero.wishlistManager = new WishlistManager();
+                var hero = TownHero(false);
                 hero.heroMerchantStats.currentHealth = new Stat(100f, 0f, health);
                 var amulet = new GameObject("Amulet").AddComponent<EmergencyDamageAmuletEffect>();
 
@@ -373,8 +365,7 @@ namespace Game.Tests
                 new GameObject("RescuedItems");
                 var shop = new GameObject("Shop").AddComponent<ShopManager>();
                 shop.references = shop.gameObject.AddComponent<ShopReferences>();
-                shop.references.shopChests = new List<Chest>();
-                shop.bedChest = Wire(Inactive<Chest>(shop.gameObject, "BedChest"));
+                shop.bedChest = Wired<Chest>(shop.gameObject, "BedChest");
                 shop.bedChest.capacity = 8;
                 shop.bedChest.gameObject.SetActive(true);
                 var bar = ItemDatabase.GetItemByName("Iron Bar", 0);
@@ -460,35 +451,15 @@ namespace Game.Tests
         static HeroMerchant Scene(int gold, int slime)
         {
             new GameObject("EventSystem", typeof(EventSystem));
-            var gui = GUIManager.Instance;
-            var hud = Wire(Inactive<HUDManager>(gui.gameObject, "HUD"));
-            hud.goldHUDText.text = "0";
-            hud.slimeCoinsHUDText.text = "0";
-            hud.goldBagImage.Add(Child<Image>(hud.gameObject, "GoldBag"));
-            hud.wandererFeedback = Wire(Inactive<WandererFeedback>(hud.gameObject, "WandererFeedback"));
-            hud.wandererFeedback.gameObject.SetActive(true);
-            hud.gameObject.SetActive(true);
-            gui.HUDSPanel = hud;
+            Hud();
             // In the dungeon, where these panels open, no panel is up and panels may open.
-            gui.currentInventory = null;
-            gui.canOpenPanels = true;
-
+            GUIManager.Instance.currentInventory = null;
+            GUIManager.Instance.canOpenPanels = true;
             // The item stack prefab the bag's stacks are copied from.
-            var stack = new GameObject("ItemStack");
-            Child<Transform>(stack, "Logic");
-            stack.SetActive(false);
-            Wire(stack.AddComponent<ItemStack>()).pickOnWalk = Child<PickOnWalk>(stack, "Pick");
-            new GameObject("PrefabRegister").AddComponent<PrefabRegister>().prefabs = new List<UnityEngine.Object> { stack };
-
-            var go = new GameObject("HeroMerchant");
-            var hero = go.AddComponent<HeroMerchant>();
+            new GameObject("PrefabRegister").AddComponent<PrefabRegister>().prefabs.Add(ItemStackPrefab());
+            var hero = TownHero();
             // The controller's movement switches only; its frame loop (input, art) stays off.
-            hero.heroMerchantController = Inactive<HeroMerchantController>(go, "Controller");
-            hero.heroMerchantStats = go.AddComponent<HeroMerchantStats>();
-            hero.wishlistManager = new WishlistManager();
-            hero.heroMerchantInventory = Wire(go.AddComponent<HeroMerchantInventory>());
-            hero.heroMerchantStats.Init();
-            hero.heroMerchantInventory.Init();
+            hero.heroMerchantController = Wired<HeroMerchantController>(hero.gameObject, "Controller");
             hero.heroMerchantStats.gold.Value = gold;
             hero.heroMerchantStats.slimeCoins.Value = slime;
             return hero;
@@ -498,20 +469,16 @@ namespace Game.Tests
         {
             var panel = Wire(Child<WandererShopperPanel>(GUIManager.Instance.gameObject, "WandererShopperPanel", typeof(CanvasGroup)));
             panel.shoperConfirmationPanelPrefab = ConfirmationPrefab();
-            panel.statsPanel = Wire(Inactive<BlueprintStatsPanel>(panel.gameObject, "Stats"));
-            var anim = Child<Animator>(panel.gameObject, "CraftAnimation", typeof(Image));
-            panel.craftAnimationController = anim.gameObject.AddComponent<WandererBlueprintSlotCraftAnimationController>();
-            Wire(panel.craftAnimationController);
+            panel.statsPanel = Wired<BlueprintStatsPanel>(panel.gameObject, "Stats");
+            panel.craftAnimationController = Wire(Child<WandererBlueprintSlotCraftAnimationController>(panel.gameObject, "CraftAnimation", typeof(Image), typeof(Animator)));
             Child<CustomScrollbar>(panel.gameObject, "Content/Selector&Details/EquipmentSelector/Slots/Scrollbar");
-            var selector = Inactive<ItemSelector>(panel.gameObject, "Selector");
-            selector.slots = new List<InventorySlotGUI>();
+            var selector = Wired<ItemSelector>(panel.gameObject, "Selector");
             for (int i = 0; i < 4; i++)
             {
                 var slot = Wire(Child<InventorySlotGUI>(selector.gameObject, "Slot" + i, typeof(Image)));
                 slot.data = ScriptableObject.CreateInstance<InventorySlotGUIData>();
                 selector.slots.Add(slot);
             }
-            selector.textSelectedTabName = Child<Text>(selector.gameObject, "Tab");
             selector.gameObject.SetActive(true);
             panel.itemSelector = selector;
             panel.Init();
@@ -520,18 +487,17 @@ namespace Game.Tests
 
         static WandererWitchPanel WitchPanel()
         {
-            var panel = Inactive<WandererWitchPanel>(GUIManager.Instance.gameObject, "WandererWitchPanel", typeof(CanvasGroup));
+            var panel = Wired<WandererWitchPanel>(GUIManager.Instance.gameObject, "WandererWitchPanel");
+            panel.gameObject.AddComponent<CanvasGroup>();
             // The crafting image sits in a frame of its own, which the panel shows and hides.
             panel.CraftingImage = Child<Image>(panel.gameObject, "CraftingFrame/CraftingImage");
-            Wire(panel);
             panel.shoperConfirmationPanelPrefab = ConfirmationPrefab();
-            var quantity = Wire(Inactive<ShoperQuantityPanel>(panel.gameObject, "Quantity"));
+            var quantity = Wired<ShoperQuantityPanel>(panel.gameObject, "Quantity");
             Localized(quantity.confirmationTiteText);
-            quantity.SetPanelBlack(Child<RectTransform>(panel.gameObject, "Black").gameObject);
+            quantity.SetPanelBlack(Child(panel.gameObject, "Black", typeof(RectTransform)));
             quantity.gameObject.SetActive(true);
             panel.potionQuantityPanel = quantity;
-            var anim = Child<Animator>(panel.gameObject, "CraftAnimation", typeof(Image));
-            panel.craftAnimationController = Wire(anim.gameObject.AddComponent<WandererPotionSlotCraftAnimationController>());
+            panel.craftAnimationController = Wire(Child<WandererPotionSlotCraftAnimationController>(panel.gameObject, "CraftAnimation", typeof(Image), typeof(Animator)));
             panel.gameObject.SetActive(true);
             panel.Init();
             return panel;
@@ -539,14 +505,16 @@ namespace Game.Tests
 
         static HagglePanel HagglePanel()
         {
-            var panel = Wire(Inactive<HagglePanel>(GUIManager.Instance.gameObject, "HagglePanel", typeof(Canvas), typeof(CanvasGroup)));
+            var panel = Wired<HagglePanel>(GUIManager.Instance.gameObject, "HagglePanel");
+            panel.gameObject.AddComponent<Canvas>();
+            panel.gameObject.AddComponent<CanvasGroup>();
             panel.shoperConfirmationPanelPrefab = ConfirmationPrefab();
             foreach (var refs in new[] { panel.infoRefsThreePatience, panel.infoRefsTwoPatience })
             {
                 refs.tryRefs = new HagglePanel.InfoReferences.TryReferences[3];
                 for (int i = 0; i < 3; i++)
                 {
-                    refs.tryRefs[i] = Fill(new HagglePanel.InfoReferences.TryReferences(), Child<RectTransform>(panel.gameObject, "Try" + i).gameObject);
+                    refs.tryRefs[i] = Wire(new HagglePanel.InfoReferences.TryReferences(), Child(panel.gameObject, "Try" + i, typeof(RectTransform)));
                 }
                 refs.colorTryNeutral = Color.white;
                 refs.colorTryGood = Color.green;
@@ -573,8 +541,7 @@ namespace Game.Tests
         {
             var holder = new GameObject("Prefabs");
             holder.SetActive(false);
-            var confirm = Child<ShoperConfirmationPanel>(holder, "ShoperConfirmationPanel");
-            Wire(confirm);
+            var confirm = Wire(Child<ShoperConfirmationPanel>(holder, "ShoperConfirmationPanel", typeof(RectTransform)));
             Localized(confirm.text);
             foreach (var button in new[] { confirm.buttonAccept, confirm.buttonCancel })
             {
@@ -588,100 +555,6 @@ namespace Game.Tests
         {
             text.gameObject.AddComponent<I2.Loc.Localize>();
             text.gameObject.AddComponent<I2.Loc.LocalizationParamsManager>();
-        }
-
-        static T Child<T>(GameObject parent, string path, params Type[] more) where T : Component
-        {
-            return Make<T>(parent, path, true, more);
-        }
-
-        /// <summary>
-        /// A child left inactive, so its Awake waits until the test has set its references.
-        /// </summary>
-        static T Inactive<T>(GameObject parent, string path, params Type[] more) where T : Component
-        {
-            return Make<T>(parent, path, false, more);
-        }
-
-        static T Make<T>(GameObject parent, string path, bool active, Type[] more) where T : Component
-        {
-            var at = parent.transform;
-            foreach (var name in path.Split('/'))
-            {
-                var next = at.Find(name);
-                if (next == null)
-                {
-                    var go = new GameObject(name, typeof(RectTransform));
-                    go.transform.SetParent(at);
-                    next = go.transform;
-                }
-                at = next;
-            }
-            at.gameObject.SetActive(active);
-            foreach (var type in more)
-            {
-                at.gameObject.AddComponent(type);
-            }
-            return at.GetComponent<T>() ?? at.gameObject.AddComponent<T>();
-        }
-
-        static T Wire<T>(T component) where T : Component
-        {
-            return Fill(component, component.gameObject);
-        }
-
-        /// <summary>
-        /// Gives every unset serialized engine reference of the object (and of its [Serializable]
-        /// parts) a blank object of its own under host, as the prefab would hold it.
-        /// </summary>
-        static T Fill<T>(T target, GameObject host)
-        {
-            for (var type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
-            {
-                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
-                    {
-                        continue;
-                    }
-                    var ft = f.FieldType;
-                    var value = f.GetValue(target);
-                    if (value is UnityEngine.Object o ? o : value != null)
-                    {
-                        // A [Serializable] part of the game's own (class or struct): its fields too.
-                        if (ft.IsSerializable && !ft.IsPrimitive && !ft.IsEnum && !(value is UnityEngine.Object) && !(value is System.Collections.IEnumerable)
-                            && ft.Namespace?.StartsWith("System") != true && ft.Namespace?.StartsWith("UnityEngine") != true)
-                        {
-                            f.SetValue(target, Fill(value, host));
-                        }
-                        continue;
-                    }
-                    if (ft == typeof(GameObject))
-                    {
-                        f.SetValue(target, Child<RectTransform>(host, f.Name).gameObject);
-                    }
-                    else if (ft == typeof(Sprite))
-                    {
-                        f.SetValue(target, Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f), 16f));
-                    }
-                    else if (ft == typeof(SpriteAnimationData))
-                    {
-                        var data = ScriptableObject.CreateInstance<SpriteAnimationData>();
-                        data.sprites.Add(Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f), 16f));
-                        f.SetValue(target, data);
-                    }
-                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && ft.Namespace != null && ft.Namespace.StartsWith("UnityEngine"))
-                    {
-                        var child = Child<RectTransform>(host, f.Name);
-                        f.SetValue(target, ft == typeof(RectTransform) || ft == typeof(Transform) ? child : child.gameObject.AddComponent(ft));
-                        if (ft == typeof(Canvas))
-                        {
-                            child.gameObject.AddComponent<CanvasGroup>();
-                        }
-                    }
-                }
-            }
-            return target;
         }
 
         #endregion

@@ -6,6 +6,7 @@ using Moonlighter.DungeonGeneration;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestScene;
 
 namespace Game.Tests
 {
@@ -542,7 +543,7 @@ namespace Game.Tests
         public void RoomEditor_LoadsEditsAndSavesTheDatabase()
         {
             string dir = TestGame.NewWorld();
-            var editor = Scene.Wire(new GameObject("RoomEditor").AddComponent<DungeonRoomEditorGUI>());
+            var editor = Wire(new GameObject("RoomEditor").AddComponent<DungeonRoomEditorGUI>());
             var references = editor.databaseReferences;
             new GameObject("Scroll").AddComponent<ScrollRect>().transform.SetParent(references.parentRooms.parent);
             references.parentRooms.SetParent(references.parentRooms.parent.Find("Scroll"));
@@ -657,14 +658,14 @@ namespace Game.Tests
                 var prefabs = new GameObject("Prefabs");
                 prefabs.SetActive(false);
                 var database = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
-                database.dungeonRoomPrefab = Room(prefabs.transform);
+                database.dungeonRoomPrefab = Room(prefabs);
                 database.LoadFromJSON();
                 DungeonGenerator.roomDatabase = database;
 
                 if (!Object.FindObjectOfType<PrefabRegister>())
                 {
                     var scene = new GameObject("SceneManagers");
-                    scene.AddComponent<PrefabRegister>().prefabs = new List<Object>();
+                    scene.AddComponent<PrefabRegister>();
                     scene.AddComponent<TimeManagerV2>();
                     new GameObject("HUD").AddComponent<HUDManager>().wandererFeedback = new GameObject("WandererFeedback").AddComponent<WandererFeedback>();
                 }
@@ -678,26 +679,24 @@ namespace Game.Tests
                 var generator = new GameObject("GolemDungeonGenerator-" + level).AddComponent<DungeonGenerator>();
                 generator.culture = culture;
                 generator.level = level;
-                generator.firstLevelDoor = LevelDoor(prefabs.transform);
-                generator.lastLevelDoor = LevelDoor(prefabs.transform);
-                generator.nextLevelDoor = Door<NextLevelDoor>(prefabs.transform, "NextLevelDoor").gameObject;
+                generator.firstLevelDoor = LevelDoor(prefabs);
+                generator.lastLevelDoor = LevelDoor(prefabs);
+                generator.nextLevelDoor = Door<NextLevelDoor>(prefabs, "NextLevelDoor").gameObject;
                 generator.nextLevelDoor.GetComponent<NextLevelDoor>().doorAnimator = generator.nextLevelDoor.GetComponent<Animator>();
-                generator.ropePrefab = Child(prefabs.transform, "Rope");
-                generator.ropePrefab.AddComponent<DungeonRoomSecretRope>().ropeTransform = Child(generator.ropePrefab.transform, "RopeArt").transform;
-                generator.secretRoomAdvisorPrefab = Child(prefabs.transform, "Advisor");
+                generator.ropePrefab = Child(prefabs, "Rope");
+                generator.ropePrefab.AddComponent<DungeonRoomSecretRope>().ropeTransform = Child(generator.ropePrefab, "RopeArt").transform;
+                generator.secretRoomAdvisorPrefab = Child(prefabs, "Advisor");
                 generator.secretRoomAdvisorPrefab.AddComponent<DungeonRoomSecretAdvisor>().particles = generator.secretRoomAdvisorPrefab.AddComponent<ParticleSystem>();
-                generator.corruptedEffect = Child(prefabs.transform, "Corrupted").AddComponent<ParticleSystem>();
+                generator.corruptedEffect = Child(prefabs, "Corrupted").AddComponent<ParticleSystem>();
                 generator.doorAnimator = new RuntimeAnimatorController();
-                generator.corruptedDoorAnimators = new List<RuntimeAnimatorController>();
                 for (int i = 0; i < 10; i++)
                 {
                     generator.corruptedDoorAnimators.Add(new RuntimeAnimatorController());
                 }
                 var register = generator.gameObject.AddComponent<DungeonPrefabRegister>();
-                register.corruptedDoors = new List<GameObject>();
                 for (int i = 1; i <= 4; i++)
                 {
-                    register.corruptedDoors.Add(Child(prefabs.transform, "CorruptedDoor" + i));
+                    register.corruptedDoors.Add(Child(prefabs, "CorruptedDoor" + i));
                 }
                 return generator;
             }
@@ -712,46 +711,39 @@ namespace Game.Tests
                 return DungeonManager.Instance;
             }
 
-            static GameObject Room(Transform parent)
+            static GameObject Room(GameObject parent)
             {
                 var room = Child(parent, "DungeonRoom").AddComponent<DungeonRoom>();
-                var doors = Child(room.transform, "Doors").transform;
-                var background = Child(room.transform, "Background").transform;
+                var doors = Child(room.gameObject, "Doors");
+                var background = Child(room.gameObject, "Background");
                 Child(background, "Floor");
                 Child(background, "Wall");
-                room.cameraObjective = Child(room.transform, "CameraObjective").transform;
+                room.cameraObjective = Child(room.gameObject, "CameraObjective").transform;
                 foreach (var side in new[] { "North", "South", "West", "East" })
                 {
                     var door = Door<DungeonDoor>(doors, side + "Door");
                     door.doorRoom = room;
                     room.roomDoors.Add(door);
-                    room.roomDoorsBoundaries.Add(Child(room.transform, side + "Boundary"));
+                    room.roomDoorsBoundaries.Add(Child(room.gameObject, side + "Boundary"));
                 }
                 return room.gameObject;
             }
 
-            static T Door<T>(Transform parent, string name) where T : DungeonDoor
+            static T Door<T>(GameObject parent, string name) where T : DungeonDoor
             {
                 var door = Child(parent, name);
                 door.AddComponent<BoxCollider2D>();
                 door.AddComponent<Animator>();
                 var result = door.AddComponent<T>();
-                result.playerEnterDestinyRoomPoint = Child(door.transform, "EnterPoint").transform;
+                result.playerEnterDestinyRoomPoint = Child(door, "EnterPoint").transform;
                 return result;
             }
 
-            static GameObject LevelDoor(Transform parent)
+            static GameObject LevelDoor(GameObject parent)
             {
                 var door = Child(parent, "LevelDoor");
                 door.AddComponent<DungeonLastLevelDoor>().doorAnimator = door.AddComponent<Animator>();
                 return door;
-            }
-
-            static GameObject Child(Transform parent, string name)
-            {
-                var child = new GameObject(name);
-                child.transform.SetParent(parent);
-                return child;
             }
 
             public static HashSet<DungeonRoom> Reachable(DungeonRoom start)
@@ -786,9 +778,7 @@ namespace Game.Tests
             /// </summary>
             public static DungeonManager Floor()
             {
-                var game = TestGame.Boot();
-                game.ResetSlot(0);
-                game.currentGameSlot = game.gameSaveData.gameSlots[0];
+                NewSlot(TestGame.Boot());
                 Random.InitState(11);
                 DungeonTests.Floor.Start(ItemMaster.Culture.Golem, 0);
                 Prefabs();
@@ -800,10 +790,6 @@ namespace Game.Tests
                 var panel = HUDManager.Instance.minimap = Wire(minimap.AddComponent<MinimapPanel>());
                 panel.roomWidth = panel.roomHeight = 32;
                 panel.corruptedRoomEffect.AddComponent<ParticleSystem>();
-                foreach (var f in typeof(MinimapPanel).GetFields().Where(x => x.FieldType == typeof(Sprite)))
-                {
-                    f.SetValue(panel, Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), Vector2.zero, 1));
-                }
                 Hero();
                 return DungeonTests.Floor.WaitUntilBuilt();
             }
@@ -816,17 +802,13 @@ namespace Game.Tests
             {
                 if (!Object.FindObjectOfType<PrefabRegister>())
                 {
-                    new GameObject("SceneManagers").AddComponent<PrefabRegister>().prefabs = new List<Object>();
+                    new GameObject("SceneManagers").AddComponent<PrefabRegister>();
                 }
                 var holder = new GameObject("BundlePrefabs");
                 holder.SetActive(false);
                 var prefabs = PrefabRegister.Instance.prefabs;
 
-                var stack = Child(holder, "ItemStack");
-                Child(stack, "Logic");
-                var item = Wire(stack.AddComponent<ItemStack>());
-                item.pickOnWalk = Child(stack, "Pick").AddComponent<PickOnWalk>();
-                prefabs.Add(stack);
+                prefabs.Add(ItemStackPrefab());
 
                 foreach (string name in Constants.GetStringArray("ChestsIDs"))
                 {
@@ -891,103 +873,17 @@ namespace Game.Tests
                 {
                     Prefabs();
                 }
-                var game = GameManager.Instance;
-                if (game.currentGameSlot == null)
+                if (GameManager.Instance.currentGameSlot == null)
                 {
-                    game.ResetSlot(0);
-                    game.currentGameSlot = game.gameSaveData.gameSlots[0];
+                    NewSlot(GameManager.Instance);
                 }
-                var hud = Wire(HUDManager.Instance ? HUDManager.Instance : new GameObject("HUD").AddComponent<HUDManager>());
-                GUIManager.Instance.HUDSPanel = hud;
-                hud.goldHUDText.text = hud.slimeCoinsHUDText.text = "0";
-                hud.goldBagImage.Add(new GameObject("GoldBag").AddComponent<Image>());
-                hud.goldBagImage.Add(new GameObject("GoldBag").AddComponent<Image>());
-                hud.goldBagSprites.Add(null);
+                GUIManager.Instance.HUDSPanel = Wire(HUDManager.Instance ? HUDManager.Instance : new GameObject("HUD").AddComponent<HUDManager>());
+                GUIManager.Instance.HUDSPanel.goldHUDText.text = GUIManager.Instance.HUDSPanel.slimeCoinsHUDText.text = "0";
                 if (!Object.FindObjectOfType<TimeManagerV2>())
                 {
                     Wire(new GameObject("Time").AddComponent<TimeManagerV2>());
                 }
-                var go = new GameObject("HeroMerchant");
-                go.tag = "Player";
-                foreach (string child in new[] { "HeroMerchantArt", "Weapon", "Head", "Body", "Boots" })
-                {
-                    Child(go, child);
-                }
-                Wire(Child(go, "AbilityGhostEffect").AddComponent<GhostEffect>());
-                go.AddComponent<Rigidbody2D>();
-                go.AddComponent<BoxCollider2D>();
-                go.AddComponent<Animator>();
-                Wire(go.AddComponent<SMAnimatorHandler>());
-                Wire(go.AddComponent<HeroMerchantStats>());
-                Wire(go.AddComponent<HeroMerchantInventory>());
-                var controller = Wire(go.AddComponent<HeroMerchantController>());
-                foreach (GameObject area in new[] { controller.leftActionArea, controller.rightActionArea, controller.frontActionArea, controller.backActionArea })
-                {
-                    Wire(area.AddComponent<ActionArea>());
-                }
-                var hero = Wire(go.AddComponent<HeroMerchant>());
-                hero.depthOrderer = Wire(go.transform.Find("HeroMerchantArt").gameObject.AddComponent<SpriteDepthOrderRender>());
-                hero.willShieldLossAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
-                hero.willShieldLossWaveAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
-                hero.Init();
-                return hero;
-            }
-
-            static GameObject Child(GameObject parent, string name)
-            {
-                var child = new GameObject(name);
-                child.transform.SetParent(parent.transform);
-                return child;
-            }
-
-            /// <summary>
-            /// Fills the null references of a scene object (and of its serialized reference
-            /// groups) to engine types with blank child objects, as its scene would hold them.
-            /// </summary>
-            public static T Wire<T>(T component) where T : Component
-            {
-                Fill(component, component, component.transform);
-                return component;
-            }
-
-            static void Fill(object target, Component owner, Transform parent)
-            {
-                for (System.Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
-                {
-                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (!(f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
-                        {
-                            continue;
-                        }
-                        object value = f.GetValue(target);
-                        var type = f.FieldType;
-                        if (value != null && type.IsClass && type.GetCustomAttribute<System.SerializableAttribute>() != null && type.Assembly == owner.GetType().Assembly && !typeof(Object).IsAssignableFrom(type))
-                        {
-                            Fill(value, owner, parent);
-                            continue;
-                        }
-                        if ((value is Object o && o) || (value != null && !(value is Object)) || type.Assembly != typeof(GameObject).Assembly)
-                        {
-                            continue;
-                        }
-                        var child = new GameObject(f.Name);
-                        child.AddComponent<RectTransform>();
-                        child.transform.SetParent(parent);
-                        if (type == typeof(GameObject))
-                        {
-                            f.SetValue(target, child);
-                        }
-                        else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
-                        {
-                            f.SetValue(target, typeof(Transform).IsAssignableFrom(type) ? child.transform : child.AddComponent(type));
-                        }
-                        else
-                        {
-                            Object.DestroyImmediate(child);
-                        }
-                    }
-                }
+                return DungeonHero();
             }
         }
 

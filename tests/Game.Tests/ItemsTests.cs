@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -37,6 +38,58 @@ namespace Game.Tests
 
             Assert.Equal(9, bag.RemoveItem(jelly, 9));
             Assert.Equal(5, bag.GetBagItemCount(jelly));
+        }
+
+        [Fact]
+        public void Bag_SortButtonMergesStacksAndOrdersByPriceThenCulture()
+        {
+            var t = ShopTests.Town.Load();
+            t.HeroWithController();
+            var panel = TestScene.Wired<InventoryPanel>(GUIManager.Instance.gameObject, "Bag");
+            panel.slots = new List<InventorySlotGUI>();
+            var slotArt = ScriptableObject.CreateInstance<InventorySlotGUIData>();
+            for (int i = 0; i < 20; i++)
+            {
+                var slot = TestScene.Wired<BagInventorySlotGUI>(panel.gameObject, "Slot" + i);
+                slot.data = slotArt;
+                slot.gameObject.SetActive(true);
+                panel.slots.Add(slot);
+            }
+            panel.firstSelectedGameObject = panel.slots[0].gameObject;
+            // The scene's one use-prompt dialog shared by the slots.
+            typeof(InventorySlotGUI).GetField("_tooltipDialog", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, TestScene.Wired<DialogGUIWithButton>(panel.gameObject, "Dialog"));
+            panel.gameObject.SetActive(true);
+            var items = new Dictionary<int, ItemStack>
+            {
+                { 0, t.Stack("Rich Jelly", 7) }, { 2, t.Stack("Forest Vine") }, { 5, t.Stack("Desert Glass") },
+                { 8, t.Stack("Iron Bar") }, { 12, t.Stack("Rich Jelly", 7) },
+            };
+            foreach (var pair in items)
+            {
+                t.Bag.SetItem(pair.Value, pair.Key);
+            }
+            panel.Enable();
+            TestGame.Step(30);
+            // The open animation reaches its open state (the animator's state behaviour).
+            var open = ScriptableObject.CreateInstance<InventroyPanelOpenState>();
+            open.inventoryPanel = panel;
+            open.OnStateEnter(panel.animator, default(AnimatorStateInfo), 0);
+
+            Assert.True(panel.OnLeftStickPressed()); // the sort button
+            Assert.Equal(new[] { "Desert Glass:1", "Forest Vine:1", "Iron Bar:1", "Rich Jelly:10", "Rich Jelly:4", "" }, Bag(t, 6));
+            panel.OnLeftStickPressed();
+            Assert.Equal(new[] { "Iron Bar:1", "Rich Jelly:10", "Rich Jelly:4", "Forest Vine:1", "Desert Glass:1", "" }, Bag(t, 6));
+        }
+
+        static string[] Bag(ShopTests.Town t, int count)
+        {
+            var names = new string[count];
+            for (int i = 0; i < count; i++)
+            {
+                var stack = t.Bag.GetItem(i);
+                names[i] = stack ? stack.master.name + ":" + stack.Quantity : "";
+            }
+            return names;
         }
 
         [Fact]

@@ -341,11 +341,11 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A UI image for a prompt, on a rect transform as UI objects are.
+        /// A UI image for a prompt.
         /// </summary>
         static Image NewPrompt()
         {
-            return new GameObject("prompt", typeof(RectTransform)).AddComponent<Image>();
+            return new GameObject("prompt").AddComponent<Image>();
         }
 
         static Sprite Icon(string name)

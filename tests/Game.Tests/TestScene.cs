@@ -14,14 +14,27 @@ namespace Game.Tests
     /// </summary>
     public static class TestScene
     {
+        /// <summary>
+        /// A new child holding the components, at the end of name: a path ("a/b") of new children.
+        /// </summary>
         public static GameObject Child(GameObject parent, string name, params Type[] components)
         {
+            int slash = name.IndexOf('/');
+            if (slash >= 0)
+            {
+                return Child(Child(parent, name.Substring(0, slash)), name.Substring(slash + 1), components);
+            }
             var go = new GameObject(name, components);
             if (parent != null)
             {
                 go.transform.SetParent(parent.transform, false);
             }
             return go;
+        }
+
+        public static T Child<T>(GameObject parent, string name, params Type[] more) where T : Component
+        {
+            return Child(parent, name, more).AddComponent<T>();
         }
 
         public static Sprite Sprite()
@@ -32,33 +45,56 @@ namespace Game.Tests
         /// <summary>
         /// Gives every unset serialized reference of a scene object to an engine or plug-in object
         /// (game objects, transforms, images, texts, canvases, sprites...) a blank one of its own,
-        /// on a child, and its empty image and sprite lists two images and a sprite, as its scene
-        /// or prefab would hold them.
+        /// on a child, a sprite animation a frame, and its empty image and sprite lists two images
+        /// and a sprite, as its scene or prefab would hold them; the same for its [Serializable]
+        /// parts of the game's own.
         /// </summary>
         public static T Wire<T>(T component) where T : Component
         {
-            var go = component.gameObject;
-            for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            return Wire(component, component.gameObject);
+        }
+
+        /// <summary>
+        /// Wire for a [Serializable] part of the game's own, its blank objects on children of go.
+        /// </summary>
+        public static T Wire<T>(T part, GameObject go)
+        {
+            for (Type type = part.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    object value = field.GetValue(component);
+                    object value = field.GetValue(part);
                     Type ft = field.FieldType;
-                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || value != null && !(value is IList list && list.Count == 0))
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
+                    {
+                        continue;
+                    }
+                    if (value != null && ft.IsSerializable && !ft.IsPrimitive && !ft.IsEnum && !(value is IEnumerable) && ft.Assembly == typeof(GameManager).Assembly && !typeof(UnityEngine.Object).IsAssignableFrom(ft))
+                    {
+                        field.SetValue(part, Wire(value, go));
+                        continue;
+                    }
+                    if (value != null && !(value is IList list && list.Count == 0))
                     {
                         continue;
                     }
                     if (ft == typeof(List<Sprite>))
                     {
-                        field.SetValue(component, new List<Sprite> { Sprite() });
+                        field.SetValue(part, new List<Sprite> { Sprite() });
                     }
                     else if (ft == typeof(List<Image>))
                     {
-                        field.SetValue(component, new List<Image>
+                        field.SetValue(part, new List<Image>
                         {
                             Child(go, field.Name + "0", typeof(Image)).GetComponent<Image>(),
                             Child(go, field.Name + "1", typeof(Image)).GetComponent<Image>()
                         });
+                    }
+                    else if (ft == typeof(SpriteAnimationData))
+                    {
+                        var animation = ScriptableObject.CreateInstance<SpriteAnimationData>();
+                        animation.sprites.Add(Sprite());
+                        field.SetValue(part, animation);
                     }
                     else if (value != null || ft.Assembly != typeof(GameObject).Assembly)
                     {
@@ -66,16 +102,16 @@ namespace Game.Tests
                     }
                     else if (ft == typeof(Sprite))
                     {
-                        field.SetValue(component, Sprite());
+                        field.SetValue(part, Sprite());
                     }
                     else if (ft == typeof(GameObject))
                     {
-                        field.SetValue(component, Child(go, field.Name, typeof(RectTransform)));
+                        field.SetValue(part, Child(go, field.Name, typeof(RectTransform)));
                     }
                     else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
                     {
                         var child = Child(go, field.Name, typeof(RectTransform));
-                        field.SetValue(component, typeof(Transform).IsAssignableFrom(ft) ? child.transform : child.AddComponent(ft));
+                        field.SetValue(part, typeof(Transform).IsAssignableFrom(ft) ? child.transform : child.AddComponent(ft));
                         if (ft == typeof(Canvas))
                         {
                             child.AddComponent<CanvasGroup>();
@@ -83,7 +119,7 @@ namespace Game.Tests
                     }
                 }
             }
-            return component;
+            return part;
         }
 
         /// <summary>
