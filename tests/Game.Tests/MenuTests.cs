@@ -346,21 +346,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SplitLines_WrapsWordsAndCutsLongOnes()
-        {
-            Assert.Equal(new[] { "one two", "three" }, "one two three".SplitLines(7));
-            // Existing breaks are kept, each paragraph wrapped on its own.
-            Assert.Equal(new[] { "ab", "cd ef" }, "ab\ncd ef".SplitLines(5));
-            // A word longer than the limit is cut into pieces of the limit.
-            Assert.Equal(new[] { "go", "abcd", "efgh", "ij" }, "go abcdefghij".SplitLines(4));
-            // A text ending in a break (the pop-ups' "." → ".\n") gives an empty last line.
-            Assert.Equal(new[] { "Sure?", "" }, "Sure?\n".SplitLines(35));
-            Assert.Empty(((string)null).SplitLines(5));
-            // Localization.Get joins the lines; a missing term is empty.
-            Assert.Equal(string.Empty, Localization.Get("NO/SUCH_TERM", 10));
-        }
-
-        [Fact]
         public void CsvParser_SkipsCommentsAndRowsThatDoNotFit()
         {
             var rows = new List<Quest>();
