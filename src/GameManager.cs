@@ -70,6 +70,17 @@ public class GameManager : MonoBehaviour
         // A finished tutorial scene is kept in the slot, so loading it again resumes at the next.
         TutorialManager.OnTutorialSceneFinished -= KeepTutorialProgress;
         TutorialManager.OnTutorialSceneFinished += KeepTutorialProgress;
+        // The slot counts the hero's deaths for the end-game achievement.
+        HeroMerchant.OnDie -= CountDeath;
+        HeroMerchant.OnDie += CountDeath;
+    }
+
+    private static void CountDeath()
+    {
+        if (Instance && Instance.currentGameSlot != null)
+        {
+            Instance.currentGameSlot.achievements.willDeaths++;
+        }
     }
 
     private static void KeepTutorialProgress(int scene)

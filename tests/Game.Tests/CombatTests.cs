@@ -173,6 +173,7 @@ namespace Game.Tests
                 Assert.True(a.Stats.isDead);
                 hero.OnWillDeathAnimationEnded();
                 Assert.True(died);
+                Assert.Equal(1, a.game.currentGameSlot.achievements.willDeaths);
             }
             finally
             {
