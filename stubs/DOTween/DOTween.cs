@@ -34,11 +34,6 @@ namespace DG.Tweening
 			return Create(getter, setter, endValue, duration, Vector2Plugin.Instance, new VectorOptions());
 		}
 
-		public static TweenerCore<Vector3, Vector3, VectorOptions> To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
-		{
-			return Create(getter, setter, endValue, duration, Vector3Plugin.Instance, new VectorOptions());
-		}
-
 		public static TweenerCore<Color, Color, NoOptions> To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
 		{
 			return Create(getter, setter, endValue, duration, ColorPlugin.Instance, new NoOptions());

@@ -59,8 +59,6 @@ namespace DG.Tweening
 	{
 		Fast,
 		FastBeyond360,
-		WorldAxisAdd,
-		LocalAxisAdd
 	}
 
 	public enum UpdateType
@@ -68,16 +66,11 @@ namespace DG.Tweening
 		Normal,
 		Late,
 		Fixed,
-		Manual
 	}
 
 	public enum ScrambleMode
 	{
 		None,
 		All,
-		Uppercase,
-		Lowercase,
-		Numerals,
-		Custom
 	}
 }

@@ -94,15 +94,6 @@ namespace DG.Tweening
 			return t;
 		}
 
-		public static T SetEase<T>(this T t, Ease ease, float amplitude, float period) where T : Tween
-		{
-			if (t != null && t.active)
-			{
-				SetEaseType(t, ease, amplitude, period);
-			}
-			return t;
-		}
-
 		static void SetEaseType(Tween t, Ease ease, float overshootOrAmplitude, float period)
 		{
 			t.easeType = ease == Ease.Unset ? (t is Sequence ? Ease.Linear : Ease.OutQuad) : ease;

@@ -53,11 +53,6 @@ namespace FullSerializer
 			return new fsData(new Dictionary<string, fsData>(StringComparer.Ordinal));
 		}
 
-		internal static fsData CreateList()
-		{
-			return new fsData(new List<fsData>());
-		}
-
 		public bool IsNull
 		{
 			get { return _value == null; }

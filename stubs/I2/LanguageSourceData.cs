@@ -85,16 +85,6 @@ namespace I2.Loc
 			return data;
 		}
 
-		public void RemoveTerm(string term)
-		{
-			TermData data = GetTermData(term);
-			if (data != null)
-			{
-				mTerms.Remove(data);
-				mDictionary.Remove(term);
-			}
-		}
-
 		public TermData GetTermData(string term, bool allowCategoryMistmatch = false)
 		{
 			if (string.IsNullOrEmpty(term))
@@ -122,11 +112,6 @@ namespace I2.Loc
 				}
 			}
 			return null;
-		}
-
-		public bool ContainsTerm(string term)
-		{
-			return GetTermData(term) != null;
 		}
 
 		public void UpdateDictionary(bool force = false)
@@ -251,36 +236,10 @@ namespace I2.Loc
 			return true;
 		}
 
-		public string GetTranslation(string term, string overrideLanguage = null)
-		{
-			string translation;
-			TryGetTranslation(term, out translation, overrideLanguage);
-			return translation;
-		}
-
-		public List<string> GetTermsList(string Category = null)
-		{
-			var result = new List<string>();
-			foreach (var t in mTerms)
-			{
-				if (string.IsNullOrEmpty(Category) || GetCategoryFromFullTerm(t.Term) == Category)
-				{
-					result.Add(t.Term);
-				}
-			}
-			return result;
-		}
-
 		public static string GetKeyWithoutCategory(string term)
 		{
 			int slash = term.LastIndexOf('/');
 			return slash < 0 ? term : term.Substring(slash + 1);
-		}
-
-		public static string GetCategoryFromFullTerm(string term)
-		{
-			int slash = term.LastIndexOf('/');
-			return slash < 0 ? string.Empty : term.Substring(0, slash);
 		}
 
 		static string GetLanguageWithoutRegion(string language)

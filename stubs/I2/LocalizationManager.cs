@@ -131,28 +131,6 @@ namespace I2.Loc
 			return result;
 		}
 
-		public static bool HasLanguage(string Language, bool AllowDiscartingRegion = true, bool Initialize = true, bool SkipDisabled = true)
-		{
-			foreach (var source in Sources)
-			{
-				if (source.GetLanguageIndex(Language, false, SkipDisabled) >= 0)
-				{
-					return true;
-				}
-			}
-			if (AllowDiscartingRegion)
-			{
-				foreach (var source in Sources)
-				{
-					if (source.GetLanguageIndex(Language, true, SkipDisabled) >= 0)
-					{
-						return true;
-					}
-				}
-			}
-			return false;
-		}
-
 		/// <summary>
 		/// The name under which the sources hold the language (exact first, then without region), or
 		/// an empty string when no source has it.
@@ -237,35 +215,6 @@ namespace I2.Loc
 			}
 			Translation = null;
 			return false;
-		}
-
-		public static TermData GetTermData(string term)
-		{
-			foreach (var source in Sources)
-			{
-				TermData data = source.GetTermData(term);
-				if (data != null)
-				{
-					return data;
-				}
-			}
-			return null;
-		}
-
-		public static List<string> GetTermsList(string Category = null)
-		{
-			var result = new List<string>();
-			foreach (var source in Sources)
-			{
-				foreach (var term in source.GetTermsList(Category))
-				{
-					if (!result.Contains(term))
-					{
-						result.Add(term);
-					}
-				}
-			}
-			return result;
 		}
 
 		/// <summary>Updates every Localize component in the loaded scenes, then raises OnLocalizeEvent.</summary>

@@ -81,12 +81,6 @@ namespace I2.Loc
 			set { SetTerm(value); }
 		}
 
-		public string SecondaryTerm
-		{
-			get { return mTermSecondary; }
-			set { SetTerm(null, value); }
-		}
-
 		private void OnEnable()
 		{
 			OnLocalize();
@@ -210,11 +204,6 @@ namespace I2.Loc
 			{
 				primaryTerm = (string)mTextProperty.GetValue(mTarget);
 			}
-		}
-
-		public string GetMainTargetsText()
-		{
-			return FindTarget() && mTextProperty != null ? (string)mTextProperty.GetValue(mTarget) : null;
 		}
 
 		private static PropertyInfo GetTextProperty(Type type)

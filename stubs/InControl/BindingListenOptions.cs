@@ -6,18 +6,9 @@ namespace InControl
 {
 	public class BindingListenOptions
 	{
-		public bool IncludeControllers = true;
-		public bool IncludeUnknownControllers = false;
-		public bool IncludeNonStandardControls = true;
-		public bool IncludeMouseButtons = false;
-		public bool IncludeMouseScrollWheel = false;
-		public bool IncludeKeys = true;
-		public bool IncludeModifiersAsFirstClassKeys = false;
 		public uint MaxAllowedBindings = 0;
-		public uint MaxAllowedBindingsPerType = 0;
 		public bool AllowDuplicateBindingsPerSet = false;
 		public bool UnsetDuplicateBindingsOnSet = false;
-		public bool RejectRedundantBindings = false;
 		public BindingSource ReplaceBinding = null;
 
 		/// <summary>Called with each binding found; returning false ignores it.</summary>

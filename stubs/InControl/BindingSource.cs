@@ -79,11 +79,6 @@ namespace InControl
 		{
 		}
 
-		public KeyBindingSource(KeyCombo keyCombo)
-		{
-			Control = keyCombo;
-		}
-
 		public KeyBindingSource(params Key[] keys)
 		{
 			Control = new KeyCombo(keys);
@@ -223,11 +218,6 @@ namespace InControl
 
 		internal MouseBindingSource()
 		{
-		}
-
-		public MouseBindingSource(Mouse mouseControl)
-		{
-			Control = mouseControl;
 		}
 
 		public override string Name

@@ -307,8 +307,6 @@ namespace InControl
 		AppleMFi,
 		AndroidTV,
 		Steam,
-		Vive,
-		Oculus,
 	}
 
 	public enum BindingSourceType

@@ -40,11 +40,6 @@ namespace InControl
 			get { return thisState; }
 		}
 
-		public bool LastState
-		{
-			get { return lastState; }
-		}
-
 		public bool IsPressed
 		{
 			get { return thisState; }
@@ -226,11 +221,6 @@ namespace InControl
 			get { return thisValue; }
 		}
 
-		public Vector2 Vector
-		{
-			get { return thisValue; }
-		}
-
 		public Vector2 LastValue
 		{
 			get { return lastValue; }
@@ -244,16 +234,6 @@ namespace InControl
 		public bool IsPressed
 		{
 			get { return thisState; }
-		}
-
-		public bool WasPressed
-		{
-			get { return thisState && !lastState; }
-		}
-
-		public bool WasReleased
-		{
-			get { return !thisState && lastState; }
 		}
 
 		public bool HasChanged
@@ -277,16 +257,6 @@ namespace InControl
 			Right.Commit();
 			Down.Commit();
 			Up.Commit();
-		}
-
-		public void ClearInputState()
-		{
-			thisValue = lastValue = Vector2.zero;
-			thisState = lastState = false;
-			Left.ClearInputState();
-			Right.ClearInputState();
-			Up.ClearInputState();
-			Down.ClearInputState();
 		}
 
 		public static implicit operator bool(TwoAxisInputControl instance)

@@ -131,11 +131,6 @@ namespace InControl
 			Vibrate(intensity, intensity);
 		}
 
-		public void StopVibration()
-		{
-			Vibrate(0f);
-		}
-
 		// Writes to a control the device lacks go nowhere (not into the shared Null control).
 		private static readonly InputControl Discard = new InputControl(InputControlType.None, "None");
 

@@ -17,14 +17,7 @@ namespace InControl
 		private static readonly List<InputDeviceManager> deviceManagers = new List<InputDeviceManager>();
 		private static InputDevice activeDevice = InputDevice.Null;
 
-		public static bool Enabled = true;
-
 		public static bool IsSetup { get; private set; }
-
-		public static ReadOnlyCollection<InputDevice> Devices
-		{
-			get { return devices.AsReadOnly(); }
-		}
 
 		public static InputDevice ActiveDevice
 		{

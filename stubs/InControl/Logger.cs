@@ -5,16 +5,6 @@ namespace InControl
 {
 	public static class Logger
 	{
-		public static void LogInfo(string text)
-		{
-			Debug.Log("InControl: " + text);
-		}
-
-		public static void LogWarning(string text)
-		{
-			Debug.LogWarning("InControl: " + text);
-		}
-
 		public static void LogError(string text)
 		{
 			Debug.LogError("InControl: " + text);

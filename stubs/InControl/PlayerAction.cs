@@ -1,8 +1,7 @@
 // Stand-in for the InControl input plug-in (InControl.PlayerAction): a named game action and the keys,
 // buttons and mouse buttons bound to it. The bindings are real data (defaults, added, removed, reset,
 // saved and loaded with the action set). No input device is read here, so the action's value stays 0
-// and it is never pressed; listening for a new binding waits until stopped or until a binding is
-// offered with AddBinding.
+// and it is never pressed.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -14,7 +13,6 @@ namespace InControl
 	{
 		public string Name { get; private set; }
 		public PlayerActionSet Owner { get; private set; }
-		public object UserData { get; set; }
 
 		/// <summary>Called whenever the bindings change.</summary>
 		public event Action OnBindingsChanged;
@@ -36,24 +34,12 @@ namespace InControl
 			}
 		}
 
-		public ReadOnlyCollection<BindingSource> Bindings
-		{
-			get { return bindings; }
-		}
-
 		public ReadOnlyCollection<BindingSource> UnfilteredBindings
 		{
 			get { return bindings; }
 		}
 
 		public BindingSourceType LastInputType { get; private set; }
-		public InputDeviceClass LastDeviceClass { get; private set; }
-		public InputDeviceStyle LastDeviceStyle { get; private set; }
-
-		public bool Enabled
-		{
-			get { return Owner == null || Owner.Enabled; }
-		}
 
 		/// <summary>The device the owner set uses (the active device when the set has none).</summary>
 		public InputDevice ActiveDevice
@@ -70,16 +56,6 @@ namespace InControl
 		public void AddDefaultBinding(params Key[] keys)
 		{
 			AddDefaultBinding(new KeyBindingSource(keys));
-		}
-
-		public void AddDefaultBinding(KeyCombo keyCombo)
-		{
-			AddDefaultBinding(new KeyBindingSource(keyCombo));
-		}
-
-		public void AddDefaultBinding(Mouse control)
-		{
-			AddDefaultBinding(new MouseBindingSource(control));
 		}
 
 		public void AddDefaultBinding(InputControlType control)
@@ -186,18 +162,6 @@ namespace InControl
 			return true;
 		}
 
-		public bool InsertBindingAt(int index, BindingSource binding)
-		{
-			if (binding == null || regularBindings.Contains(binding))
-			{
-				return false;
-			}
-			regularBindings.Insert(Math.Max(0, Math.Min(index, regularBindings.Count)), binding);
-			binding.BoundTo = this;
-			BindingsChanged();
-			return true;
-		}
-
 		public bool ReplaceBinding(BindingSource findBinding, BindingSource withBinding)
 		{
 			int index = IndexOfBinding(findBinding);
@@ -239,12 +203,6 @@ namespace InControl
 			return IndexOfBinding(binding) >= 0;
 		}
 
-		public BindingSource FindBinding(BindingSource binding)
-		{
-			int index = IndexOfBinding(binding);
-			return index < 0 ? null : regularBindings[index];
-		}
-
 		private int IndexOfBinding(BindingSource binding)
 		{
 			if (binding == null)
@@ -284,26 +242,6 @@ namespace InControl
 				binding.BoundTo = this;
 			}
 			BindingsChanged();
-		}
-
-		public void ListenForBinding()
-		{
-			ListenForBinding(null);
-		}
-
-		/// <summary>Starts listening; a binding found replaces replaceBinding when given.</summary>
-		public void ListenForBinding(BindingSource replaceBinding)
-		{
-			BindingListenOptions options = ListenOptions ?? new BindingListenOptions();
-			options.ReplaceBinding = replaceBinding;
-			if (Owner != null)
-			{
-				Owner.ListenForBindingWith(this);
-			}
-			else
-			{
-				listening = true;
-			}
 		}
 
 		public void StopListeningForBinding()
@@ -393,27 +331,6 @@ namespace InControl
 		}
 	}
 
-	/// <summary>An axis made of two actions: the positive one's value minus the negative one's.</summary>
-	public class PlayerOneAxisAction : OneAxisInputControl
-	{
-		private readonly PlayerAction negativeAction;
-		private readonly PlayerAction positiveAction;
-
-		public PlayerActionSet Owner { get; private set; }
-
-		internal PlayerOneAxisAction(PlayerAction negativeAction, PlayerAction positiveAction)
-		{
-			this.negativeAction = negativeAction;
-			this.positiveAction = positiveAction;
-			Owner = positiveAction != null ? positiveAction.Owner : null;
-		}
-
-		public BindingSourceType LastInputType
-		{
-			get { return positiveAction != null ? positiveAction.LastInputType : BindingSourceType.None; }
-		}
-	}
-
 	/// <summary>A stick made of four actions (left, right, down, up).</summary>
 	public class PlayerTwoAxisAction : TwoAxisInputControl
 	{
@@ -421,9 +338,6 @@ namespace InControl
 		private readonly PlayerAction positiveXAction;
 		private readonly PlayerAction negativeYAction;
 		private readonly PlayerAction positiveYAction;
-
-		public bool InvertXAxis;
-		public bool InvertYAxis;
 
 		public PlayerActionSet Owner { get; private set; }
 
@@ -434,11 +348,6 @@ namespace InControl
 			this.negativeYAction = negativeYAction;
 			this.positiveYAction = positiveYAction;
 			Owner = positiveXAction != null ? positiveXAction.Owner : null;
-		}
-
-		public BindingSourceType LastInputType
-		{
-			get { return positiveXAction != null ? positiveXAction.LastInputType : BindingSourceType.None; }
 		}
 	}
 }

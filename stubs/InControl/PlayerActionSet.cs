@@ -25,15 +25,10 @@ namespace InControl
 		public event Action<BindingSourceType> OnLastInputTypeChanged;
 
 		public InputDevice Device { get; set; }
-		public List<InputDevice> IncludeDevices = new List<InputDevice>();
-		public List<InputDevice> ExcludeDevices = new List<InputDevice>();
 		public bool Enabled { get; set; }
 		public bool PreventInputWhileListeningForBinding { get; set; }
 		public BindingListenOptions ListenOptions = new BindingListenOptions();
 		public BindingSourceType LastInputType { get; private set; }
-		public InputDeviceClass LastDeviceClass { get; private set; }
-		public InputDeviceStyle LastDeviceStyle { get; private set; }
-		public object UserData { get; set; }
 
 		internal PlayerAction ListeningAction { get; private set; }
 
@@ -53,11 +48,6 @@ namespace InControl
 			get { return Device ?? InputManager.ActiveDevice; }
 		}
 
-		public bool IsListeningForBinding
-		{
-			get { return ListeningAction != null; }
-		}
-
 		protected PlayerAction CreatePlayerAction(string name)
 		{
 			return new PlayerAction(name, this);
@@ -73,13 +63,6 @@ namespace InControl
 			actionsByName.Add(action.Name, action);
 		}
 
-		protected PlayerOneAxisAction CreateOneAxisPlayerAction(PlayerAction negativeAction, PlayerAction positiveAction)
-		{
-			var action = new PlayerOneAxisAction(negativeAction, positiveAction);
-			oneAxisActions.Add(action);
-			return action;
-		}
-
 		protected PlayerTwoAxisAction CreateTwoAxisPlayerAction(PlayerAction negativeXAction, PlayerAction positiveXAction, PlayerAction negativeYAction, PlayerAction positiveYAction)
 		{
 			var action = new PlayerTwoAxisAction(negativeXAction, positiveXAction, negativeYAction, positiveYAction);
@@ -87,40 +70,11 @@ namespace InControl
 			return action;
 		}
 
-		public PlayerAction this[string actionName]
-		{
-			get
-			{
-				PlayerAction action;
-				if (actionsByName.TryGetValue(actionName, out action))
-				{
-					return action;
-				}
-				throw new KeyNotFoundException("Action '" + actionName + "' does not exist in this action set.");
-			}
-		}
-
 		/// <summary>The action of that name, or null.</summary>
 		public PlayerAction GetPlayerActionByName(string actionName)
 		{
 			PlayerAction action;
 			return actionName != null && actionsByName.TryGetValue(actionName, out action) ? action : null;
-		}
-
-		public void ClearInputState()
-		{
-			foreach (PlayerAction action in actions)
-			{
-				action.ClearInputState();
-			}
-			foreach (OneAxisInputControl action in oneAxisActions)
-			{
-				action.ClearInputState();
-			}
-			foreach (TwoAxisInputControl action in twoAxisActions)
-			{
-				action.ClearInputState();
-			}
 		}
 
 		internal bool HasBinding(BindingSource binding)

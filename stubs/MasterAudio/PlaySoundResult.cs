@@ -5,7 +5,6 @@ namespace DarkTonic.MasterAudio
 	public class PlaySoundResult
 	{
 		public bool SoundPlayed;
-		public bool SoundScheduled;
 		public SoundGroupVariation ActingVariation;
 	}
 }

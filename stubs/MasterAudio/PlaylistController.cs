@@ -15,8 +15,6 @@ namespace DarkTonic.MasterAudio
 			NotInScene,
 			Stopped,
 			Playing,
-			Paused,
-			Crossfading,
 		}
 
 		public bool isMuted;

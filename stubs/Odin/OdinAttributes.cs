@@ -16,19 +16,12 @@ namespace Sirenix.OdinInspector
 	public enum InlineEditorModes
 	{
 		GUIOnly,
-		GUIAndHeader,
-		GUIAndPreview,
-		SmallPreview,
-		LargePreview,
-		FullEditor,
 	}
 
 	public enum InlineEditorObjectFieldModes
 	{
 		Boxed,
 		Foldout,
-		Hidden,
-		CompletelyHidden,
 	}
 
 	/// <summary>Base of the group attributes (BoxGroup, FoldoutGroup, HorizontalGroup).</summary>
@@ -66,14 +59,7 @@ namespace Sirenix.OdinInspector
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
 	public class FoldoutGroupAttribute : PropertyGroupAttribute
 	{
-		public bool Expanded;
-
 		public FoldoutGroupAttribute(string groupName, float order = 0) : base(groupName, order) { }
-
-		public FoldoutGroupAttribute(string groupName, bool expanded, float order = 0) : base(groupName, order)
-		{
-			Expanded = expanded;
-		}
 	}
 
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
@@ -82,12 +68,6 @@ namespace Sirenix.OdinInspector
 		public float Width;
 		public int MarginLeft;
 		public int MarginRight;
-		public int PaddingLeft;
-		public int PaddingRight;
-		public float MinWidth;
-		public float MaxWidth;
-		public string Title;
-		public float LabelWidth;
 
 		public HorizontalGroupAttribute(string group, float width = 0, int marginLeft = 0, int marginRight = 0, float order = 0)
 			: base(group, order)
@@ -96,9 +76,6 @@ namespace Sirenix.OdinInspector
 			MarginLeft = marginLeft;
 			MarginRight = marginRight;
 		}
-
-		public HorizontalGroupAttribute(float width = 0, int marginLeft = 0, int marginRight = 0, float order = 0)
-			: this("_DefaultHorizontalGroup", width, marginLeft, marginRight, order) { }
 	}
 
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = false, Inherited = true)]
@@ -141,13 +118,6 @@ namespace Sirenix.OdinInspector
 			MemberName = memberName;
 			Animate = animate;
 		}
-
-		public ShowIfAttribute(string memberName, object optionalValue, bool animate = true)
-		{
-			MemberName = memberName;
-			Value = optionalValue;
-			Animate = animate;
-		}
 	}
 
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = true, Inherited = true)]
@@ -159,12 +129,6 @@ namespace Sirenix.OdinInspector
 		public DisableIfAttribute(string memberName)
 		{
 			MemberName = memberName;
-		}
-
-		public DisableIfAttribute(string memberName, object optionalValue)
-		{
-			MemberName = memberName;
-			Value = optionalValue;
 		}
 	}
 
@@ -181,22 +145,10 @@ namespace Sirenix.OdinInspector
 	public class PropertySpaceAttribute : Attribute
 	{
 		public float SpaceBefore;
-		public float SpaceAfter;
 
 		public PropertySpaceAttribute()
 		{
 			SpaceBefore = 8f;
-		}
-
-		public PropertySpaceAttribute(float spaceBefore)
-		{
-			SpaceBefore = spaceBefore;
-		}
-
-		public PropertySpaceAttribute(float spaceBefore, float spaceAfter)
-		{
-			SpaceBefore = spaceBefore;
-			SpaceAfter = spaceAfter;
 		}
 	}
 
@@ -228,35 +180,12 @@ namespace Sirenix.OdinInspector
 	public class MinMaxSliderAttribute : Attribute
 	{
 		public float MinValue;
-		public float MaxValue;
-		public string MinMember;
 		public string MaxMember;
 		public bool ShowFields;
-
-		public MinMaxSliderAttribute(float minValue, float maxValue, bool showFields = false)
-		{
-			MinValue = minValue;
-			MaxValue = maxValue;
-			ShowFields = showFields;
-		}
-
-		public MinMaxSliderAttribute(string minMember, float maxValue, bool showFields = false)
-		{
-			MinMember = minMember;
-			MaxValue = maxValue;
-			ShowFields = showFields;
-		}
 
 		public MinMaxSliderAttribute(float minValue, string maxMember, bool showFields = false)
 		{
 			MinValue = minValue;
-			MaxMember = maxMember;
-			ShowFields = showFields;
-		}
-
-		public MinMaxSliderAttribute(string minMember, string maxMember, bool showFields = false)
-		{
-			MinMember = minMember;
 			MaxMember = maxMember;
 			ShowFields = showFields;
 		}
@@ -279,9 +208,6 @@ namespace Sirenix.OdinInspector
 	public class AssetListAttribute : Attribute
 	{
 		public bool AutoPopulate;
-		public string Tags;
-		public string LayerNames;
-		public string AssetNamePrefix;
 		public string Path;
 		public string CustomFilterMethod;
 	}
@@ -291,7 +217,6 @@ namespace Sirenix.OdinInspector
 	{
 		public InlineEditorModes Mode;
 		public InlineEditorObjectFieldModes ObjectFieldMode;
-		public bool Expanded;
 
 		public InlineEditorAttribute(InlineEditorModes inlineEditorMode = InlineEditorModes.GUIOnly, InlineEditorObjectFieldModes objectFieldMode = InlineEditorObjectFieldModes.Boxed)
 		{
@@ -308,35 +233,12 @@ namespace Sirenix.OdinInspector
 	public class ButtonAttribute : Attribute
 	{
 		public int ButtonHeight;
-		public string Name;
 
 		public ButtonAttribute() { }
 
 		public ButtonAttribute(ButtonSizes size)
 		{
 			ButtonHeight = (int)size;
-		}
-
-		public ButtonAttribute(int buttonSize)
-		{
-			ButtonHeight = buttonSize;
-		}
-
-		public ButtonAttribute(string name)
-		{
-			Name = name;
-		}
-
-		public ButtonAttribute(string name, ButtonSizes buttonSize)
-		{
-			Name = name;
-			ButtonHeight = (int)buttonSize;
-		}
-
-		public ButtonAttribute(string name, int buttonSize)
-		{
-			Name = name;
-			ButtonHeight = buttonSize;
 		}
 	}
 }

@@ -14,12 +14,6 @@ namespace Steamworks
 			return true;
 		}
 
-		// Ends the session: pending results and registered handlers are dropped.
-		public static void Shutdown()
-		{
-			CallbackDispatcher.Clear();
-		}
-
 		public static void RunCallbacks()
 		{
 			CallbackDispatcher.RunFrame();
@@ -28,12 +22,6 @@ namespace Steamworks
 		public static bool IsSteamRunning()
 		{
 			return true;
-		}
-
-		// The program is already running under the (stand-in) client: no restart needed.
-		public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
-		{
-			return false;
 		}
 	}
 

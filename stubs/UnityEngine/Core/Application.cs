@@ -25,9 +25,7 @@ namespace UnityEngine
 	public enum ThreadPriority
 	{
 		Low = 0,
-		BelowNormal = 1,
 		Normal = 2,
-		High = 4
 	}
 
 	public static class Application

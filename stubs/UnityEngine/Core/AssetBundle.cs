@@ -164,8 +164,6 @@ namespace UnityEngine
 
 		public string url { get; }
 		public string error { get; }
-		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
 		public override bool keepWaiting { get { return false; } }
 
 		public byte[] bytes

@@ -11,19 +11,7 @@ namespace UnityEngine
 		float progressValue;
 
 		public bool isDone { get { return done; } }
-		public float progress { get { return progressValue; } }
-		public int priority { get; set; }
 		public bool allowSceneActivation { get; set; } = true;
-
-		public event Action<AsyncOperation> completed
-		{
-			add
-			{
-				if (done) { if (value != null) value(this); }
-				else completedHandlers += value;
-			}
-			remove { completedHandlers -= value; }
-		}
 
 		internal void SetProgress(float p) { progressValue = p; }
 
@@ -71,16 +59,6 @@ namespace UnityEngine
 		Object[] all;
 
 		public new Object asset { get { return base.asset; } }
-
-		public Object[] allAssets
-		{
-			get
-			{
-				Finish();
-				if (all == null) all = allLoader != null ? allLoader() : (result != null ? new[] { result } : new Object[0]);
-				return all;
-			}
-		}
 	}
 
 	public class AssetBundleCreateRequest : AsyncOperation

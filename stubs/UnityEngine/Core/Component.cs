@@ -35,32 +35,19 @@ namespace UnityEngine
 		public bool CompareTag(string tag) { return attachedTo.CompareTag(tag); }
 
 		public T GetComponent<T>() { return attachedTo.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return attachedTo.GetComponent(type); }
 
 		public T GetComponentInChildren<T>() { return attachedTo.GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return attachedTo.GetComponentInChildren<T>(includeInactive); }
-		public Component GetComponentInChildren(Type t) { return attachedTo.GetComponentInChildren(t, false); }
-		public Component GetComponentInChildren(Type t, bool includeInactive) { return attachedTo.GetComponentInChildren(t, includeInactive); }
 
 		public T GetComponentInParent<T>() { return attachedTo.GetComponentInParent<T>(false); }
-		public T GetComponentInParent<T>(bool includeInactive) { return attachedTo.GetComponentInParent<T>(includeInactive); }
-		public Component GetComponentInParent(Type t) { return attachedTo.GetComponentInParent(t, false); }
 
 		public T[] GetComponents<T>() { return attachedTo.GetComponents<T>(); }
-		public void GetComponents<T>(List<T> results) { attachedTo.GetComponents(results); }
-		public Component[] GetComponents(Type type) { return attachedTo.GetComponents(type); }
 
 		public T[] GetComponentsInChildren<T>() { return attachedTo.GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return attachedTo.GetComponentsInChildren<T>(includeInactive); }
-		public void GetComponentsInChildren<T>(List<T> results) { attachedTo.GetComponentsInChildren(false, results); }
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { attachedTo.GetComponentsInChildren(includeInactive, results); }
-		public Component[] GetComponentsInChildren(Type t) { return attachedTo.GetComponentsInChildren(t, false); }
-		public Component[] GetComponentsInChildren(Type t, bool includeInactive) { return attachedTo.GetComponentsInChildren(t, includeInactive); }
 
 		public void SendMessage(string methodName) { attachedTo.SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { attachedTo.SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { attachedTo.SendMessage(methodName, null, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { attachedTo.SendMessage(methodName, value, options); }
 
 		// Engine hooks: the GameObject's hierarchy turned active / inactive, or the component is going away.
 		internal virtual void OnBecameActiveInHierarchy() { }

@@ -106,8 +106,6 @@ namespace UnityEngine
 	{
 		static readonly List<Coroutine> all = new List<Coroutine>();
 
-		internal static int Count { get { return all.Count; } }
-
 		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
 			Coroutine c = new Coroutine(owner, routine, methodName);

@@ -30,17 +30,13 @@ namespace UnityEngine
 		}
 
 		public static void Log(object message) { Write(LogType.Log, message, null, null); }
-		public static void Log(object message, Object context) { Write(LogType.Log, message, context, null); }
 		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null, null); }
-		public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, string.Format(format, args), context, null); }
 
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null, null); }
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, context, null); }
 
 		public static void LogError(object message) { Write(LogType.Error, message, null, null); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, message, context, null); }
 		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null, null); }
-		public static void LogErrorFormat(Object context, string format, params object[] args) { Write(LogType.Error, string.Format(format, args), context, null); }
 
 		public static void LogException(Exception exception) { LogException(exception, null); }
 
@@ -51,20 +47,14 @@ namespace UnityEngine
 		}
 
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null, null); }
-		public static void Assert(bool condition, Object context) { if (!condition) Write(LogType.Assert, "Assertion failed", context, null); }
-		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null, null); }
-		public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message, null, null); }
-		public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, message, context, null); }
 
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
 
 		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
 
 		// Pauses the editor; a player ignores it.
 		public static void Break() { }

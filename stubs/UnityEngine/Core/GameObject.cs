@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.GameObject): an object of the scene holding a Transform and
-// components, with its active state, tag, layer, scene, look-ups (Find, FindWithTag, GetComponent...) and
+// components, with its active state, tag, layer, scene, look-ups (Find, FindGameObjectWithTag, GetComponent...) and
 // SendMessage. AddComponent honours RequireComponent and, like the engine's serializer, leaves no
 // serialized list, array, string or [Serializable] class field of a new script null.
 using System;
@@ -69,8 +69,6 @@ namespace UnityEngine
 		}
 
 		public bool CompareTag(string tag) { return tagName == tag; }
-
-		public SceneManagement.Scene scene { get { return new SceneManagement.Scene(transform.root.gameObject.sceneHandle); } }
 
 		// ---------------------------------------------------------------- active state
 
@@ -203,22 +201,12 @@ namespace UnityEngine
 				if (Matches(typeof(T), c)) results.Add((T)(object)c);
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> list = new List<Component>();
-			foreach (Component c in components)
-				if (Matches(type, c)) list.Add(c);
-			return list.ToArray();
-		}
-
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
 			return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
 		}
-
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
@@ -242,23 +230,12 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-
 		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
 		{
 			results.Clear();
 			List<Component> found = new List<Component>();
 			CollectInChildren(typeof(T), includeInactive, found);
 			foreach (Component c in found) results.Add((T)(object)c);
-		}
-
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			List<Component> found = new List<Component>();
-			CollectInChildren(type, includeInactive, found);
-			return found.ToArray();
 		}
 
 		void CollectInChildren(Type type, bool includeInactive, List<Component> found)
@@ -277,8 +254,6 @@ namespace UnityEngine
 			return (T)(object)GetComponentInParent(typeof(T), includeInactive);
 		}
 
-		public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
-
 		public Component GetComponentInParent(Type type, bool includeInactive)
 		{
 			for (Transform t = transformComponent; t != null; t = t.parentTransform)
@@ -292,7 +267,6 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- messages
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
@@ -340,8 +314,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 
 		public static GameObject FindGameObjectWithTag(string tag)
 		{

@@ -94,11 +94,6 @@ namespace UnityEngine
 			InvokeScheduler.Cancel(this, methodName);
 		}
 
-		public bool IsInvoking()
-		{
-			return InvokeScheduler.IsInvoking(this, null);
-		}
-
 		public bool IsInvoking(string methodName)
 		{
 			return InvokeScheduler.IsInvoking(this, methodName);

@@ -12,13 +12,7 @@ namespace UnityEngine
 	public enum HideFlags
 	{
 		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
 		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
 		HideAndDontSave = 61
 	}
 
@@ -99,11 +93,6 @@ namespace UnityEngine
 		{
 			CheckOriginal(original);
 			return Cloner.Clone(original, null, false, null, null);
-		}
-
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Instantiate(original, parent, false);
 		}
 
 		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
@@ -195,16 +184,6 @@ namespace UnityEngine
 			return (T)FindObjectOfType(typeof(T), false);
 		}
 
-		public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T), includeInactive);
-		}
-
-		public static Object FindObjectOfType(Type type)
-		{
-			return FindObjectOfType(type, false);
-		}
-
 		public static Object FindObjectOfType(Type type, bool includeInactive)
 		{
 			foreach (Object o in EngineLoop.FindObjects(type, includeInactive))
@@ -222,19 +201,6 @@ namespace UnityEngine
 			List<T> list = new List<T>();
 			foreach (Object o in EngineLoop.FindObjects(typeof(T), includeInactive))
 				list.Add((T)o);
-			return list.ToArray();
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return FindObjectsOfType(type, false);
-		}
-
-		public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-		{
-			List<Object> list = new List<Object>();
-			foreach (Object o in EngineLoop.FindObjects(type, includeInactive))
-				list.Add(o);
 			return list.ToArray();
 		}
 	}

@@ -9,11 +9,6 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-	public class PlayerPrefsException : Exception
-	{
-		public PlayerPrefsException(string error) : base(error) { }
-	}
-
 	public static class PlayerPrefs
 	{
 		static readonly object gate = new object();
@@ -74,37 +69,6 @@ namespace UnityEngine
 		}
 
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
-		public static void SetString(string key, string value) { Set(key, value ?? ""); }
-
-		public static int GetInt(string key) { return Get(key, 0); }
-		public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
-		public static float GetFloat(string key) { return Get(key, 0f); }
-		public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
-		public static string GetString(string key) { return Get(key, ""); }
-		public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
-
-		public static bool HasKey(string key)
-		{
-			lock (gate) return Values.ContainsKey(key);
-		}
-
-		public static void DeleteKey(string key)
-		{
-			lock (gate)
-			{
-				if (Values.Remove(key)) Save();
-			}
-		}
-
-		public static void DeleteAll()
-		{
-			lock (gate)
-			{
-				Values.Clear();
-				Save();
-			}
-		}
 
 		public static void Save()
 		{

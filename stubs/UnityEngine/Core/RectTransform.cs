@@ -71,22 +71,5 @@ namespace UnityEngine
 				return new Rect(-pivotValue.x * w, -pivotValue.y * h, w, h);
 			}
 		}
-
-		public Vector2 offsetMax
-		{
-			get
-			{
-				return new Vector2(anchoredPositionValue.x + sizeDeltaValue.x * (1f - pivotValue.x),
-					anchoredPositionValue.y + sizeDeltaValue.y * (1f - pivotValue.y));
-			}
-			set
-			{
-				Vector2 cur = offsetMax;
-				float dx = value.x - cur.x, dy = value.y - cur.y;
-				sizeDelta = new Vector2(sizeDeltaValue.x + dx, sizeDeltaValue.y + dy);
-				anchoredPosition = new Vector2(anchoredPositionValue.x + dx * pivotValue.x,
-					anchoredPositionValue.y + dy * pivotValue.y);
-			}
-		}
 	}
 }

@@ -248,10 +248,5 @@ namespace UnityEngine
 				return null;
 			}
 		}
-
-		public static T GetBuiltinResource<T>(string path) where T : Object
-		{
-			return (T)GetBuiltinResource(typeof(T), path);
-		}
 	}
 }

@@ -24,7 +24,6 @@ namespace UnityEngine.SceneManagement
 
 		internal SceneManager.SceneInfo Info { get { return SceneManager.InfoOf(sceneHandle); } }
 
-		public int handle { get { return sceneHandle; } }
 		public string name { get { SceneManager.SceneInfo i = Info; return i != null ? i.name : null; } }
 		public bool isLoaded { get { SceneManager.SceneInfo i = Info; return i != null && i.loaded; } }
 		public bool IsValid() { return Info != null; }
@@ -189,8 +188,6 @@ namespace UnityEngine.SceneManagement
 			BuildIndexOf(name);
 			EngineLoop.AtNextFrame(() => DoLoad(name, mode));
 		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{

@@ -18,17 +18,6 @@ namespace UnityEngine
 			if (IsAlive(this)) ScriptMessages.Send(this, ScriptMessages.Message.OnEnable);
 		}
 
-		public static ScriptableObject CreateInstance(string className)
-		{
-			Type type = FindType(className);
-			if (type == null)
-			{
-				Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
-				return null;
-			}
-			return CreateInstance(type);
-		}
-
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)

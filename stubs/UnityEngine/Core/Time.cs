@@ -16,7 +16,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
 		public static float unscaledTime { get { return (float)unscaledExact; } }
 		public static float unscaledDeltaTime { get; internal set; }
-		public static float fixedTime { get { return (float)fixedTimeExact; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 		public static float realtimeSinceStartup { get { return (float)realtimeExact; } }

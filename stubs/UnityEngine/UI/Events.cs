@@ -19,13 +19,6 @@ namespace UnityEngine.Events
 				m_Listeners.Add(d);
 		}
 
-		protected void RemoveDelegate(Delegate d)
-		{
-			int i = m_Listeners.FindIndex(x => x.Equals(d));
-			if (i >= 0)
-				m_Listeners.RemoveAt(i);
-		}
-
 		// A copy, so a listener may add or remove listeners while the event runs.
 		protected Delegate[] Listeners()
 		{
@@ -42,7 +35,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { AddDelegate(call); }
-		public void RemoveListener(UnityAction call) { RemoveDelegate(call); }
 
 		public void Invoke()
 		{
@@ -55,7 +47,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { AddDelegate(call); }
-		public void RemoveListener(UnityAction<T0> call) { RemoveDelegate(call); }
 
 		public void Invoke(T0 arg0)
 		{

@@ -62,7 +62,6 @@ namespace UnityEngine.UI
 		{
 			Simple = 0,
 			Sliced = 1,
-			Tiled = 2,
 			Filled = 3
 		}
 
@@ -70,8 +69,6 @@ namespace UnityEngine.UI
 		{
 			Horizontal = 0,
 			Vertical = 1,
-			Radial90 = 2,
-			Radial180 = 3,
 			Radial360 = 4
 		}
 

@@ -70,7 +70,6 @@ namespace UnityEngine.UI
 		public enum FitMode
 		{
 			Unconstrained = 0,
-			MinSize = 1,
 			PreferredSize = 2
 		}
 

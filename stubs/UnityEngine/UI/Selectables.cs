@@ -91,12 +91,6 @@ namespace UnityEngine.UI
 			set { m_TargetGraphic = value; }
 		}
 
-		public Image image
-		{
-			get { return m_TargetGraphic as Image; }
-			set { m_TargetGraphic = value; }
-		}
-
 		public bool interactable
 		{
 			get { return m_Interactable; }
