@@ -157,6 +157,17 @@ namespace DG.Tweening
 			}
 		}
 
+		// The elastic eases' phase shift; an amplitude below 1 is raised to 1.
+		static float ElasticPhase(ref float amplitude, float period)
+		{
+			if (amplitude < 1f)
+			{
+				amplitude = 1f;
+				return period / 4f;
+			}
+			return period / TwoPi * (float)Math.Asin(1f / amplitude);
+		}
+
 		static float InElastic(float time, float duration, float amplitude, float period)
 		{
 			if (time == 0f)
@@ -171,16 +182,7 @@ namespace DG.Tweening
 			{
 				period = duration * 0.3f;
 			}
-			float s;
-			if (amplitude < 1f)
-			{
-				amplitude = 1f;
-				s = period / 4f;
-			}
-			else
-			{
-				s = period / TwoPi * (float)Math.Asin(1f / amplitude);
-			}
+			float s = ElasticPhase(ref amplitude, period);
 			return -(amplitude * (float)Math.Pow(2, 10 * (time -= 1f)) * (float)Math.Sin((time * duration - s) * TwoPi / period));
 		}
 
@@ -198,16 +200,7 @@ namespace DG.Tweening
 			{
 				period = duration * 0.3f;
 			}
-			float s;
-			if (amplitude < 1f)
-			{
-				amplitude = 1f;
-				s = period / 4f;
-			}
-			else
-			{
-				s = period / TwoPi * (float)Math.Asin(1f / amplitude);
-			}
+			float s = ElasticPhase(ref amplitude, period);
 			return amplitude * (float)Math.Pow(2, -10 * time) * (float)Math.Sin((time * duration - s) * TwoPi / period) + 1f;
 		}
 
@@ -225,16 +218,7 @@ namespace DG.Tweening
 			{
 				period = duration * (0.3f * 1.5f);
 			}
-			float s;
-			if (amplitude < 1f)
-			{
-				amplitude = 1f;
-				s = period / 4f;
-			}
-			else
-			{
-				s = period / TwoPi * (float)Math.Asin(1f / amplitude);
-			}
+			float s = ElasticPhase(ref amplitude, period);
 			if (time < 1f)
 			{
 				return -0.5f * (amplitude * (float)Math.Pow(2, 10 * (time -= 1f)) * (float)Math.Sin((time * duration - s) * TwoPi / period));
