@@ -17,7 +17,7 @@ public class ItemMaster
     public int goldValue;
     public enum Tier { Tier1, Tier2, Tier3, Tier4, Tier5 };
     public Tier tier;
-    public enum Culture { Merchant, Golem, Forest, Desert, Tech, Unknown, Developer, Wanderer, ICT };
+    public enum Culture { Merchant, Golem, Forest, Desert, Tech, Unknown, Developer, Wanderer, ICT, Alpine };
     public Culture culture;
     public int maxStack;
     [Header("Chest Generation")]

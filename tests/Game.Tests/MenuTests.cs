@@ -360,6 +360,22 @@ namespace Game.Tests
             Assert.ThrowsAny<FormatException>(() => CSVParser.ParseText("Tech;one;t;1;1;1;;;Merchant;D", rows, ';'));
         }
 
+        [Fact]
+        public void Doberman_StaysAndWalksOnlyOnceAlpineIsDefeated()
+        {
+            TestGame.NewWorld();
+            var gm = Ui.BareGameManager();
+            gm.currentGameSlot = new GameSlot();
+            var stray = new GameObject("Doberman", typeof(Animator)).AddComponent<Doberman>();
+            TestGame.Step(2);
+            Assert.True(stray == null);
+
+            gm.currentGameSlot.culturesDefeated |= 1 << (int)ItemMaster.Culture.Alpine;
+            var dog = new GameObject("Doberman", typeof(Animator)).AddComponent<Doberman>();
+            TestGame.StepUntil(() => dog.GetComponent<Animator>().GetBool("isMoving"), 600);
+            Assert.True(dog != null);
+        }
+
         #endregion
 
         /// <summary>
