@@ -160,7 +160,7 @@ public class CashPoint : TargetPoint, IActionable
                 Destroy(itemST.gameObject);
                 visitorBuying.SendAgentMessage<BuyTransactionCompleteMessage>();
                 ShopManager.Instance.PlayCashRegisterAnimation();
-                ShopManager.Instance.Invoke("UpdateQueue", 0.3f);
+                DOVirtual.DelayedCall(0.3f, () => ShopManager.Instance.UpdateQueue(), false);
             }
         }
     }

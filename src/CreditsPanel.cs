@@ -342,7 +342,7 @@ public class CreditsPanel : Panel
     /// </summary>
     private void InstantiateBackerTextObjects()
     {
-        string backers = BackersDatabase.backers;
+        string backers = BackersDatabase.backers + "\n";
 
         int backerCounter = 0;
         int backerCountTotal = 0;
@@ -359,9 +359,7 @@ public class CreditsPanel : Panel
         string backerName = string.Empty;
         for (backerCounter = 0; backerCounter < backers.Length; backerCounter++)
         {
-            // The final character closes the last name but is not appended to it, so the last name
-            // loses its last character unless the text ends with '\n'.
-            if (backers[backerCounter] == '\n' || backerCounter == backers.Length - 1)
+            if (backers[backerCounter] == '\n')
             {
                 // Names of one character or fewer, including blank lines, are skipped.
                 if (backerName.Length > 1)

@@ -479,14 +479,14 @@ public class PlaylistManager : MonoBehaviour
                 golemBossPlaylistController.FadeToVolume(1f, 0f);
                 break;
             case ItemMaster.Culture.Forest:
-                golemDungeonPlaylistController.FadeToVolume(0f, 0f);
-                golemBossPlaylistController.StartPlaylist("ForestBossPlaylist");
-                golemBossPlaylistController.FadeToVolume(1f, 0f);
+                forestDungeonPlaylistController.FadeToVolume(0f, 0f);
+                forestBossPlaylistController.StartPlaylist("ForestBossPlaylist");
+                forestBossPlaylistController.FadeToVolume(1f, 0f);
                 break;
             case ItemMaster.Culture.Desert:
                 desertDungeonPlaylistController.FadeToVolume(0f, 0f);
-                desertDungeonPlaylistController.StartPlaylist("DesertBossPlaylist");
-                desertDungeonPlaylistController.FadeToVolume(1f, 0f);
+                desertBossPlaylistController.StartPlaylist("DesertBossPlaylist");
+                desertBossPlaylistController.FadeToVolume(1f, 0f);
                 break;
             case ItemMaster.Culture.Tech:
                 techDungeonPlaylistController.FadeToVolume(0f, 0f);

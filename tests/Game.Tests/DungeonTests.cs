@@ -534,26 +534,26 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The room editor: loading the "rooms" database lists its rooms; edits (a door removed,
-        /// enemies painted twice on a tile) are saved as JSON, one enemy per tile and the old
-        /// level flags folded into floor ranges, into the file of the selected search result,
-        /// and read back as a room database.
+        /// The room editor: the database search lists the text assets of that name and choosing one
+        /// lists its rooms; edits (a door removed, enemies painted twice on a tile) are saved as
+        /// JSON, one enemy per tile and the old level flags folded into floor ranges, back into
+        /// that database's file, and read back as a room database.
         /// </summary>
         [Fact]
         public void RoomEditor_LoadsEditsAndSavesTheDatabase()
         {
-            string dir = TestGame.NewWorld();
+            TestGame.NewWorld();
             var editor = Wire(new GameObject("RoomEditor").AddComponent<DungeonRoomEditorGUI>());
             var references = editor.databaseReferences;
             new GameObject("Scroll").AddComponent<ScrollRect>().transform.SetParent(references.parentRooms.parent);
             references.parentRooms.SetParent(references.parentRooms.parent.Find("Scroll"));
             editor.DatabaseInit();
-            string file = Path.Combine(dir, "rooms.json");
-            references.dropdownSearchResults.AddOptions(new List<string> { Path.GetRelativePath(Application.dataPath, file) });
+            // A copy of the rooms database among the resources, the test's own to save into.
+            string file = Path.Combine(Application.dataPath, "Resources", "EditorTestRooms.json");
+            File.WriteAllText(file, Resources.Load<TextAsset>("rooms").text);
+            references.inputDatabaseName.onEndEdit.Invoke("editortest");
+            Assert.Equal(new[] { "NONE(1)", "Resources/EditorTestRooms.json" }, references.dropdownSearchResults.options.Select(x => x.text));
             references.dropdownSearchResults.value = 1;
-
-            references.inputDatabaseName.text = "rooms";
-            editor.LoadDatabase();
             Assert.Equal(Names(Loaded().rooms), Enumerable.Range(0, references.parentRooms.childCount).Select(i => references.parentRooms.GetChild(i).name).ToList());
             editor.OnToggleNorthChanged(false);
             var spawns = ((List<DungeonRoomInfo>)typeof(DungeonRoomEditorGUI).GetField("edittingRooms", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor))[0].enemiesSpawnPacks[0].spawns;
@@ -566,6 +566,7 @@ namespace Game.Tests
 
             var saved = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
             JsonUtility.FromJsonOverwrite(File.ReadAllText(file), saved);
+            File.Delete(file);
             var original = Loaded();
             Assert.Equal(Names(original.rooms), Names(saved.rooms));
             Assert.DoesNotContain(DungeonRoomInfo.Doors.North, saved.rooms[0].availableDoors);

@@ -269,6 +269,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Music_ForestBossLeavesOnlyItsBossTrackPlaying()
+        {
+            TestGame.Boot();
+            var music = Ui.Music();
+            TestGame.Step();
+            music.StartDungeonPlaylist(0, ItemMaster.Culture.Forest);
+            TestGame.Step(60);
+
+            // The boss room starts the boss music when the boss wakes.
+            music.StartBossPlaylist(ItemMaster.Culture.Forest);
+            var audible = PlaylistController.Instances.FindAll(x => x.PlaylistState == PlaylistController.PlaylistStates.Playing && x.PlaylistVolume > 0f);
+            Assert.Equal(new[] { music.forestBossPlaylistController }, audible);
+        }
+
+        [Fact]
         public void EndGameCredits_OfferNewGamePlusThenTheSlotIsUpgraded()
         {
             var gm = TestGame.Boot();

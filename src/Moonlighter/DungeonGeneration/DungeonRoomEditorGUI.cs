@@ -2024,7 +2024,8 @@ namespace Moonlighter.DungeonGeneration
 			List<string> list = new List<string>();
 			#region SEARCH
 			TextAsset[] data = Resources.LoadAll<TextAsset>(string.Empty);
-
+			// Each match is listed as its file under the data folder, where SaveDatabase writes.
+			list = new List<TextAsset>(data).FindAll(x => x.name.ToLower().Contains(searchFilter)).ConvertAll(x => string.Format("Resources/{0}.json", x.name));
 			#endregion SEARCH
 
 			databaseReferences.dropdownSearchResults.ClearOptions();
@@ -2045,6 +2046,7 @@ namespace Moonlighter.DungeonGeneration
 			else
 			{
 				var fullPath = databaseReferences.dropdownSearchResults.options[arg0].text;
+				LoadDatabaseFromTextAsset(Resources.Load<TextAsset>(Path.GetFileNameWithoutExtension(fullPath)));
 			}
 		}
 
