@@ -1,12 +1,14 @@
 // Stand-in for the Unity engine (UnityEngine.Resources, TextAsset): assets read from the folder
 // Resources/ beside the running assembly. Text and binary data files (.json .txt .csv .bytes .xml ...)
 // load as TextAsset; a ScriptableObject asset (.asset file holding the object's fields as JSON text)
-// loads as the requested ScriptableObject type; art is not shipped: a material or sprite asked for by
-// its type is a blank placeholder, anything else missing (prefabs, sounds) gives null.
+// loads as the requested ScriptableObject type (or, loaded untyped, as the class it names under
+// "m_Script"); art is not shipped: a material or sprite asked for by its type is a blank placeholder,
+// anything else missing (prefabs, sounds) gives null.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
@@ -59,11 +61,14 @@ namespace UnityEngine
 		}
 
 		// The asset held by the file if it is of the requested type (null when the file is art, which
-		// has no stand-in). A .asset file holds a ScriptableObject's fields as JSON; the file does not
-		// name its class, so it loads only when a concrete ScriptableObject type is asked for.
+		// has no stand-in). A .asset file holds a ScriptableObject's fields as JSON; it loads as the
+		// concrete ScriptableObject type asked for, or, asked for untyped, as the class that the file
+		// names under "m_Script" (the engine's asset names its script).
 		internal static Object Create(string file, Type type)
 		{
 			if (type == null) type = typeof(Object);
+			if (type == typeof(Object) && IsScriptableAsset(file))
+				type = ScriptableObject.FindType((string)JObject.Parse(File.ReadAllText(file))["m_Script"]) ?? type;
 			if (IsTextAsset(file) && type.IsAssignableFrom(typeof(TextAsset)))
 				return TextAsset.FromFile(file);
 			if (IsScriptableAsset(file) && typeof(ScriptableObject).IsAssignableFrom(type) && type != typeof(ScriptableObject) && !type.IsAbstract)

@@ -36,7 +36,7 @@ namespace UnityEngine
 			return (T)CreateInstance(typeof(T));
 		}
 
-		static Type FindType(string className)
+		internal static Type FindType(string className)
 		{
 			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
 			{
