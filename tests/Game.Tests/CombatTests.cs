@@ -164,6 +164,8 @@ namespace Game.Tests
             {
                 hero.DealDamageToPlayer(40f, "GolemSoldier");
                 Assert.Equal(60f, (float)a.Stats.currentHealth.Value);
+                TestGame.Step();
+                Assert.True(DG.Tweening.DOTween.IsTweening(CameraManager.Instance._camera.transform), "the hit shakes the screen");
                 hero.DealDamageToPlayer(40f, "GolemSoldier");
                 Assert.Equal(60f, (float)a.Stats.currentHealth.Value); // the invincibility window after a hit
                 TestGame.Step(70);
@@ -259,19 +261,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Enemy_Killed_DropsItsLoot()
+        public void Enemy_Killed_DropsItsLootAndItsEggOnTheKillThatMeetsTheRequirement()
         {
             var a = Arena.Boot();
             a.Dungeon(ItemMaster.Culture.Golem, 0);
             a.Hero();
-            Enemy enemy = a.Enemy("GolemSoldier");
+            Enemy enemy = a.Enemy("GolemTurret");
+            enemy.enemyRoom = a.dungeon.currentDungeonRoom;
             enemy.itemDrops.Add(new ItemDrop { item = "Golem Shard", dropProbability = 1f, minDropRate = 2, maxDropRate = 2 });
+            HeroStatistics.Instance.totalGolemTurretsKilled = Constants.GetInt("familiarRequiredKills");
             enemy.DealDamageToEnemy(1000f);
             Assert.False(enemy.enemyStats.isAlive);
 
             TestGame.StepUntil(() => enemy == null, 120);
             var drops = a.dungeon.currentDungeonRoom.GetComponentsInChildren<ItemStack>();
             Assert.Equal(2, Array.FindAll(drops, x => x.master.name == "Golem Shard").Length);
+            Assert.Single(drops, x => x.master.name == "EggGolemTurret");
         }
 
         [Fact]
@@ -321,20 +326,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Familiar_EggHatchesAfterItsCycles_UnlocksAndIsEquipped()
+        public void Familiar_EggInTheShopChestHatchesAfterItsCycles_UnlocksAndIsEquipped()
         {
             var a = Arena.Boot();
             a.Hero();
             var time = TimeManagerV2.Instance;
-            FamiliarsManager.StartHatching(FamiliarBase.Familiars.GOLEM_TURRET);
-            Assert.True(FamiliarsManager.IsHatching(FamiliarBase.Familiars.GOLEM_TURRET));
-            Assert.Equal(FamiliarsManager.GetTotalHatchingCycles(FamiliarBase.Familiars.GOLEM_TURRET), FamiliarsManager.GetRemainingHatchCycles(FamiliarBase.Familiars.GOLEM_TURRET));
+            var shop = ShopTests.NewShop();
+            ItemStack egg = Item("EggGolemTurret");
+            shop.references.shopChests[0].TryAddItem(egg);
 
             // The yard waits for the shop, whose level prefab is art this engine doesn't hold.
-            var shop = Wire(new GameObject("Shop").AddComponent<ShopManager>());
             typeof(ShopManager).GetProperty("IsShopInited").SetValue(shop, true);
             Wire(new GameObject("FamiliarsYard").AddComponent<FamiliarsYard>());
             TestGame.Step(2);
+            Assert.Equal(0, shop.GetItemCount(egg.master));
+            Assert.True(FamiliarsManager.IsHatching(FamiliarBase.Familiars.GOLEM_TURRET));
+            Assert.Equal(FamiliarsManager.GetTotalHatchingCycles(FamiliarBase.Familiars.GOLEM_TURRET), FamiliarsManager.GetRemainingHatchCycles(FamiliarBase.Familiars.GOLEM_TURRET));
             for (int cycle = 1; cycle < FamiliarsManager.GetTotalHatchingCycles(FamiliarBase.Familiars.GOLEM_TURRET); cycle++)
             {
                 time.SwapDayTime();
