@@ -186,8 +186,8 @@ namespace Game.Tests
             Assert.All(chestRooms, x => Assert.Contains(x.obstaclesSpawnPacks[0].spawns, y => y.tile == DungeonRoomInfo.DungeonTile.Chest));
             var corrupted = database.GetCorruptedRooms(golem);
             Assert.NotEmpty(corrupted);
-            Assert.All(corrupted, x => Assert.Equal(ItemMaster.Culture.Forest, x.culture));
-            Assert.Empty(database.GetRoomsByCulture(ItemMaster.Culture.Desert, 0));
+            Assert.All(corrupted, x => Assert.InRange(x.culture, ItemMaster.Culture.Forest, ItemMaster.Culture.Tech));
+            Assert.Empty(database.GetRoomsByCulture(ItemMaster.Culture.Wanderer, 0));
             Assert.Null(database.GetRoomsByCultureAndLevel(golem, 3));
         }
 
@@ -273,6 +273,36 @@ namespace Game.Tests
                     .Count(x => x == 0);
                 Assert.Equal(secretsPlanned, manager.dungeonRooms.Count(x => x.isSecret));
                 Assert.Equal(plan.wavesRoomFloor == 0, manager.dungeonRooms.Exists(x => x.isSecret && x.roomInfo.name == "WAVES"));
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        /// <summary>
+        /// The shipped rooms build the first and second floor of each base-game culture on any of
+        /// ten seeds: every cell finds a room of its doors that no neighbour holds, and the exit
+        /// room is the culture's miniboss room named in the rooms file (corrupted on the second).
+        /// </summary>
+        [Fact]
+        public void GenerateFloor_BuildsEveryCultureOnTenSeeds()
+        {
+            using (var log = new LogCapture())
+            {
+                TestGame.Boot();
+                foreach (var culture in new[] { ItemMaster.Culture.Golem, ItemMaster.Culture.Forest, ItemMaster.Culture.Desert, ItemMaster.Culture.Tech })
+                {
+                    for (int level = 0; level < 2; level++)
+                    {
+                        for (int seed = 0; seed < 10; seed++)
+                        {
+                            Random.InitState(seed);
+                            Floor.Start(culture, level);
+                            var manager = Floor.WaitUntilBuilt();
+
+                            Assert.True(manager.dungeonRooms.Count >= Constants.GetInt("roomsInFloor1"), culture + " " + seed);
+                            Assert.Equal(culture.ToString().ToUpperInvariant() + "_MINIBOSS" + (level == 1 ? "_CORRUPTED" : ""), manager.dungeonRooms.Single(x => x.isEnd).roomInfo.name);
+                        }
+                    }
+                }
                 Assert.False(log.HasException, log.Text);
             }
         }
