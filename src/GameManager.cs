@@ -403,7 +403,7 @@ public class GameManager : MonoBehaviour
     #region Slot
 
     /// <summary>
-    /// Makes the slot current, runs the per-slot inits, enables the owned DLC and loads the town.
+    /// Makes the slot current, loads the town, enables the owned DLC and runs the per-slot inits.
     /// </summary>
     public void LoadSlot(GameSlot slot)
     {
@@ -416,6 +416,10 @@ public class GameManager : MonoBehaviour
         NotLoadingScene = false;
         Platform.Achievements.LoadStats(slot.achievements.stats, gameSaveData.globalAchievementStats);
 
+        // The DLC controllers follow the town's managers (its time of day), so the town comes first.
+        isTownLoadedFromMainmenu = true;
+        yield return SceneManager.LoadSceneAsync(TOWN_SCENE, LoadSceneMode.Additive);
+        PlayLightsForRazer("Town");
         foreach (var controller in dlcControllers)
         {
             controller.Disable();
@@ -437,8 +441,6 @@ public class GameManager : MonoBehaviour
         ItemPriceManager.Instance.Init();
         ItemEffectManager.Instance.Init();
 
-        isTownLoadedFromMainmenu = true;
-        yield return SceneManager.LoadSceneAsync(TOWN_SCENE, LoadSceneMode.Additive);
         if (OnTownLoadStarted != null)
         {
             OnTownLoadStarted();
@@ -453,13 +455,14 @@ public class GameManager : MonoBehaviour
         {
             TimeManagerV2.Instance.Init();
         }
-        if (HUDManager.Instance)
-        {
-            HUDManager.Instance.Init();
-        }
+        // The HUD reads the hero's stats, which his Init makes.
         if (HeroMerchant.Instance)
         {
             HeroMerchant.Instance.Init();
+        }
+        if (HUDManager.Instance)
+        {
+            HUDManager.Instance.Init();
         }
 
         // A new game's first tutorial scene closes the loading panel itself.
@@ -518,6 +521,7 @@ public class GameManager : MonoBehaviour
         {
             GUIManager.Instance.GoToDungeonLoadingPanel(true, culture, level, isTest);
         }
+        PlayLightsForRazer(culture.ToString());
         StartCoroutine(LoadDungeonSceneCoroutine());
     }
 
@@ -526,6 +530,7 @@ public class GameManager : MonoBehaviour
         isSceneLoadedFromEmblemPortal = true;
         isTownLoadedFromMainmenu = false;
         GUIManager.Instance.GoToDungeonLoadingPanel(true, currentGameSlot.emblemDungeon);
+        PlayLightsForRazer(currentGameSlot.emblemDungeon.culture.ToString());
         StartCoroutine(LoadDungeonSceneCoroutine());
     }
 
@@ -580,6 +585,7 @@ public class GameManager : MonoBehaviour
         }
         DeleteAllDroppedItems();
         yield return SceneManager.LoadSceneAsync(TOWN_SCENE, LoadSceneMode.Additive);
+        PlayLightsForRazer("Town");
         if (OnTownLoadStarted != null)
         {
             OnTownLoadStarted();
@@ -846,6 +852,20 @@ public class GameManager : MonoBehaviour
     public bool IsPlayingGlitchEffectForLogitech()
     {
         return _isPlayingGlitchForLogitech;
+    }
+
+    /// <summary>
+    /// The lights of an area by name: the town's, or a dungeon culture's; a culture without its own
+    /// (not in the registry) parses to the registry's first, Unknown.
+    /// </summary>
+    private static void PlayLightsForRazer(string area)
+    {
+        RazerChromaController.RazerAnimationRegistry animation;
+        Enum.TryParse(area, out animation);
+        if (RazerChromaController.Instance)
+        {
+            RazerChromaController.Instance.PlayAnimation(animation);
+        }
     }
 
     public void SetDamageRedFlashLightsForRazer()

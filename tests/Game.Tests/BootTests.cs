@@ -57,10 +57,32 @@ namespace Game.Tests
             Assert.False(game.IsTownSceneLoaded());
         }
 
-        [Fact]
-        public void NewGame_ResetNormalSlotLoaded_TownUpWithSlotCurrent()
+        /// <summary>
+        /// A booted game with what the scenes hold for a slot's load: the HUD and the loading panel
+        /// under the GUI (opened as the menu's new game opens it), and the town's managers and
+        /// Will, who come with the town. The shop is not there (its prefab is not shipped), so
+        /// Will's walk to it once the town is up finds none.
+        /// </summary>
+        private static HUDManager BootWithHudAndHero()
         {
-            GameManager game = TestGame.Boot();
+            TestGame.Boot();
+            HUDManager hud = TestScene.Hud();
+            hud.willHealthBar = TestScene.Wired<WillHealthBar>(hud.gameObject, "WillHealthBar");
+            hud.willHealthBar.gameObject.SetActive(true);
+            GUIManager gui = GUIManager.Instance;
+            gui.dungeonLoadingPanel = TestScene.Wired<DungeonLoadingPanel>(gui.gameObject, "DungeonLoadingPanel");
+            gui.dungeonLoadingPanel.gameObject.SetActive(true);
+            gui.GoToDungeonLoadingPanel();
+            TestScene.WhenTownLoads(TestScene.SceneManagers);
+            TestScene.WhenTownLoads(() => TestScene.DungeonHero(false));
+            return hud;
+        }
+
+        [Fact]
+        public void NewGameAndContinue_WithHudAndHero_TownUpShowingTheSlotsGoldAndHealth()
+        {
+            HUDManager hud = BootWithHudAndHero();
+            GameManager game = GameManager.Instance;
             int raised = 0;
             game.OnTownLoadedFromMainMenu += () => raised++;
 
@@ -72,6 +94,23 @@ namespace Game.Tests
             Assert.True(game.isTownLoadedFromMainmenu);
             // The main menu unloads over the next frame.
             TestGame.StepUntil(() => !SceneManager.GetSceneByName(GameManager.MAIN_MENU_SCENE).isLoaded, 2);
+            TestGame.Step(90);
+            Assert.Equal("100/100", hud.willHealthBar.textHealth.text);
+            // A new game's first tutorial scene closes the loading panel.
+            Assert.True(GUIManager.Instance.dungeonLoadingPanel.IsActive());
+
+            // Continue: a saved slot past the tutorial; the loading panel closes once the town is up.
+            hud = BootWithHudAndHero();
+            game = GameManager.Instance;
+            GameSlot saved = SavedSlot(game, 2, 1);
+            saved.willGold = 250;
+            saved.playedTutorial = TutorialManager.SCENE_COUNT;
+            game.LoadSlot(saved);
+            TestGame.StepUntil(() => game.IsTownSceneLoaded() && game.NotLoadingScene, 600);
+            TestGame.Step(90);
+            Assert.False(GUIManager.Instance.dungeonLoadingPanel.IsActive());
+            Assert.Equal("250", hud.goldHUDText.text);
+            Assert.Equal("100/100", hud.willHealthBar.textHealth.text);
         }
 
         [Fact]
@@ -90,6 +129,25 @@ namespace Game.Tests
             game.PreloadGameSlot();
             Assert.Same(game.gameSaveData.gameSlots[2], game.currentGameSlot);
             Assert.Equal(newest.seed, game.currentGameSlot.seed);
+        }
+
+        [Fact]
+        public void NewGameAfterAnother_StartsItsOwnStatsAtZero_GlobalStatsCarryOn()
+        {
+            GameManager game = TestGame.Boot();
+            StartNewGame(game, 0);
+            Platform.Achievements.AddToStatValue("CRAZY_PETE_READ_NOTES", 5f);
+            Platform.Achievements.AddToStatValue("ENEMIES_KILLED", 3f);
+            game.SaveAll();
+            game.ReturnToMainMenu();
+            TestGame.StepUntil(() => SceneManager.GetSceneByName(GameManager.MAIN_MENU_SCENE).isLoaded && !game.IsTownSceneLoaded(), 600);
+
+            GameSlot slot = StartNewGame(game, 1);
+            game.SaveAll();
+
+            Assert.Equal(0f, slot.achievements.stats["CRAZY_PETE_READ_NOTES"]);
+            Assert.Equal(5f, game.gameSaveData.gameSlots[0].achievements.stats["CRAZY_PETE_READ_NOTES"]);
+            Assert.Equal(3f, Platform.Achievements.GetStatValue("ENEMIES_KILLED"));
         }
 
         [Fact]
@@ -255,6 +313,12 @@ namespace Game.Tests
         {
             GameManager game = TestGame.Boot();
             GameSlot slot = StartNewGame(game, 0);
+            var razer = new GameObject("Razer");
+            foreach (string area in new[] { "Unknown", "Town", "GolemDungeon", "DesertDungeon", "ForestDungeon", "TechDungeon", "Hit", "Random_Keyboard" })
+            {
+                TestScene.Child(razer, area).SetActive(false);
+            }
+            razer.AddComponent<RazerChromaController>();
             var dungeonLoads = new List<bool>();
             int townLoads = 0;
             game.OnDungeonLoaded += dungeonLoads.Add;
@@ -267,10 +331,13 @@ namespace Game.Tests
             Assert.False(dungeonLoads[0]);
             Assert.False(game.isSceneLoadedFromEmblemPortal || game.isTownLoadedFromMainmenu);
             Assert.True(slot.IsValid, "entering the dungeon saves the slot");
+            // The keyboard lights the dungeon's culture, then the town's on the way back.
+            Assert.True(razer.transform.Find("GolemDungeon").gameObject.activeSelf);
 
             game.LoadTownSceneFromDungeon(false);
             TestGame.StepUntil(() => townLoads == 1, 600);
             Assert.True(game.IsTownSceneLoaded() && !game.IsDungeonSceneLoaded() && game.NotLoadingScene);
+            Assert.True(razer.transform.Find("Town").gameObject.activeSelf && !razer.transform.Find("GolemDungeon").gameObject.activeSelf);
             Assert.False(game.isSceneLoadedFromEmblemPortal);
 
             slot.emblemDungeon = new DungeonSaveInfo() { culture = ItemMaster.Culture.Golem, floor = 1 };

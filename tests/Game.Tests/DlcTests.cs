@@ -54,9 +54,9 @@ namespace Game.Tests
                     {
                         prepare(e.slot);
                     }
-                    // The town's time keeper, which the expansion follows for its mornings.
-                    new GameObject("TimeManager").AddComponent<TimeManagerV2>();
-                    // The slot's load enables the owned expansion at its start, before the town.
+                    // The town's managers come with it: its time keeper, which the expansion
+                    // follows for its mornings, is there when the slot's load enables it.
+                    WhenTownLoads(SceneManagers);
                     e.game.LoadSlot(e.slot);
                     TestGame.Step(5);
                 }
@@ -91,8 +91,12 @@ namespace Game.Tests
             {
                 var saved = new WandererDLCSaveInfo { unlockedLiftToFloors = 2, maxLevelReachedInWandererDungeon = 3 };
                 slot.dlc.Add(new DLCSaveInfo { id = WandererId, data = JsonUtility.ToJson(saved) });
+                // Saved in the afternoon: a morning's load has the haggler draw his offers from
+                // the shop, which comes with the town's shop prefab (not shipped).
+                slot.dayTime = DayTime.Afternoon;
             }))
             {
+                Assert.True(e.game.NotLoadingScene && e.game.IsTownSceneLoaded());
                 Assert.Same(e.controller, WandererDLCController.Instance);
                 Assert.Equal(2, e.Save.unlockedLiftToFloors);
                 Assert.Equal(3, e.Save.maxLevelReachedInWandererDungeon);

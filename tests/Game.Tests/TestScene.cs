@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Game.Tests
@@ -171,6 +172,24 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Builds, once, what the town scene holds as it loads (the stand-in's scenes hold nothing),
+        /// in the town, so that it goes with it.
+        /// </summary>
+        public static void WhenTownLoads(Func<Component> build)
+        {
+            Action<Scene, LoadSceneMode> handler = null;
+            handler = (scene, mode) =>
+            {
+                if (scene.name == GameManager.TOWN_SCENE)
+                {
+                    SceneManager.sceneLoaded -= handler;
+                    SceneManager.MoveGameObjectToScene(build().gameObject, scene);
+                }
+            };
+            SceneManager.sceneLoaded += handler;
+        }
+
+        /// <summary>
         /// The boot's GUIManager (or a new one) given what the scene holds under it: its art, the
         /// dungeon welcome scroll, the HUD (its counters at zero) and the item canvas.
         /// </summary>
@@ -216,9 +235,9 @@ namespace Game.Tests
 
         /// <summary>
         /// Will as his prefab holds him for the dungeon: stats, inventory and controller with their
-        /// child objects and art, then HeroMerchant.Init as the slot load does it.
+        /// child objects and art, then (if init) HeroMerchant.Init as the slot load does it.
         /// </summary>
-        public static HeroMerchant DungeonHero()
+        public static HeroMerchant DungeonHero(bool init = true)
         {
             var go = new GameObject("HeroMerchant");
             go.tag = "Player";
@@ -242,7 +261,10 @@ namespace Game.Tests
             hero.depthOrderer = Wire(go.transform.Find("HeroMerchantArt").gameObject.AddComponent<SpriteDepthOrderRender>());
             hero.willShieldLossAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
             hero.willShieldLossWaveAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
-            hero.Init();
+            if (init)
+            {
+                hero.Init();
+            }
             return hero;
         }
     }

@@ -107,7 +107,8 @@ namespace EvsaLin.Platforms
 
         /// <summary>
         /// Existing keys are overwritten and unknown keys are added, so loaded data can bring in
-        /// stat IDs that no database declared. Each loaded value is pushed into every achievement
+        /// stat IDs that no database declared; a local stat the given ones lack goes back to 0, as
+        /// local stats belong to the loaded slot. Each loaded value is pushed into every achievement
         /// tied to that stat. Global stats run second, so for a key present in both, progress ends
         /// up computed from the global value.
         /// </summary>
@@ -116,11 +117,12 @@ namespace EvsaLin.Platforms
             if (localStats != null)
             {
                 List<string> keys = new List<string>(localStats.Keys);
+                keys.AddRange(new List<string>(this.localStats.Keys).FindAll(x => !localStats.ContainsKey(x)));
 
                 for (int i = 0; i < keys.Count; i++)
                 {
                     string key = keys[i];
-                    float value = localStats[key];
+                    float value = localStats.ContainsKey(key) ? localStats[key] : 0f;
 
                     if (!this.localStats.ContainsKey(key))
                     {
