@@ -5,6 +5,7 @@ using System.Text;
 using DG.Tweening;
 using EvsaLin.Languages.I2;
 using EvsaLin.Platforms;
+using EvsaLin.Resources;
 using EvsaLin.SaveData;
 using FullSerializer;
 using I2.Loc;
@@ -123,6 +124,9 @@ public class GameManager : MonoBehaviour
 
         Constants.ReadDefaultFile();
         ItemDatabase.ReadDefaultFile();
+        var itemsBundle = ResourceController.GetBundle("items");
+        itemsBundle.LoadBundleSync();
+        ItemDatabase.SetAssetBundle(itemsBundle.bundle);
         QuestManager.ReadDefaultFile();
         EnemyStatManager.Instance.ReadDefaultFile();
         OptionsManager.ReadDefaultFile();
@@ -160,6 +164,15 @@ public class GameManager : MonoBehaviour
     {
         var slot = new GameSlot();
         slot.seed = UnityEngine.Random.Range(1, int.MaxValue);
+        // One entry per equipment slot, as the hero's inventory saves them; the hero starts with
+        // the roll in both ability slots.
+        for (int i = 0; i < (int)HeroMerchantInventory.EquipmentSlot.Count; i++)
+        {
+            slot.willEquippedItems.Add(new ItemSaveInfo());
+        }
+        var roll = ItemDatabase.GetItemByName("Roll");
+        slot.willEquippedItems[(int)HeroMerchantInventory.EquipmentSlot.Ability1] = new ItemSaveInfo(roll, 1);
+        slot.willEquippedItems[(int)HeroMerchantInventory.EquipmentSlot.Ability2] = new ItemSaveInfo(roll, 1);
         gameSaveData.gameSlots[index] = slot;
     }
 

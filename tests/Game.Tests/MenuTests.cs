@@ -232,7 +232,8 @@ namespace Game.Tests
             var bag = scene.Hero.heroMerchantInventory;
             Assert.Equal(ironBar.maxStack, bag.GetBagItemCount(ironBar));
             Assert.Equal(1, bag.GetBagItemCount(ItemDatabase.GetItemByName("Golem Shard")));
-            Assert.Equal(2, bag.GetAllItems().Count);
+            // The two stacks and the roll in both ability slots.
+            Assert.Equal(4, bag.GetAllItems().Count);
         }
 
         [Fact]

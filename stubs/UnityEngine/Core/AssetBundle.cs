@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.AssetBundle, WWW): an asset bundle is a folder here; its
 // assets are the files inside it, named by their lower-case path relative to the folder, and load like
-// Resources (data files as TextAsset, .asset files as the requested ScriptableObject type, art as null).
+// Resources (data files as TextAsset, .asset files as the requested ScriptableObject type; a missing
+// material or sprite is the same blank placeholder Resources gives, other missing art is null).
 // WWW reads local file:// URLs only.
 using System;
 using System.Collections.Generic;
@@ -117,7 +118,7 @@ namespace UnityEngine
 		{
 			if (name == null) throw new NullReferenceException("The input asset name cannot be null.");
 			string key = Resolve(name);
-			return key == null ? null : LoadKey(key, type ?? typeof(Object));
+			return key == null ? Resources.Placeholder(name, type ?? typeof(Object)) : LoadKey(key, type ?? typeof(Object));
 		}
 
 		public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }

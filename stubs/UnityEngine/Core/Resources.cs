@@ -139,7 +139,7 @@ namespace UnityEngine
 
 		// Missing art asked for by its type (a material or a sprite): a blank placeholder of that
 		// type, named after the path, the same object on every load.
-		static Object Placeholder(string path, Type type)
+		internal static Object Placeholder(string path, Type type)
 		{
 			string key = "placeholder|" + Normalize(path) + "|" + type.FullName;
 			Object cached;
