@@ -5,6 +5,7 @@ using System.Reflection;
 using EvsaLin.Platforms;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -59,23 +60,54 @@ namespace Game.Tests
 
         /// <summary>
         /// A booted game with what the scenes hold for a slot's load: the HUD and the loading panel
-        /// under the GUI (opened as the menu's new game opens it), and the town's managers and
-        /// Will, who come with the town. The shop is not there (its prefab is not shipped), so
-        /// Will's walk to it once the town is up finds none.
+        /// under the GUI, the main menu's slot menu (its option texts and slot art), and the town's
+        /// managers and Will, who come with the town. The shop is not there (its prefab is not shipped), so Will's walk to it
+        /// once the town is up finds none.
         /// </summary>
         private static HUDManager BootWithHudAndHero()
         {
             TestGame.Boot();
+            HUDManager hud = HudAndLoadingPanel();
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+            StartGamePanel menu = TestScene.Wired<StartGamePanel>(null, "StartGamePanel");
+            menu.gameSlotGUIData = ScriptableObject.CreateInstance<GameSlotGUIData>();
+            foreach (I2.Loc.Localize option in menu.GetComponentsInChildren<I2.Loc.Localize>(true))
+            {
+                option.mTarget = option.gameObject.AddComponent<Text>();
+            }
+            menu.gameObject.SetActive(true);
+            TestScene.WhenTownLoads(TestScene.SceneManagers);
+            TestScene.WhenTownLoads(() => TestScene.DungeonHero(false));
+            return hud;
+        }
+
+        /// <summary>
+        /// The HUD with Will's health bar and the loading panel, under the boot's GUI.
+        /// </summary>
+        private static HUDManager HudAndLoadingPanel()
+        {
             HUDManager hud = TestScene.Hud();
             hud.willHealthBar = TestScene.Wired<WillHealthBar>(hud.gameObject, "WillHealthBar");
+            Slider health = hud.willHealthBar.healthslider;
+            health.handleRect = TestScene.Child(health.gameObject, "Handle", typeof(RectTransform)).GetComponent<RectTransform>();
             hud.willHealthBar.gameObject.SetActive(true);
             GUIManager gui = GUIManager.Instance;
             gui.dungeonLoadingPanel = TestScene.Wired<DungeonLoadingPanel>(gui.gameObject, "DungeonLoadingPanel");
             gui.dungeonLoadingPanel.gameObject.SetActive(true);
-            gui.GoToDungeonLoadingPanel();
-            TestScene.WhenTownLoads(TestScene.SceneManagers);
-            TestScene.WhenTownLoads(() => TestScene.DungeonHero(false));
             return hud;
+        }
+
+        /// <summary>
+        /// The slot menu's own start of a slot (StartNewNormalGame, as the normal difficulty's click
+        /// calls it for an empty slot; StartGame, as a saved slot's click calls it): the fade, the
+        /// loading panel, then GameManager.LoadSlot; stepped until the town is up.
+        /// </summary>
+        private static void StartFromSlotMenu(string start, object slot)
+        {
+            var menu = UnityEngine.Object.FindObjectOfType<StartGamePanel>();
+            typeof(StartGamePanel).GetMethod(start, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new[] { slot });
+            GameManager game = GameManager.Instance;
+            TestGame.StepUntil(() => game.IsTownSceneLoaded() && game.NotLoadingScene, 600);
         }
 
         [Fact]
@@ -86,7 +118,8 @@ namespace Game.Tests
             int raised = 0;
             game.OnTownLoadedFromMainMenu += () => raised++;
 
-            GameSlot slot = StartNewGame(game, 1);
+            StartFromSlotMenu("StartNewNormalGame", 1);
+            GameSlot slot = game.gameSaveData.gameSlots[1];
 
             Assert.Equal(1, raised);
             Assert.Same(slot, game.currentGameSlot);
@@ -105,10 +138,10 @@ namespace Game.Tests
             GameSlot saved = SavedSlot(game, 2, 1);
             saved.willGold = 250;
             saved.playedTutorial = TutorialManager.SCENE_COUNT;
-            game.LoadSlot(saved);
-            TestGame.StepUntil(() => game.IsTownSceneLoaded() && game.NotLoadingScene, 600);
-            TestGame.Step(90);
+            StartFromSlotMenu("StartGame", saved);
+            TestGame.Step(120);
             Assert.False(GUIManager.Instance.dungeonLoadingPanel.IsActive());
+            Assert.Null(GUIManager.Instance.currentInventory);
             Assert.Equal("250", hud.goldHUDText.text);
             Assert.Equal("100/100", hud.willHealthBar.textHealth.text);
         }
@@ -308,10 +341,21 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Town to dungeon and back behind the real loading panel (the GUI with its HUD and loading
+        /// panel, the scene managers and Will, who stay across the loads), then through the emblem
+        /// portal.
+        /// </summary>
         [Fact]
         public void Travel_TownDungeonAndEmblemPortal_FlagsAndEvents()
         {
             GameManager game = TestGame.Boot();
+            HUDManager hud = HudAndLoadingPanel();
+            hud.minimap.roomWidth = hud.minimap.roomHeight = 32;
+            GUIManager gui = GUIManager.Instance;
+            Func<bool> loadingPanelClosed = () => !gui.dungeonLoadingPanel.IsActive() && gui.currentInventory == null && !gui.fade.enabled;
+            TestScene.Wire(TestScene.SceneManagers().gameObject.AddComponent<PlaylistManager>());
+            TestScene.DungeonHero(false);
             GameSlot slot = StartNewGame(game, 0);
             var razer = new GameObject("Razer");
             foreach (string area in new[] { "Unknown", "Town", "GolemDungeon", "DesertDungeon", "ForestDungeon", "TechDungeon", "Hit", "Random_Keyboard" })
@@ -324,10 +368,16 @@ namespace Game.Tests
             game.OnDungeonLoaded += dungeonLoads.Add;
             game.OnTownLoaded += () => townLoads++;
 
-            game.LoadDungeonScene(ItemMaster.Culture.Golem, 0, false);
+            game.LoadDungeonScene(ItemMaster.Culture.Golem, 0);
             Assert.False(game.NotLoadingScene);
+            Assert.True(gui.dungeonLoadingPanel.IsActive());
             TestGame.StepUntil(() => dungeonLoads.Count == 1, 600);
-            Assert.True(game.IsDungeonSceneLoaded() && !game.IsTownSceneLoaded());
+            // The culture's generator prefab (its bundle's) is not shipped: the floor is built as
+            // DungeonTests builds it once the dungeon scene is up, and its end closes the panel.
+            DungeonTests.Scene.Prefabs();
+            DungeonTests.Floor.Start(ItemMaster.Culture.Golem, 0);
+            TestGame.StepUntil(loadingPanelClosed, 600);
+            Assert.True(game.IsDungeonSceneLoaded() && !game.IsTownSceneLoaded() && game.NotLoadingScene);
             Assert.False(dungeonLoads[0]);
             Assert.False(game.isSceneLoadedFromEmblemPortal || game.isTownLoadedFromMainmenu);
             Assert.True(slot.IsValid, "entering the dungeon saves the slot");
@@ -335,11 +385,15 @@ namespace Game.Tests
             Assert.True(razer.transform.Find("GolemDungeon").gameObject.activeSelf);
 
             game.LoadTownSceneFromDungeon(false);
+            Assert.True(gui.dungeonLoadingPanel.IsActive());
             TestGame.StepUntil(() => townLoads == 1, 600);
+            TestGame.StepUntil(loadingPanelClosed, 600);
             Assert.True(game.IsTownSceneLoaded() && !game.IsDungeonSceneLoaded() && game.NotLoadingScene);
             Assert.True(razer.transform.Find("Town").gameObject.activeSelf && !razer.transform.Find("GolemDungeon").gameObject.activeSelf);
             Assert.False(game.isSceneLoadedFromEmblemPortal);
 
+            // The emblem portal's prefab is not shipped either, so its legs go without the panel.
+            gui.dungeonLoadingPanel = null;
             slot.emblemDungeon = new DungeonSaveInfo() { culture = ItemMaster.Culture.Golem, floor = 1 };
             game.LoadDungeonSceneFromEmblemPortal();
             TestGame.StepUntil(() => dungeonLoads.Count == 2, 600);

@@ -666,7 +666,7 @@ namespace Game.Tests
         /// and the dungeon scene would hold, built as GameObjects with the game's own components.
         /// The prefabs sit under an inactive holder, as assets do, and are copied by Instantiate.
         /// </summary>
-        static class Floor
+        internal static class Floor
         {
             public static DungeonGenerator Start(ItemMaster.Culture culture, int level)
             {
@@ -799,7 +799,7 @@ namespace Game.Tests
         /// What the dungeon scene, the hero prefab and the bundles' enemy, chest and shrine prefabs
         /// hold, built as GameObjects with the game's own components (art left blank).
         /// </summary>
-        static class Scene
+        internal static class Scene
         {
             static readonly string[] Enemies = { "BabySlime", "GolemSoldier", "GolemTurret", "GolemWarrior", "GolemWarriorCorrupted", "ForestSlime", "BladeTreeSprout" };
 
