@@ -144,6 +144,7 @@ namespace Game.Tests
 
             GameSlot slot = StartNewGame(game, 1);
             game.SaveAll();
+            Assert.All(new[] { HeroMerchantInventory.EquipmentSlot.Ability1, HeroMerchantInventory.EquipmentSlot.Ability2 }, x => Assert.Equal("Roll", slot.willEquippedItems[(int)x].name));
 
             Assert.Equal(0f, slot.achievements.stats["CRAZY_PETE_READ_NOTES"]);
             Assert.Equal(5f, game.gameSaveData.gameSlots[0].achievements.stats["CRAZY_PETE_READ_NOTES"]);

@@ -79,6 +79,19 @@ namespace Game.Tests
             }
 
             /// <summary>
+            /// The HUD's health bar, following the hero as the slot load inits it: a hit on the hero
+            /// plays his damage flash through it.
+            /// </summary>
+            public WillHealthBar HealthBar()
+            {
+                var bar = HUDManager.Instance.willHealthBar = Wired<WillHealthBar>(HUDManager.Instance.gameObject, "WillHealthBar");
+                bar.healthslider.handleRect = Child(bar.healthslider.gameObject, "Handle", typeof(RectTransform)).GetComponent<RectTransform>();
+                bar.gameObject.SetActive(true);
+                bar.Init();
+                return bar;
+            }
+
+            /// <summary>
             /// A dungeon floor of a culture with its current room, and the dungeon scene loaded. (Its
             /// Init, which sends a death to the results panel, is left out: that panel is scene
             /// content.)
@@ -153,6 +166,7 @@ namespace Game.Tests
             var a = Arena.Boot();
             a.Dungeon(ItemMaster.Culture.Golem, 0);
             var hero = a.Hero();
+            a.HealthBar();
             var inventory = hero.heroMerchantInventory;
             ItemStack pocket = Item("Golem Shard"), bag = Item("Iron Bar");
             inventory.SetItem(pocket, 0);
@@ -168,7 +182,8 @@ namespace Game.Tests
                 Assert.True(DG.Tweening.DOTween.IsTweening(CameraManager.Instance._camera.transform), "the hit shakes the screen");
                 hero.DealDamageToPlayer(40f, "GolemSoldier");
                 Assert.Equal(60f, (float)a.Stats.currentHealth.Value); // the invincibility window after a hit
-                TestGame.Step(70);
+                // The damage flash's end makes the hero tangible again.
+                TestGame.StepUntil(() => hero.gameObject.layer == LayerMask.NameToLayer("Default"), 90);
 
                 hero.DealDamageToPlayer(500f, "GolemSoldier");
                 Assert.Equal(0f, (float)a.Stats.currentHealth.Value);
@@ -189,6 +204,27 @@ namespace Game.Tests
             a.game.LoadTownSceneFromDungeon(false);
             TestGame.StepUntil(() => a.game.IsTownSceneLoaded() && a.game.NotLoadingScene, 600);
             Assert.False(a.game.IsDungeonSceneLoaded());
+        }
+
+        [Fact]
+        public void Hero_RollsWithTheSlotsRoll_NotAgainBeforeItsCooldown()
+        {
+            var a = Arena.Boot();
+            var hero = a.Hero();
+            var controller = hero.heroMerchantController;
+            TestGame.Step();
+            Ability roll = controller.currentEquipedAbility;
+            Assert.True(roll.CanUseAbility());
+            float speedFactor = controller.speedFactor;
+
+            controller.UseAbility(); // as the roll button reaches it
+            controller.AbilityUseStart(); // the roll animation's event
+            Assert.True(hero.IsMerchantRolling());
+            Assert.NotNull(MoonlighterEffectRegistry.GetEffect<SpeedEffect>());
+            Assert.Equal(speedFactor * 1.5f * Constants.GetFloat("kBaseSpeed") / a.Stats.speed.Value, controller.speedFactor, 3);
+            Assert.False(roll.CanUseAbility());
+
+            TestGame.StepUntil(roll.CanUseAbility, (int)(roll.coolDownTime * 60) + 2);
         }
 
         [Fact]
