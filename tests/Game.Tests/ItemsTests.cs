@@ -92,6 +92,50 @@ namespace Game.Tests
             return names;
         }
 
+        /// <summary>
+        /// Issue 24: with the HUD under the GUI, the hero walks over two dropped stacks of one item;
+        /// the HUD flies each icon to the bag, and the second stack, wholly merged, is destroyed.
+        /// </summary>
+        [Fact]
+        public void PickOnWalk_WithTheHud_BagsBothItemsAndFliesTheirIcons()
+        {
+            // A loaded slot with the HUD under the GUI, and the town's managers and Will (the shop is
+            // not shipped, so his walk to it once the town is up finds none).
+            var game = TestGame.Boot();
+            // The pick's event is static: a HUD loaded in an earlier test's world is still on it,
+            // which a fresh run never has.
+            typeof(PickOnWalk).GetField("OnPickItem", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            var hud = TestScene.Hud();
+            hud.willHealthBar = TestScene.Wired<WillHealthBar>(hud.gameObject, "WillHealthBar");
+            hud.willHealthBar.gameObject.SetActive(true);
+            TestScene.WhenTownLoads(TestScene.SceneManagers);
+            TestScene.WhenTownLoads(() => TestScene.DungeonHero(false));
+            var slot = TestScene.NewSlot(game);
+            slot.playedTutorial = TutorialManager.SCENE_COUNT;
+            game.LoadSlot(slot);
+            TestGame.StepUntil(() => game.NotLoadingScene && game.IsTownSceneLoaded(), 600);
+            var hero = HeroMerchant.Instance;
+            var jelly = ItemDatabase.GetItemByName("Rich Jelly");
+            // Two stacks dropped at his feet; the second fits wholly on the first in the bag.
+            var first = ItemStack.Create(jelly, 4);
+            var second = ItemStack.Create(jelly, 3);
+            first.Drop(hero.transform.position);
+            second.Drop(hero.transform.position);
+            TestGame.StepUntil(() => first.pickOnWalk.CanPick && second.pickOnWalk.CanPick, 120);
+
+            // The hero walks over both.
+            first.pickOnWalk.gameObject.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+            second.pickOnWalk.gameObject.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+            var flying = hud.GetAllItemAnimations();
+            Assert.True(flying != null && flying.Count == 2, "the HUD flies both icons to the bag");
+            TestGame.Step();
+
+            Assert.Equal(7, hero.heroMerchantInventory.GetBagItemCount(jelly));
+            Assert.True(first);
+            Assert.False(second, "the wholly merged stack is destroyed");
+            TestGame.StepUntil(() => hud.GetAllItemAnimations() == null, 60);
+        }
+
         [Fact]
         public void Curses_MarkNeighbourSlotsWhilePlaced()
         {

@@ -190,12 +190,16 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The boot's GUIManager (or a new one) given what the scene holds under it: its art, the
-        /// dungeon welcome scroll, the HUD (its counters at zero) and the item canvas.
+        /// The boot's GUIManager (or a new one) given what the scene holds under it: its screen
+        /// canvas (sized to the screen, as the engine sizes a root canvas), its art, the dungeon
+        /// welcome scroll, the HUD (its counters at zero, its bag info's parts); and the item and
+        /// world GUI canvases.
         /// </summary>
         public static HUDManager Hud()
         {
             var gui = Wire(GUIManager.Instance != null ? GUIManager.Instance : new GameObject("GUI").AddComponent<GUIManager>());
+            gui.gameObject.AddComponent<Canvas>();
+            gui.GetRectTransform().sizeDelta = new Vector2(Screen.width, Screen.height);
             var scroll = Wired<DungeonWelcomeScroll>(gui.gameObject, "DungeonWelcomeScroll");
             typeof(GUIManager).GetField("dungeonWelcomeScroll", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gui, scroll);
             var hud = gui.HUDSPanel = Wired<HUDManager>(gui.gameObject, "HUD");
@@ -203,11 +207,15 @@ namespace Game.Tests
             hud.wandererFeedback = Wired<WandererFeedback>(hud.gameObject, "WandererFeedback");
             hud.minimap = Wired<MinimapPanel>(hud.gameObject, "Minimap");
             hud.goldHUDText.text = hud.slimeCoinsHUDText.text = "0";
+            // The bag info's bag (its icon rumbles as a pick lands) and its full-bag sign.
+            Child(hud.transformBagInfo.gameObject, "Bag/Icon", typeof(RectTransform));
+            Child(hud.transformBagInfo.gameObject, "FullBag", typeof(RectTransform));
             foreach (var part in new Component[] { scroll, hud.wandererFeedback, hud.minimap, hud })
             {
                 part.gameObject.SetActive(true);
             }
             new GameObject("ItemCanvas").tag = "ItemCanvas";
+            new GameObject("Canvas - GUI", typeof(Canvas));
             return hud;
         }
 

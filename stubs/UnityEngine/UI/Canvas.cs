@@ -3,6 +3,7 @@
 // pivot/anchor/position mirroring on the RectTransform.
 namespace UnityEngine
 {
+	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour
 	{
 		public int sortingOrder { get; set; }
