@@ -45,19 +45,7 @@ namespace Game.Tests
         {
             var t = ShopTests.Town.Load();
             t.HeroWithController();
-            var panel = TestScene.Wired<InventoryPanel>(GUIManager.Instance.gameObject, "Bag");
-            panel.slots = new List<InventorySlotGUI>();
-            var slotArt = ScriptableObject.CreateInstance<InventorySlotGUIData>();
-            for (int i = 0; i < 20; i++)
-            {
-                var slot = TestScene.Wired<BagInventorySlotGUI>(panel.gameObject, "Slot" + i);
-                slot.data = slotArt;
-                slot.gameObject.SetActive(true);
-                panel.slots.Add(slot);
-            }
-            panel.firstSelectedGameObject = panel.slots[0].gameObject;
-            // The scene's one use-prompt dialog shared by the slots.
-            typeof(InventorySlotGUI).GetField("_tooltipDialog", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, TestScene.Wired<DialogGUIWithButton>(panel.gameObject, "Dialog"));
+            var panel = BagPanel<InventoryPanel>("Bag");
             panel.gameObject.SetActive(true);
             var items = new Dictionary<int, ItemStack>
             {
@@ -69,16 +57,134 @@ namespace Game.Tests
                 t.Bag.SetItem(pair.Value, pair.Key);
             }
             panel.Enable();
-            TestGame.Step(30);
-            // The open animation reaches its open state (the animator's state behaviour).
-            var open = ScriptableObject.CreateInstance<InventroyPanelOpenState>();
-            open.inventoryPanel = panel;
-            open.OnStateEnter(panel.animator, default(AnimatorStateInfo), 0);
+            Open(panel);
 
             Assert.True(panel.OnLeftStickPressed()); // the sort button
             Assert.Equal(new[] { "Desert Glass:1", "Forest Vine:1", "Iron Bar:1", "Rich Jelly:10", "Rich Jelly:4", "" }, Bag(t, 6));
             panel.OnLeftStickPressed();
             Assert.Equal(new[] { "Iron Bar:1", "Rich Jelly:10", "Rich Jelly:4", "Forest Vine:1", "Desert Glass:1", "" }, Bag(t, 6));
+        }
+
+        [Fact]
+        public void Panels_EquipFromTheBagAndMoveIntoAChestRunToTheirEndWithTheHud()
+        {
+            var t = ShopTests.Town.Load();
+            t.HeroWithController();
+            var sword = t.Stack("Soldier Sword");
+            t.Bag.SetItem(sword, 0);
+            var panel = BagPanel<HeroInventoryPanel>("HeroInventory");
+            panel.headSlot = Gear(panel, HeroMerchantInventory.EquipmentSlot.Head);
+            panel.bodySlot = Gear(panel, HeroMerchantInventory.EquipmentSlot.Body);
+            panel.bootsSlot = Gear(panel, HeroMerchantInventory.EquipmentSlot.Boots);
+            panel.potionSlot = Gear(panel, HeroMerchantInventory.EquipmentSlot.Potion);
+            panel.amulet1Slot = Gear(panel, HeroMerchantInventory.EquipmentSlot.Amulet1);
+            panel.amulet2Slot = Gear(panel, HeroMerchantInventory.EquipmentSlot.Amulet2);
+            panel.weaponSlot = new List<EquipmentInventorySlotGUI> { Gear(panel, HeroMerchantInventory.EquipmentSlot.Weapon1), Gear(panel, HeroMerchantInventory.EquipmentSlot.Weapon2) };
+            // The scene's one utility prompt shared by the mirror, pendant and emblem slots.
+            typeof(UtilityInventorySlot).GetField("_interactiveDialog", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, TestScene.Wired<InteractiveDialog>(panel.gameObject, "UtilityDialog"));
+            foreach (UtilityItem utility in new[] { UtilityItem.Mirror, UtilityItem.Pendant, UtilityItem.Emblem })
+            {
+                var slot = TestScene.Wired<UtilityInventorySlot>(panel.gameObject, utility.ToString());
+                slot.utility = utility;
+                slot.gameObject.AddComponent<SMAnimatorHandler>(); // the mirror's animation events
+                panel.utilitySlots.Add(Slot(slot));
+            }
+            panel.gameObject.SetActive(true);
+
+            // No art is supplied: the icon that flies over the HUD is the item's sprite as the
+            // items' bundle gives it.
+            panel.Enable();
+            Open(panel);
+            Assert.True(panel.OnRightBumperButtonPressed());
+            TestGame.Step(60);
+            // Set 0 is active and both weapon slots are empty: the panel fills Weapon2 first.
+            Assert.Same(sword, t.Bag.GetEquippedItemByType(HeroMerchantInventory.EquipmentSlot.Weapon2));
+            Assert.Null(t.Bag.GetItem(0));
+
+            GUIManager.Instance.DisableCurrentPanel();
+            TestGame.Step(30);
+            var jelly = t.Stack("Rich Jelly", 7);
+            t.Bag.SetItem(jelly, 0);
+            var chest = ShopTests.NewChest("Storage", 28);
+            var chestPanel = BagPanel<ChestInventoryPanel>("ChestInventory");
+            for (int i = 0; i < 28; i++)
+            {
+                chestPanel.chestSlots.Add(Slot<ChestSlotGUI>(chestPanel, "ChestSlot" + i));
+            }
+            chestPanel.gameObject.SetActive(true);
+            GUIManager.Instance.GoToChestPanel(chest);
+            Open(chestPanel);
+            Assert.True(chestPanel.OnRightBumperButtonPressed());
+            TestGame.Step(60);
+            Assert.Same(jelly, chest.ChestContent[0]);
+            Assert.Null(t.Bag.GetItem(0));
+        }
+
+        /// <summary>
+        /// An inventory panel's bag side as its prefab holds it, inactive: 20 slots, the first one
+        /// selected on opening, and the scene's one use-prompt dialog shared by the slots.
+        /// </summary>
+        static T BagPanel<T>(string name) where T : InventoryPanel
+        {
+            var panel = TestScene.Wired<T>(GUIManager.Instance.gameObject, name);
+            if (panel is SideInventoryPanelContainer && !Object.FindObjectOfType<SidePanelCarousel>())
+            {
+                // The GUI scene's event system and section carousel (its content and font), the
+                // carousel inited as GUIManager's Start does it.
+                new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+                var carousel = TestScene.Wired<SidePanelCarousel>(GUIManager.Instance.gameObject, "SidePanelCarousel");
+                TestScene.Child(carousel.gameObject, "Content", typeof(RectTransform));
+                carousel.textSectionName.font = new Font();
+                carousel.gameObject.SetActive(true);
+                carousel.Init();
+            }
+            // The selected item's label sits in a box that the panel shows and hides.
+            panel.labelSelectedItem = TestScene.Child<UnityEngine.UI.Text>(panel.gameObject, "SelectedItem/Box/Label");
+            panel.slots = new List<InventorySlotGUI>();
+            for (int i = 0; i < 20; i++)
+            {
+                panel.slots.Add(Slot<BagInventorySlotGUI>(panel, "Slot" + i));
+            }
+            panel.firstSelectedGameObject = panel.slots[0].gameObject;
+            typeof(InventorySlotGUI).GetField("_tooltipDialog", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, TestScene.Wired<DialogGUIWithButton>(panel.gameObject, "Dialog"));
+            return panel;
+        }
+
+        /// <summary>
+        /// A slot of the panel, a button with its art.
+        /// </summary>
+        static T Slot<T>(InventoryPanel panel, string name) where T : InventorySlotGUI
+        {
+            return Slot(TestScene.Wired<T>(panel.gameObject, name));
+        }
+
+        static T Slot<T>(T slot) where T : InventorySlotGUI
+        {
+            slot.gameObject.AddComponent<UnityEngine.UI.Button>();
+            slot.data = ScriptableObject.CreateInstance<InventorySlotGUIData>();
+            slot.gameObject.SetActive(true);
+            return slot;
+        }
+
+        /// <summary>
+        /// The panel's slot of an equipment slot.
+        /// </summary>
+        static EquipmentInventorySlotGUI Gear(HeroInventoryPanel panel, HeroMerchantInventory.EquipmentSlot type)
+        {
+            var slot = Slot<EquipmentInventorySlotGUI>(panel, type.ToString());
+            slot.type = type;
+            return slot;
+        }
+
+        /// <summary>
+        /// The panel's open animation reaches its open state (the animator's state behaviour).
+        /// </summary>
+        static void Open(InventoryPanel panel)
+        {
+            TestGame.Step(30);
+            var open = ScriptableObject.CreateInstance<InventroyPanelOpenState>();
+            open.inventoryPanel = panel;
+            open.OnStateEnter(panel.animator, default(AnimatorStateInfo), 0);
         }
 
         static string[] Bag(ShopTests.Town t, int count)

@@ -258,6 +258,7 @@ namespace Game.Tests
                 Wire(area.AddComponent<ActionArea>());
             }
             var hero = Wire(go.AddComponent<HeroMerchant>());
+            go.transform.Find("HeroMerchantArt").gameObject.AddComponent<SpriteRenderer>();
             hero.depthOrderer = Wire(go.transform.Find("HeroMerchantArt").gameObject.AddComponent<SpriteDepthOrderRender>());
             hero.willShieldLossAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
             hero.willShieldLossWaveAnimation = ScriptableObject.CreateInstance<SpriteAnimationData>();
