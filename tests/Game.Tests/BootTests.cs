@@ -226,10 +226,6 @@ namespace Game.Tests
             slot.willInventory.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Tech Bolt"), 1));
             slot.willInventory.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Cloth Hat"), 1));
             slot.willInventory.Add(new ItemSaveInfo());
-            for (int i = 0; i <= (int)HeroMerchantInventory.EquipmentSlot.Weapon2; i++)
-            {
-                slot.willEquippedItems.Add(new ItemSaveInfo());
-            }
             slot.willEquippedItems[(int)HeroMerchantInventory.EquipmentSlot.Weapon1] = new ItemSaveInfo(ItemDatabase.GetItemByName("Soldier Sword"), 1);
             slot.shopSaveInfo.salesBox.items.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Iron Bar"), 1));
             slot.shopSaveInfo.bedChest.items.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("Golem Shard"), 1));
@@ -270,10 +266,6 @@ namespace Game.Tests
             TestGame.StepUntil(() => SceneManager.GetSceneByName(GameManager.MAIN_MENU_SCENE).isLoaded && !game.IsTownSceneLoaded(), 600);
 
             GameSlot slot = SavedSlot(game, 1, 1);
-            for (int i = 0; i <= (int)HeroMerchantInventory.EquipmentSlot.Weapon2; i++)
-            {
-                slot.willEquippedItems.Add(new ItemSaveInfo());
-            }
             slot.shopSaveInfo.salesBox.items.Add(new ItemSaveInfo(ItemDatabase.GetItemByName("HP Potion I"), 1));
 
             StartGamePanel.UpdateSlotToNewGamePlus(slot);

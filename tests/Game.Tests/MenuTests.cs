@@ -290,11 +290,7 @@ namespace Game.Tests
             var gm = TestGame.Boot();
             var slot = NewSlot(gm);
             slot.culturesDefeated = 1 | 2 | 4 | 8 | 16 | 128;
-            // As Will's bag saved it: one entry per equipment slot, a spear in hand.
-            for (int i = 0; i < (int)HeroMerchantInventory.EquipmentSlot.Count; i++)
-            {
-                slot.willEquippedItems.Add(new ItemSaveInfo((ItemStack)null));
-            }
+            // A spear in hand.
             slot.willEquippedItems[(int)HeroMerchantInventory.EquipmentSlot.Weapon1] = new ItemSaveInfo(ItemDatabase.GetItemByName("Training Spear"), 1);
             var music = Ui.Music();
             var credits = Ui.Credits();
