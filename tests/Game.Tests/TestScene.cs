@@ -192,7 +192,8 @@ namespace Game.Tests
         /// <summary>
         /// The boot's GUIManager (or a new one) given what the scene holds under it: its screen
         /// canvas (sized to the screen, as the engine sizes a root canvas), its art, the dungeon
-        /// welcome scroll, the HUD (its counters at zero, its bag info's parts); and the item and
+        /// welcome scroll, the HUD (its counters at zero, its bag info's parts, its minimap's
+        /// corrupted room effect); and the item and
         /// world GUI canvases.
         /// </summary>
         public static HUDManager Hud()
@@ -206,6 +207,7 @@ namespace Game.Tests
             hud.pendantShortcutHUD = Wire(hud.gameObject.AddComponent<PendantShortcutHUD>());
             hud.wandererFeedback = Wired<WandererFeedback>(hud.gameObject, "WandererFeedback");
             hud.minimap = Wired<MinimapPanel>(hud.gameObject, "Minimap");
+            hud.minimap.corruptedRoomEffect.AddComponent<ParticleSystem>();
             hud.goldHUDText.text = hud.slimeCoinsHUDText.text = "0";
             // The bag info's bag (its icon rumbles as a pick lands) and its full-bag sign.
             Child(hud.transformBagInfo.gameObject, "Bag/Icon", typeof(RectTransform));
