@@ -61,8 +61,8 @@ namespace Game.Tests
         /// <summary>
         /// A booted game with what the scenes hold for a slot's load: the HUD and the loading panel
         /// under the GUI, the main menu's slot menu (its option texts and slot art), and the town's
-        /// managers and Will, who come with the town. The shop is not there (its prefab is not shipped), so Will's walk to it
-        /// once the town is up finds none.
+        /// managers and Will, who come with the town. The shop is not there (its prefab is not
+        /// shipped), so Will's walk to it once the town is up finds none.
         /// </summary>
         private static HUDManager BootWithHudAndHero()
         {
@@ -87,10 +87,7 @@ namespace Game.Tests
         private static HUDManager HudAndLoadingPanel()
         {
             HUDManager hud = TestScene.Hud();
-            hud.willHealthBar = TestScene.Wired<WillHealthBar>(hud.gameObject, "WillHealthBar");
-            Slider health = hud.willHealthBar.healthslider;
-            health.handleRect = TestScene.Child(health.gameObject, "Handle", typeof(RectTransform)).GetComponent<RectTransform>();
-            hud.willHealthBar.gameObject.SetActive(true);
+            TestScene.HealthBar(hud);
             GUIManager gui = GUIManager.Instance;
             gui.dungeonLoadingPanel = TestScene.Wired<DungeonLoadingPanel>(gui.gameObject, "DungeonLoadingPanel");
             gui.dungeonLoadingPanel.gameObject.SetActive(true);

@@ -79,19 +79,6 @@ namespace Game.Tests
             }
 
             /// <summary>
-            /// The HUD's health bar, following the hero as the slot load inits it: a hit on the hero
-            /// plays his damage flash through it.
-            /// </summary>
-            public WillHealthBar HealthBar()
-            {
-                var bar = HUDManager.Instance.willHealthBar = Wired<WillHealthBar>(HUDManager.Instance.gameObject, "WillHealthBar");
-                bar.healthslider.handleRect = Child(bar.healthslider.gameObject, "Handle", typeof(RectTransform)).GetComponent<RectTransform>();
-                bar.gameObject.SetActive(true);
-                bar.Init();
-                return bar;
-            }
-
-            /// <summary>
             /// A dungeon floor of a culture with its current room, and the dungeon scene loaded. (Its
             /// Init, which sends a death to the results panel, is left out: that panel is scene
             /// content.)
@@ -166,7 +153,9 @@ namespace Game.Tests
             var a = Arena.Boot();
             a.Dungeon(ItemMaster.Culture.Golem, 0);
             var hero = a.Hero();
-            a.HealthBar();
+            // The HUD's health bar, following the hero as the slot load inits it: a hit on the hero
+            // plays his damage flash through it.
+            HealthBar(HUDManager.Instance).Init();
             var inventory = hero.heroMerchantInventory;
             ItemStack pocket = Item("Golem Shard"), bag = Item("Iron Bar");
             inventory.SetItem(pocket, 0);

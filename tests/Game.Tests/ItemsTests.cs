@@ -212,8 +212,7 @@ namespace Game.Tests
             // which a fresh run never has.
             typeof(PickOnWalk).GetField("OnPickItem", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             var hud = TestScene.Hud();
-            hud.willHealthBar = TestScene.Wired<WillHealthBar>(hud.gameObject, "WillHealthBar");
-            hud.willHealthBar.gameObject.SetActive(true);
+            TestScene.HealthBar(hud);
             TestScene.WhenTownLoads(TestScene.SceneManagers);
             TestScene.WhenTownLoads(() => TestScene.DungeonHero(false));
             var slot = TestScene.NewSlot(game);

@@ -193,8 +193,7 @@ namespace Game.Tests
         /// The boot's GUIManager (or a new one) given what the scene holds under it: its screen
         /// canvas (sized to the screen, as the engine sizes a root canvas), its art, the dungeon
         /// welcome scroll, the HUD (its counters at zero, its bag info's parts, its minimap's
-        /// corrupted room effect); and the item and
-        /// world GUI canvases.
+        /// corrupted room effect); and the item and world GUI canvases.
         /// </summary>
         public static HUDManager Hud()
         {
@@ -219,6 +218,17 @@ namespace Game.Tests
             new GameObject("ItemCanvas").tag = "ItemCanvas";
             new GameObject("Canvas - GUI", typeof(Canvas));
             return hud;
+        }
+
+        /// <summary>
+        /// Will's health bar under the HUD, its slider with its handle, as the GUI scene holds it.
+        /// </summary>
+        public static WillHealthBar HealthBar(HUDManager hud)
+        {
+            var bar = hud.willHealthBar = Wired<WillHealthBar>(hud.gameObject, "WillHealthBar");
+            bar.healthslider.handleRect = Child(bar.healthslider.gameObject, "Handle", typeof(RectTransform)).GetComponent<RectTransform>();
+            bar.gameObject.SetActive(true);
+            return bar;
         }
 
         /// <summary>
