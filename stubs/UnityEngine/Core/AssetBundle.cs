@@ -118,7 +118,8 @@ namespace UnityEngine
 		{
 			if (name == null) throw new NullReferenceException("The input asset name cannot be null.");
 			string key = Resolve(name);
-			return key == null ? Resources.Placeholder(name, type ?? typeof(Object)) : LoadKey(key, type ?? typeof(Object));
+			type = type ?? typeof(Object);
+			return key == null ? Resources.Placeholder(name, type) : LoadKey(key, type);
 		}
 
 		public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
