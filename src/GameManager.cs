@@ -464,14 +464,15 @@ public class GameManager : MonoBehaviour
         {
             ShopManager.Instance.Init();
         }
-        if (TimeManagerV2.Instance)
-        {
-            TimeManagerV2.Instance.Init();
-        }
-        // The HUD reads the hero's stats, which his Init makes.
+        // The day's listeners (an owned expansion's morning offers) read Will's bag, and the HUD
+        // reads his stats: his Init makes both.
         if (HeroMerchant.Instance)
         {
             HeroMerchant.Instance.Init();
+        }
+        if (TimeManagerV2.Instance)
+        {
+            TimeManagerV2.Instance.Init();
         }
         if (HUDManager.Instance)
         {
@@ -720,6 +721,11 @@ public class GameManager : MonoBehaviour
         if (IsTownSceneLoaded())
         {
             yield return SceneManager.UnloadSceneAsync(TOWN_SCENE);
+        }
+        // Will lasts for one slot: the next slot's town brings its own.
+        if (HeroMerchant.Instance)
+        {
+            Destroy(HeroMerchant.Instance.gameObject);
         }
         PreloadGameSlot();
         if (PlaylistManager.Instance)

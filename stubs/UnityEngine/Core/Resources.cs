@@ -3,7 +3,8 @@
 // load as TextAsset; a ScriptableObject asset (.asset file holding the object's fields as JSON text)
 // loads as the requested ScriptableObject type (or, loaded untyped, as the class it names under
 // "m_Script"); art is not shipped: a material or sprite asked for by its type is a blank placeholder,
-// anything else missing (prefabs, sounds) gives null.
+// anything else missing (prefabs, sounds) gives null. PutPrefabForTest is the one stand-in-only
+// member: only a test's own call may put a prefab at a path, as the engine's asset database holds it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -91,10 +92,18 @@ namespace UnityEngine
 	public static class Resources
 	{
 		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>(StringComparer.Ordinal);
+		static readonly Dictionary<string, GameObject> prefabsForTest = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
 
 		static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
-		internal static void ClearCache() { cache.Clear(); }
+		internal static void ClearCache() { cache.Clear(); prefabsForTest.Clear(); }
+
+		// Stand-in only, for tests: the prefab (built by the test from the game's own components) that
+		// Load finds at the path until the next new world. Nothing else puts a prefab anywhere.
+		public static void PutPrefabForTest(string path, GameObject prefab)
+		{
+			prefabsForTest[Normalize(path)] = prefab;
+		}
 
 		static string Normalize(string path)
 		{
@@ -129,6 +138,9 @@ namespace UnityEngine
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
+			GameObject prefab;
+			if (prefabsForTest.TryGetValue(Normalize(path), out prefab) && Object.IsAlive(prefab) && systemTypeInstance.IsInstanceOfType(prefab))
+				return prefab;
 			foreach (string f in FilesFor(path))
 			{
 				Object o = LoadFile(f, systemTypeInstance);
