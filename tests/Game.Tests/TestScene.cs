@@ -172,6 +172,96 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Puts at their paths the prefabs that ShopManager.Init loads for a new slot's level-0 shop,
+        /// as the engine's asset database holds them (under an inactive holder: only their copies
+        /// wake): "Shop/Shop_Lvl0" (ShopReferences: a showcase of one position with its price
+        /// labels, two shop chests of 28, the sales box of 8, a decorative slot, the entrance door,
+        /// the cash table and the exit, entrance, camera, bed and cash machine points),
+        /// "Shop/Bed_Lvl0" (with Will's and the bed chest's start points), "Shop/Bed_Chest_Lvl0",
+        /// "Shop/CashMachine_Lvl0", and the action prompt "Actionable/InstantAction" that the
+        /// village door shows.
+        /// </summary>
+        public static void ShopPrefabs()
+        {
+            var holder = new GameObject("ShopPrefabs");
+            holder.SetActive(false);
+            var refs = Child<ShopReferences>(holder, "Shop_Lvl0");
+            var shop = refs.gameObject;
+            var showcase = Child<Showcase>(shop, "Showcase");
+            var position = Wire(new ShowcaseSlot(), showcase.gameObject);
+            for (int i = 0; i < 5; i++)
+            {
+                Child(position.priceLabelsRectParent.gameObject, "Label" + i, typeof(RectTransform)).SetActive(false);
+            }
+            showcase.itemPositions = new List<ShowcaseSlot> { position };
+            refs.shopShowcases.Add(showcase);
+            refs.shopChests = new List<Chest> { ShopChest(shop, "Chest1", 28), ShopChest(shop, "Chest2", 28) };
+            refs.salesBox = ShopChest(shop, "SalesBox", 8);
+            var decoration = Wire(Child<DecorativeSlot>(shop, "DecorativeSlot"));
+            decoration.trigger = Child<ActionTrigger>(decoration.gameObject, "Trigger", typeof(BoxCollider2D));
+            decoration.depthOrderer = Wire(Child<SpriteDepthOrderRender>(decoration.gameObject, "Base"));
+            decoration.spriteDepthOrder = Wire(Child<SpriteDepthOrderRender>(decoration.gameObject, "Selector"));
+            refs.shopDecorativeSlots.Add(decoration);
+            refs.shopEntranceDoor = Wire(Child<ShopEntranceDoor>(shop, "EntranceDoor"));
+            refs.cashTableOrderer = Wire(Child<SpriteDepthOrderRender>(shop, "CashTable"));
+            refs.shopExit = Child(shop, "Exit").transform;
+            refs.shopEntrancePoint = Child(shop, "EntrancePoint").transform;
+            refs.shopCameraPoint = Child(shop, "ShopCameraPoint").transform;
+            refs.storageCameraPoint = Child(shop, "StorageCameraPoint").transform;
+            refs.bedSpawnPoint = Child(shop, "BedSpawnPoint").transform;
+            refs.cashMachineSpawnPoint = Child(shop, "CashMachineSpawnPoint").transform;
+            Resources.PutPrefabForTest("Shop/Shop_Lvl0", shop);
+
+            var bed = Child<Bed>(holder, "Bed_Lvl0");
+            bed.gameObject.AddComponent<Animator>();
+            bed.gameObject.AddComponent<SMAnimatorHandler>();
+            Child(bed.gameObject, "WillStartPoint");
+            Child(bed.gameObject, "BedChestStartPoint");
+            Resources.PutPrefabForTest("Shop/Bed_Lvl0", bed.gameObject);
+            Resources.PutPrefabForTest("Shop/Bed_Chest_Lvl0", ShopChest(holder, "Bed_Chest_Lvl0", 12).gameObject);
+            var cash = Child<Animator>(holder, "CashMachine_Lvl0");
+            Wire(Child<SpriteDepthOrderRender>(cash.gameObject, "Art"));
+            Resources.PutPrefabForTest("Shop/CashMachine_Lvl0", cash.gameObject);
+
+            // The prompt: its typer (text and background) and, third, the button's image.
+            var prompt = Child(holder, "InstantAction", typeof(RectTransform));
+            var typer = Child(prompt, "Typer", typeof(RectTransform), typeof(CanvasGroup));
+            Child(typer, "Text", typeof(Text), typeof(CanvasGroup));
+            Child(typer, "Background", typeof(RectTransform));
+            typer.AddComponent<AutomaticTyper>();
+            Child(prompt, "Frame", typeof(RectTransform));
+            Child(prompt, "Button", typeof(Image));
+            Resources.PutPrefabForTest("Actionable/InstantAction", prompt);
+        }
+
+        static Chest ShopChest(GameObject parent, string name, int capacity)
+        {
+            var chest = Wire(Child<Chest>(parent, name));
+            chest.capacity = capacity;
+            return chest;
+        }
+
+        /// <summary>
+        /// What the town scene holds for ShopManager.Init, once ShopPrefabs are put: the ShopManager
+        /// with the town's environment (its "VillageOutdoors"), the village entrance door's action
+        /// trigger, the visitor generator, and under it the navigation map and the rescued items'
+        /// holder. For WhenTownLoads, after the scene managers (its Awake reads the time manager).
+        /// </summary>
+        public static ShopManager TownShop()
+        {
+            ShopPrefabs();
+            var go = new GameObject("ShopManager");
+            Child(go, "RescuedItems");
+            Child<PolyNav2D>(go, "PolyNav");
+            Child(go, "Environment/VillageOutdoors");
+            var shop = go.AddComponent<ShopManager>();
+            shop.environment = go.transform.Find("Environment").gameObject;
+            shop.villageEntranceDoor = Child<ActionTrigger>(go, "VillageEntranceDoor", typeof(BoxCollider2D));
+            shop.visitorGenerator = Child<VisitorGenerator>(go, "Visitors");
+            return shop;
+        }
+
+        /// <summary>
         /// Builds, once, what the town scene holds as it loads (the stand-in's scenes hold nothing),
         /// in the town, so that it goes with it.
         /// </summary>
