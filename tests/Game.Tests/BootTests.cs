@@ -394,6 +394,67 @@ namespace Game.Tests
             Assert.True(game.IsTownSceneLoaded() && !game.IsDungeonSceneLoaded() && game.isSceneLoadedFromEmblemPortal);
         }
 
+        /// <summary>
+        /// Issue 27: the slot loaded after a return to the main menu gets the Will its town brings.
+        /// </summary>
+        [Fact]
+        public void SlotAfterReturnToMainMenu_HasItsOwnHero_SavesItsOwnEquipment_OneFloorPerDoor()
+        {
+            GameManager game = TestGame.Boot();
+            HudAndLoadingPanel();
+            // The bare hands' art (its animator): a Will with no weapon holds them at the door.
+            TestScene.SceneManagers().prefabs.Add(new GameObject("BareHands", typeof(Animator), typeof(SpriteRenderer)));
+            // The town brings a Will on each load, left outside it as he outlives it; Awake keeps
+            // the first. The door's static listeners start empty, as in a new process (the heroes
+            // of earlier tests skip their removal once their world's GameManager is gone).
+            Action<Scene, LoadSceneMode> willWithTheTown = (scene, mode) =>
+            {
+                if (scene.name == GameManager.TOWN_SCENE)
+                {
+                    TestScene.DungeonHero(false);
+                }
+            };
+            SceneManager.sceneLoaded += willWithTheTown;
+            WorldDungeonDoor.OnDungeonPortalActivate = null;
+            try
+            {
+                GameSlot armed = SavedSlot(game, 2, 1);
+                armed.playedTutorial = TutorialManager.SCENE_COUNT;
+                armed.willEquippedItems[(int)HeroMerchantInventory.EquipmentSlot.Weapon1] = new ItemSaveInfo(ItemDatabase.GetItemByName("Training Sword"), 1);
+                game.LoadSlot(armed);
+                TestGame.StepUntil(() => game.IsTownSceneLoaded() && game.NotLoadingScene, 600);
+
+                // A second and a third slot, neither with a weapon.
+                for (int index = 0; index < 2; index++)
+                {
+                    game.ReturnToMainMenu();
+                    TestGame.StepUntil(() => SceneManager.GetSceneByName(GameManager.MAIN_MENU_SCENE).isLoaded && !game.IsTownSceneLoaded(), 600);
+                    GameSlot slot = SavedSlot(game, index, 2);
+                    slot.playedTutorial = TutorialManager.SCENE_COUNT;
+                    game.LoadSlot(slot);
+                    TestGame.StepUntil(() => game.IsTownSceneLoaded() && game.NotLoadingScene, 600);
+                    HeroMerchantInventory inventory = HeroMerchant.Instance.heroMerchantInventory;
+                    Assert.Null(inventory.equippedItems[(int)HeroMerchantInventory.EquipmentSlot.Weapon1]);
+                    Assert.Equal((int)HeroMerchantInventory.EquipmentSlot.Count, inventory.equippedItems.Count);
+                    game.SaveAll();
+                    Assert.Equal((int)HeroMerchantInventory.EquipmentSlot.Count, slot.willEquippedItems.Count);
+                    Assert.DoesNotContain(slot.willEquippedItems, x => x.name == "Training Sword");
+                }
+
+                // The third slot's door loads one floor.
+                int dungeonLoads = 0;
+                game.OnDungeonLoaded += isTest => dungeonLoads++;
+                WorldDungeonDoor.OnDungeonPortalActivate(ItemMaster.Culture.Golem, false);
+                TestGame.StepUntil(() => dungeonLoads > 0, 600);
+                TestGame.Step(60);
+                Assert.Equal(1, dungeonLoads);
+            }
+            finally
+            {
+                SceneManager.sceneLoaded -= willWithTheTown;
+            }
+        }
+
         [Theory]
         [InlineData(GameSlot.GameType.Normal, true, 0)]
         [InlineData(GameSlot.GameType.NewGamePlus, false, 1)]
