@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using EvsaLin.Platforms;
 using Moonlighter.DLC.Shop;
 using Moonlighter.DLC.WandererDungeon;
@@ -25,8 +26,9 @@ namespace Game.Tests
         #region Builder
 
         /// <summary>
-        /// A booted game with a slot loaded, the expansion owned (marked installed by this test)
-        /// or not. Disposing unmarks the DLC and puts the bed's static action back.
+        /// A booted game with a slot loaded into the town (its shop and Will), the expansion owned
+        /// (marked installed by this test) or not. Disposing unmarks the DLC and puts the bed's
+        /// static action back.
         /// </summary>
         sealed class Expansion : IDisposable
         {
@@ -50,15 +52,35 @@ namespace Game.Tests
                     Assert.True(e.controller != null, "the start's managers hold no WandererDLCController");
                     e.game.ResetSlot(0);
                     e.slot = e.game.gameSaveData.gameSlots[0];
+                    e.slot.playedTutorial = TutorialManager.SCENE_COUNT;
                     if (prepare != null)
                     {
                         prepare(e.slot);
                     }
-                    // The town's managers come with it: its time keeper, which the expansion
-                    // follows for its mornings, is there when the slot's load enables it.
-                    WhenTownLoads(SceneManagers);
+                    // What the load reads beyond the town: the HUD with Will's health bar, the
+                    // loading panel it closes, the music.
+                    var gui = GUIManager.Instance;
+                    HealthBar(Hud());
+                    gui.dungeonLoadingPanel = Wired<DungeonLoadingPanel>(gui.gameObject, "DungeonLoadingPanel");
+                    gui.dungeonLoadingPanel.gameObject.SetActive(true);
+                    Wire(new GameObject("PlaylistManager").AddComponent<PlaylistManager>());
+                    // The town comes with its managers (the time keeper, which the expansion
+                    // follows for its mornings), its shop and Will: a morning's load has the
+                    // haggler draw his offers from the shop's chests and Will's bag.
+                    WhenTownLoads(() =>
+                    {
+                        // Will's bare hands' art (the items' art is not shipped): its animator
+                        // and sprite.
+                        var prefabs = SceneManagers();
+                        var hands = new GameObject("BareHands", typeof(Animator));
+                        Wire(Child<SpriteDepthOrderRender>(hands, "Sprite", typeof(SpriteRenderer)));
+                        prefabs.prefabs.Add(hands);
+                        return prefabs;
+                    });
+                    WhenTownLoads(TownShop);
+                    WhenTownLoads(() => DungeonHero(false));
                     e.game.LoadSlot(e.slot);
-                    TestGame.Step(5);
+                    TestGame.StepUntil(() => e.game.NotLoadingScene, 600);
                 }
                 catch
                 {
@@ -91,9 +113,6 @@ namespace Game.Tests
             {
                 var saved = new WandererDLCSaveInfo { unlockedLiftToFloors = 2, maxLevelReachedInWandererDungeon = 3 };
                 slot.dlc.Add(new DLCSaveInfo { id = WandererId, data = JsonUtility.ToJson(saved) });
-                // Saved in the afternoon: a morning's load has the haggler draw his offers from
-                // the shop, which comes with the town's shop prefab (not shipped).
-                slot.dayTime = DayTime.Afternoon;
             }))
             {
                 Assert.True(e.game.NotLoadingScene && e.game.IsTownSceneLoaded());
@@ -105,6 +124,41 @@ namespace Game.Tests
                 e.game.SaveSlotOnGoToDungeon();
                 var entry = e.slot.dlc.Find(x => x.id == WandererId);
                 Assert.Equal(10, JsonUtility.FromJson<WandererDLCSaveInfo>(entry.data).unlockedLiftToFloors);
+            }
+        }
+
+        /// <summary>
+        /// A slot saved in the morning, the shop and Will in town (issue 28): the load's morning has
+        /// the haggler draw the day's offers from Will's bag and the shop's chest (no equipment
+        /// asked), kept until the restock day and written to the slot's expansion save.
+        /// </summary>
+        [Fact]
+        public void MorningLoad_HagglerAsksForWillsAndTheShopsItems_IntoTheSlotsSave()
+        {
+            Func<string, int, ItemSaveInfo> saved = (name, quantity) => new ItemSaveInfo { name = name, prefabName = ItemSaveInfo.ITEM_STACK_PREFAB, quantity = quantity };
+            using (var e = Expansion.Load(true, slot =>
+            {
+                slot.daysPassed = 4;
+                slot.willInventory.Add(saved("Forest Vine", 5));
+                slot.shopSaveInfo.shopChests.Add(new ChestSaveInfo { items = { saved("Iron Bar", 10), saved("Training Sword", 1) } });
+                // The draw is random: an offer may as well ask any item of the catalogue, and
+                // never one of the last four asked (HaggleManager's memory, static over all draws).
+                // A set seed and a blank memory: a draw where both offers take the player's items.
+                UnityEngine.Random.InitState(1);
+                typeof(HaggleManager).GetField("tempBuffer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ItemMaster[4]);
+            }))
+            {
+                var offers = e.Save.hagglerInfo.alreadyHaggledItems;
+                Assert.Equal(new[] { "Ancient Cog", "Ancient Lens" }, offers.ConvertAll(x => x.itemForWill));
+                // One asks the bag's vines, the other the chest's bars (not its sword).
+                var asked = offers.ConvertAll(x => x.itemForVisitor);
+                asked.Sort(StringComparer.Ordinal);
+                Assert.Equal(new[] { "Forest Vine", "Iron Bar" }, asked);
+                Assert.Equal(4 + Constants.GetInt("NPCHaggleDaysToRestock"), e.Save.hagglerInfo.expireDay);
+
+                var entry = e.slot.dlc.Find(x => x.id == WandererId);
+                var inSave = JsonUtility.FromJson<WandererDLCSaveInfo>(entry.data).hagglerInfo;
+                Assert.Equal(JsonUtility.ToJson(e.Save.hagglerInfo), JsonUtility.ToJson(inSave));
             }
         }
 
@@ -148,7 +202,7 @@ namespace Game.Tests
         {
             using (var e = Expansion.Load(true))
             {
-                var hero = new GameObject("HeroMerchant").AddComponent<HeroMerchant>();
+                var hero = HeroMerchant.Instance;
                 hero.currentDungeonLevel = 2;
                 hero.LoadNextLevelDungeonScene(ItemMaster.Culture.Wanderer);
 
@@ -193,7 +247,7 @@ namespace Game.Tests
             door.AddComponent<BoxCollider2D>();
             door.AddComponent<ActionTrigger>();
             var access = new GameObject("LiftAccess").AddComponent<WandererDungeonLiftAccess>();
-            access.wandererWorldDoor = door.AddComponent<WandererWorldDungeonDoor>();
+            access.wandererWorldDoor = Wire(door.AddComponent<WandererWorldDungeonDoor>());
             access.trigger = access.gameObject.AddComponent<ActionTrigger>();
             access.floor_1 = new GameObject("Floor1");
             access.floor_3 = new GameObject("Floor3");
@@ -207,9 +261,6 @@ namespace Game.Tests
         {
             using (var e = Expansion.Load(true))
             {
-                new GameObject("RescuedItems");
-                new GameObject("Shop").AddComponent<ShopManager>();
-                TownHero(false).heroMerchantInventory.Init();
                 var p = new HaggleManager.HaggleParams { hasToClampItemForVisitorQuantity = true, initialClamp = 20, minRandomClamp = 5, maxRandomClamp = 15 };
                 int restock = Constants.GetInt("NPCHaggleDaysToRestock");
 
@@ -290,7 +341,7 @@ namespace Game.Tests
         {
             using (var e = Expansion.Load(true))
             {
-                var hero = TownHero(false);
+                var hero = HeroMerchant.Instance;
                 hero.heroMerchantStats.currentHealth = new Stat(100f, 0f, health);
                 var amulet = new GameObject("Amulet").AddComponent<EmergencyDamageAmuletEffect>();
 
@@ -366,12 +417,6 @@ namespace Game.Tests
             {
                 var hero = Scene(0, 0);
                 // The shop counts the player's items: its (empty) chests and the bag's 30 bars.
-                new GameObject("RescuedItems");
-                var shop = new GameObject("Shop").AddComponent<ShopManager>();
-                shop.references = shop.gameObject.AddComponent<ShopReferences>();
-                shop.bedChest = Wired<Chest>(shop.gameObject, "BedChest");
-                shop.bedChest.capacity = 8;
-                shop.bedChest.gameObject.SetActive(true);
                 var bar = ItemDatabase.GetItemByName("Iron Bar", 0);
                 for (int i = 0; i < 3; i++)
                 {
@@ -449,21 +494,15 @@ namespace Game.Tests
         #region Scene
 
         /// <summary>
-        /// The event system, the boot's GUIManager with its HUD, and the hero with his bag, gold and
-        /// slime coins.
+        /// The event system, and the town's Will with his gold and slime coins.
         /// </summary>
         static HeroMerchant Scene(int gold, int slime)
         {
             new GameObject("EventSystem", typeof(EventSystem));
-            Hud();
             // In the dungeon, where these panels open, no panel is up and panels may open.
             GUIManager.Instance.currentInventory = null;
             GUIManager.Instance.canOpenPanels = true;
-            // The item stack prefab the bag's stacks are copied from.
-            new GameObject("PrefabRegister").AddComponent<PrefabRegister>().prefabs.Add(ItemStackPrefab());
-            var hero = TownHero();
-            // The controller's movement switches only; its frame loop (input, art) stays off.
-            hero.heroMerchantController = Wired<HeroMerchantController>(hero.gameObject, "Controller");
+            var hero = HeroMerchant.Instance;
             hero.heroMerchantStats.gold.Value = gold;
             hero.heroMerchantStats.slimeCoins.Value = slime;
             return hero;
