@@ -67,7 +67,7 @@ namespace Game.Tests
         private static HUDManager BootWithHudAndHero()
         {
             TestGame.Boot();
-            HUDManager hud = HudAndLoadingPanel();
+            HUDManager hud = TestScene.HudAndLoadingPanel();
             new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             StartGamePanel menu = TestScene.Wired<StartGamePanel>(null, "StartGamePanel");
             menu.gameSlotGUIData = ScriptableObject.CreateInstance<GameSlotGUIData>();
@@ -78,19 +78,6 @@ namespace Game.Tests
             menu.gameObject.SetActive(true);
             TestScene.WhenTownLoads(TestScene.SceneManagers);
             TestScene.WhenTownLoads(() => TestScene.DungeonHero(false));
-            return hud;
-        }
-
-        /// <summary>
-        /// The HUD with Will's health bar and the loading panel, under the boot's GUI.
-        /// </summary>
-        private static HUDManager HudAndLoadingPanel()
-        {
-            HUDManager hud = TestScene.Hud();
-            TestScene.HealthBar(hud);
-            GUIManager gui = GUIManager.Instance;
-            gui.dungeonLoadingPanel = TestScene.Wired<DungeonLoadingPanel>(gui.gameObject, "DungeonLoadingPanel");
-            gui.dungeonLoadingPanel.gameObject.SetActive(true);
             return hud;
         }
 
@@ -340,7 +327,7 @@ namespace Game.Tests
         public void Travel_TownDungeonAndEmblemPortal_FlagsAndEvents()
         {
             GameManager game = TestGame.Boot();
-            HUDManager hud = HudAndLoadingPanel();
+            HUDManager hud = TestScene.HudAndLoadingPanel();
             hud.minimap.roomWidth = hud.minimap.roomHeight = 32;
             GUIManager gui = GUIManager.Instance;
             Func<bool> loadingPanelClosed = () => !gui.dungeonLoadingPanel.IsActive() && gui.currentInventory == null && !gui.fade.enabled;
@@ -401,9 +388,9 @@ namespace Game.Tests
         public void SlotAfterReturnToMainMenu_HasItsOwnHero_SavesItsOwnEquipment_OneFloorPerDoor()
         {
             GameManager game = TestGame.Boot();
-            HudAndLoadingPanel();
+            TestScene.HudAndLoadingPanel();
             // The bare hands' art (its animator): a Will with no weapon holds them at the door.
-            TestScene.SceneManagers().prefabs.Add(new GameObject("BareHands", typeof(Animator), typeof(SpriteRenderer)));
+            TestScene.SceneManagers().prefabs.Add(TestScene.WeaponArt("BareHands"));
             // The town brings a Will on each load, left outside it as he outlives it; Awake keeps
             // the first. The door's static listeners start empty, as in a new process (the heroes
             // of earlier tests skip their removal once their world's GameManager is gone).

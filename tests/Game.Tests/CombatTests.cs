@@ -62,17 +62,6 @@ namespace Game.Tests
             /// <summary>
             /// A weapon's in-game art: its animator and sprite.
             /// </summary>
-            static GameObject WeaponArt(string name)
-            {
-                var go = new GameObject(name);
-                go.AddComponent<Animator>();
-                var sprite = new GameObject("Sprite");
-                sprite.transform.SetParent(go.transform);
-                sprite.AddComponent<SpriteRenderer>();
-                Wire(sprite.AddComponent<SpriteDepthOrderRender>());
-                return go;
-            }
-
             public HeroMerchant Hero()
             {
                 return hero = DungeonHero();

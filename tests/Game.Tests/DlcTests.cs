@@ -59,10 +59,7 @@ namespace Game.Tests
                     }
                     // What the load reads beyond the town: the HUD with Will's health bar, the
                     // loading panel it closes, the music.
-                    var gui = GUIManager.Instance;
-                    HealthBar(Hud());
-                    gui.dungeonLoadingPanel = Wired<DungeonLoadingPanel>(gui.gameObject, "DungeonLoadingPanel");
-                    gui.dungeonLoadingPanel.gameObject.SetActive(true);
+                    HudAndLoadingPanel();
                     Wire(new GameObject("PlaylistManager").AddComponent<PlaylistManager>());
                     // The town comes with its managers (the time keeper, which the expansion
                     // follows for its mornings), its shop and Will: a morning's load has the
@@ -72,9 +69,7 @@ namespace Game.Tests
                         // Will's bare hands' art (the items' art is not shipped): its animator
                         // and sprite.
                         var prefabs = SceneManagers();
-                        var hands = new GameObject("BareHands", typeof(Animator));
-                        Wire(Child<SpriteDepthOrderRender>(hands, "Sprite", typeof(SpriteRenderer)));
-                        prefabs.prefabs.Add(hands);
+                        prefabs.prefabs.Add(WeaponArt("BareHands"));
                         return prefabs;
                     });
                     WhenTownLoads(TownShop);

@@ -311,6 +311,30 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The HUD with Will's health bar and the loading panel, under the boot's GUI.
+        /// </summary>
+        public static HUDManager HudAndLoadingPanel()
+        {
+            HUDManager hud = Hud();
+            HealthBar(hud);
+            GUIManager gui = GUIManager.Instance;
+            gui.dungeonLoadingPanel = Wired<DungeonLoadingPanel>(gui.gameObject, "DungeonLoadingPanel");
+            gui.dungeonLoadingPanel.gameObject.SetActive(true);
+            return hud;
+        }
+
+        /// <summary>
+        /// A weapon's art prefab as the prefab register holds it: its animator, its sprite on a child.
+        /// </summary>
+        public static GameObject WeaponArt(string name)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<Animator>();
+            Wire(Child<SpriteDepthOrderRender>(go, "Sprite", typeof(SpriteRenderer)));
+            return go;
+        }
+
+        /// <summary>
         /// Will's health bar under the HUD, its slider with its handle, as the GUI scene holds it.
         /// </summary>
         public static WillHealthBar HealthBar(HUDManager hud)
