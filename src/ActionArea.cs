@@ -78,8 +78,8 @@ public class ActionArea : MonoBehaviour
     {
         foreach (GameObject go in objectsInsideArea)
         {
-            // No null check here, so a destroyed entry left in the list throws.
-            if (go.CompareTag("Chest"))
+            // Destroyed entries left in the list are skipped.
+            if (go != null && go.CompareTag("Chest"))
             {
                 return go;
             }
