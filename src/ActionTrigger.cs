@@ -214,7 +214,9 @@ public class ActionTrigger : MonoBehaviour {
 		// any condition fails mid-charge, charging is cancelled.
 		if (type==ActionTriggerType.longPressedActionTrigger) {
 			bool toActivate = _isCharging && _isInside && _isActive && !_isBlocked;
-			_chargeActionInstance.SetActive(toActivate);
+			if (_chargeActionInstance) {
+				_chargeActionInstance.SetActive(toActivate);
+			}
 			
 			if (_isCharging && !toActivate) {
 				_isCharging = false;
