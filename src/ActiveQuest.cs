@@ -34,17 +34,8 @@ public class ActiveQuest
 
 	public int GetCompleteDay()
 	{
-		// Works the day out from today again and does not return the stored completeDay, so the
-		// result changes as days pass.
-		int num = MoonlighterCalendar.TotalDays + this.quest.daysToComplete;
-		if (HeroMerchant.Instance)
-		{
-			while (!HeroMerchant.Instance.IsDayFreeOfQuests(num))
-			{
-				num++;
-			}
-		}
-		return num;
+		// Returns the stored completeDay, which does not change as days pass.
+		return this.completeDay;
 	}
 
 	public static void SetQuestDescriptionParams(ActiveQuest activeQuest, LocalizationParamsManager descriptionParams)
