@@ -75,16 +75,17 @@ public class AutomaticTyper : MonoBehaviour {
 		float speed = speeds[OptionsManager.Get("GAME", "TextSpeed", 1)];
 
 		// Write
-		_dialogTextTween = _dialogText.DOText(text, speed, true, ScrambleMode.None, null).SetEase(Ease.Linear).SetSpeedBased().OnComplete(()=>{_dialogTextTween=null;}).SetUpdate(false);
+		_isWriting = true;
+		_dialogTextTween = _dialogText.DOText(text, speed, true, ScrambleMode.None, null).SetEase(Ease.Linear).SetSpeedBased().OnComplete(()=>{_dialogTextTween=null; _isWriting=false; if (callback != null) callback();}).SetUpdate(false);
 	}
 	
 	public void Clear() {
-		_dialogText.text = string.Empty;
 		_isWriting = false;
 
 		if (_dialogTextTween != null) {
 			_dialogTextTween.Kill(true);
 		}
+		_dialogText.text = string.Empty;
 
 		if (_dialogCanvasTween != null) {
 			_dialogCanvasTween.Kill(true);
