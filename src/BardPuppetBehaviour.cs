@@ -242,6 +242,7 @@ public class BardPuppetBehaviour : EnemyBehaviour
 
         if (this.boosteffect != null)
         {
+            this.boosteffect.transform.DOKill();
             this.boosteffect.Stop();
             // The travelling effect is reparented back to the puppet so it is not lost with the
             // boosted enemy.
