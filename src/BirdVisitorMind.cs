@@ -317,6 +317,11 @@ public class BirdVisitorMind : MonoBehaviour
         // Unsubscribing first keeps a later shop-close event from running ExitShop again.
         ShopManager.OnShopClose -= ExitShop;
 
+        // Ends the wander loop so only the exit flight moves the bird.
+        _caught = true;
+        if (_currentMovement != null)
+            _currentMovement.Kill();
+
         FreeVisitors();
 
 		ShopManager.Instance.references.shopCash.GetComponent<ActionTrigger>().UnblockInteraction();
@@ -325,6 +330,7 @@ public class BirdVisitorMind : MonoBehaviour
 		MoveTo(ShopManager.Instance.references.shopEntranceDoor.transform.position, () =>
 		{
 			_leaving = true;
+			GameManager.Instance.OnExitToMainMenu -= Unload;
 			Destroy(gameObject);
 		});
     }
@@ -347,6 +353,9 @@ public class BirdVisitorMind : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
+        if (_caught)
+            return;
+
         if (collision.CompareTag("Player") ||
             collision.CompareTag("ActionArea"))
         {
@@ -379,11 +388,15 @@ public class BirdVisitorMind : MonoBehaviour
 
     void ShowCaughtHUD()
     {
+        if (CaughtHUD.activeSelf && DOTween.IsTweening(CaughtHUD.transform))
+            return;
+
         CaughtHUD.gameObject.SetActive(true);
 
         CaughtHUD.transform.localPosition = Vector3.zero;
 
-        // Starts a new infinite bobbing tween each time this runs while in range.
+        // Starts one infinite bobbing tween when the hint appears, replacing any earlier one.
+        CaughtHUD.transform.DOKill();
         CaughtHUD.transform.DOLocalMoveY(10, 0.15f).SetLoops(-1, LoopType.Yoyo);                            // Move Sprite
         var _meshRendererArr = CaughtHUD.GetComponentInChildren<MeshRenderer>();
         _meshRendererArr.sortingLayerName = "UI";
