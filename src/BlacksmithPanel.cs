@@ -262,7 +262,7 @@ public class BlacksmithPanel : InventoryPanel
                 return true;
             }
 
-            if (_currentBlacksmithSlot != null)
+            if (_currentBlacksmithSlot != null && selectedRecipe != null)
             {
                 _lastSelectableBeforeAdvising = _currentBlacksmithSlot.GetComponent<Selectable>();
 
