@@ -185,6 +185,7 @@ public class BladeTreeLeafProjectile : MonoBehaviour
 		StopLeafMoveSound();
 		transform.DOKill();
 		GetComponent<CircleCollider2D>().isTrigger = true;
+		CancelInvoke("DestroyNow");
 		Invoke("DestroyNow", timeToDestroyAfterCrash);
 		isMoving = false;
 		body.velocity = Vector2.zero;
