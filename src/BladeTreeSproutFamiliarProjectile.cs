@@ -163,7 +163,7 @@ public class BladeTreeSproutFamiliarProjectile : MonoBehaviour
                 enemy = otherGameObject.GetComponent<EnemyDamageReceiver>().gameObjectToAdvise.enemy;
             }
         }
-        if (enemy)
+        if (enemy && isMoving)
         {
             projectileOwner.GetComponent<BladeTreeSproutFamiliar>().OnLeafHitEnemy(enemy);
             // Setting the count to the limit makes the Bounce call below exceed it and stop, so a
@@ -192,6 +192,7 @@ public class BladeTreeSproutFamiliarProjectile : MonoBehaviour
         StopLeafMoveSound();
         transform.DOKill();
         gameObject.GetComponent<CircleCollider2D>().isTrigger = true;
+        CancelInvoke(nameof(DestroyNow));
         Invoke(nameof(DestroyNow), timeToDestroyAfterCrash);
         isMoving = false;
         body.velocity = Vector2.zero;
