@@ -489,6 +489,8 @@ public class BoomerangSkeletonBehaviour : EnemyBehaviour
         // When the bone finishes, it is sent back to the pool rather than destroyed.
         _boomerangSkeletonProjectile.onShouldBeDestroyed = (x) =>
         {
+            if (proyectileSpawned == x) proyectileSpawned = null;
+            if (_boomerangSkeletonProjectile != null && _boomerangSkeletonProjectile.gameObject == x) _boomerangSkeletonProjectile = null;
             SetPlayerDestination();
             DungeonManager.Instance.poolManager.ReturnObject(x);
         };
