@@ -110,6 +110,7 @@ public class BoomerangSkeletonProjectile : MonoBehaviour
         {
             transform.DOKill();
             body.DOKill();
+            flyingMove.Kill();
             body.velocity = Vector2.zero;
             gameObject.GetComponent<BoxCollider2D>().isTrigger = true;
             transform.SetParent(projectileOwner.transform);
