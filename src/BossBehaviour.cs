@@ -53,8 +53,8 @@ public class BossBehaviour : EnemyBehaviour
             // limit, plus 1 for the animator speed.
             float num2 = (newValue - num) / (1f - num) * Constants.GetFloat("bossSpeedIncreaseLimit");
             num2 += 1f;
-            // The scaled speed is applied only when isAlive is false; a living boss gets speed 1.
-            enemyAnimator.speed = ((!enemy.enemyStats.isAlive) ? num2 : 1f);
+            // The scaled speed is applied only while isAlive is true; a dead boss gets speed 1.
+            enemyAnimator.speed = ((enemy.enemyStats.isAlive) ? num2 : 1f);
         }
     }
 
