@@ -62,7 +62,10 @@ public class BrokenGolemButlerBehaviour : EnemyBehaviour
             StopEnemy();
         }
         else
+        {
+            isWaiting = false;
             LookToPosition();
+        }
 
         // Invulnerability is recomputed every action, so facing changes immediately decide whether
         // hits land.
@@ -162,8 +165,8 @@ public class BrokenGolemButlerBehaviour : EnemyBehaviour
             enemyDirection = -1 * Vector3.right;
 
         // Hero is behind when the golem-from-hero vector is within 55 degrees of facing; a zero
-        // facing vector gives 90 degrees and so never counts.
-        if (Vector3.Angle(enemyDirection, transform.position - heroMerchantTransform.position) < 55)
+        // facing vector never counts.
+        if (enemyDirection != Vector3.zero && Vector3.Angle(enemyDirection, transform.position - heroMerchantTransform.position) < 55)
             return true;
         else
             return false;
