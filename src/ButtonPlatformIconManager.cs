@@ -278,7 +278,7 @@ public class ButtonPlatformIconManager : MonoBehaviour
 				config.targetSprite.sprite = outSprite;
 				// A zero-length tween sets alpha at once; SetUpdate(true) runs it on unscaled time
 				// so it still applies while the game is paused at time scale 0.
-				config.targetSprite.DOFade(outSprite ? config.targetSprite.color.a : 0f, 0f).SetUpdate(true);
+				config.targetSprite.DOFade(outSprite ? (config.targetSprite.color.a > 0f ? config.targetSprite.color.a : 1f) : 0f, 0f).SetUpdate(true);
 				config.targetSprite.transform.localScale = Vector3.one;
 			}
 
