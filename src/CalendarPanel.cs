@@ -35,6 +35,8 @@ public class CalendarPanel : SideInventoryPanelContainer
     public override void Enable()
     {
         base.Enable();
+        _daysPassedOffset = 0;
+        _monthOffset = 0;
         monthPanel.Init(MoonlighterCalendar.TotalDays);
 
         for (var i = 0; i < imageQuest.Count; i++)
@@ -94,12 +96,13 @@ public class CalendarPanel : SideInventoryPanelContainer
     
     void ShowPreviousMonth()
     {
-        var daysPerMonth = MoonlighterCalendar.DaysPerMonth(_monthOffset);
+        var previousMonth = (_monthOffset + 11) % 12;
+        var daysPerMonth = MoonlighterCalendar.DaysPerMonth(previousMonth);
         // Paging back is refused if it would show days before day zero of the calendar.
         if (MoonlighterCalendar.TotalDays + _daysPassedOffset - daysPerMonth >= 0)
         {
-            _daysPassedOffset -= MoonlighterCalendar.DaysPerMonth(_monthOffset);
-            _monthOffset = Mathf.Max(0, _monthOffset - 1);
+            _daysPassedOffset -= daysPerMonth;
+            _monthOffset = previousMonth;
             InitMonthPanel();
         }
     }
