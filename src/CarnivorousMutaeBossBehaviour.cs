@@ -485,6 +485,8 @@ public class CarnivorousMutaeBossBehaviour : BossBehaviour
         GUIManager.Instance.canOpenPause = false;
         CameraManager.Instance.SetFollowTarget(transform);
         canMove = false;
+        CancelInvoke("OnPositionReached");
+        enemy.navAgent.Stop();
         // Stops any spore volley still running, so no projectiles spawn after death.
         CancelInvoke("ThrowSpores");
         EndJump();
