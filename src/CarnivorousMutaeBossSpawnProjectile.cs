@@ -35,7 +35,7 @@ public class CarnivorousMutaeBossSpawnProjectile : MonoBehaviour
     {
         this.hasCrashed = false;
         MakeJump(this.projectileTargetPosition, height, 2, ReachedPosition);
-        this.projectileArt.transform.eulerAngles = new Vector3(0, 0, Angle(Vector2.right, projectileTargetPosition) + 90);
+        this.projectileArt.transform.eulerAngles = new Vector3(0, 0, Angle(Vector2.right, projectileTargetPosition - (Vector2)transform.position) + 90);
         return null;
     }
 
