@@ -289,10 +289,9 @@ public class ChestInventoryPanel : SideInventoryPanelContainer
 
     private void CurrentOppenedChest_OnItemRemoved(ItemStack stack, int index)
     {
-        // An index below offset is on an earlier page and is ignored. Larger indexes are mapped
-        // with modulo even when they fall on a later page, so that slot is redrawn; for removal
-        // that means cleared.
-        if(index >= offset)
+        // Removed items update the UI only when they were on the visible page; that slot is
+        // cleared.
+        if(index < offset + chestSlots.Count && index >= offset)
         {
 			chestSlots[index % chestSlots.Count].SetItemStack(null, true);
         }
