@@ -204,10 +204,11 @@ public class Citizen : MonoBehaviour, IActionable {
     }
 
     public void TryToLookForNewDestinationPeriodically() {
-        // Talking citizens stay put; the timer is not rescheduled here, so wandering stops until
-        // GoToPoint runs again.
-        if (_isTalking)
+        // Talking citizens stay put; the timer is rescheduled so wandering resumes after the talk.
+        if (_isTalking) {
+            Invoke("TryToLookForNewDestinationPeriodically", maxWaitTime);
             return;
+        }
 
         MoveToRandomPosition();
     }
