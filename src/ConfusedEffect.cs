@@ -68,7 +68,7 @@ public class ConfusedEffect : MoonlighterEffect
         if (!merchant.heroMerchantStats.isDead)
         {
             //Desactivo el controller y el movimiento y lo restauro cuando acaba el efecto
-            DOVirtual.DelayedCall(confusedTime, DestroyAfterTime);
+            Invoke(nameof(DestroyAfterTime), confusedTime);
             base.ApplyToHeroMerchant(merchant);
             this.merchant = merchant;
             merchant.heroMerchantController.ForbidMovement();
