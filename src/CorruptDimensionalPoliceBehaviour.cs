@@ -859,7 +859,7 @@ public class CorruptDimensionalPoliceBehaviour : EnemyBehaviour
     public void MoveTowardsWillBoost(float speed)
     {
         isDirectionLocked = false;
-        LookToPosition(boostLerpedDir);
+        LookToPosition(transform.position + boostLerpedDir);
         // The boost ends only after the far corner has been chosen and the boss is within
         // boostStopDistance of it.
         if (Vector3.Distance(transform.position, crashPosition) < boostStopDistance && useFarPoint)
@@ -1019,12 +1019,14 @@ public class CorruptDimensionalPoliceBehaviour : EnemyBehaviour
     private void StopTurboTween()
     {
         DisableTurboParticles();
+        boostChase = false;
         turboTween.Kill();
         transform.DOKill();
         body.DOKill();
         body.velocity = Vector2.zero;
         enemyAnimator.SetBool("TurboMode", false);
         Debug.Log("AttackFinished from StopTurboTween");
+        CancelInvoke("AttackFinished");
         Invoke("AttackFinished", 1.5f);
     }
 
