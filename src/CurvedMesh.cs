@@ -192,7 +192,7 @@ public class CurvedMesh : MonoBehaviour
             }
             else
             {
-                tangent = ((Vector2)bezierEstimationPoints[(i - 2) % bezierEstimationPoints.Count] - currentPoint);
+                tangent = ((Vector2)bezierEstimationPoints[(i + bezierEstimationPoints.Count - 2) % bezierEstimationPoints.Count] - currentPoint);
             }
 
             Vector2 normal = new Vector2(-tangent.y, tangent.x);
