@@ -153,9 +153,12 @@ public class DamageOverTimeEffect : MoonlighterEffect
                 // GameObject are destroyed.
                 if (HeroMerchant.Instance.heroMerchantStats.shield.Value > 0)
                 {
-                    HeroMerchant.Instance.DealDamageToPlayer(
-                        damagePerTick * _enemyStats.strength,
-                        "DamageOverTime");
+                    if (_enemyStats != null)
+                    {
+                        HeroMerchant.Instance.DealDamageToPlayer(
+                            damagePerTick * _enemyStats.strength,
+                            "DamageOverTime");
+                    }
                    
                     PlaySound();
                     KillEffect();
