@@ -138,13 +138,14 @@ namespace DataStructures
         public void Resize(int count)
         {
             T[] newNodes = new T[count + 1];
-            // Nodes past the new capacity are dropped, but m_Count is not lowered.
+            // Nodes past the new capacity are dropped, and m_Count is lowered to match.
             var minCount = Math.Min(count, m_Count); 
             for (var i = 0; i <= minCount; i++)
             {
                 newNodes[i] = m_Nodes[i];
             }
             m_Nodes = newNodes;
+            m_Count = minCount;
         }
 
         /// <summary>
