@@ -35,6 +35,10 @@ public class DebugLabel : MonoBehaviour
     {
         // Cancel any pending clear so an older ttl cannot wipe this newer text.
         CancelInvoke("Clear");
+        if (!m_Text)
+        {
+            m_Text = GetComponent<Text>();
+        }
         m_Text.text = text;
         m_Text.color = color;
         // A ttl of zero or less keeps the text until the next Log.
