@@ -70,6 +70,7 @@ public class DecorativePanel : Panel
 
         RefreshDecorativeItems();
         InitTotals();
+        SetPage(0);
     }
 
     private void InitTotals()
