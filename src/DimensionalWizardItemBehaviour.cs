@@ -182,8 +182,8 @@ public class DimensionalWizardItemBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// Only one sprite animation runs at a time; starting one stops the previous. fpsCounter is not
-    /// reset, so the new list continues from the current counter.
+    /// Only one sprite animation runs at a time; starting one stops the previous. fpsCounter is
+    /// reset, so the new list starts from its first frame.
     /// </summary>
     private void PlayAnimationList(List<Sprite> listToPlay, bool animationLoop, List<int> framesToApplyCallback = null, List<Action> callbackList = null)
     {
@@ -191,6 +191,7 @@ public class DimensionalWizardItemBehaviour : MonoBehaviour
         {
             StopCoroutine(animationCoroutine);
         }
+        fpsCounter = 0;
         object[] paramaters = new object[] { listToPlay, animationLoop, framesToApplyCallback, callbackList };
         animationCoroutine = StartCoroutine(CO_PlayAnimationList(paramaters));
     }
@@ -205,7 +206,6 @@ public class DimensionalWizardItemBehaviour : MonoBehaviour
         WaitForSeconds animationWait = new WaitForSeconds(1f / fpsAnimationSpeed);
         while (true)
         {
-            // Wraps a counter left over from a longer list before it indexes the new one.
             if (fpsCounter >= listToPlay.Count)
             {
                 fpsCounter = 0;
