@@ -120,6 +120,7 @@ public class DimensionalWizardPortalAttackBehaviour : MonoBehaviour
     {
         if (isInitialized)
         {
+            spawnedItemsList.Clear();
             CalcultateItemTypesAndTiming();
             portalAttack = true;
         }
@@ -145,7 +146,7 @@ public class DimensionalWizardPortalAttackBehaviour : MonoBehaviour
 
     /// <summary>
     /// Picks which spawn slots become bombs. Example: 10 items at 0.3 gives 3 distinct slots drawn
-    /// from 1 to 10.
+    /// from 0 to 9.
     /// </summary>
     private void CalcultateItemTypesAndTiming()
     {
@@ -164,7 +165,7 @@ public class DimensionalWizardPortalAttackBehaviour : MonoBehaviour
         // above 1 would need more slots than exist.
         while (spawnBombsIndexPosition.Count < totalBombs)
         {
-            randomPos =  UnityEngine.Random.Range(1, totalItemsFromPortal+1);
+            randomPos =  UnityEngine.Random.Range(0, totalItemsFromPortal);
             spawnBombsIndexPosition.AddUnique(randomPos);
         }
 
@@ -229,5 +230,6 @@ public class DimensionalWizardPortalAttackBehaviour : MonoBehaviour
         {
             Destroy(spawnedItemsList[i].gameObject);
         }
+        spawnedItemsList.Clear();
     }
 }
