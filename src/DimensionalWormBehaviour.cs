@@ -136,7 +136,7 @@ public class DimensionalWormBehaviour : EnemyBehaviour
 
     public override void ChooseAndApplyAction()
     {
-        if (!hasAppeared)
+        if (!hasAppeared && !appearing)
         {
             Appear();
         }
