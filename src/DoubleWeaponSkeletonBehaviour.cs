@@ -220,15 +220,16 @@ public class DoubleWeaponSkeletonBehaviour : EnemyBehaviour
 		{
 			mustChangeAttack = false;
 			lastAttack = currentAttack;
-			// This branch triggers the opposite attack directly without updating currentAttack or
-			// its distance.
+			// This branch switches currentAttack and its distance to the opposite attack.
 			if (currentAttack == AttackType.Maze)
 			{
-				AttackPlayerSelected(AttackType.Sword);
+				currentAttack = AttackType.Sword;
+				currentAttackDistance = Constants.GetFloat("tileSize") * distanceSwordAttack;
 			}
 			else
 			{
-				AttackPlayerSelected(AttackType.Maze);
+				currentAttack = AttackType.Maze;
+				currentAttackDistance = Constants.GetFloat("tileSize") * distanceMazeAttack;
 			}
 		}
 		else
