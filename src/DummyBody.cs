@@ -65,7 +65,7 @@ public class DummyBody : Body
         base.Stop();
 
         m_IsMoving = false;
-        transform.DOKill(transform);
+        transform.DOKill(false);
     }
 
     public override void Tick(float delta)
