@@ -141,7 +141,7 @@ public class DummyMind : Mind
 
     void Idle(float delta)
     {
-        if (_hasReceivedMoveMessage)
+        if (_hasReceivedMoveMessage && !_hasReceivedShowTextMessage)
         {
             _state = State.Moving;
             _hasReceivedMoveMessage = false;
