@@ -44,7 +44,7 @@ public class DungeonBossRoomEnterDoor : DungeonDoor
         {
             // Only a room that has not been visited yet plays the closing cutscene; once visited,
             // the door leads through at once.
-            willChallengedBoss = DungeonManager.Instance.currentDungeonRoom.hasBeenVisited;
+            willChallengedBoss = destinationRoom.hasBeenVisited;
             if (!willChallengedBoss && DungeonManager.Instance.currentDungeonRoom == doorRoom)
             {
                 Wanderer wanderer = FindObjectOfType<Wanderer>();
