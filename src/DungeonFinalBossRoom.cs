@@ -30,6 +30,7 @@ public class DungeonFinalBossRoom : DungeonBossRoom
 
         HeroMerchant.Instance.heroMerchantController.TeleportTo(transform.position);
 
+        HeroMerchant.OnDie -= OnWillDeath;
         HeroMerchant.OnDie += OnWillDeath;
 
         // The visited state must be read before base.EnterRoom, because the base call sets
