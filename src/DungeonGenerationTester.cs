@@ -159,10 +159,10 @@ public class DungeonGenerationTester : MonoBehaviour
             foreach (var item in DungeonManager.Instance.dungeonRooms)
             {
                 item.gameObject.SetActive(!item.isSecret);
-                min.x = Mathf.Min(item.transform.position.x, min.x - item.size.x * 0.5f);
-                min.y = Mathf.Min(item.transform.position.y, min.y - item.size.y * 0.5f);
-                max.x = Mathf.Max(item.transform.position.x, max.x + item.size.x * 0.5f);
-                max.y = Mathf.Max(item.transform.position.y, max.y + item.size.y * 0.5f);
+                min.x = Mathf.Min(item.transform.position.x - item.size.x * 0.5f, min.x);
+                min.y = Mathf.Min(item.transform.position.y - item.size.y * 0.5f, min.y);
+                max.x = Mathf.Max(item.transform.position.x + item.size.x * 0.5f, max.x);
+                max.y = Mathf.Max(item.transform.position.y + item.size.y * 0.5f, max.y);
 
             }
 
