@@ -858,7 +858,7 @@ public class DungeonResultsPanel : InventoryPanel
     {
         for (int i = 0; i < count; i++)
         {
-            GameObject go = imageEnemies.AddChild("Animation", true, typeof(RectTransform));
+            GameObject go = rectTransformEnemiesBackground.gameObject.AddChild("Animation", true, typeof(RectTransform));
             Image enemyImage = go.AddComponent<Image>();
             enemyImage.sprite = animation.sprites[0];
             enemyImage.SetNativeSize();
