@@ -241,8 +241,8 @@ public class DungeonRoomGenerator : ScriptableObject
         currentRoom = room;
         currentHoleData = holeData;
 
-        // Reuses the child object if present; a second call still adds another SpriteRenderer and
-        // new colliders to it.
+        // Reuses the child object if present; a second call reuses its SpriteRenderer but still
+        // adds new colliders to it.
         Transform check = room.transform.Find("DungeonLevelRoomHoles");
         GameObject holesObject;
         if (check)
@@ -639,12 +639,12 @@ public class DungeonRoomGenerator : ScriptableObject
             aux.SetPixels32(texturePixels);
             aux.filterMode = FilterMode.Point;
             aux.Apply();
-            var rend = holesObject.AddComponent<SpriteRenderer>();
+            var rend = holesObject.GetOrAddComponent<SpriteRenderer>();
             rend.sprite = Sprite.Create(aux, new Rect(0.0f, 0.0f, aux.width, aux.height), Vector2.one * 0.5f, 1.0f);
             // With outlines on, the pit image doubles as a sprite mask that hides the background,
             // as set in SetBackgroundImages.
             if (currentHoleData != null && currentHoleData.generateOutline)
-                holesObject.AddComponent<SpriteMask>().sprite = rend.sprite;
+                holesObject.GetOrAddComponent<SpriteMask>().sprite = rend.sprite;
             else
                 rend.enabled = true;
             rend.sortingLayerName = "Background";
