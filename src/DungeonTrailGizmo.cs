@@ -72,7 +72,8 @@ public class DungeonTrailGizmo : MonoBehaviour
         // On the three-circle trail there is no fourth floor, so ForthLevel is treated as reaching
         // the boss. This check must run before the switch, which would otherwise play the
         // nine-circle ForthLevel animation against circles that were never looked up.
-        if (DungeonManager.Instance.culture != ItemMaster.Culture.Wanderer &&
+        if ((DungeonManager.Instance.culture != ItemMaster.Culture.Wanderer ||
+             DungeonManager.Instance.intermediateInfo.dungeonType == DungeonManager.DungeonType.Intermediate) &&
             progress == Progress.ForthLevel)
         {
             PlayBossLevelAnims(immediate);
