@@ -55,8 +55,8 @@ public class DungeonWelcomeScroll : Panel
 
 		List<Sprite> currentScroll = null;
 
-		// Merchant leaves currentScroll null, and the later DOSprite and Reverse calls receive it
-		// as it is; any culture without a case of its own falls through to the golem artwork.
+		// Merchant leaves currentScroll null, so DOSprite plays no frames and the Reverse calls
+		// are skipped; any culture without a case of its own falls through to the golem artwork.
 		switch (culture) {
 		    case ItemMaster.Culture.Merchant:
 			    break;
@@ -120,7 +120,7 @@ public class DungeonWelcomeScroll : Panel
 			// The same list instance is passed to both DOSprite calls, so reversing it here before
 			// the second call makes the roll-up play the frames backwards, assuming DOSprite keeps
 			// a reference rather than a copy.
-			currentScroll.Reverse ();
+			if (currentScroll != null) currentScroll.Reverse ();
 
 			imageScroll.DOSprite (currentScroll, 12f)
 				.SetSpeedBased ()
@@ -142,7 +142,7 @@ public class DungeonWelcomeScroll : Panel
 
 			// Restores the inspector list to forward order so the next Enable starts from the
 			// first frame; dropping this flips the animation direction on every other call.
-			currentScroll.Reverse ();
+			if (currentScroll != null) currentScroll.Reverse ();
 
 			// Closes at the same moment the fade-out starts, so Disable runs before that fade
 			// ends. Example: appearLength 1.5 and idleLength 2 give 1.5*2 + 2 + 1 = 6 s.
@@ -283,7 +283,7 @@ public class DungeonWelcomeScroll : Panel
 
 			// Reversed in place so the closing DOSprite plays the frames backwards; the matching
 			// Reverse below must stay or the list is left flipped for the next call.
-			currentScroll.Reverse ();
+			if (currentScroll != null) currentScroll.Reverse ();
 
 			imageScroll.DOSprite (currentScroll, 12f)
 				.SetSpeedBased ()
@@ -310,7 +310,7 @@ public class DungeonWelcomeScroll : Panel
 
 			// Puts the shared list back in forward order; every Reverse here needs a matching one,
 			// or alternate calls play the opening backwards.
-			currentScroll.Reverse ();
+			if (currentScroll != null) currentScroll.Reverse ();
 
 			DOVirtual.DelayedCall (appearLength * 2f + idleLength + 1f, Disable);
 		} else {
