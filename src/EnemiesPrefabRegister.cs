@@ -155,10 +155,14 @@ public class EnemiesPrefabRegister
                 break;
             case ItemMaster.Culture.Unknown:
             case ItemMaster.Culture.Developer:
-                prefabList.AddRange(_cultureBundles[1].LoadAllAssetsContaining<GameObject>("Enemies/Golem"));
-                prefabList.AddRange(_cultureBundles[2].LoadAllAssetsContaining<GameObject>("Enemies/Forest"));
-                prefabList.AddRange(_cultureBundles[3].LoadAllAssetsContaining<GameObject>("Enemies/Desert"));
-                prefabList.AddRange(_cultureBundles[4].LoadAllAssetsContaining<GameObject>("Enemies/Tesla"));
+                if (_cultureBundles[1] != null)
+                    prefabList.AddRange(_cultureBundles[1].LoadAllAssetsContaining<GameObject>("Enemies/Golem"));
+                if (_cultureBundles[2] != null)
+                    prefabList.AddRange(_cultureBundles[2].LoadAllAssetsContaining<GameObject>("Enemies/Forest"));
+                if (_cultureBundles[3] != null)
+                    prefabList.AddRange(_cultureBundles[3].LoadAllAssetsContaining<GameObject>("Enemies/Desert"));
+                if (_cultureBundles[4] != null)
+                    prefabList.AddRange(_cultureBundles[4].LoadAllAssetsContaining<GameObject>("Enemies/Tesla"));
                 prefabList.AddRange(_commonBundle.LoadAllAssetsContaining<GameObject>("Enemies/Unknown"));
                 break;
         }
