@@ -318,11 +318,15 @@ public class Enemy : MonoBehaviour
             if (eggItemString.kills == eggItemString.requirement || UnityEngine.Random.value > 0.5f)
             {
                 ItemStack questIS = ItemStack.Create(eggItemString.eggMaster, 1);
-                // This assumes a DungeonManager with a current room and an enemyRoom, unlike the
-                // quest drop, which checks them.
-                questIS.Drop((Vector2)transform.position, 30, DungeonManager.Instance.currentDungeonRoom.transform);
+                // Like the loot and quest drops, this checks for a DungeonManager with a current
+                // room and for an enemyRoom.
+                if (DungeonManager.Instance && DungeonManager.Instance.currentDungeonRoom)
+                    questIS.Drop((Vector2)transform.position, 30, DungeonManager.Instance.currentDungeonRoom.transform);
+                else
+                    questIS.Drop((Vector2)transform.position, 30);
 
-                enemyRoom.AddDropItems(new List<ItemStack>() { questIS });
+                if (enemyRoom != null)
+                    enemyRoom.AddDropItems(new List<ItemStack>() { questIS });
             }
         }
     }
