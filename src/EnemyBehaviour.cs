@@ -199,7 +199,7 @@ public class EnemyBehaviour : MonoBehaviour {
 
             // Picks a target beside the player on the axis other than the enemy's offset, 1.2
             // tiles out. With tileSize 16 that is 19.2 units.
-            if (targetDir.x > 0f)
+            if (targetDir.x != 0f)
                 targetDir = Mathf.Sign(dirVector.y) * Vector2.up;
             else
                 targetDir = Mathf.Sign(dirVector.x) * Vector2.right;
