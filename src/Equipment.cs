@@ -18,6 +18,7 @@ public class Equipment : MonoBehaviour
     Animator _animator;
 
     EnchantmentRecipe _currentEnchantment;
+    bool _elementalRaisedLevel;
 
     GameObject _inGameExtraArt;
     Animator _animatorExtra;
@@ -136,7 +137,7 @@ public class Equipment : MonoBehaviour
                 // the body.
                 CopyAnimatorParameters(heroMerchantAnimator, _animator);
 
-                SpriteRenderer helmetArmorRenderer = _animator.GetComponentInChildren<SpriteRenderer>();
+                SpriteRenderer helmetArmorRenderer = _animator != null ? _animator.GetComponentInChildren<SpriteRenderer>() : null;
                 if (helmetArmorRenderer != null)
                 {
                     // Sets colour to white and flash to 0 so the piece does not keep a tint left
@@ -169,7 +170,7 @@ public class Equipment : MonoBehaviour
 
                 CopyAnimatorParameters(heroMerchantAnimator, _animator);
 
-                SpriteRenderer chestArmorRenderer = _animator.GetComponentInChildren<SpriteRenderer>();
+                SpriteRenderer chestArmorRenderer = _animator != null ? _animator.GetComponentInChildren<SpriteRenderer>() : null;
                 if (chestArmorRenderer != null)
                 {
                     chestArmorRenderer.material.SetColor("_Color", Color.white);
@@ -196,7 +197,7 @@ public class Equipment : MonoBehaviour
 
                 CopyAnimatorParameters(heroMerchantAnimator, _animator);
 
-                SpriteRenderer bootsArmorRenderer = _animator.GetComponentInChildren<SpriteRenderer>();
+                SpriteRenderer bootsArmorRenderer = _animator != null ? _animator.GetComponentInChildren<SpriteRenderer>() : null;
                 if (bootsArmorRenderer != null)
                 {
                     bootsArmorRenderer.material.SetColor("_Color", Color.white);
@@ -376,12 +377,14 @@ public class Equipment : MonoBehaviour
             bool isNormal = enchantment.enchantmentType == EnchantmentRecipe.EnchantmentType.Standard;
             if (isNormal)
             {
-                // A Standard enchant drops a current Elemental one, resetting level to 0 before
-                // stacking Standard levels.
+                // A Standard enchant drops a current Elemental one, taking back the level it raised
+                // from 0 before stacking Standard levels.
                 if (_currentEnchantment != null && _currentEnchantment.enchantmentType == EnchantmentRecipe.EnchantmentType.Elemental)
                 {
                     _equipmentStats.RemoveModificator(_currentEnchantment.stats);
-                    enchantmentLevel = 0;
+                    if (_elementalRaisedLevel)
+                        enchantmentLevel = 0;
+                    _elementalRaisedLevel = false;
                     _currentEnchantment = null;
                 }
 
@@ -404,11 +407,12 @@ public class Equipment : MonoBehaviour
                 if (enchantmentLevel == 0)
                 {
                     enchantmentLevel += 1;
+                    _elementalRaisedLevel = true;
                 }
 
-                // Only the previous recipe's stats are taken off, so one Elemental enchant
+                // Only a previous Elemental recipe's stats are taken off, so one Elemental enchant
                 // replaces another.
-                if (_currentEnchantment != null)
+                if (_currentEnchantment != null && _currentEnchantment.enchantmentType == EnchantmentRecipe.EnchantmentType.Elemental)
                 {
                     _equipmentStats.RemoveModificator(_currentEnchantment.stats);
                 }
@@ -438,6 +442,9 @@ public class Equipment : MonoBehaviour
     /// </summary>
     private void CopyAnimatorParameters(Animator from, Animator to)
     {
+        if (to == null)
+            return;
+
         // The first hero parameter serves as a marker; a target animator without it is left
         // untouched.
         int pAux = from.GetParameter(0).nameHash;
