@@ -947,7 +947,7 @@ public class EvilWillBehaviour : EnemyBehaviour
             position.x = Random.Range(bounds.xMin, bounds.xMax);
             position.y = Random.Range(bounds.yMin, bounds.yMax);
 
-            var results = Physics2D.BoxCast(position, Vector2.one * 9, 0, Vector2.zero, mask);
+            var results = Physics2D.BoxCast(position, Vector2.one * 9, 0, Vector2.zero, 0, mask);
 
             if (results.collider == null)
             {
