@@ -309,13 +309,12 @@ namespace EvsaLin.Platforms
         }
 
         /// <summary>
-        /// The new progress is stored in every case, and the unlock fires only when it equals
-        /// exactly 100.
+        /// The new progress is stored in every case, and the unlock fires when it is 100 or more.
         /// </summary>
         public virtual void UpdateAchievementProgress(Achievement achievement, uint progress)
         {
             this.achievementProgression[achievement] = progress;
-            if(progress == 100)
+            if(progress >= 100)
             {
                 this.UnlockAchievement(achievement.Id);
             }
