@@ -221,6 +221,10 @@ namespace EvsaLin.Platforms
                         break;
                     }
                 }
+                else if (minSegment > 0)
+                {
+                    isValid = false;
+                }
             }
 
             handle.isVersionValid = isValid;
