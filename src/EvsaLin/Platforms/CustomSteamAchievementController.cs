@@ -245,7 +245,7 @@ namespace EvsaLin.Platforms
 
         private void Update()
 		{
-			if (!controller.Initialized)
+			if (controller == null || !controller.Initialized)
 				return;
 
 			// The flag stays set, and the request is retried every frame, until
