@@ -130,6 +130,7 @@ namespace EvsaLin.Platforms
                     {
                         if (!achievementProgression.ContainsKey(a))
                         {
+                            allBut100DLC = false;
                             break;
                         }
 
