@@ -142,11 +142,17 @@ namespace EvsaLin.Platforms
 		{
             m_WriteCallback = callback;
             // When the returned call handle is Invalid, no completion callback follows, so the
-            // stored write callback does not run.
+            // stored write callback is run here instead.
             SteamAPICall_t call = SteamRemoteStorage.FileWriteAsync(file, data, (uint)data.Length);
             if(call == SteamAPICall_t.Invalid)
             {
                 Debug.Log("SteamCloudSaveController - File Write failed");
+                System.Action writeCallback = m_WriteCallback;
+                m_WriteCallback = null;
+                if(writeCallback != null)
+                {
+                    writeCallback();
+                }
             }
 		}
 
