@@ -215,9 +215,9 @@ public class ExplosiveArmedRobotBehaviour : EnemyBehaviour
             // si he estado en este estado despues de pasar XX tiempo me movere al siguiente punto
             if (patrollLapse > 0)
             {
-                // Counts down by one frame's time per move tick, not by the seconds between ticks,
-                // so the 1 to 2 second lapse lasts many move ticks.
-                patrollLapse -= Time.deltaTime;
+                // Counts down by the seconds between move ticks, so the 1 to 2 second lapse lasts
+                // about that long.
+                patrollLapse -= timeBetweenMoves;
             }
             else
             {
