@@ -137,7 +137,7 @@ public class ExplosiveArmedRobotProjectile : MonoBehaviour
         {
             if (enemiesInRange[i].CompareTag("Player") && !HeroMerchant.Instance.heroMerchantController.CheckIfPlayerIsShieldProtected(gameObject) && !HeroMerchant.Instance.heroMerchantStats.isDead)
             {
-                HeroMerchant.Instance.DealDamageToPlayer(dmg, mainEnemyName, HeroMerchant.DamageType.Normal, projectileOwner.GetComponent<Enemy>());
+                HeroMerchant.Instance.DealDamageToPlayer(dmg, mainEnemyName, HeroMerchant.DamageType.Normal, projectileOwner != null ? projectileOwner.GetComponent<Enemy>() : null);
             }
             if (enemiesInRange[i].GetComponent<EnemyBehaviour>() != null)
             {
@@ -147,7 +147,7 @@ public class ExplosiveArmedRobotProjectile : MonoBehaviour
                 {
                     continue;
                 }
-                float enemyDmg = projectileOwner.GetComponent<Enemy>().enemyStats.strength;
+                float enemyDmg = projectileOwner != null ? projectileOwner.GetComponent<Enemy>().enemyStats.strength : dmg;
                 enemiesInRange[i].GetComponent<Enemy>().DealDamageToEnemy(enemyDmg, null);
             }
             // Chains to other bombs in range. This bomb's collider was already disabled, which
