@@ -164,7 +164,7 @@ public class FamiliarSlot : MonoBehaviour
         eggSpriteRenderer.transform.localRotation = Quaternion.identity;
         // Wobble, wait rotDelay seconds on unscaled time, then repeat; the wait is stored
         // separately so KillDelayedAnimation can stop the chain between wobbles.
-        eggSpriteRenderer.transform.DOPunchRotation(punchRotation, rotDuration, vibrato, elasticity).OnComplete(() =>
+        _activeTweener = eggSpriteRenderer.transform.DOPunchRotation(punchRotation, rotDuration, vibrato, elasticity).OnComplete(() =>
         {
             _delayedAnimation = DOVirtual.DelayedCall(rotDelay, () => PlayEggAnimation(), true);
         });        
