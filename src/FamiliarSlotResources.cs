@@ -76,9 +76,8 @@ public class FamiliarSlotResources : ScriptableObject, ISerializationCallbackRec
             }
             else
             {
-                // The bound is re-read after each Add, so this appends only about half the gap: 1
-                // weight against 5 sprites adds 2 zeros per save, not 4.
-                for (var i = 0; i < count - data.idleSprites.weights.Count; i++)
+                // Pads with zeros until the counts match: 1 weight against 5 sprites adds 4 zeros.
+                while (data.idleSprites.weights.Count < count)
                 {
                     data.idleSprites.weights.Add( 0f );
                 }
