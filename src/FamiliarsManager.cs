@@ -559,11 +559,12 @@ public static class FamiliarsManager
         {
             List<Moonlighter.DLC.IDLCController> dlcControllers = GameManager.Instance.dlcControllers;
             List<IDLCControllerFamiliarsManager> result = dlcControllers.FindAll((x) => x is IDLCControllerFamiliarsManager).ConvertAll((x) => x as IDLCControllerFamiliarsManager);
-            // The loop keeps going after a match, and a later controller's failed Find sets
-            // slotGUIInfo back to null. The result therefore depends on the last controller that
-            // returns resources.
+            // The first controller whose resources contain the familiar wins; later controllers
+            // are skipped once a match is found.
             foreach (var familiarManager in result)
             {
+                if (slotGUIInfo != null)
+                    break;
                 var familiarResources = familiarManager.GetGUIResources();
                 if(familiarResources != null)
                     slotGUIInfo = familiarResources.familiars.Find((x) => x.familiar == familiar);
