@@ -20,6 +20,7 @@ public class FloatingDamageSpriteIndicator : MonoBehaviour
     float initialOffset = 10f;
     float destroyTimeAfterTweenStops = 0.8f;
     float fadeOutTime = 0.2f;
+    float sizeMultiplier = 1f;
 
     void Start()
     {
@@ -43,8 +44,8 @@ public class FloatingDamageSpriteIndicator : MonoBehaviour
 
     void OnMoveUpdate()
     {
-        // Cancels the parent's rotation each frame and copies its scale so the icon stays upright.
-        transform.localScale = transform.parent.localScale;
+        // Cancels the parent's rotation each frame and copies its scale (times the indicator size) so the icon stays upright.
+        transform.localScale = transform.parent.localScale * sizeMultiplier;
         transform.localEulerAngles = -transform.parent.eulerAngles;
     }
 
@@ -94,6 +95,7 @@ public class FloatingDamageSpriteIndicator : MonoBehaviour
             damageImage = gameObject.GetComponent<Image>();
         }
         // Scales the whole object by 1.5 when big.
+        sizeMultiplier = big ? 1.5f : 1f;
         damageImage.transform.localScale = big ? Vector3.one * 1.5f : Vector3.one;
     }
 
