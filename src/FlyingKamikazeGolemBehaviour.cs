@@ -105,10 +105,13 @@ public class FlyingKamikazeGolemBehaviour : EnemyBehaviour
 
         // The hero position is clamped to the room so the golem never steers at a point outside
         // it.
-        straightTarget = new Vector3(
-            Mathf.Clamp(straightTarget.x, bounds.x, bounds.x + bounds.width),
-            Mathf.Clamp(straightTarget.y, bounds.y, bounds.y + bounds.height)
-            );
+        if (bounds.width > 0f)
+        {
+            straightTarget = new Vector3(
+                Mathf.Clamp(straightTarget.x, bounds.x, bounds.x + bounds.width),
+                Mathf.Clamp(straightTarget.y, bounds.y, bounds.y + bounds.height)
+                );
+        }
 
         desiredDirection = desiredDirection * positionPercent + ((Vector2)(straightTarget - (Vector2)transform.position)).normalized * enemy.enemyStats.speed * 3f * (1f - positionPercent);
 
