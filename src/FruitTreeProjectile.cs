@@ -167,11 +167,6 @@ public class FruitTreeProjectile : MonoBehaviour
             if (hitCenter.collider != null)
             {
                 Debug.Log("Crash");
-                projectileAnimator.SetTrigger("Crash");
-                PlayLeafBreakSound();
-                StopLeafMoveSound();
-                gameObject.GetComponent<CircleCollider2D>().isTrigger = true;
-                Invoke("DestroyNow", timeToDestroyAfterCrash);
                 StopProjectile();
                 isMoving = false;
                 body.velocity = Vector2.zero;
