@@ -125,7 +125,6 @@ public class FruitTreeProjectile_Corrupted : MonoBehaviour {
 				PlayLeafBreakSound();
 				StopLeafMoveSound();
 				gameObject.GetComponent<CircleCollider2D> ().isTrigger = true;
-                Invoke("DestroyNow", timeToDestroyAfterCrash);
                 StopProjectile();
                 isMoving = false;
                 body.velocity = Vector2.zero;
