@@ -201,12 +201,14 @@ public class FruitTreeRoot : MonoBehaviour
             MasterAudio.PlaySound("fruittree_branch_hit");
             rumbleFired = true;
         }
-        // When the duration ends, StopAttack keeps being called every frame until the object is
-        // disabled, so the ungrow sound and hide trigger repeat.
-        currentAttackDuration -= Time.deltaTime;
-        if (currentAttackDuration <= 0)
+        // When the duration ends, StopAttack is called once; OnEnable resets the duration.
+        if (currentAttackDuration > 0)
         {
-            StopAttack();
+            currentAttackDuration -= Time.deltaTime;
+            if (currentAttackDuration <= 0)
+            {
+                StopAttack();
+            }
         }
     }
 
