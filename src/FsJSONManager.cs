@@ -71,14 +71,14 @@ public static class FsJSONManager {
 
     /// <summary>
     /// Line comments go first, from "//" through the newline. A "//" inside a string value, such as
-    /// a URL, is also cut.
+    /// a URL, is kept.
     /// </summary>
     private static string RemoveComments(string text) {
-        int p = text.IndexOf("//");
+        int p = IndexOfLineComment(text);
         while (p != -1) {
             int idx = text.IndexOf('\n', p);
             text = idx == -1 ? text.Remove(p) : text.Remove(p, idx - p + 1);
-            p = text.IndexOf("//");
+            p = IndexOfLineComment(text);
         }
 
         p = text.IndexOf("/*");
@@ -100,5 +100,24 @@ public static class FsJSONManager {
         }
 
         return text;
+    }
+
+    private static int IndexOfLineComment(string text) {
+        bool inString = false;
+        for (int i = 0; i < text.Length; i++) {
+            char c = text[i];
+            if (inString) {
+                if (c == '\\') {
+                    i++;
+                } else if (c == '"') {
+                    inString = false;
+                }
+            } else if (c == '"') {
+                inString = true;
+            } else if (c == '/' && i + 1 < text.Length && text[i + 1] == '/') {
+                return i;
+            }
+        }
+        return -1;
     }
 }
