@@ -116,6 +116,7 @@ public class GUIManager : MonoBehaviour
     /// Colour of the fade image before a Flash, restored by EndFlash.
     /// </summary>
     private Color lastColor;
+    private bool flashPending;
 
     #endregion Fields
 
@@ -601,7 +602,8 @@ public class GUIManager : MonoBehaviour
         }
 
         // Starts from fully transparent, so a fade that is already partway through restarts from
-        // clear.
+        // clear. A running fade is completed first, so its callbacks run before this one starts.
+        fade.DOKill(true);
         color.a = 0f;
         fade.color = color;
         HUDSPanel.HideAll();
@@ -660,15 +662,16 @@ public class GUIManager : MonoBehaviour
 
     /// <summary>
     /// Ignored during a fade. Otherwise it shows a solid colour for the duration and then restores
-    /// the previous colour. A second Flash before EndFlash would save the flash colour as
-    /// lastColor.
+    /// the previous colour. A second Flash before EndFlash keeps the colour saved by the first
+    /// one.
     /// </summary>
     public void Flash(Color color, float duration = 0.5f)
     {
         if (!this.Fading)
         {
             this.fade.enabled = true;
-            this.lastColor = this.fade.color;
+            if (!this.flashPending) this.lastColor = this.fade.color;
+            this.flashPending = true;
             this.fade.color = color;
             DOVirtual.DelayedCall(duration, this.EndFlash);
         }
@@ -676,6 +679,7 @@ public class GUIManager : MonoBehaviour
 
     private void EndFlash()
     {
+        this.flashPending = false;
         this.fade.color = this.lastColor;
         this.fade.enabled = false;
     }
