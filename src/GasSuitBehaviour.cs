@@ -109,6 +109,7 @@ public class GasSuitBehaviour : EnemyBehaviour
         LookToPosition(transform.position + (Vector3)direction);
         enemyAnimator.SetTrigger("Attacking");
         StopEnemy();
+        gasCone.transform.up = direction;
     }
 
     public void AttackWill()
@@ -140,8 +141,7 @@ public class GasSuitBehaviour : EnemyBehaviour
         gasArea.transform.position = gasAreaSpawner.position;
         GasAreaEffect gasEffect = gasArea.GetComponent<GasAreaEffect>();
         gasEffect.InitEnemy(this);
-        // The cloud drifts along the cone's current facing. After AttackRandom the cone keeps its
-        // last aim, since only AttackWill turns it.
+        // The cloud drifts along the cone's current facing, as set by AttackWill or AttackRandom.
         gasEffect.movementDirection = gasCone.transform.up;
         // Shifts the collider 10 units back from the direction of travel.
         gasArea.GetComponent<Collider2D>().offset = -gasEffect.movementDirection * 10f;
