@@ -106,6 +106,8 @@ public class GasSuitFamiliar : FamiliarBase {
                 if (enemy == null) {
                     enemy = enemiesOnSight.GetRandom();
                 }
+            } else {
+                enemy = null;
             }
         }
 
