@@ -260,9 +260,8 @@ public class GoldMimic : Mimic
 					MoonlighterEffect.Create(this.effectOnAttack, HeroMerchant.Instance.gameObject,
 						this.enemy.enemyStats);
 				}
-				// Damage may be dealt twice on one contact when not spinning: once here and once
-				// below.
-				if (this.enemy.enemyStats.isAlive)
+				// Spinning contact deals its damage here; other contact deals it once below.
+				if (this.isAttackSpinning && this.enemy.enemyStats.isAlive)
 				{
 					HeroMerchant.Instance.DealDamageToPlayer(
 						this.enemy.enemyStats.strength,
