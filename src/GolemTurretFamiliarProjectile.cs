@@ -68,6 +68,10 @@ public class GolemTurretFamiliarProjectile : MonoBehaviour
     
       public void OnTriggerEnter2D(Collider2D other)
     {
+        if (gameObject.GetComponent<BoxCollider2D>().isTrigger)
+        {
+            return;
+        }
         if (other.gameObject.GetComponent<Enemy>() != null || other.gameObject.GetComponent<EnemyDamageReceiver>() != null)
         {
             CheckEnemyHit(other.gameObject);
