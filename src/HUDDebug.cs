@@ -475,9 +475,9 @@ public class HUDDebug : MonoBehaviour
     {
         _gameSlotNumberText = GUILayout.TextField(_gameSlotNumberText);
         int slot = -1;
-        // The buttons below are enabled for empty text or an integer. slot keeps -1 unless the
-        // text parses.
-        GUI.enabled = string.IsNullOrEmpty(_gameSlotNumberText) || int.TryParse(_gameSlotNumberText, out slot);
+        // The slot buttons below are enabled only for non-empty text that parses as an integer. slot
+        // keeps -1 unless the text parses.
+        GUI.enabled = !string.IsNullOrEmpty(_gameSlotNumberText) && int.TryParse(_gameSlotNumberText, out slot);
         if (GUILayout.Button("Reset Slot"))
         {
             GameManager.Instance.ResetSlot(slot);
@@ -495,6 +495,8 @@ public class HUDDebug : MonoBehaviour
         if (GUILayout.Button("End Game"))
             GameManager.Instance.gameSaveData.gameSlots[slot].culturesDefeated = 63;
 
+        // Do Save needs no slot, so it stays enabled for empty text.
+        GUI.enabled = GUI.enabled || string.IsNullOrEmpty(_gameSlotNumberText);
         if (GUILayout.Button("Do Save"))
         {
             if (GameManager.Instance.CanSave)
