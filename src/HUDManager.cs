@@ -181,8 +181,8 @@ public class HUDManager : MonoBehaviour {
 	public bool IsHUDHiddenExceptMoney()
 	{
 		return HeroInfo.enabled && 
-				WillHealthBarInfo.enabled && 
-				!GoldInfo.enabled &&
+				!WillHealthBarInfo.enabled && 
+				GoldInfo.enabled &&
 			   !AbilityPanel.enabled && 
 			   !MiniMap.enabled && 
 			   !BagInfo.enabled && 
