@@ -157,7 +157,7 @@ public class HawkerPanel : InventoryPanel
                 {
                     DisableDialog();
                 }
-                else
+                else if (_selectedSlotToBuy != null && _selectedSlotToBuy.item != null)
                 {
 
 					// This price calculation is repeated in ItemSelector_OnSelectedSlotChange and
