@@ -161,9 +161,11 @@ public partial class HeroMerchantController : MonoBehaviour
             }
         }
 
-        // Unlike the guarded calls above, this runs even when weaponAnimator is null, so the
-        // weapon animator must exist here.
-        weaponAnimator.SetInteger("ComboCounter", comboCounter);
+        // Like the guarded calls above, this is skipped when weaponAnimator is null.
+        if (weaponAnimator)
+        {
+            weaponAnimator.SetInteger("ComboCounter", comboCounter);
+        }
 
         IncreaseComboCounter();
 
@@ -404,11 +406,14 @@ public partial class HeroMerchantController : MonoBehaviour
         
         Debug.Log("Enabling move input after secondary attack");
         
-        // These run even when weaponAnimator is null, unlike the guarded uses above.
-        weaponAnimator.SetBool("SecondaryAttackUp", false);
-        weaponAnimator.SetBool("SecondaryAttackDown", false);
-        weaponAnimator.SetBool("SecondaryAttackLeft", false);
-        weaponAnimator.SetBool("SecondaryAttackRight", false);
+        // These are skipped when weaponAnimator is null, like the guarded uses above.
+        if (weaponAnimator)
+        {
+            weaponAnimator.SetBool("SecondaryAttackUp", false);
+            weaponAnimator.SetBool("SecondaryAttackDown", false);
+            weaponAnimator.SetBool("SecondaryAttackLeft", false);
+            weaponAnimator.SetBool("SecondaryAttackRight", false);
+        }
         ResetCurrentWeaponAnimator();
         ResetCharacterMainAttacks();
 
