@@ -600,7 +600,7 @@ public partial class HeroMerchantController : MonoBehaviour {
 	public bool CheckIfPlayerIsInASunkenObstacle(){
 		Vector2 actualPos = transform.position + Constants.GetFloat("merchantColliderYOffset") * Vector3.up;
 		Vector2 size = Vector2.one;
-		var collider2D = Physics2D.OverlapBox(actualPos + Vector2.one * 2.5f, size, 0f, holesMask); 
+		var collider2D = Physics2D.OverlapBox(actualPos, size, 0f, holesMask); 
 		return collider2D != null;
 	}
 
