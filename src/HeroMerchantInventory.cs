@@ -810,8 +810,8 @@ public class HeroMerchantInventory : MonoBehaviour
     /// <summary>
     /// Scans from start for the first placeable slot. An empty slot takes the whole stack. An
     /// existing stack is topped up, and the leftover is retried from the next index. For example, a
-    /// quantity of 7 into a stack with 4 free leaves 3 to place further on. Returns true once the
-    /// first slot is used, even if a leftover found no room.
+    /// quantity of 7 into a stack with 4 free leaves 3 to place further on. Returns false if a
+    /// leftover found no room; the part already merged stays.
     /// </summary>
     public bool TryAddItem( ItemStack item, int start = 0 ) {
 
@@ -841,7 +841,7 @@ public class HeroMerchantInventory : MonoBehaviour
                     tStack.Quantity += finalAdded;
                     OnItemChanged?.Invoke(i);
                     if (item.Quantity > 0) {
-                        TryAddItem(item, i + 1);
+                        return TryAddItem(item, i + 1);
                     }
                 }
 
@@ -911,8 +911,7 @@ public class HeroMerchantInventory : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the master is used: quantity and start are not forwarded, so this removes one unit from
-    /// the first match.
+    /// Removes by the stack's master, forwarding quantity and start.
     /// </summary>
     public bool TryRemoveItem( GameObject itemGO, int quantity = 1, int start = 0 ) {
         if (itemGO == null) {
@@ -924,13 +923,12 @@ public class HeroMerchantInventory : MonoBehaviour
             return false;
         }
 
-        return TryRemoveItem(stack.master);
+        return TryRemoveItem(stack.master, quantity, start);
     }
 
     /// <summary>
     /// A quantity of zero or less succeeds without touching anything. An emptied stack is cleared
-    /// and destroyed only after the remainder is removed successfully, by recursing from the same
-    /// index.
+    /// and destroyed before the remainder is removed, by recursing from the same index.
     /// </summary>
     public bool TryRemoveItem( ItemMaster master, int quantity = 1, int start = 0 ) {
         if (quantity <= 0) {
@@ -967,22 +965,16 @@ public class HeroMerchantInventory : MonoBehaviour
         if (stack.Quantity > 0) {
             return true;
         }
-        if (TryRemoveItem(master, quantity - finalQty, slotIndex)) {
-            if (curSlot != null)
-            {
-                // Clears the slot directly instead of through SetItem, so no removal events fire
-                // and _itemIndex keeps this index.
-                curSlot.SetItem(null);
-            }
-            else
-            {
-                SetEquippedItemByType(null, (EquipmentSlot)slotIndex);
-            }
-            Destroy(stack.gameObject);
-            return true;
+        if (curSlot != null)
+        {
+            SetItem(null, slotIndex);
         }
-
-        return false;
+        else
+        {
+            SetEquippedItemByType(null, (EquipmentSlot)slotIndex);
+        }
+        Destroy(stack.gameObject);
+        return TryRemoveItem(master, quantity - finalQty, slotIndex);
     }
 
     public bool TryRemoveItem(ItemStack stack, int start = 0)
@@ -1100,7 +1092,7 @@ public class HeroMerchantInventory : MonoBehaviour
             int slot = -1;
             EquipmentItemMaster em = item as EquipmentItemMaster;
             if (em != null) {
-                slot =  (int)em.equipmentSlot;
+                slot = GetFirstEquippedIndexEqualTo(em);
             }
 
             if (slot != -1) {
@@ -1232,7 +1224,7 @@ public class HeroMerchantInventory : MonoBehaviour
 
     public void SetWeaponSet( int set, ItemStack weapon, ItemStack ability ) {
 
-        if (set == 1) {
+        if (set == 0) {
             SetEquippedItemByType(weapon, EquipmentSlot.Weapon1);
             SetEquippedItemByType(ability, EquipmentSlot.Ability1);
         }
