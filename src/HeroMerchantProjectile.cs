@@ -168,7 +168,7 @@ public class HeroMerchantProjectile : MonoBehaviour
 		    || other.gameObject.CompareTag("SoftEnemy") 
             || other.gameObject.CompareTag("HardEnemy"))
 		{
-		    // Pausing the tween stops steering and the scheduled DestroyNow. Making the collider a
+		    // Killing the tween stops steering and the scheduled DestroyNow. Making the collider a
 		    // trigger stops further collision callbacks while the crash animation plays.
 		    alreadyHit = true;
             
@@ -176,7 +176,7 @@ public class HeroMerchantProjectile : MonoBehaviour
 
             projectileAnimator.SetTrigger("ProjectileCrashed");
 
-		    flyingMove.Pause();
+		    flyingMove.Kill();
 		    
 		    gameObject.GetComponent<BoxCollider2D>().isTrigger = true;
 		    
