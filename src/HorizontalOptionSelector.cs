@@ -40,8 +40,10 @@ public class HorizontalOptionSelector : Selectable
         
         // A paused, reusable 5-unit yoyo nudge. SetUpdate(true) keeps it running while time is
         // scaled down or paused.
-        m_RightArrowAnimation = rightArrow.DOAnchorPos(rightArrow.anchoredPosition + Vector2.right * 5, 0.1f).SetLoops(2, LoopType.Yoyo).SetUpdate(true).Pause().SetAutoKill(false).SetRecyclable(true);
-        m_LeftArrowAnimation = leftArrow.DOAnchorPos(leftArrow.anchoredPosition + Vector2.left * 5, 0.1f).SetLoops(2, LoopType.Yoyo).SetUpdate(true).Pause().SetAutoKill(false).SetRecyclable(true);
+        if (rightArrow)
+            m_RightArrowAnimation = rightArrow.DOAnchorPos(rightArrow.anchoredPosition + Vector2.right * 5, 0.1f).SetLoops(2, LoopType.Yoyo).SetUpdate(true).Pause().SetAutoKill(false).SetRecyclable(true);
+        if (leftArrow)
+            m_LeftArrowAnimation = leftArrow.DOAnchorPos(leftArrow.anchoredPosition + Vector2.left * 5, 0.1f).SetLoops(2, LoopType.Yoyo).SetUpdate(true).Pause().SetAutoKill(false).SetRecyclable(true);
     }
 
     public void SetOptions(IEnumerable<string> options, int selectIndex = 0)
