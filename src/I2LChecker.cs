@@ -51,7 +51,11 @@ public class I2LChecker : MonoBehaviour {
 				currentLanguageChecking = LocalizationManager.GetAllLanguages(true)[j];
 				// A translation is checked piece by piece, split at each "(n)" marker, so tags
 				// must close within each piece.
-				List<string> splitStrings = SplitLabelsForDialogs(LocalizationManager.Sources[0].mTerms[i].Languages[languagesIndex[j]]);
+				string[] termLanguages = LocalizationManager.Sources[0].mTerms[i].Languages;
+				if(languagesIndex[j] < 0 || languagesIndex[j] >= termLanguages.Length || termLanguages[languagesIndex[j]] == null){
+					continue;
+				}
+				List<string> splitStrings = SplitLabelsForDialogs(termLanguages[languagesIndex[j]]);
 				for(int k = 0; k < splitStrings.Count; k++){
 					CheckLine(splitStrings[k]);
 				}
