@@ -107,7 +107,7 @@ public class InfoPopUp : Panel
 
     Debug.Add("currentSelected: {0}", EventSystem.current ? EventSystem.current.name : "NULL");
 
-    if (EventSystem.current == _instance.buttonCancel || EventSystem.current == _instance.buttonAccept)
+    if (EventSystem.current && (EventSystem.current.currentSelectedGameObject == _instance.buttonCancel.gameObject || EventSystem.current.currentSelectedGameObject == _instance.buttonAccept.gameObject))
     {
       EventSystem.current.SetSelectedGameObject(null);
     }
@@ -115,6 +115,7 @@ public class InfoPopUp : Panel
     // Restoring the selection and the bool callback wait 0.2 s, the same length as the fade out.
     // Because of that wait, OnAccept and OnCancel can set _accepted after calling Hide and the
     // callback still sees it.
+    Action<bool> boolCallback = _instance._boolCallback;
     DOVirtual.DelayedCall(0.2f, delegate
     {
       if (_selectedGameObjectBefore)
@@ -124,9 +125,9 @@ public class InfoPopUp : Panel
         _selectedGameObjectBefore = null;
       }
 
-      if (_instance._boolCallback != null)
+      if (boolCallback != null)
       {
-        _instance._boolCallback(_instance._accepted);
+        boolCallback(_instance._accepted);
       }
 
       Debug.Print();
@@ -144,9 +145,9 @@ public class InfoPopUp : Panel
     _boolCallback = callback;
     _callback = null;
 
-    Resize(text);
-
     text = Regex.Unescape(text);
+
+    Resize(text);
 
     textInfo.text = text;
   }
@@ -163,9 +164,9 @@ public class InfoPopUp : Panel
     _callback = callback;
     _boolCallback = null;
 
-    Resize(text);
-
     text = Regex.Unescape(text);
+
+    Resize(text);
 
     textInfo.text = text;
 
