@@ -359,8 +359,8 @@ public class InventorySlotGUI : MonoBehaviour
 	{
 		if (selector != null)
 			selector.gameObject.SetActive(false);
-        // Leaving the panel drops the swap origin but keeps swapItem.
-        if (tooltip != null)
+        // Leaving the panel drops the swap origin only when no item is held.
+        if (tooltip != null && swapItem == null)
             swapOrigin = null;
 		
 		if (_animateArrowsTween != null)
@@ -914,9 +914,11 @@ public class InventorySlotGUI : MonoBehaviour
 
 		// Re-fits the particle shape to the tooltip every 0.1 s, because the tooltip size can
 		// change after the text is laid out. HideTooltip kills this loop.
-		_refreshTooltipParticlesTween = DOVirtual.DelayedCall(0.1f, RefreshTooltipParticles, true).OnComplete(() =>
+		Tween refreshTween = null;
+		refreshTween = _refreshTooltipParticlesTween = DOVirtual.DelayedCall(0.1f, RefreshTooltipParticles, true).OnComplete(() =>
 			{
-				_refreshTooltipParticlesTween = null;
+				if (_refreshTooltipParticlesTween == refreshTween)
+					_refreshTooltipParticlesTween = null;
 			});
 
 		tooltip.SetActive(true);
@@ -942,9 +944,11 @@ public class InventorySlotGUI : MonoBehaviour
 
 		shape.scale = rectSize * 0.98f;
 
-		_refreshTooltipParticlesTween = DOVirtual.DelayedCall(0.1f, RefreshTooltipParticles, true).OnComplete(() =>
+		Tween refreshTween = null;
+		refreshTween = _refreshTooltipParticlesTween = DOVirtual.DelayedCall(0.1f, RefreshTooltipParticles, true).OnComplete(() =>
 			{
-				_refreshTooltipParticlesTween = null;
+				if (_refreshTooltipParticlesTween == refreshTween)
+					_refreshTooltipParticlesTween = null;
 			});
     }
 
@@ -1090,6 +1094,7 @@ public class InventorySlotGUI : MonoBehaviour
 				if (!HeroMerchant.Instance.heroMerchantInventory.TryAddItem(swapItem))
 				{
 					swapItem.Drop(HeroMerchant.Instance.transform.position, 30);
+					canDestroy = true;
 				}
 				else
 				{
