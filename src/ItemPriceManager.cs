@@ -145,9 +145,9 @@ public class ItemPriceManager : ScriptableObject , ISerializationCallbackReceive
                     break;
                 case ItemPriceValoration.Expensive:
                     mustSave = item.unitSellingPrice < lastUnitPrice;
-                    // Unlike TooExpensive, this keeps the highest price rated Expensive, even
-                    // though mustSave reports a lower one.
-                    lastUnitPrice = Mathf.Max(lastUnitPrice, item.unitSellingPrice);
+                    // Like TooExpensive, this keeps the lowest price rated Expensive, and a stored
+                    // 0 means none has been seen yet.
+                    lastUnitPrice = (lastUnitPrice > 0) ? Mathf.Min(lastUnitPrice, item.unitSellingPrice) : item.unitSellingPrice;
                     break;
                 case ItemPriceValoration.TooExpensive:
                     mustSave = lastUnitPrice <= 0 || item.unitSellingPrice < lastUnitPrice;
