@@ -365,9 +365,8 @@ public class ItemSelector : MonoBehaviour
         }
         _pageRowOffset = 0;
 
-        // Moves by a full page without clamping against _maxStartIndex; RefreshCurrentItems only
-        // clamps at zero for the slot contents.
-        _startIndex -= size;
+        // Moves by up to a full page, stopping at zero; _maxStartIndex is not checked here.
+        _startIndex = Mathf.Max(_startIndex - size, 0);
         RefreshCurrentItems(_startIndex);
     }
 
@@ -382,7 +381,7 @@ public class ItemSelector : MonoBehaviour
         }
         _pageRowOffset = 0;
 
-        _startIndex += size;
+        _startIndex = Mathf.Min(_startIndex + size, _maxStartIndex);
         RefreshCurrentItems(_startIndex);
     }
 
