@@ -380,11 +380,9 @@ public class ItemStack : MonoBehaviour
     public void MergeWith(ItemStack other)
     {
         if (CanStackWith(other)) {
-            // This uses master.maxStack, not MaxStack, so a fixed stack size from an
-            // InventorySlotAction effect is ignored here; if the stack is already over
-            // master.maxStack, freeStack is negative and canAdd moves quantity from this stack
-            // back into other.
-            int freeStack = master.maxStack - Quantity;
+            // This uses MaxStack, so a fixed stack size from an InventorySlotAction effect is
+            // respected here.
+            int freeStack = MaxStack - Quantity;
             var canAdd = Mathf.Min(other.Quantity, freeStack);
 
             other.Quantity -= canAdd;
