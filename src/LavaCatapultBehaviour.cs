@@ -133,6 +133,7 @@ public class LavaCatapultBehaviour : EnemyBehaviour
 
     public void EndRunOverAttack()
     {
+        CancelInvoke("EndRunOverAttack");
         // The catapult becomes very heavy while it stops, then falls back to its stat weight.
         SetEnemyMass(9999.0f);
 
@@ -208,7 +209,10 @@ public class LavaCatapultBehaviour : EnemyBehaviour
     public void OnCollisionEnter2D(Collision2D other)
     {
         // Any collision, not only with the player, ends the charge.
-        EndRunOverAttack();
+        if (enemyState == EnemyState.PursuingPlayer)
+        {
+            EndRunOverAttack();
+        }
 
         if (other.gameObject.CompareTag("Player") && canDamagePlayer)
         {
