@@ -119,6 +119,7 @@ public class MagicianPuppetBehaviour : EnemyBehaviour
 
             MasterAudio.PlaySound("desert_dungeon_magician_puppet_move");
         }
+        else DOVirtual.DelayedCall(0.4f, EndDash, false);
 
         if (timesMoved == fireAfterMoves - 1) enemyAnimator.SetTrigger("endDash");
 
