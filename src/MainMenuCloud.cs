@@ -31,7 +31,7 @@ public class MainMenuCloud : MonoBehaviour {
 		SetCloudRightXCoord();
 		// The int overload of Random.Range excludes the maximum, so each leg lasts 60 to 179 whole
 		// seconds.
-		moveTween = gameObject.GetComponent<RectTransform>().DOMoveX(minXPos, Random.Range(minTime, maxTime)).OnComplete(MoveRight);
+		moveTween = gameObject.GetComponent<RectTransform>().DOLocalMoveX(minXPos, Random.Range(minTime, maxTime)).OnComplete(MoveRight);
 		moveTween.SetEase(Ease.Linear);
 	}
 
@@ -39,7 +39,7 @@ public class MainMenuCloud : MonoBehaviour {
 		moveDirection = StartScreenCloudMoveDirection.Right;
 		SetCloudInRandomYCoord();
 		SetCloudLeftXCoord();
-		moveTween = gameObject.GetComponent<RectTransform>().DOMoveX(maxXPos, Random.Range(minTime, maxTime)).OnComplete(MoveLeft);
+		moveTween = gameObject.GetComponent<RectTransform>().DOLocalMoveX(maxXPos, Random.Range(minTime, maxTime)).OnComplete(MoveLeft);
 		moveTween.SetEase(Ease.Linear);
 	}
 

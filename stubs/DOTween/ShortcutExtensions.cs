@@ -133,6 +133,16 @@ namespace DG.Tweening
 			return Vector3Tween(target, () => target.localPosition, x => target.localPosition = x, endValue, duration, snapping);
 		}
 
+		public static TweenerCore<float, float, FloatOptions> DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
+		{
+			return FloatTween(target, () => target.localPosition.x, x =>
+			{
+				Vector3 p = target.localPosition;
+				p.x = x;
+				target.localPosition = p;
+			}, endValue, duration, snapping);
+		}
+
 		public static TweenerCore<float, float, FloatOptions> DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
 		{
 			return FloatTween(target, () => target.localPosition.y, y =>
