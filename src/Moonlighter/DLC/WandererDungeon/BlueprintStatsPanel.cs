@@ -140,6 +140,10 @@ namespace Moonlighter.DLC.WandererDungeon
             else
             {
                 itemMaster = slot.item as TrickWeaponMaster;
+                if (itemMaster == null)
+                {
+                    return;
+                }
 
                 var strengthModifiersPerLevel = Constants.GetFloatArray("trickWeaponsPerLevelStrength");
                 var currentDungeonLevel = DungeonManager.Instance.level;
