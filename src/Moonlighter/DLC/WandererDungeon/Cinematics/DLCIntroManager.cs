@@ -1034,6 +1034,7 @@ namespace Moonlighter.DLC.WandererDungeon.Cinematics
 
 		private void ReturnPopUp(Animator popUp)
 		{
+			popUp.gameObject.SetActive(false);
 			popUpPool.Add(popUp.gameObject);
 		}
 		
