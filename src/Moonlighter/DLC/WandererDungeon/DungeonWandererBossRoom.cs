@@ -67,6 +67,7 @@ namespace Moonlighter.DLC.WandererDungeon
 			CameraManager.Instance.followForwardPlayer = false;
 			
 			HeroMerchant.Instance.heroMerchantController.TeleportTo(transform.position);
+			HeroMerchant.OnDie -= OnWillDeath;
 			HeroMerchant.OnDie += OnWillDeath;
 
 			// Read before base.EnterRoom, which may mark the room visited and would hide that this
