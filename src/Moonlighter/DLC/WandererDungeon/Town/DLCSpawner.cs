@@ -30,6 +30,14 @@ namespace Moonlighter.DLC.WandererDungeon.Town
         /// done.
         /// </summary>
         static int _operations = 0;
+
+        private int _pendingOperations = 0;
+
+        private void OnDestroy()
+        {
+            _operations -= _pendingOperations;
+            _pendingOperations = 0;
+        }
         
         private IEnumerator Start()
         {
@@ -73,6 +81,7 @@ namespace Moonlighter.DLC.WandererDungeon.Town
                 // Counted only after the request is created, so a missing content handle never
                 // marks anything as pending.
                 _operations++;
+                _pendingOperations++;
                 yield return request;
                 
                 if (request != null && request.asset)
@@ -91,6 +100,7 @@ namespace Moonlighter.DLC.WandererDungeon.Town
                     spawnSuccess = true;
                 }
 
+                _pendingOperations--;
                 _operations--;
             }
 
