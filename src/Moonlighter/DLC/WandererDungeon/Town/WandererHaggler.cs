@@ -79,6 +79,9 @@ namespace Moonlighter.DLC.WandererDungeon.Town {
                 OpenGUIPanel();
             } else {
                 yield return StartCoroutine(ShowEmptyStockText());
+                GUIManager.Instance.AllowPanelChange();
+                trigger.UnblockInteraction();
+                _isActionable = true;
             }
 
             yield return StartCoroutine(EndDialogFlow());
