@@ -538,9 +538,12 @@ namespace Moonlighter.DLC.WandererDungeon
                 var item = equipmentItems[i];
                 if (item != null)
                 {
-                    // No null check here, unlike the bag loop, so every equipped item must have a
-                    // +2 variant.
+                    // Equipped items with no +2 variant are left untouched, as in the bag loop.
                     ItemMaster upgradedItem = ItemDatabase.GetItemByName(item.master.name, 2);
+                    if (upgradedItem == null)
+                    {
+                        continue;
+                    }
                     ItemStack newItem = ItemStack.Create(upgradedItem, 1);
                     
                     if (newItem.master is EquipmentItemMaster)
