@@ -43,6 +43,7 @@ namespace Moonlighter.DLC.WandererDungeon
             {
                 trigger.onExecuteAction = onExecute;
                 BuildUnlockedFloorsDict();
+                _isActionable = true;
             }
             else
             {
