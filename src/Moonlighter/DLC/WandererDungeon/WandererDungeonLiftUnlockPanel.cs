@@ -463,14 +463,14 @@ namespace Moonlighter.DLC.WandererDungeon
         /// <summary>
         /// This trims a slot down to the needed quantity and returns the surplus to the bag as a
         /// cloned stack. For example, 5 in the slot with 3 needed sends 2 back and leaves 3. A slot
-        /// holding fewer than needed gives a negative difference, which would clone a negative
-        /// quantity, so callers only call this when the slot holds more or right after a placement.
+        /// holding fewer than needed gives a negative difference, and such a slot is left as it
+        /// is.
         /// </summary>
         private static void FixExceedOfItems(InventorySlotGUI slot, int neededQuantity)
         {
             int quantityDif = slot.quantity - neededQuantity;
             ItemStack originalStack = slot.itemStack;
-            if (quantityDif == 0 || originalStack == null)
+            if (quantityDif <= 0 || originalStack == null)
                 return;
 
             var stackAux = originalStack.Clone(howMany: quantityDif);            
@@ -534,15 +534,15 @@ namespace Moonlighter.DLC.WandererDungeon
         }
 
         /// <summary>
-        /// An occupied destination is cleared before its stack is added back to the bag. The clear
-        /// only drops the slot's reference; the stack object itself is what gets re-added.
+        /// An occupied destination has its stack added back to the bag before the slot is cleared.
+        /// The clear only drops the slot's reference; the stack object itself is what gets re-added.
         /// </summary>
         private void AddItemToLiftSlot(InventorySlotGUI source, InventorySlotGUI destination)
         {
             if (destination.itemStack != null)
             {
-                ClearSlot(destination);
                 AddItemToInventory(destination);
+                ClearSlot(destination);
             }
             destination.SetItemStack(source.itemStack);
         }
