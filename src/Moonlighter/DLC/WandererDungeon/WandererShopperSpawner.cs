@@ -554,11 +554,11 @@ namespace Moonlighter.DLC.WandererDungeon
             HeroMerchantStats heroMerchantStats = HeroMerchant.Instance.heroMerchantStats;
             int goldCost = _activeRecipe.labourCostGold;
             // Assumes the recipe has a "Slime Drop" ingredient; Find would return null otherwise.
-            // The check compares one unit's cost even when more are chosen.
+            // The check compares the cost of the whole chosen quantity.
             int slimeCost = _activeRecipe.ingredients.Find(x => x.itemName == "Slime Drop").quantity;
 
-            bool hasEnoughGold = heroMerchantStats.gold.Value >= goldCost;
-            bool hasEnoughSlimeCoins = heroMerchantStats.slimeCoins.Value >= slimeCost;
+            bool hasEnoughGold = heroMerchantStats.gold.Value >= goldCost * _quantityToCraft;
+            bool hasEnoughSlimeCoins = heroMerchantStats.slimeCoins.Value >= slimeCost * _quantityToCraft;
             bool hasEnough = hasEnoughGold && hasEnoughSlimeCoins;
 
             if (hasEnough)
