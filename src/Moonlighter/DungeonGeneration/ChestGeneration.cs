@@ -243,12 +243,13 @@ namespace Moonlighter.DungeonGeneration
 
         /// <summary>
         /// Moves each filled slot to a random empty slot; indices already filled by a move are
-        /// skipped so an item is not moved twice. Needs at least one empty slot whenever an item is
-        /// moved, or the inner loop never ends.
+        /// skipped so an item is not moved twice. A list with no empty slot is left in its order.
         /// </summary>
         private static void Shuffle(List<ItemStack> content)
         {
             List<int> filled = new List<int>();
+            if (!content.Exists(x => x == null))
+                return;
             for (int i = 0; i < content.Count; i++)
             {
                 if (filled.Contains(i))
