@@ -28,7 +28,7 @@ namespace Moonlighter.DungeonGeneration
         /// repeating on a floor.
         /// </summary>
         private static readonly List<string> SpawnsUsedInTheRun = new List<string>();
-        private int _lastFloorVisited = 0;
+        private static int _lastFloorVisited = 0;
         /// <summary>
         /// Keyed by dungeon level; a level with no entry makes the lookup in Awake throw.
         /// </summary>
@@ -101,7 +101,7 @@ namespace Moonlighter.DungeonGeneration
         private void CreateEnemy(string enemyPrefabName)
         {
             var level = DungeonManager.Instance.level;
-            if(level <= _lastFloorVisited)
+            if(level < _lastFloorVisited)
             {
                 SpawnsUsedInTheRun.Clear();
             }
