@@ -29,9 +29,9 @@ namespace Moonlighter.Shop
             for (int i = 0; i < visitorGeneration.Count; i++)
             {
                 VisitorGenerationParams v = visitorGeneration[i];
-                // Strict comparison: an entry needs minShopLvl below the level and must be a
-                // Thief.
-                if (v.minShopLvl < shopLevel && v.agent is Thief)
+                // Inclusive comparison: an entry needs minShopLvl at or below the level and must
+                // be a Thief.
+                if (v.minShopLvl <= shopLevel && v.agent is Thief)
                     _validVisitors.AddItem(v.agent, v.weight);
             }
         }
