@@ -64,6 +64,7 @@ namespace Moonlighter.Weapons
                 heroMerchant.heroMerchantController.SetArmorAnimatorSpeed(1f + shootingSpeedIncrement / 100f);
                 heroMerchant.heroMerchantController.SetWeaponAnimatorSpeed(1f + shootingSpeedIncrement / 100f);
 
+                damageCall.Kill();
                 // Waits one length of the current clip; the clip length is read after the speed
                 // change, so the wait does not shrink with the speedup.
                 damageCall = DOVirtual.DelayedCall(
