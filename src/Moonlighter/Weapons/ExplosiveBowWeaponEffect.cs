@@ -38,6 +38,7 @@ namespace Moonlighter.Weapons
 
         protected override void RemoveFromHeroMerchant()
         {
+            DisableEffect();
             base.RemoveFromHeroMerchant();
         }
 
@@ -83,8 +84,11 @@ namespace Moonlighter.Weapons
             damageCall.Kill();
             Weapon.OnMainAttackUsed -= AttackUsed;
             // Restores the saved prefab and clears the reference so it is not held after removal.
-            trickWeapon._attackArrowPrefab = previousBowProjectile;
-            previousBowProjectile = null;
+            if (previousBowProjectile != null)
+            {
+                trickWeapon._attackArrowPrefab = previousBowProjectile;
+                previousBowProjectile = null;
+            }
         }
     }
 }
