@@ -148,6 +148,7 @@ namespace Moonlighter.Weapons
 
         private void DisableEffect()
         {
+            Weapon.OnMainAttackUsed -= AttackUsed;
             damageCall.Kill();
         }
     }
