@@ -91,17 +91,16 @@ namespace Moonlighter.Weapons
         }
 
         /// <summary>
-        /// Health is charged for any weapon's main attack, since the damage comes before the
-        /// trick-weapon check.
+        /// Health is charged only for the trick weapon's main attack.
         /// </summary>
         public void AttackUsed(Weapon weapon)
         {
-            //Damage player
-            heroMerchant.DealDamageToPlayer(((int)heroMerchant.heroMerchantStats.currentHealth.maxValue * percentHealthDownToDamage / 100)
-                , $"Effect", HeroMerchant.DamageType.Self);
-
             if (weapon is TrickWeapon && weapon == trickWeapon)
             {
+                //Damage player
+                heroMerchant.DealDamageToPlayer(((int)heroMerchant.heroMerchantStats.currentHealth.maxValue * percentHealthDownToDamage / 100)
+                    , $"Effect", HeroMerchant.DamageType.Self);
+
                 //Increase animation speeds
                 heroMerchant.heroMerchantController.characterAnimator.speed =
                     1f + percentSpeedToAdd / 100f;
@@ -110,6 +109,7 @@ namespace Moonlighter.Weapons
                 heroMerchant.heroMerchantController.SetArmorAnimatorSpeed(1f + percentSpeedToAdd / 100f);
                 heroMerchant.heroMerchantController.SetWeaponAnimatorSpeed(1f + percentSpeedToAdd / 100f);
 
+                damageCall.Kill();
                 // Same clip-length wait as the composite bow; the speeds go back to the shared
                 // default when it ends.
                 damageCall = DOVirtual.DelayedCall(
@@ -185,7 +185,7 @@ namespace Moonlighter.Weapons
             else if (hitGameobject.CompareTag("EnemyDamageReceiver"))
             {
                 EnemyDamageReceiver enemyDamageRe = hitGameobject.GetComponent<EnemyDamageReceiver>();
-                Enemy closestEnemyToTrickedEnemy = FindClosestEnemyToEnemy(hitGameobject);
+                Enemy closestEnemyToTrickedEnemy = enemyDamageRe ? FindClosestEnemyToEnemy(enemyDamageRe.gameObjectToAdvise.enemy.gameObject) : null;
                 if (enemyDamageRe && closestEnemyToTrickedEnemy)
                 {
                     //First effect: We set electrified to the enemy hitted by Mechanic Big Sword
