@@ -165,8 +165,7 @@ namespace Moonlighter.Weapons
                     break;
             }
 
-            // When blocked, the spawn point is pushed 20 units further in the facing direction. It
-            // does not move back to the hit point, which is left unused.
+            // When blocked, the spawn point ends up at the hit point on the obstacle.
             if (obstacledOnSight)
             {
                 switch (heroMerchant.heroMerchantController.heroDirection)
@@ -187,6 +186,7 @@ namespace Moonlighter.Weapons
                         pos += new Vector3(20f, 0);
                         break;
                 }
+                pos = new Vector3(hitPosition.x, hitPosition.y, pos.z);
             }
 
             var projectile = Instantiate(projectilePrefab, pos, Quaternion.identity);
