@@ -452,7 +452,11 @@ public class MoonlighterConsoleDebugPanel : MonoBehaviour
 
 		// The bundle for this page's culture was stored by LoadBundle when the page was selected,
 		// so spawning relies on that load having finished.
-		var bundle = _bundlePerCulture[culture];
+		AssetBundle bundle;
+		if (!_bundlePerCulture.TryGetValue(culture, out bundle) || bundle == null)
+		{
+			return;
+		}
 		var enemyPrefab = AssetBundleUtils.LoadAssetContaining<GameObject>(bundle, enemyPath);
 		if (enemyPrefab)
 		{
@@ -643,13 +647,15 @@ public class MoonlighterConsoleDebugPanel : MonoBehaviour
 			// animation on the same image.
 			button.image.DOKill();
 			
-			if (i < enemyAnimations[page].Length)
+			if (i < enemyPaths[page].Length)
 			{
-				var animation = GetAnimation(page, enemyAnimations[page][i]);
+				var enemyName = enemyPaths[page][i].Split('/').Last();
+				var animationPath = enemyAnimations[page].FirstOrDefault(a => a.Split('/').Last() == enemyName);
+				var animation = animationPath != null ? GetAnimation(page, animationPath) : null;
 				if (animation )
 					animation.PlayOnImage(button.image, true).SetLoops(-1);
 
-				button.text.text = enemyPaths[page][i].Split('/').Last();
+				button.text.text = enemyName;
 			}
 			else
 			{
@@ -666,7 +672,8 @@ public class MoonlighterConsoleDebugPanel : MonoBehaviour
 			return AssetBundleUtils.LoadAssetContaining<SpriteAnimationData>(_bundlePerCulture[ItemMaster.Culture.Merchant], name); 
 		}
 		
-		var bundle = _bundlePerCulture[GetCultureByPage(page)];
+		AssetBundle bundle;
+		_bundlePerCulture.TryGetValue(GetCultureByPage(page), out bundle);
 		if (bundle == null)
 		{
 			return null;
