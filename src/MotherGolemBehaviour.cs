@@ -56,8 +56,8 @@ public class MotherGolemBehaviour : EnemyBehaviour {
 	}
 
 	/// <summary>
-	/// isMoving is set before acting and cleared only by animator events (FinishMove, EndAttack),
-	/// so no new action starts mid-animation.
+	/// isMoving is set before acting and cleared by animator events (FinishMove, EndAttack), or at
+	/// once by a move with no valid direction, so no new action starts mid-animation.
 	/// </summary>
 	public override void ChooseAndApplyAction() {
 		if (canMove && !isMoving) {
@@ -116,8 +116,8 @@ public class MotherGolemBehaviour : EnemyBehaviour {
 			}
 		}
 
-		// If no direction is valid the golem stays put and no trigger is set, so isMoving stays
-		// true until an animator event clears it.
+		// If no direction is valid the golem stays put and no trigger is set, so isMoving is
+		// cleared here to let the next action start.
 		if (moveToMake != transform.position) {
 			LookToPosition(moveToMake - transform.position);
 			if (timesMoved == 0) {
@@ -134,6 +134,9 @@ public class MotherGolemBehaviour : EnemyBehaviour {
 			}
 
 			transform.DOMove(moveToMake, .56f).SetEase(Ease.InQuad).SetUpdate(false); //Timed with "move" animation
+		}
+		else {
+			isMoving = false;
 		}
 	}
 
