@@ -138,11 +138,16 @@ public class MultipleOptionsDialog : MonoBehaviour
     public void ShowDialog(string text, List<string> optionText, List<bool> isUnlocked, List<bool> hasBeenSelected, List<bool> isRead, Sprite portrait = null)
     {
         // With fewer than three options the slot list is cut to the first optionText.Count entries
-        // and the rest are hidden; slots keeps that shortened list for later calls, while
+        // and the rest are hidden; slots keeps that shortened list until the next call, while
         // originalSlots holds the full one.
-        if (optionText.Count < 3)
+        if (originalSlots == null)
         {
             originalSlots = slots;
+        }
+        slots = originalSlots;
+        slots.ForEach(x => x.gameObject.SetActive(true));
+        if (optionText.Count < 3)
+        {
             slots = slots.GetRange(0, optionText.Count);
             originalSlots.ForEach(x => x.gameObject.SetActive(false));
             slots.ForEach(x => x.gameObject.SetActive(true));
@@ -344,12 +349,12 @@ public class MultipleOptionsDialog : MonoBehaviour
     {
         if (_currentOffset > 0)
         {
-            _currentOffset--;
-            RefreshSlots();
-            var slotToSelect = GetSlotSelectable(slots[0]);
             // Clearing the selection first makes Select() raise a fresh select event even when the
             // same slot object stays selected after the scroll.
             EventSystem.current.SetSelectedGameObject(null);
+            _currentOffset--;
+            RefreshSlots();
+            var slotToSelect = GetSlotSelectable(slots[0]);
             slotToSelect.Select();
             RefreshArrows();
         }
@@ -361,10 +366,10 @@ public class MultipleOptionsDialog : MonoBehaviour
         // allow offsets 0 to 2.
         if (_currentOffset + slots.Count < _slotsInfo.Count)
         {
+            EventSystem.current.SetSelectedGameObject(null);
             _currentOffset++;
             RefreshSlots();
             var slotToSelect = GetSlotSelectable(slots[slots.Count-1]);
-            EventSystem.current.SetSelectedGameObject(null);
             slotToSelect.Select();
             RefreshArrows();
         }
