@@ -23,6 +23,16 @@ public class NextLevelPortal : MonoBehaviour
         HeroMerchantController.OnSpecialHoleFall -= OnSpecialHoleFall;
     }
 
+    private void OnDestroy()
+    {
+        if (room != null)
+        {
+            room.OnRoomEnter -= Subscribe;
+            room.OnRoomExit -= UnSubscribe;
+        }
+        UnSubscribe();
+    }
+
     private void OnSpecialHoleFall()
     {
         HeroMerchant.Instance.heroMerchantController.ForbidMovement();
