@@ -430,8 +430,8 @@ public class NotebookPanel : SideInventoryPanelContainer
         {
             imageBaseColor.enabled  = true;
             notebookTabs[tabIndex].Deselect();
-            // Steps only one index, not to tempIndex, so it relies on the next tab being visible.
-            tabIndex++;
+            // Moves to tempIndex, the next visible tab.
+            tabIndex = tempIndex;
             
             UpdateMoveTabButtons();
             notebookTabs[tabIndex].Select();
@@ -563,8 +563,9 @@ public class NotebookPanel : SideInventoryPanelContainer
 	{
 		// FindIndex returns -1 when no tab matches this culture, and the method then leaves the
 		// view unchanged.
-		tabIndex				= notebookTabs.FindIndex(x => x.tabInfo.culture == culture);
-		if (tabIndex >= notebookTabs.Count || tabIndex == -1) return;
+		int foundTab			= notebookTabs.FindIndex(x => x.tabInfo.culture == culture);
+		if (foundTab >= notebookTabs.Count || foundTab == -1) return;
+		tabIndex				= foundTab;
 
 		this.culture			= culture;
 
