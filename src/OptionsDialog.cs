@@ -198,6 +198,10 @@ public class OptionsDialog : MonoBehaviour
     public void ShowDialog(string text, string option1Text, string option2Text, Sprite portrait = null, Material portraitMaterial = null)
     {
         gameObject.SetActive(true);
+
+        _dialogTextCanvas.DOKill(true);
+        _dialogButtonsCanvas.DOKill(true);
+        _dialogCanvas.DOKill(true);
         
         text = Regex.Unescape(text);
         
