@@ -133,7 +133,10 @@ public class OptionsSelectable : MonoBehaviour
             text.color = end;
 
             for (int i = 0; i < graphic.Length; i++)
+            {
+                graphic[i].DOKill();
                 graphic[i].color = end;
+            }
         }
     }
 
