@@ -39,7 +39,7 @@ public class OptionsTab : MonoBehaviour
     ScrollRect ScrollRect
     {
         // Looked up again on every access, and may be null when the content has no scroll view.
-        get { return Content.GetComponentInChildren<ScrollRect>(); }
+        get { return Content.GetComponentInChildren<ScrollRect>(true); }
     }
 
     void Awake ()
