@@ -93,8 +93,8 @@ public class PausePanel : Panel
 				Vector2 offset = new Vector2(5, 0);
 				_imageSelectorRight.rectTransform.anchoredPosition = offset * 2;
 				_imageSelectorLeft.rectTransform.anchoredPosition = -offset * 2;
-				_imageSelectorRight.rectTransform.DOAnchorPos(offset, 0.2f);
-				_imageSelectorLeft.rectTransform.DOAnchorPos(-offset, 0.2f);
+				_imageSelectorRight.rectTransform.DOAnchorPos(offset, 0.2f).SetUpdate(true);
+				_imageSelectorLeft.rectTransform.DOAnchorPos(-offset, 0.2f).SetUpdate(true);
 				_lastSelectable = btn;
 			};
 		}
@@ -126,8 +126,8 @@ public class PausePanel : Panel
 						// TutorialManager exists unless TutorialScene3 is also present.
 						buttons[0].Select();
 						buttons[2].interactable = !(FindObjectOfType<TutorialManager>()) || FindObjectOfType<TutorialScene3>();
-						_imageSelectorRight.DOFade(1, animationStepDuration);
-						_imageSelectorLeft.DOFade(1, animationStepDuration);
+						_imageSelectorRight.DOFade(1, animationStepDuration).SetUpdate(true);
+						_imageSelectorLeft.DOFade(1, animationStepDuration).SetUpdate(true);
 						receiveInput = true;
 						GUIManager.Instance.input.Enabled = true;
 					}).SetId(_seqEnableTweenId);
