@@ -118,7 +118,7 @@ public class PixelGridUtilities {
 
         var newPosition = GetPositionPP (t, anchorPosition, pixelsToUnits);
         // Objects that cannot be snapped keep the unsnapped position.
-        if (newPosition != invalidPosition) {
+        if (!newPosition.Equals(invalidPosition)) {
             t.position = newPosition;
         }
     }
