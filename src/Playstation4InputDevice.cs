@@ -121,7 +121,7 @@ public class Playstation4InputDevice : InputDevice
 		UpdateWithState( InputControlType.Options, 			GetButtonState( (int) PS4Button.Options ),	updateTick, deltaTime );
 
 
-		// The vertical axes are negated here; DPadUp below is read from a negative y after that
+		// The vertical axes are negated here; DPadUp below is read from a positive y after that
 		// flip.
 		Vector2 leftStickAxis = new Vector2( GetAnalogValue( (int) PS4Axis.LeftStickHorizontal ), -GetAnalogValue( (int) PS4Axis.LeftStickVertical ) );
 		UpdateLeftStickWithValue( leftStickAxis, updateTick, deltaTime );		
@@ -133,8 +133,8 @@ public class Playstation4InputDevice : InputDevice
 		
 		Vector2 dpadAxis = new Vector2( GetAnalogValue( (int) PS4Axis.DPadHorizontal ), -GetAnalogValue( (int) PS4Axis.DPadVertical ) );
 
-		UpdateWithState( InputControlType.DPadUp, 	( dpadAxis.y < 0.0f ), 	updateTick, deltaTime );
-		UpdateWithState( InputControlType.DPadDown,	( dpadAxis.y > 0.0f ), 	updateTick, deltaTime );
+		UpdateWithState( InputControlType.DPadUp, 	( dpadAxis.y > 0.0f ), 	updateTick, deltaTime );
+		UpdateWithState( InputControlType.DPadDown,	( dpadAxis.y < 0.0f ), 	updateTick, deltaTime );
 		UpdateWithState( InputControlType.DPadLeft, ( dpadAxis.x < 0.0f ), 	updateTick, deltaTime );
 		UpdateWithState( InputControlType.DPadRight,( dpadAxis.x > 0.0f ), 	updateTick, deltaTime );
 		
