@@ -100,7 +100,7 @@ public class PostBossSpawnEnemyController : MonoBehaviour
 				// Positions the enemy's behaviour parent at the set's marker, then zeroes the
 				// enemy transform's own position.
 				enemy.enemyBehaviour.transform.parent.localPosition = enemyNameAndPosition.Second.localPosition;
-				enemy.transform.position = Vector3.zero;
+				enemy.transform.localPosition = Vector3.zero;
 				spawnedEnemies.Add(enemy);
 			}
 		}
