@@ -20,10 +20,10 @@ public class QuestManager : ScriptableObject
 				if (array != null && array.Length > 0)
 				{
 					_instance = array[0];
+					QuestManager.questItem = ItemDatabase.GetItemByName("Quest Item");
 				}
 			}
-			// Init runs only on the created instance, so a found asset keeps its own lists and
-			// does not set questItem here.
+			// Init runs only on the created instance, so a found asset keeps its own lists.
 			if (!_instance)
 			{
 				_instance = CreateInstance<QuestManager>();
