@@ -280,9 +280,14 @@ public class QuestPanel : Panel
     private void PlayFailedAnimation()
     {
         int currentGamePlusLevel = GameManager.Instance.GetCurrentGamePlusLevel();
-        // Looks up only killQuestTarget, so a failed gather quest resolves to no item unless that
-        // field is set.
-        ItemMaster target = ItemDatabase.GetItemByName(_quest.killQuestTarget, currentGamePlusLevel);
+        // A gather quest names an item in target. When that lookup fails, the quest is treated as
+        // a kill quest.
+        ItemMaster target = ItemDatabase.GetItemByName(_quest.target, currentGamePlusLevel);
+        if (target == null)
+        {
+            // Kill quest
+            target = ItemDatabase.GetItemByName(_quest.killQuestTarget, currentGamePlusLevel);
+        }
 
         if (target != null)
         {
