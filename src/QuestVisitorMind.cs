@@ -137,6 +137,7 @@ public class QuestVisitorMind : CommonVisitorMind
             _activeQuest = hasReturnedForQuestMessage.activeQuest;
             // A returning visitor adopts the active quest it is settling, replacing the randomly
             // chosen one.
+            RemoveSelectedQuest();
             selectedQuest = _activeQuest.quest;
         }
 
