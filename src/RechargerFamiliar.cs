@@ -138,7 +138,7 @@ public class RechargerFamiliar : FamiliarBase
         {
             // Wanderer culture picks by dungeon level; other cultures map culture value minus one,
             // clamped to the list, so each culture gets its own potion.
-            return possibleItems[DungeonManager.Instance.level];
+            return wandererPotions[DungeonManager.Instance.level];
         }
         else
         {
@@ -203,10 +203,13 @@ public class RechargerFamiliar : FamiliarBase
 
         // A new move is issued only when stopped and still beyond attack range, so an ongoing path
         // is not restarted each frame.
-        if (!FamiliarMovement.IsMoving() && GetDistanceToTarget() > stoppingDistance_attack)
+        if (GetDistanceToTarget() > stoppingDistance_attack)
         {
-            SetStoppingDistance(stoppingDistance_attack);
-            MoveTo(GetEnemySpawnPosition(target));
+            if (!FamiliarMovement.IsMoving())
+            {
+                SetStoppingDistance(stoppingDistance_attack);
+                MoveTo(GetEnemySpawnPosition(target));
+            }
         }
         else
         {
