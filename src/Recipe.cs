@@ -184,8 +184,9 @@ public class Recipe
             }
         }
 
-        // Each Init adds another handler, so repeated Init calls count each discovery more than
+        // Any earlier handler is removed first, so repeated Init calls count each discovery
         // once.
+        CultureManager.Instance.OnItemDiscovered -= CultureManager_OnItemDiscovered;
         CultureManager.Instance.OnItemDiscovered += CultureManager_OnItemDiscovered;
 
         // Fixed-price recipes cost only labour.
