@@ -44,6 +44,8 @@ public class RecipeManager : MonoBehaviour {
 
 		public string ngpDataFile;
 		public RecipeJSONData ngpData;
+
+		public RecipeJSONData[] levelData;
 	}
 
 	/// <summary>
@@ -144,6 +146,32 @@ public class RecipeManager : MonoBehaviour {
 			db._recipeByItemName.Add(recipe.craftedItemName, new List<Recipe>());
 		}
 		db._recipeByItemName[recipe.craftedItemName].Add(recipe);
+	}
+
+	/// <summary>
+	/// Takes one registered data set back out of a level's lists and name indexes.
+	/// </summary>
+	void UnregisterJSonData(RecipeJSONData recipeJSONData, RecipeDatabase db) {
+		foreach (RecipeCollection collection in recipeJSONData.blacksmithRecipes) {
+			db._allBlacksmithCollections.Remove(collection);
+			collection.recipes.ForEach(x => UnregisterRecipe(x, db));
+		}
+		foreach (RecipeCollection collection in recipeJSONData.witchRecipes) {
+			db._allWitchCollections.Remove(collection);
+			collection.recipes.ForEach(x => UnregisterRecipe(x, db));
+		}
+		foreach (EnchantmentRecipe enchantment in recipeJSONData.enchantmentRecipes) {
+			db._allEnchantmentCollections.Remove(enchantment);
+			List<EnchantmentRecipe> list;
+			if (db._enchantmentsByItemName.TryGetValue(enchantment.itemName, out list) && list.Remove(enchantment) && list.Count == 0)
+				db._enchantmentsByItemName.Remove(enchantment.itemName);
+		}
+	}
+
+	void UnregisterRecipe(Recipe recipe, RecipeDatabase db) {
+		List<Recipe> list;
+		if (db._recipeByItemName.TryGetValue(recipe.craftedItemName, out list) && list.Remove(recipe) && list.Count == 0)
+			db._recipeByItemName.Remove(recipe.craftedItemName);
 	}
 
 	/// <summary>
@@ -270,6 +298,8 @@ public class RecipeManager : MonoBehaviour {
 						dLCRecipeData.ngpData.witchRecipes.ForEach(x => Instance.database[n]._allWitchCollections.Remove(x));
 						dLCRecipeData.ngpData.enchantmentRecipes.ForEach(x => Instance.database[n]._allEnchantmentCollections.Remove(x));
 					}
+					if (dLCRecipeData.levelData != null && dLCRecipeData.levelData[n] != null)
+						Instance.UnregisterJSonData(dLCRecipeData.levelData[n], Instance.database[n]);
 				}
 			}
 		} else {
@@ -287,12 +317,14 @@ public class RecipeManager : MonoBehaviour {
 		// The data is serialized once and re-parsed for each level, so each database gets fresh
 		// recipe objects that can be filtered and scaled on their own.
 		string dataAsString = JsonUtility.ToJson(dLCRecipeData.data);
+		dLCRecipeData.levelData = new RecipeJSONData[Instance.database.Length];
 
 		// Load the dlc recipe data to normal plus databases
 		for (int n = 0; n < Instance.database.Length; n++) {
 			RecipeDatabase db = Instance.database[n];
 			RecipeJSONData jsonData = new RecipeJSONData();
 			JsonUtility.FromJsonOverwrite(dataAsString, jsonData);
+			dLCRecipeData.levelData[n] = jsonData;
 
 			jsonData.blacksmithRecipes.ForEach(x => {
 				// A recipe is kept only at levels at or above its own plusLevel. A recipe with
@@ -353,6 +385,8 @@ public class RecipeManager : MonoBehaviour {
 						dLCRecipeData.ngpData.witchRecipes.ForEach(x => Instance.database[n]._allWitchCollections.Remove(x));
 						dLCRecipeData.ngpData.enchantmentRecipes.ForEach(x => Instance.database[n]._allEnchantmentCollections.Remove(x));
 					}
+					if (dLCRecipeData.levelData != null && dLCRecipeData.levelData[n] != null)
+						Instance.UnregisterJSonData(dLCRecipeData.levelData[n], Instance.database[n]);
 				}
 			}
 		}
@@ -508,9 +542,8 @@ public class RecipeManager : MonoBehaviour {
 			GameSlot curSlot = GameManager.Instance.currentGameSlot;
 			for (int x = 0; x < curSlot.recipesSeen.Count; x++) {
 				RecipeDiscoverSaveInfo saveInfo = curSlot.recipesSeen[x];
-				// Seen state is looked up through the level 0 tables on every pass of the loop,
-				// not through database i.
-				Recipe recipe = GetRecipe(saveInfo.name, 0);
+				// Seen state is looked up through the tables of database i on each pass of the loop.
+				Recipe recipe = GetRecipe(saveInfo.name, i);
 				if (recipe != null && saveInfo.seen) {
 					recipe.MarkAsSeen();
 				}
@@ -519,7 +552,7 @@ public class RecipeManager : MonoBehaviour {
 				RecipeDiscoverSaveInfo saveInfo = curSlot.enchantmentsSeen[x];
 				// Uses entry 0 of the item's enchantment list. An item listed in the save without
 				// any registered enchantment is skipped, because the key lookup returns null.
-				EnchantmentRecipe enchantment = GetEnchantment(saveInfo.name, 0, 0);
+				EnchantmentRecipe enchantment = GetEnchantment(saveInfo.name, 0, i);
 				if (enchantment != null && saveInfo.seen) {
 					enchantment.MarkAsSeen();
 				}
