@@ -195,10 +195,10 @@ public class RivalPanel : InventoryPanel
         {
             if (!_shoperConfirmationPanel.IsWaitingForUserInput())
             {
-                // Unlike the displayed and charged price, there is no fallback to 100 here when
-                // the base price is 0; a free item costs 0 for this check.
-                int price = (int) (ItemPriceManager.Instance.GetCorrectPriceWithPopularity(_selectedSlotToBuy.item, false) *
-                                   Constants.GetFloat("rivalGoldModifier"));
+                // Matches the displayed and charged price, including the fallback to 100 when
+                // the base price is 0.
+                int price = ItemPriceManager.Instance.GetCorrectPriceWithPopularity(_selectedSlotToBuy.item, false);
+                price = price == 0 ? 100 : (int) (price * Constants.GetFloat("rivalGoldModifier"));
 
                 if (HeroMerchant.Instance.heroMerchantStats.gold.Value < price)
                 {
