@@ -68,6 +68,7 @@ public class Roomba : MonoBehaviour
         if (currentTime == DayTime.Night)
         {
             move = false;
+            rb.velocity = Vector2.zero;
             GetComponent<Collider2D>().enabled = false;
             transform.position = dayTimeTransform.position;
         }
