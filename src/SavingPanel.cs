@@ -26,6 +26,7 @@ public class SavingPanel : Panel
 
         // Animate sprites
         saveImage.DOKill();
+        DOTween.Kill(this);
         float frameRate = 12;
         // e.g. 24 frames at 12 fps gives 2 seconds.
         float timeDuration = saveAnimation.Count * (1 / frameRate);
@@ -39,7 +40,7 @@ public class SavingPanel : Panel
         saveImage.DOFade(0, 0.1f).SetDelay(timeDuration);
         saveText.DOFade(0, 0.1f).SetDelay(timeDuration);
         // Total time before the callback is timeDuration plus idleDuration.
-        DOVirtual.DelayedCall(idleDuration, OnDurationFinished).SetDelay(timeDuration);
+        DOVirtual.DelayedCall(idleDuration, OnDurationFinished).SetDelay(timeDuration).SetId(this);
 
         Color c = Color.white;
         // Particle colour fades from white to transparent across textDuration plus idleDuration.
