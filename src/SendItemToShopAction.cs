@@ -55,6 +55,7 @@ public class SendItemToShopAction : InventorySlotAction
 		if (arg2 == _slotIndex && _applied)
 		{
 			Undo();
+			_applied = false;
 		}
 	}
 
@@ -146,6 +147,7 @@ public class SendItemToShopAction : InventorySlotAction
 			}
 			// The effect is consumed after its first successful send.
 			_item.effect.Destroy();
+			return;
 		}
 	}
 }
