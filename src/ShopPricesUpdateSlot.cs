@@ -40,6 +40,8 @@ public class ShopPricesUpdateSlot : MonoBehaviour {
     int currentPositionInQueue;
     WaitForSeconds waitBetweenFrames;
     Graphic[] graphicList;
+    Material flashMaterial;
+    Tween lifeTimeTween;
 
     void Awake()
     {
@@ -146,9 +148,11 @@ public class ShopPricesUpdateSlot : MonoBehaviour {
         // Every child graphic, inactive ones included, gets the bubble's material so a single
         // _FlashAmount write flashes the whole card.
         graphicList = GetComponentsInChildren<Graphic>(true);
+        if (flashMaterial == null)
+            flashMaterial = bubbleImage.material;
         for (int i = 0; i < graphicList.Length; i++)
         {
-            graphicList[i].material = bubbleImage.material;
+            graphicList[i].material = flashMaterial;
         }
     }
 
@@ -168,9 +172,11 @@ public class ShopPricesUpdateSlot : MonoBehaviour {
 
     void SetLifeTime()
     {
-        // The timer is not killed when the card is disabled or reused, so it still reports to the
-        // queue controller after maxLifeTime.
-        DOVirtual.DelayedCall(maxLifeTime, LifeTimeExtended, false).SetAutoKill(false);
+        // The timer is not killed when the card is disabled, so it still reports to the
+        // queue controller after maxLifeTime; reusing the card replaces the previous timer.
+        if (lifeTimeTween != null)
+            lifeTimeTween.Kill();
+        lifeTimeTween = DOVirtual.DelayedCall(maxLifeTime, LifeTimeExtended, false).SetAutoKill(false);
     }
 
     void LifeTimeExtended()
