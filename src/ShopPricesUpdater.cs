@@ -87,6 +87,7 @@ public class ShopPricesUpdater : MonoBehaviour {
     void ClearAll()
     {
         nextElementToShowList.Clear();
+        DOTween.Kill(_itemAnimationTweenId);
 
         for (int i = 0; i < spawnedBubbleObjectsList.Count; i++)
         {
@@ -239,6 +240,9 @@ public class ShopPricesUpdater : MonoBehaviour {
 
     void SpawnItemNotebookAnimation()
     {
+        if (nextElementToShowList.Count == 0)
+            return;
+
         notebookImage.rectTransform.DOAnchorPosY(-15f, notebookDownAnimationTime).SetAutoKill(false).SetUpdate(false).OnComplete(() =>
         {
             notebookImage.rectTransform.DOAnchorPosY(0f, notebookDownAnimationTime).SetAutoKill(false).SetUpdate(false);
@@ -250,8 +254,8 @@ public class ShopPricesUpdater : MonoBehaviour {
         // so overlapping spawns each shine and enqueue their own card.
         GameObject cardToSpawn = ShopManager.Instance.poolManager.GetObject(POOL_CARD_NAME, true);
         spawnedCardObjectsList.Add(cardToSpawn);
-        // Consumes the oldest queued element; if the queue is empty it logs an error and passes
-        // null, and InitSlot then throws on element.item.
+        // Consumes the oldest queued element; the check above keeps the queue from being empty
+        // here.
         cardToSpawn.GetComponent<ShopPricesUpdateSlot>().InitSlot(GetNextSpawnCard(), queueController, cardPriceUpdateLifeTime);
 
         RectTransform rectTransformCard = cardToSpawn.GetRectTransform();
