@@ -138,11 +138,15 @@ public class ShoperQuantityPanel : MonoBehaviour
     }
 
     /// <summary>
-    /// This overload keeps the recipe and ingredient fields from any earlier recipe Show, so costs
-    /// shown may still refer to that recipe.
+    /// This overload clears the recipe and ingredient fields from any earlier recipe Show, so no
+    /// recipe costs are shown.
     /// </summary>
     public void Show(ItemMaster master, int maxQuantity)
     {
+        recipeToCraft = null;
+        itemRequired1 = null;
+        itemRequired2 = null;
+        itemRequired3 = null;
         _localizationParams._Params.Clear();
         _localizationParams.SetParameterValue("ITEM_NAME", master.displayName);
         maxItemsToCraft = maxQuantity;
@@ -245,6 +249,10 @@ public class ShoperQuantityPanel : MonoBehaviour
     {
         if (recipeToCraft == null)
         {
+            recipeContainer.firstItemQuantity.text = "0";
+            recipeContainer.secondItemQuantity.text = "0";
+            recipeContainer.thirdItemQuantity.text = "0";
+            recipeContainer.goldCost.text = "0";
             return;
         }
 
