@@ -147,7 +147,7 @@ public class ShopkeeperInteractive : MonoBehaviour
     void OnWillInteract()
     {
         // Ignores a second interaction while a dialog sequence is already running.
-        if (_dialogCoroutine != null)
+        if (_dialogCoroutine != null || _dialog == null || _optionsDialog == null)
         {
             return;
         }
