@@ -61,21 +61,20 @@ public class SlimeBehaviour : EnemyBehaviour
 					this.ExpelPlayerFromSlime();
 				}
 				HeroMerchant.Instance.heroMerchantController.MoveAutomaticallyToPoint(new Vector2(this.willAbsorbedPoint.position.x, this.willAbsorbedPoint.position.y), 0f, true, false);
-				// A stick change counts only if it follows the previous one within 0.8 s; any
-				// frame without a change resets the count to zero, so the moves must come in
-				// consecutive frames.
-				if (HeroMerchant.Instance.heroMerchantController.inputDevice.LeftStick.HasChanged && Time.time - this.lastButtonPress < this.absorbTimeThreshold)
+				// A stick change counts only if it follows the previous one within 0.8 s; a later
+				// change starts the count again from one.
+				if (HeroMerchant.Instance.heroMerchantController.inputDevice.LeftStick.HasChanged)
 				{
+					if (Time.time - this.lastButtonPress >= this.absorbTimeThreshold)
+					{
+						this.buttonCount = 0;
+					}
 					this.lastButtonPress = Time.time;
 					this.buttonCount++;
 					if (this.buttonCount >= this.buttonCountThreshold)
 					{
 						this.ExpelPlayerFromSlime();
 					}
-				}
-				else
-				{
-					this.buttonCount = 0;
 				}
 			}
 		}
@@ -180,9 +179,15 @@ public class SlimeBehaviour : EnemyBehaviour
 		float distance = 40f;
 		Vector2 offset = this.GetRandomCircleBorderPoint(distance);
 		LayerMask mask = 1 << LayerMask.NameToLayer("LevelBoundary") | 1 << LayerMask.NameToLayer("EnemyProjectile");
-		// This loop has no attempt limit.
+		// If no free direction is found, the hero stays at the slime's position.
+		int attempts = 0;
 		while (Physics2D.Raycast(base.transform.position, offset, distance, mask).collider != null)
 		{
+			if (++attempts >= 360)
+			{
+				offset = Vector2.zero;
+				break;
+			}
 			offset = this.GetRandomCircleBorderPoint(distance);
 		}
 		// The move is issued both before and after movement is re-allowed.
@@ -203,6 +208,13 @@ public class SlimeBehaviour : EnemyBehaviour
 
 	public void AllowPlayerMovement()
 	{
+		if (this.isPlayerAbsorbed)
+		{
+			this.isPlayerAbsorbed = false;
+			HeroMerchant.Instance.heroMerchantController.isTrapped = false;
+			HeroMerchant.Instance.heroMerchantController.AllowMovement();
+			HeroMerchant.Instance.heroMerchantController.AllowAttack();
+		}
 		HeroMerchant.Instance.heroMerchantController.EnableMoveInput();
 	}
 
