@@ -212,6 +212,7 @@ public abstract class SlimeBossBehaviour : EnemyBehaviour
 
 	protected override void OnDeath()
 	{
+		if (!isSplitting)
 		switch (slimeType)
 		{
 		case SlimeType.Giant:
