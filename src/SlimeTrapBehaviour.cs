@@ -99,12 +99,13 @@ public class SlimeTrapBehaviour : EnemyBehaviour
 		foreach (GameObject hardEnemy in hardEnemies)
 		{
 			SlimeTrapScissorsBehaviour scissors = hardEnemy.GetComponent<SlimeTrapScissorsBehaviour>();
-			// The loop does not stop at the first match, so the trap ends paired with the last
+			// The loop stops at the first match, so the trap ends paired with the first
 			// free scissors found.
 			if (scissors != null && scissors.pairedSlimeTrapSlime == null)
 			{
 				this.pairedScissors = scissors;
 				scissors.pairedSlimeTrapSlime = this;
+				break;
 			}
 		}
 	}
