@@ -28,6 +28,7 @@ public class SortInfoController : MonoBehaviour {
 
 		canvasGroup.alpha = 0f;
 		thisRectTransform   = gameObject.GetRectTransform();
+		finalSize           = thisRectTransform.sizeDelta;
 	}
 
 	public void ShowSortInfo(InventoryPanel.InventorySortingType sortType, bool cursed)
@@ -42,9 +43,10 @@ public class SortInfoController : MonoBehaviour {
 			sortInfoLabel.text = cursed ? EvsaLin.Languages.I2.Localization.Get (I2KeySortByCultureCursed) :
 				EvsaLin.Languages.I2.Localization.Get (I2KeySortByCulture);
 		}
-		// Stores the current size before shrinking it to 24x24.
-		finalSize = thisRectTransform.sizeDelta;
+		// Shrinks the notice to 24x24, then grows it back to the size stored in Awake.
+		thisRectTransform.DOKill ();
 		thisRectTransform.sizeDelta = Vector2.one * 24;
+		thisRectTransform.DOSizeDelta (finalSize, 0.5f);
 		Show ();
 	}
 
