@@ -41,7 +41,7 @@ public class SoundBoomerangSkelleton : MonoBehaviour
         else
         {
             if (wasPlayingLoopSoundBeforePause)
-                MasterAudio.PlaySound("Boomerang_skelleton_loop");
+                attackResult = MasterAudio.PlaySound("Boomerang_skelleton_loop");
         }
     }
 
