@@ -23,7 +23,10 @@ public class SpeedEmergencyAmuletEffect : AmuletMoonlighterEffect
         heroMerchant.heroMerchantStats.currentHealth.OnStateUpdated += CurrentHealth_OnStateUpdated;
         CurrentHealth_OnStateUpdated(heroMerchant.heroMerchantStats.currentHealth.Value);
         
-        OnEffectEnabled();
+        if (isEffectActive)
+        {
+            OnEffectEnabled();
+        }
         base.ApplyToHeroMerchant(merchant);
     }
 
