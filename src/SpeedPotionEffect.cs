@@ -20,6 +20,7 @@ public class SpeedPotionEffect : MonoBehaviour
         else
         {
             _actualEffect.CancelInvoke("RevertEffect");
+            this._factor = _actualEffect._factor;
 
             Destroy(_actualEffect.gameObject, 1);
         }
