@@ -136,9 +136,11 @@ public class SporeBushBehaviour : EnemyBehaviour
         // Landing points are clamped to the room bounds before the overlap check.
         nextPosition = new Vector3(Mathf.Clamp(nextPosition.x, bounds.x, bounds.x + bounds.width), Mathf.Clamp(nextPosition.y, bounds.y, bounds.y + bounds.height));
         // Rerolls until the landing spot has no collider on those layers; retries drop the pull
-        // toward the hero, and the loop has no attempt limit.
+        // toward the hero, and the bush stays put this turn if no free spot is found.
+        int attempts = 0;
         while ((movementRayHit = Physics2D.Raycast(nextPosition, Vector3.right, 0.1f, lMask)).collider != null)
 		{
+            if (++attempts > 30) { isJumping = false; return; }
 			jumpDirection = GetRandomJump(jumpRadius / 4);
             nextPosition = transform.position + jumpDirection;
             nextPosition = new Vector3(Mathf.Clamp(nextPosition.x, bounds.x, bounds.x + bounds.width), Mathf.Clamp(nextPosition.y, bounds.y, bounds.y + bounds.height));
