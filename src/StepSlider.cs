@@ -99,15 +99,15 @@ public class StepSlider : Selectable
     }
 
     /// <summary>
-    /// Sets state with no animation and no OnStepChange. Unlike SetStep, segment index "step" is
-    /// also lit, so Init(3) lights four.
+    /// Sets state with no animation and no OnStepChange. As in SetStep, step counts lit segments,
+    /// so Init(3) lights three.
     /// </summary>
     public void Init(int step)
     {
         m_CurrentStep = step;
         for (int i = 0; i < stepCount; i++)
         {
-            if (i <= step)
+            if (i < step)
             {
                 InternalTurnOn(i, 0);
             }
