@@ -231,8 +231,8 @@ public class GolemButlerBehaviour : EnemyBehaviour
                     enemyAnimator.GetCurrentAnimatorStateInfo(0).IsName("AttackDefenseLeft"))
             directionToCheck = -1f * Vector3.right;
         // Measures from hero to butler, so the hero counts as behind when within 55 degrees of the
-        // facing direction on the far side.
-        if (Vector3.Angle(directionToCheck, this.transform.position - heroMerchantTransform.position) < 55f)
+        // facing direction on the far side; a zero facing vector never counts.
+        if (directionToCheck != Vector3.zero && Vector3.Angle(directionToCheck, this.transform.position - heroMerchantTransform.position) < 55f)
             return true;
         else
             return false;
