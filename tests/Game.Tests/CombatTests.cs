@@ -87,11 +87,12 @@ namespace Game.Tests
             }
 
             /// <summary>
-            /// An enemy as a room spawns it: its stats read by name, no health bar.
+            /// An enemy as a room spawns it (with the engine parts its prefab holds): its stats read
+            /// by name, no health bar.
             /// </summary>
-            public Enemy Enemy(string name, Type behaviour = null)
+            public Enemy Enemy(string name, Type behaviour = null, params Type[] parts)
             {
-                var go = new GameObject(name);
+                var go = new GameObject(name, parts);
                 go.tag = "SoftEnemy";
                 new GameObject("Art").AddComponent<SpriteRenderer>().transform.SetParent(go.transform);
                 go.AddComponent<Rigidbody2D>();
@@ -337,6 +338,28 @@ namespace Game.Tests
             // The emblem's portal gives way to the boss portal, which GameManager spawns from its
             // prefab (art, which this engine doesn't hold).
             Assert.True(emblemPortal == null);
+        }
+
+        [Fact]
+        public void Boss_BelowItsHealthShare_SpeedsUpItsAnimator()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 2);
+            a.Hero();
+            var roomGo = new GameObject("BossRoom");
+            roomGo.SetActive(false);
+            Enemy boss = a.Enemy("GolemWarrior", typeof(BossBehaviour), typeof(Animator));
+            boss.enemyRoom = Wire(roomGo.AddComponent<DungeonBossRoom>());
+            ((BossBehaviour)boss.enemyBehaviour).EndedBossStartAnimation();
+            Animator animator = boss.GetComponent<Animator>();
+            Assert.Equal(1f, animator.speed);
+
+            // A hit leaving a quarter of its health (under the constants' half) speeds the living
+            // boss up.
+            boss.DealDamageToEnemy(boss.enemyStats.maxHealth * 0.75f);
+            Assert.True(boss.enemyStats.isAlive);
+            Assert.InRange(boss.enemyStats.CurrentHealth, 1f, boss.enemyStats.maxHealth * 0.5f);
+            Assert.True(animator.speed > 1f, "animator speed " + animator.speed);
         }
 
         [Fact]
