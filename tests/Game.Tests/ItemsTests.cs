@@ -120,6 +120,33 @@ namespace Game.Tests
             Assert.Null(t.Bag.GetItem(0));
         }
 
+        [Fact]
+        public void ChestPanel_ItemTakenFromALaterPage_LeavesTheShownPageAsItIs()
+        {
+            var t = ShopTests.Town.Load();
+            t.HeroWithController();
+            var chest = ShopTests.NewChest("Storage", 56);
+            var jelly = t.Stack("Rich Jelly", 7);
+            var bar = t.Stack("Iron Bar");
+            chest.SetItem(jelly, 3);
+            chest.SetItem(bar, 31);
+            var chestPanel = BagPanel<ChestInventoryPanel>("ChestInventory");
+            for (int i = 0; i < 28; i++)
+            {
+                chestPanel.chestSlots.Add(Slot<ChestSlotGUI>(chestPanel, "ChestSlot" + i));
+            }
+            chestPanel.gameObject.SetActive(true);
+            GUIManager.Instance.GoToChestPanel(chest);
+            Open(chestPanel);
+            Assert.Same(jelly, chestPanel.chestSlots[3].itemStack);
+
+            // The bar sits at the same place of the second page: taking it leaves the first page
+            // showing the jelly.
+            Assert.Equal(1, chest.RemoveItem(bar.master));
+            Assert.Null(chest.ChestContent[31]);
+            Assert.Same(jelly, chestPanel.chestSlots[3].itemStack);
+        }
+
         /// <summary>
         /// An inventory panel's bag side as its prefab holds it, inactive: 20 slots, the first one
         /// selected on opening, and the scene's one use-prompt dialog shared by the slots.
