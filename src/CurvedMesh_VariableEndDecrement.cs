@@ -340,9 +340,7 @@ using Sirenix.OdinInspector;
             }
             else
             {
-                // With exactly two estimation points (i - 2) is -1 here. C#'s % keeps the sign, so
-                // the index would not wrap.
-                parallelLine = (Vector2)bezierEstimationPoints[(i - 2) % bezierEstimationPoints.Count] - bezierPoint;
+                parallelLine = (Vector2)bezierEstimationPoints[(i + bezierEstimationPoints.Count - 2) % bezierEstimationPoints.Count] - bezierPoint;
             }
 
             //Calculate the perpendicular to the line, represneting the length of the curve at this Bezier point
