@@ -149,7 +149,6 @@ public class WandererDimensionalEnergyProjectile : MonoBehaviour
                 if (currentNumberOfCollisions > maxNumberOfCollisions)
                 {
                     projectileAnimator.SetTrigger("Crash");
-                    Invoke("DestroyNow", timeToDestroyAfterCrash);
                     StopProjectile();
                     isMoving = false;
                     body.velocity = Vector2.zero;
