@@ -194,7 +194,6 @@ public class DimensionalWizardSphereBehaviour : MonoBehaviour
                 if (currentNumberOfCollisions > maxNumberOfCollisions)
                 {
                     projectileAnimator.SetTrigger("Crash");
-                    Invoke("DestroyNow", timeToDestroyAfterCrash);
                     
                     StopProjectile();
                     
