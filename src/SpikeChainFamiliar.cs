@@ -189,6 +189,10 @@ public class SpikeChainFamiliar : FamiliarBase
                     preferredEnemy = enemiesOnSight.GetRandom();
                 }
             }
+            else
+            {
+                preferredEnemy = null;
+            }
         }
         
         // The choice is stored so later calls keep the same target while it stays valid.
