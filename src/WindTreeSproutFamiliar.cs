@@ -146,6 +146,10 @@ public class WindTreeSproutFamiliar : FamiliarBase
 					preferredEnemy = enemies.GetRandom();
 				}
 			}
+			else
+			{
+				preferredEnemy = null;
+			}
 		}
 		// Stored even when null, so a lost target is cleared.
 		SetData(TARGET_KEY, preferredEnemy);
