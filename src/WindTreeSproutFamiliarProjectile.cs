@@ -107,6 +107,10 @@ public class WindTreeSproutFamiliarProjectile : MonoBehaviour
 
 	public void OnTriggerEnter2D(Collider2D other)
 	{
+		if (gameObject.GetComponent<BoxCollider2D>().isTrigger)
+		{
+			return;
+		}
 		Enemy enemyScript = other.gameObject.GetComponent<Enemy>();
 		EnemyDamageReceiver enemyDamageReceiver = other.gameObject.GetComponent<EnemyDamageReceiver>();
 		if (enemyScript != null || enemyDamageReceiver != null)
