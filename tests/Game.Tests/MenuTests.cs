@@ -52,6 +52,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Fade_OutWhileFadingIn_EndsBlackAfterTheFadeInsCallback()
+        {
+            TestGame.Boot();
+            Hud();
+            var gui = GUIManager.Instance;
+            bool black = false, clear = false;
+            gui.FadeOut(() => black = true);
+            TestGame.StepUntil(() => black, 120);
+
+            // A fade-out that starts while the fade-in runs: the fade-in's callback still comes, and
+            // the screen ends black, its image on.
+            gui.FadeIn(() => clear = true);
+            TestGame.Step(10);
+            black = false;
+            gui.FadeOut(() => black = true);
+            TestGame.StepUntil(() => black, 120);
+            TestGame.Step(60);
+            Assert.True(clear);
+            Assert.True(gui.fade.enabled);
+            Assert.Equal(1f, gui.fade.color.a);
+        }
+
+        [Fact]
         public void HudCounters_FollowGoldAndSlimeCoins()
         {
             var gm = TestGame.Boot();
