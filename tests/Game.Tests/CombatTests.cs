@@ -372,9 +372,21 @@ namespace Game.Tests
             ItemStack egg = Item("EggGolemTurret");
             shop.references.shopChests[0].TryAddItem(egg);
 
-            // The yard waits for the shop, whose level prefab is art this engine doesn't hold.
+            // The yard waits for the shop, whose level prefab is art this engine doesn't hold. Its
+            // slot for the egg, with the slot art asset: the idle clip, the egg and the materials.
             typeof(ShopManager).GetProperty("IsShopInited").SetValue(shop, true);
-            Wire(new GameObject("FamiliarsYard").AddComponent<FamiliarsYard>());
+            var yard = Wire(new GameObject("FamiliarsYard").AddComponent<FamiliarsYard>());
+            var slot = Wire(Child<FamiliarSlot>(yard.gameObject, "Slot"));
+            slot.familiar = FamiliarBase.Familiars.GOLEM_TURRET;
+            yard.familiarSlots = new List<FamiliarSlot> { slot };
+            var idle = ScriptableObject.CreateInstance<SpriteAnimationData>();
+            idle.sprites.Add(Sprite());
+            yard.familiarSlotResources = ScriptableObject.CreateInstance<FamiliarSlotResources>();
+            yard.familiarSlotResources.familiarMaterial = yard.familiarSlotResources.eggMaterial = new Material(Shader.Find("Sprites/Default"));
+            yard.familiarSlotResources.familiars = new List<FamiliarSlotResources.WorldSlotResources>
+            {
+                new FamiliarSlotResources.WorldSlotResources { familiar = FamiliarBase.Familiars.GOLEM_TURRET, eggSprite = Sprite(), idleSprites = new SpriteAnimationDataWeightedList { sprites = new List<SpriteAnimationData> { idle }, weights = new List<float> { 1f } } }
+            };
             TestGame.Step(2);
             Assert.Equal(0, shop.GetItemCount(egg.master));
             Assert.True(FamiliarsManager.IsHatching(FamiliarBase.Familiars.GOLEM_TURRET));
@@ -387,6 +399,10 @@ namespace Game.Tests
             time.SwapDayTime();
             Assert.True(FamiliarsManager.IsUnlocked(FamiliarBase.Familiars.GOLEM_TURRET));
             Assert.False(FamiliarsManager.IsHatching(FamiliarBase.Familiars.GOLEM_TURRET));
+            // The hatched familiar idles in its slot; the egg, hidden, stops wobbling.
+            TestGame.Step(400);
+            Assert.True(DG.Tweening.DOTween.IsTweening(slot.familiarRenderer));
+            Assert.False(DG.Tweening.DOTween.IsTweening(slot.eggSpriteRenderer.transform));
 
             FamiliarsManager.SetEquippedFamiliar(FamiliarBase.Familiars.GOLEM_TURRET);
             Assert.True(FamiliarsManager.IsEquipped(FamiliarBase.Familiars.GOLEM_TURRET));
