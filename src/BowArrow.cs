@@ -92,7 +92,7 @@ public class BowArrow : HeroMerchantProjectile {
         }
         projectileAnimator.SetTrigger("ProjectileCrashed");
 
-        flyingMove.Pause();
+        flyingMove.Kill();
         body.velocity = Vector2.zero;
         Destroy(gameObject, timeToDestroy);
     }
