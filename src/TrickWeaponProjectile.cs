@@ -177,7 +177,7 @@ public class TrickWeaponProjectile : HeroMerchantProjectile
             c.enabled = false;
         }
         projectileAnimator.SetTrigger(ProjectileCrash);
-        flyingMove.Pause();
+        flyingMove.Kill();
         body.velocity = Vector2.zero;
         GameObject.Destroy(this.gameObject, timeToDestroy);
     }
