@@ -20,9 +20,9 @@ namespace Moonlighter.DLC.WandererDungeon
                     alreadyHit = true;
                     DealDamage(other.gameObject);
                     projectileAnimator.SetTrigger("Crash");
-                    flyingMove.Pause();
+                    flyingMove.Kill();
                     // Destruction is delayed so the crash animation can play; the flying tween is
-                    // paused so it stops moving meanwhile.
+                    // killed so it stops moving meanwhile.
                     Destroy(gameObject, timeToDestroyAfterCrash);
                 }
             }
@@ -36,7 +36,7 @@ namespace Moonlighter.DLC.WandererDungeon
                 {
                     alreadyHit = true;
                     projectileAnimator.SetTrigger("Crash");
-                    flyingMove.Pause();
+                    flyingMove.Kill();
                     Destroy(gameObject, timeToDestroyAfterCrash);
                 }
             }
