@@ -268,6 +268,37 @@ namespace Game.Tests
             TestGame.StepUntil(() => hud.GetAllItemAnimations() == null, 60);
         }
 
+        /// <summary>
+        /// The bag has room for only part of a dropped stack: walking over it bags what fits and
+        /// leaves the rest on the ground, picked once the bag has room again.
+        /// </summary>
+        [Fact]
+        public void PickOnWalk_BagWithRoomForPart_LeavesTheRestToPickLater()
+        {
+            typeof(PickOnWalk).GetField("OnPickItem", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            var t = ShopTests.Town.Load();
+            var hero = t.HeroWithController();
+            var jelly = ItemDatabase.GetItemByName("Rich Jelly");
+            // A full bag but for two jellies on its first stack.
+            t.Bag.SetItem(ItemStack.Create(jelly, jelly.maxStack - 2), 0);
+            for (int i = 1; i < t.Bag.slots.Length; i++)
+            {
+                t.Bag.SetItem(ItemStack.Create(jelly, jelly.maxStack), i);
+            }
+            var dropped = ItemStack.Create(jelly, 5);
+            dropped.Drop(hero.transform.position);
+            TestGame.StepUntil(() => dropped.pickOnWalk.CanPick, 120);
+
+            dropped.pickOnWalk.gameObject.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+            Assert.Equal(3, dropped.Quantity);
+            Assert.True(dropped.pickOnWalk.CanPick, "the rest stays on the ground to be picked");
+
+            t.Bag.RemoveItem(jelly, jelly.maxStack);
+            dropped.pickOnWalk.gameObject.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+            TestGame.Step();
+            Assert.Equal(jelly.maxStack * (t.Bag.slots.Length - 1) + 3, t.Bag.GetBagItemCount(jelly));
+        }
+
         [Fact]
         public void Curses_MarkNeighbourSlotsWhilePlaced()
         {
