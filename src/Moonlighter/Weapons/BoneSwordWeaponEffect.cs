@@ -70,8 +70,9 @@ namespace Moonlighter.Weapons
                 heroMerchant.heroMerchantController.SetArmorAnimatorSpeed(1 + percentSpeedToAdd / 100);
                 heroMerchant.heroMerchantController.SetWeaponAnimatorSpeed(1 + percentSpeedToAdd / 100);
 
+                damageCall.Kill();
                 // Resets speeds after the length of the clip playing now on layer 0. A new attack
-                // overwrites damageCall, so only the newest delayed call can be killed.
+                // kills the earlier delayed call, so only the newest one resets the speeds.
                 damageCall = DOVirtual.DelayedCall(heroMerchant.heroMerchantController.characterAnimator.GetCurrentAnimatorClipInfo(0)[0].clip.length, AttackEnded, false);
             }
         }
