@@ -232,6 +232,8 @@ namespace Game.Tests
                 Assert.Equal(new[] { 0, 1, 3 }, access.unlockedFloors);
                 Assert.True(access.floor_3.activeSelf);
                 Assert.False(access.floor_5.activeSelf);
+                // The unlocked lift takes Will's first interaction.
+                Assert.False(access.IsInstantActionBlocked());
             }
         }
 
