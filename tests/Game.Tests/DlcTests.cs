@@ -408,6 +408,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RestRoomWitch_TwoPotionsWithGoldForOne_SellsNothing()
+        {
+            using (var e = Expansion.Load(true))
+            {
+                var hero = Scene(150, 100);
+                new GameObject("DungeonManager").AddComponent<DungeonManager>().SetDungeonAsNormal(ItemMaster.Culture.Wanderer, 3);
+                var panel = WitchPanel();
+
+                GUIManager.Instance.GoToWandererWitchPanel();
+                TestGame.StepUntil(() => panel.receiveInput, 120);
+                // Two potions at 100 gold each: the witch turns the order down.
+                panel.potionQuantityPanel.itemToCraftImage.GetComponent<SelectableEvents>().OnMove(new AxisEventData(EventSystem.current) { moveVector = Vector2.up });
+                Assert.True(panel.OnAButtonPressed());
+                TestGame.Step(10);
+                panel.GetComponentInChildren<ShoperConfirmationPanel>().OnAccept();
+
+                Assert.Equal(5, panel.maxQuantityToSell);
+                Assert.Equal(150, hero.GetCurrentGold());
+                Assert.Equal(100, hero.GetCurrentSlimeCoins());
+                Assert.Equal(0, hero.heroMerchantInventory.GetBagItemCount(ItemDatabase.GetItemByName("HP Potion II")));
+                // Closing drops its hold on the quantity picker's static event.
+                panel.Disable();
+            }
+        }
+
+        [Fact]
         public void Haggle_MinimumRejectionUsesOneTry_InsultUsesTwo()
         {
             using (var e = Expansion.Load(true))
