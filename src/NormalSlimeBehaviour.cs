@@ -64,7 +64,10 @@ public class NormalSlimeBehaviour : SlimeBossBehaviour
 		// runs.
 		enemy.itemDrops = Extensions.Where(enemy.itemDrops, x => !x.item.Contains("Slime Drop"));
 		this.ReleaseWithoutAnimation();
+		// Only the call that starts the split registers the death.
+		bool startsSplit = !this.isSplitting;
 		base.OnDeath();
+		if (startsSplit)
 		switch (slimeCulture)
 		{
 		case CommonEnemyCulture.Golem:
