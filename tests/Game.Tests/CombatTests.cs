@@ -452,6 +452,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SpeedEmergencyAmulet_EquippedAtFullHealth_AddsSpeedOnlyWhileHealthIsLow()
+        {
+            var a = Arena.Boot();
+            var hero = a.Hero();
+            ItemStack amulet = Amulet<SpeedEmergencyAmuletEffect>(a, x => { x.effectSpeedToAddPercent = 0.5f; x.percentHealthDownToApplyEffect = 0.25f; });
+            float speed = a.Stats.speed.Value;
+
+            hero.heroMerchantInventory.SetEquippedItemByType(amulet, HeroMerchantInventory.EquipmentSlot.Amulet1);
+            Assert.Equal(speed, (float)a.Stats.speed.Value);
+            a.Stats.currentHealth.Value = 20f;
+            Assert.Equal(speed + Constants.GetFloat("kBaseSpeed") * 0.5f, (float)a.Stats.speed.Value, 3);
+            a.Stats.currentHealth.Value = a.Stats.currentHealth.maxValue;
+            Assert.Equal(speed, (float)a.Stats.speed.Value, 3);
+        }
+
+        [Fact]
         public void AmuletModifiers_ChangeDamageDealtAndTaken()
         {
             var a = Arena.Boot();
