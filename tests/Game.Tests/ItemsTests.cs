@@ -386,6 +386,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SpeedPotions_ASecondOneExtendsTheFirstAndSpeedComesBackWhenItEnds()
+        {
+            var t = ShopTests.Town.Load();
+            var speed = t.HeroWithController().heroMerchantStats.speed;
+            float baseSpeed = speed.Value;
+            var first = new GameObject("Speed Potion I").AddComponent<SpeedPotion>();
+            first.speedFactor = 10f;
+            first.effectTime = 1f;
+            var second = new GameObject("Speed Potion II").AddComponent<SpeedPotion>();
+            second.speedFactor = 20f;
+            second.effectTime = 1f;
+
+            first.Consume();
+            second.Consume();
+            Assert.Equal(baseSpeed + 10f, (float)speed.Value, 3);
+            TestGame.Step(90);
+            Assert.Equal(baseSpeed, (float)speed.Value, 3);
+        }
+
+        [Fact]
         public void Stats_EquipmentModifiersApplyOnlyTheirDifferenceAndComeOff()
         {
             var t = ShopTests.Town.Load();
