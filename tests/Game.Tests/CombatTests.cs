@@ -87,11 +87,12 @@ namespace Game.Tests
             }
 
             /// <summary>
-            /// An enemy as a room spawns it: its stats read by name, no health bar.
+            /// An enemy as a room spawns it (with the engine parts its prefab holds): its stats read
+            /// by name, no health bar.
             /// </summary>
-            public Enemy Enemy(string name, Type behaviour = null)
+            public Enemy Enemy(string name, Type behaviour = null, params Type[] parts)
             {
-                var go = new GameObject(name);
+                var go = new GameObject(name, parts);
                 go.tag = "SoftEnemy";
                 new GameObject("Art").AddComponent<SpriteRenderer>().transform.SetParent(go.transform);
                 go.AddComponent<Rigidbody2D>();
@@ -340,6 +341,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Boss_BelowItsHealthShare_SpeedsUpItsAnimator()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 2);
+            a.Hero();
+            var roomGo = new GameObject("BossRoom");
+            roomGo.SetActive(false);
+            Enemy boss = a.Enemy("GolemWarrior", typeof(BossBehaviour), typeof(Animator));
+            boss.enemyRoom = Wire(roomGo.AddComponent<DungeonBossRoom>());
+            ((BossBehaviour)boss.enemyBehaviour).EndedBossStartAnimation();
+            Animator animator = boss.GetComponent<Animator>();
+            Assert.Equal(1f, animator.speed);
+
+            // A hit leaving a quarter of its health (under the constants' half) speeds the living
+            // boss up.
+            boss.DealDamageToEnemy(boss.enemyStats.maxHealth * 0.75f);
+            Assert.True(boss.enemyStats.isAlive);
+            Assert.InRange(boss.enemyStats.CurrentHealth, 1f, boss.enemyStats.maxHealth * 0.5f);
+            Assert.True(animator.speed > 1f, "animator speed " + animator.speed);
+        }
+
+        [Fact]
         public void Familiar_EggInTheShopChestHatchesAfterItsCycles_UnlocksAndIsEquipped()
         {
             var a = Arena.Boot();
@@ -349,9 +372,21 @@ namespace Game.Tests
             ItemStack egg = Item("EggGolemTurret");
             shop.references.shopChests[0].TryAddItem(egg);
 
-            // The yard waits for the shop, whose level prefab is art this engine doesn't hold.
+            // The yard waits for the shop, whose level prefab is art this engine doesn't hold. Its
+            // slot for the egg, with the slot art asset: the idle clip, the egg and the materials.
             typeof(ShopManager).GetProperty("IsShopInited").SetValue(shop, true);
-            Wire(new GameObject("FamiliarsYard").AddComponent<FamiliarsYard>());
+            var yard = Wire(new GameObject("FamiliarsYard").AddComponent<FamiliarsYard>());
+            var slot = Wire(Child<FamiliarSlot>(yard.gameObject, "Slot"));
+            slot.familiar = FamiliarBase.Familiars.GOLEM_TURRET;
+            yard.familiarSlots = new List<FamiliarSlot> { slot };
+            var idle = ScriptableObject.CreateInstance<SpriteAnimationData>();
+            idle.sprites.Add(Sprite());
+            yard.familiarSlotResources = ScriptableObject.CreateInstance<FamiliarSlotResources>();
+            yard.familiarSlotResources.familiarMaterial = yard.familiarSlotResources.eggMaterial = new Material(Shader.Find("Sprites/Default"));
+            yard.familiarSlotResources.familiars = new List<FamiliarSlotResources.WorldSlotResources>
+            {
+                new FamiliarSlotResources.WorldSlotResources { familiar = FamiliarBase.Familiars.GOLEM_TURRET, eggSprite = Sprite(), idleSprites = new SpriteAnimationDataWeightedList { sprites = new List<SpriteAnimationData> { idle }, weights = new List<float> { 1f } } }
+            };
             TestGame.Step(2);
             Assert.Equal(0, shop.GetItemCount(egg.master));
             Assert.True(FamiliarsManager.IsHatching(FamiliarBase.Familiars.GOLEM_TURRET));
@@ -364,6 +399,10 @@ namespace Game.Tests
             time.SwapDayTime();
             Assert.True(FamiliarsManager.IsUnlocked(FamiliarBase.Familiars.GOLEM_TURRET));
             Assert.False(FamiliarsManager.IsHatching(FamiliarBase.Familiars.GOLEM_TURRET));
+            // The hatched familiar idles in its slot; the egg, hidden, stops wobbling.
+            TestGame.Step(400);
+            Assert.True(DG.Tweening.DOTween.IsTweening(slot.familiarRenderer));
+            Assert.False(DG.Tweening.DOTween.IsTweening(slot.eggSpriteRenderer.transform));
 
             FamiliarsManager.SetEquippedFamiliar(FamiliarBase.Familiars.GOLEM_TURRET);
             Assert.True(FamiliarsManager.IsEquipped(FamiliarBase.Familiars.GOLEM_TURRET));
@@ -410,6 +449,22 @@ namespace Game.Tests
             Assert.Null(MoonlighterEffectRegistry.GetEffect<GolemKingAmuletEffect>());
             Assert.Equal(maxHealth, (float)a.Stats.currentHealth.maxValue);
             Assert.Equal(speed, (float)a.Stats.speed.Value);
+        }
+
+        [Fact]
+        public void SpeedEmergencyAmulet_EquippedAtFullHealth_AddsSpeedOnlyWhileHealthIsLow()
+        {
+            var a = Arena.Boot();
+            var hero = a.Hero();
+            ItemStack amulet = Amulet<SpeedEmergencyAmuletEffect>(a, x => { x.effectSpeedToAddPercent = 0.5f; x.percentHealthDownToApplyEffect = 0.25f; });
+            float speed = a.Stats.speed.Value;
+
+            hero.heroMerchantInventory.SetEquippedItemByType(amulet, HeroMerchantInventory.EquipmentSlot.Amulet1);
+            Assert.Equal(speed, (float)a.Stats.speed.Value);
+            a.Stats.currentHealth.Value = 20f;
+            Assert.Equal(speed + Constants.GetFloat("kBaseSpeed") * 0.5f, (float)a.Stats.speed.Value, 3);
+            a.Stats.currentHealth.Value = a.Stats.currentHealth.maxValue;
+            Assert.Equal(speed, (float)a.Stats.speed.Value, 3);
         }
 
         [Fact]

@@ -232,6 +232,8 @@ namespace Game.Tests
                 Assert.Equal(new[] { 0, 1, 3 }, access.unlockedFloors);
                 Assert.True(access.floor_3.activeSelf);
                 Assert.False(access.floor_5.activeSelf);
+                // The unlocked lift takes Will's first interaction.
+                Assert.False(access.IsInstantActionBlocked());
             }
         }
 
@@ -400,6 +402,32 @@ namespace Game.Tests
                 hero.currentDungeonLevel = 3;
                 hero.LoadNextLevelDungeonScene(ItemMaster.Culture.Wanderer);
                 Assert.Equal(5, panel.maxQuantityToSell);
+                // Closing drops its hold on the quantity picker's static event.
+                panel.Disable();
+            }
+        }
+
+        [Fact]
+        public void RestRoomWitch_TwoPotionsWithGoldForOne_SellsNothing()
+        {
+            using (var e = Expansion.Load(true))
+            {
+                var hero = Scene(150, 100);
+                new GameObject("DungeonManager").AddComponent<DungeonManager>().SetDungeonAsNormal(ItemMaster.Culture.Wanderer, 3);
+                var panel = WitchPanel();
+
+                GUIManager.Instance.GoToWandererWitchPanel();
+                TestGame.StepUntil(() => panel.receiveInput, 120);
+                // Two potions at 100 gold each: the witch turns the order down.
+                panel.potionQuantityPanel.itemToCraftImage.GetComponent<SelectableEvents>().OnMove(new AxisEventData(EventSystem.current) { moveVector = Vector2.up });
+                Assert.True(panel.OnAButtonPressed());
+                TestGame.Step(10);
+                panel.GetComponentInChildren<ShoperConfirmationPanel>().OnAccept();
+
+                Assert.Equal(5, panel.maxQuantityToSell);
+                Assert.Equal(150, hero.GetCurrentGold());
+                Assert.Equal(100, hero.GetCurrentSlimeCoins());
+                Assert.Equal(0, hero.heroMerchantInventory.GetBagItemCount(ItemDatabase.GetItemByName("HP Potion II")));
                 // Closing drops its hold on the quantity picker's static event.
                 panel.Disable();
             }

@@ -120,6 +120,33 @@ namespace Game.Tests
             Assert.Null(t.Bag.GetItem(0));
         }
 
+        [Fact]
+        public void ChestPanel_ItemTakenFromALaterPage_LeavesTheShownPageAsItIs()
+        {
+            var t = ShopTests.Town.Load();
+            t.HeroWithController();
+            var chest = ShopTests.NewChest("Storage", 56);
+            var jelly = t.Stack("Rich Jelly", 7);
+            var bar = t.Stack("Iron Bar");
+            chest.SetItem(jelly, 3);
+            chest.SetItem(bar, 31);
+            var chestPanel = BagPanel<ChestInventoryPanel>("ChestInventory");
+            for (int i = 0; i < 28; i++)
+            {
+                chestPanel.chestSlots.Add(Slot<ChestSlotGUI>(chestPanel, "ChestSlot" + i));
+            }
+            chestPanel.gameObject.SetActive(true);
+            GUIManager.Instance.GoToChestPanel(chest);
+            Open(chestPanel);
+            Assert.Same(jelly, chestPanel.chestSlots[3].itemStack);
+
+            // The bar sits at the same place of the second page: taking it leaves the first page
+            // showing the jelly.
+            Assert.Equal(1, chest.RemoveItem(bar.master));
+            Assert.Null(chest.ChestContent[31]);
+            Assert.Same(jelly, chestPanel.chestSlots[3].itemStack);
+        }
+
         /// <summary>
         /// An inventory panel's bag side as its prefab holds it, inactive: 20 slots, the first one
         /// selected on opening, and the scene's one use-prompt dialog shared by the slots.
@@ -241,6 +268,37 @@ namespace Game.Tests
             TestGame.StepUntil(() => hud.GetAllItemAnimations() == null, 60);
         }
 
+        /// <summary>
+        /// The bag has room for only part of a dropped stack: walking over it bags what fits and
+        /// leaves the rest on the ground, picked once the bag has room again.
+        /// </summary>
+        [Fact]
+        public void PickOnWalk_BagWithRoomForPart_LeavesTheRestToPickLater()
+        {
+            typeof(PickOnWalk).GetField("OnPickItem", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            var t = ShopTests.Town.Load();
+            var hero = t.HeroWithController();
+            var jelly = ItemDatabase.GetItemByName("Rich Jelly");
+            // A full bag but for two jellies on its first stack.
+            t.Bag.SetItem(ItemStack.Create(jelly, jelly.maxStack - 2), 0);
+            for (int i = 1; i < t.Bag.slots.Length; i++)
+            {
+                t.Bag.SetItem(ItemStack.Create(jelly, jelly.maxStack), i);
+            }
+            var dropped = ItemStack.Create(jelly, 5);
+            dropped.Drop(hero.transform.position);
+            TestGame.StepUntil(() => dropped.pickOnWalk.CanPick, 120);
+
+            dropped.pickOnWalk.gameObject.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+            Assert.Equal(3, dropped.Quantity);
+            Assert.True(dropped.pickOnWalk.CanPick, "the rest stays on the ground to be picked");
+
+            t.Bag.RemoveItem(jelly, jelly.maxStack);
+            dropped.pickOnWalk.gameObject.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+            TestGame.Step();
+            Assert.Equal(jelly.maxStack * (t.Bag.slots.Length - 1) + 3, t.Bag.GetBagItemCount(jelly));
+        }
+
         [Fact]
         public void Curses_MarkNeighbourSlotsWhilePlaced()
         {
@@ -325,6 +383,26 @@ namespace Game.Tests
             Assert.True(potion.Consumable.SendConsumeEvent());
             Assert.Equal(health + Constants.GetFloat("HPPotionI"), (float)stats.currentHealth.Value, 3);
             Assert.Equal(1, potion.Quantity);
+        }
+
+        [Fact]
+        public void SpeedPotions_ASecondOneExtendsTheFirstAndSpeedComesBackWhenItEnds()
+        {
+            var t = ShopTests.Town.Load();
+            var speed = t.HeroWithController().heroMerchantStats.speed;
+            float baseSpeed = speed.Value;
+            var first = new GameObject("Speed Potion I").AddComponent<SpeedPotion>();
+            first.speedFactor = 10f;
+            first.effectTime = 1f;
+            var second = new GameObject("Speed Potion II").AddComponent<SpeedPotion>();
+            second.speedFactor = 20f;
+            second.effectTime = 1f;
+
+            first.Consume();
+            second.Consume();
+            Assert.Equal(baseSpeed + 10f, (float)speed.Value, 3);
+            TestGame.Step(90);
+            Assert.Equal(baseSpeed, (float)speed.Value, 3);
         }
 
         [Fact]
