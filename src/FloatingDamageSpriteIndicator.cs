@@ -44,7 +44,8 @@ public class FloatingDamageSpriteIndicator : MonoBehaviour
 
     void OnMoveUpdate()
     {
-        // Cancels the parent's rotation each frame and copies its scale (times the indicator size) so the icon stays upright.
+        // Cancels the parent's rotation each frame and copies its scale, times the indicator size,
+        // so the icon stays upright.
         transform.localScale = transform.parent.localScale * sizeMultiplier;
         transform.localEulerAngles = -transform.parent.eulerAngles;
     }

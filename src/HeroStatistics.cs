@@ -1161,8 +1161,8 @@ public class HeroStatistics : ScriptableObject
 	public void RegisterHelperSell (List<ItemMaster> master, int gold)
 	{
 		helperItemsSoldThisRun.AddRange(master);
-		// The loop keeps only the last copy of each item. Whatever it leaves, the gold below replaces the
-		// stored total rather than adding to it, so callers pass the helper's gold for the whole
+		// The loop keeps only the last copy of each item. Whatever it leaves, the gold below replaces
+		// the stored total rather than adding to it, so callers pass the helper's gold for the whole
 		// run so far, not the amount for this batch.
 		for (int i = helperItemsSoldThisRun.Count - 1; i >= 0; i--) // to eliminate sale doublings
 			if (helperItemsSoldThisRun.LastIndexOf(helperItemsSoldThisRun[i]) != i) helperItemsSoldThisRun.RemoveAt(i);

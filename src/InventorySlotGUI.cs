@@ -914,12 +914,7 @@ public class InventorySlotGUI : MonoBehaviour
 
 		// Re-fits the particle shape to the tooltip every 0.1 s, because the tooltip size can
 		// change after the text is laid out. HideTooltip kills this loop.
-		Tween refreshTween = null;
-		refreshTween = _refreshTooltipParticlesTween = DOVirtual.DelayedCall(0.1f, RefreshTooltipParticles, true).OnComplete(() =>
-			{
-				if (_refreshTooltipParticlesTween == refreshTween)
-					_refreshTooltipParticlesTween = null;
-			});
+		ScheduleTooltipParticlesRefresh();
 
 		tooltip.SetActive(true);
 		CanvasGroup cg = tooltip.GetComponent<CanvasGroup>();
@@ -944,13 +939,22 @@ public class InventorySlotGUI : MonoBehaviour
 
 		shape.scale = rectSize * 0.98f;
 
+		ScheduleTooltipParticlesRefresh();
+    }
+
+	/// <summary>
+	/// The next re-fit runs 0.1 s later. Its end clears the field only if no newer re-fit has
+	/// replaced it, so HideTooltip can still kill the running one.
+	/// </summary>
+	void ScheduleTooltipParticlesRefresh()
+	{
 		Tween refreshTween = null;
 		refreshTween = _refreshTooltipParticlesTween = DOVirtual.DelayedCall(0.1f, RefreshTooltipParticles, true).OnComplete(() =>
 			{
 				if (_refreshTooltipParticlesTween == refreshTween)
 					_refreshTooltipParticlesTween = null;
 			});
-    }
+	}
 
 	public void HideTooltip()
 	{

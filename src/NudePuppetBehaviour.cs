@@ -218,7 +218,6 @@ public class NudePuppetBehaviour : EnemyBehaviour {
         // Same index as spawnedFires, so each projectile leaves along its own fire's ray.
         firePuppetProyectile.projectileDirection = shootDirections[count];
         firePuppetProyectile.projectileOwner = gameObject;
-        firePuppetProyectile.transform.parent = enemy.enemyRoom.transform;
         firePuppetProyectile.StartMove();
       }
       count++;

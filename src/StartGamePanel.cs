@@ -911,7 +911,6 @@ public class StartGamePanel : Panel
             }
         }
 
-        var validIndex = _validSlotIndexes.Count > 0 ? _validSlotIndexes[0] : -1;
         PlaceOptions(_targetGameSlotGUI.optionsParent.transform, selectGameSlotKeys.I2KeyCancel, string.Empty, selectGameSlotKeys.I2KeyNewGamePlusSelectCompletedTitle);
 
         PlaceBrackets(_targetGameSlotGUI.transform);

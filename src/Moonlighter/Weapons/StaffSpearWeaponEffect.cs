@@ -168,24 +168,6 @@ namespace Moonlighter.Weapons
             // When blocked, the spawn point ends up at the hit point on the obstacle.
             if (obstacledOnSight)
             {
-                switch (heroMerchant.heroMerchantController.heroDirection)
-                {
-                    case HeroMerchantController.Direction.Right:
-                        pos += new Vector3(20f, 0);
-                        break;
-                    case HeroMerchantController.Direction.Left:
-                        pos += new Vector3(-20f, 0);
-                        break;
-                    case HeroMerchantController.Direction.Front:
-                        pos += new Vector3(0, -20f);
-                        break;
-                    case HeroMerchantController.Direction.Back:
-                        pos += new Vector3(0, 20f);
-                        break;
-                    default:
-                        pos += new Vector3(20f, 0);
-                        break;
-                }
                 pos = new Vector3(hitPosition.x, hitPosition.y, pos.z);
             }
 

@@ -69,20 +69,19 @@ namespace Moonlighter.DLC.WandererDungeon
 
                     
                     HaggleOffer offer = Internal_GetNewHaggleOffer(p, dlcHaggleItems);
+                    if (offer == null)
+                        continue;
 
                     // One multiplier scales both sides, so the ratio stays fixed: with 1 will item
                     // for 12 visitor items and mul 3, the offer becomes 3 for 36.
-                    if (offer != null)
-                    {
-                        int mul = GetQuantityForDay(Constants.GetInt("HaggleNPCMinQuantity"), Constants.GetInt("HaggleNPCMaxQuantity"));
-                        // Integer division: the ratio drops any remainder, e.g. 7 visitor items for 2
-                        // will items gives a ratio of 3.
-                        offer = new HaggleOffer(offer.ItemForWill, offer.ItemForWillQuantity * mul, offer.ItemForVisitor, offer.ItemForVisitorQuantity * mul, offer.ItemForVisitorQuantity / offer.ItemForWillQuantity);
-                        
-                        offer.InitTries();
-                        
-                        result.Add(offer);
-                    }
+                    int mul = GetQuantityForDay(Constants.GetInt("HaggleNPCMinQuantity"), Constants.GetInt("HaggleNPCMaxQuantity"));
+                    // Integer division: the ratio drops any remainder, e.g. 7 visitor items for 2
+                    // will items gives a ratio of 3.
+                    offer = new HaggleOffer(offer.ItemForWill, offer.ItemForWillQuantity * mul, offer.ItemForVisitor, offer.ItemForVisitorQuantity * mul, offer.ItemForVisitorQuantity / offer.ItemForWillQuantity);
+                    
+                    offer.InitTries();
+                    
+                    result.Add(offer);
                 }
 
                 //we want to clear the "already haggled items" so the new should appear
