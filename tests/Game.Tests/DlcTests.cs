@@ -385,13 +385,7 @@ namespace Game.Tests
                 var panel = WitchPanel();
                 Assert.Equal(5, panel.maxQuantityToSell);
 
-                GUIManager.Instance.GoToWandererWitchPanel();
-                TestGame.StepUntil(() => panel.receiveInput, 120);
-                // Two potions: up once on the quantity picker, then A and the confirmation's yes.
-                panel.potionQuantityPanel.itemToCraftImage.GetComponent<SelectableEvents>().OnMove(new AxisEventData(EventSystem.current) { moveVector = Vector2.up });
-                Assert.True(panel.OnAButtonPressed());
-                TestGame.Step(10);
-                panel.GetComponentInChildren<ShoperConfirmationPanel>().OnAccept();
+                OrderTwoPotions(panel);
 
                 Assert.Equal(3, panel.maxQuantityToSell);
                 Assert.Equal(1000 - 2 * 100, hero.GetCurrentGold());
@@ -416,13 +410,8 @@ namespace Game.Tests
                 new GameObject("DungeonManager").AddComponent<DungeonManager>().SetDungeonAsNormal(ItemMaster.Culture.Wanderer, 3);
                 var panel = WitchPanel();
 
-                GUIManager.Instance.GoToWandererWitchPanel();
-                TestGame.StepUntil(() => panel.receiveInput, 120);
                 // Two potions at 100 gold each: the witch turns the order down.
-                panel.potionQuantityPanel.itemToCraftImage.GetComponent<SelectableEvents>().OnMove(new AxisEventData(EventSystem.current) { moveVector = Vector2.up });
-                Assert.True(panel.OnAButtonPressed());
-                TestGame.Step(10);
-                panel.GetComponentInChildren<ShoperConfirmationPanel>().OnAccept();
+                OrderTwoPotions(panel);
 
                 Assert.Equal(5, panel.maxQuantityToSell);
                 Assert.Equal(150, hero.GetCurrentGold());
@@ -567,6 +556,20 @@ namespace Game.Tests
             panel.gameObject.SetActive(true);
             panel.Init();
             return panel;
+        }
+
+        /// <summary>
+        /// Opens the witch and orders two potions: up once on the quantity picker, then A and the
+        /// confirmation's yes.
+        /// </summary>
+        static void OrderTwoPotions(WandererWitchPanel panel)
+        {
+            GUIManager.Instance.GoToWandererWitchPanel();
+            TestGame.StepUntil(() => panel.receiveInput, 120);
+            panel.potionQuantityPanel.itemToCraftImage.GetComponent<SelectableEvents>().OnMove(new AxisEventData(EventSystem.current) { moveVector = Vector2.up });
+            Assert.True(panel.OnAButtonPressed());
+            TestGame.Step(10);
+            panel.GetComponentInChildren<ShoperConfirmationPanel>().OnAccept();
         }
 
         static HagglePanel HagglePanel()

@@ -106,14 +106,7 @@ namespace Game.Tests
             var jelly = t.Stack("Rich Jelly", 7);
             t.Bag.SetItem(jelly, 0);
             var chest = ShopTests.NewChest("Storage", 28);
-            var chestPanel = BagPanel<ChestInventoryPanel>("ChestInventory");
-            for (int i = 0; i < 28; i++)
-            {
-                chestPanel.chestSlots.Add(Slot<ChestSlotGUI>(chestPanel, "ChestSlot" + i));
-            }
-            chestPanel.gameObject.SetActive(true);
-            GUIManager.Instance.GoToChestPanel(chest);
-            Open(chestPanel);
+            var chestPanel = OpenChestPanel(chest);
             Assert.True(chestPanel.OnRightBumperButtonPressed());
             TestGame.Step(60);
             Assert.Same(jelly, chest.ChestContent[0]);
@@ -130,14 +123,7 @@ namespace Game.Tests
             var bar = t.Stack("Iron Bar");
             chest.SetItem(jelly, 3);
             chest.SetItem(bar, 31);
-            var chestPanel = BagPanel<ChestInventoryPanel>("ChestInventory");
-            for (int i = 0; i < 28; i++)
-            {
-                chestPanel.chestSlots.Add(Slot<ChestSlotGUI>(chestPanel, "ChestSlot" + i));
-            }
-            chestPanel.gameObject.SetActive(true);
-            GUIManager.Instance.GoToChestPanel(chest);
-            Open(chestPanel);
+            var chestPanel = OpenChestPanel(chest);
             Assert.Same(jelly, chestPanel.chestSlots[3].itemStack);
 
             // The bar sits at the same place of the second page: taking it leaves the first page
@@ -201,6 +187,22 @@ namespace Game.Tests
             var slot = Slot<EquipmentInventorySlotGUI>(panel, type.ToString());
             slot.type = type;
             return slot;
+        }
+
+        /// <summary>
+        /// The chest panel with its page of 28 slots, opened on the chest as the GUI opens it.
+        /// </summary>
+        static ChestInventoryPanel OpenChestPanel(Chest chest)
+        {
+            var chestPanel = BagPanel<ChestInventoryPanel>("ChestInventory");
+            for (int i = 0; i < 28; i++)
+            {
+                chestPanel.chestSlots.Add(Slot<ChestSlotGUI>(chestPanel, "ChestSlot" + i));
+            }
+            chestPanel.gameObject.SetActive(true);
+            GUIManager.Instance.GoToChestPanel(chest);
+            Open(chestPanel);
+            return chestPanel;
         }
 
         /// <summary>
