@@ -376,6 +376,10 @@ public class StorytellerInteractive : MonoBehaviour, IActionable
     /// </summary>
     void OnOptionSelected(int index)
     {
+        if (_usingOptionsDialog != this)
+        {
+            return;
+        }
         if (storiesObject.stories.Count > index)
         {
             StorytellerStory obj = storiesObject.stories[index];
@@ -408,6 +412,10 @@ public class StorytellerInteractive : MonoBehaviour, IActionable
     /// </summary>
     void OnOptionClicked (int index)
     {
+        if (_usingOptionsDialog != this)
+        {
+            return;
+        }
         if (storiesObject.stories.Count > index)
         {
             StorytellerStory obj = storiesObject.stories[index];
