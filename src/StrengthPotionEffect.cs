@@ -19,6 +19,7 @@ public class StrengthPotionEffect : MonoBehaviour
         }
         else
         {
+            this._factor = _actualEffect._factor;
             _actualEffect.CancelInvoke("RevertEffect");
 
             Destroy(_actualEffect.gameObject, 1);
