@@ -64,8 +64,9 @@ public class TechSoldierHand : EnemyDamageReceiver
 	{
 		// Invincibility is lifted just for this hit so damage to the hand reaches the owner, then
 		// restored.
+		var wasInvencible = gameObjectToAdvise.enemy.enemyStats.Invencible;
 		gameObjectToAdvise.enemy.enemyStats.Invencible = false;
 		gameObjectToAdvise.enemy.DealDamageToEnemy(damage, this);
-		gameObjectToAdvise.enemy.enemyStats.Invencible = true;
+		gameObjectToAdvise.enemy.enemyStats.Invencible = wasInvencible;
 	}
 }
