@@ -162,6 +162,8 @@ public class ThiefVisitorMind : CommonVisitorMind
         // start.
         _searchingVictimFacing = (Facing)Random.Range(0, 4);
         _searchingVictimCount = 0;
+        _showcaseToSteal = null;
+        _visitorToSteal = null;
     }
 
     protected void ChangeToStealingVisitor(Agent target)
@@ -283,8 +285,8 @@ public class ThiefVisitorMind : CommonVisitorMind
             bool foundTarget = false;
 			switch ( thiefType ) {
 			case ThiefType.Showcase:
-				// A thief that already picked a showcase never searches for another, so an aborted
-				// showcase attempt leaves it looking without stealing.
+				// ChangeToSearchingVictim clears the last target, so an aborted showcase attempt
+				// lets the thief pick another.
 				if (stealShowcase && _showcaseToSteal == null)
             {
 					var showcase = SearchForShowcase ();
@@ -598,6 +600,7 @@ public class ThiefVisitorMind : CommonVisitorMind
         }
         else
         {
+            _stealingShowcaseState = StealingShowcaseState.Approaching;
             ChangeToSearchingVictim();
         }
     }
@@ -630,9 +633,9 @@ public class ThiefVisitorMind : CommonVisitorMind
 	{
 		float min = Constants.GetFloat("thiefRegisterCashStealGoldPercentageMin");
 		float max = Constants.GetFloat("thiefRegisterCashStealGoldPercentageMax");
-		// The low bound is negated, so p runs from -min to max; with min 0.1, max 0.3 and 1000
-		// gold, the result lies between -100 and 300.
-		float p = UnityEngine.Random.Range( -min, max );
+		// p runs from min to max; with min 0.1, max 0.3 and 1000 gold, the result lies between
+		// 100 and 300.
+		float p = UnityEngine.Random.Range( min, max );
 		return (int)(HeroMerchant.Instance.GetCurrentGold () * p );
 	}
 
