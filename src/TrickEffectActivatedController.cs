@@ -9,8 +9,7 @@ public class TrickEffectActivatedController : MonoBehaviour
     private static readonly int Deactivate = Animator.StringToHash("Deactivate");
 
     /// <summary>
-    /// Subscribes to static TrickWeapon events; there is no matching unsubscribe, so the handler
-    /// still references this object after it is destroyed.
+    /// Subscribes to static TrickWeapon events; the handlers are unsubscribed in OnDestroy.
     /// </summary>
     private void Awake()
     {
@@ -19,6 +18,12 @@ public class TrickEffectActivatedController : MonoBehaviour
         // ActivateEffect needs the animator, so any event raised before Awake completes would find
         // it unset.
         _animator = GetComponent<Animator>();
+    }
+
+    private void OnDestroy()
+    {
+        TrickWeapon.OnTrickEffectActivated -= ActivateEffect;
+        TrickWeapon.OnTrickEffectDeactivated -= DeactivateEffect;
     }
 
     [ContextMenu("Activate")]
