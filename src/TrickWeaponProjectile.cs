@@ -46,9 +46,9 @@ public class TrickWeaponProjectile : HeroMerchantProjectile
         {
             return;
         }
-        // alreadyHit limits solid collisions to one; later contacts during the crash delay are
-        // ignored.
-        if (alreadyHit == false)
+        // alreadyHit limits solid collisions to one unless passing through enemies; later contacts
+        // during the crash delay are ignored.
+        if (alreadyHit == false || goTroughEnemies)
         {
             alreadyHit = true;
             if (other.gameObject.CompareTag("LevelBoundary") ||
