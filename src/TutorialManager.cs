@@ -111,10 +111,11 @@ public class TutorialManager : MonoBehaviour
         // previous priority once the load completes.
         var priority = Application.backgroundLoadingPriority;
         Application.backgroundLoadingPriority = ThreadPriority.Low;
-        StartCoroutine(ResourceController.LoadResourceAsync<GameObject>("Tutorial/Scenes/Scene" + (_current + 1), (scenePrefab) =>
+        var next = _current + 1;
+        StartCoroutine(ResourceController.LoadResourceAsync<GameObject>("Tutorial/Scenes/Scene" + next, (scenePrefab) =>
         {
             Application.backgroundLoadingPriority = priority;
-            if (!scenePrefab) return;
+            if (!scenePrefab || next != _current + 1) return;
             this._nextScenePrefab = scenePrefab;
         }));
     }
