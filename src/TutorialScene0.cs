@@ -70,7 +70,7 @@ public class TutorialScene0 : TutorialScene
         background = GUIInstance.transform.GetChild(0).GetChild(2).GetComponent<Image>();
 
         // Waits 1.5 s before starting the intro sequence.
-        DOVirtual.DelayedCall(1.5f, () => Scene01());
+        DOVirtual.DelayedCall(1.5f, () => Scene01()).SetId(this);
 
         var texts = GUIInstance.GetComponentsInChildren<Text>();
         // Finds captions by object name, so the prefab must keep the names "CenterText" and
@@ -226,7 +226,7 @@ public class TutorialScene0 : TutorialScene
         // After the last animation, the continue prompt follows once its duration has run.
         if (_currentScene >= this.sceneAnimations.Count)
         {
-            DOVirtual.DelayedCall(data.duration, (Scene02));
+            DOVirtual.DelayedCall(data.duration, (Scene02)).SetId(this);
             return;
         }
         else
@@ -239,7 +239,7 @@ public class TutorialScene0 : TutorialScene
             DOVirtual.DelayedCall(data.duration, () =>
             {
                 co = StartCoroutine(WaitUntilAnimationIsLoaded(_currentScene, PlayNextScene));
-            });
+            }).SetId(this);
         }
     }
 
@@ -293,11 +293,14 @@ public class TutorialScene0 : TutorialScene
 
     public void SkipVideoTutorial()
     {
-        // Stops the pending chain; tweens and delayed calls already scheduled keep running.
+        // Stops the pending chain and its delayed calls; other tweens already scheduled keep
+        // running.
         if (co != null)
         {
             StopCoroutine(co);
         }
+        StopAllCoroutines();
+        DOTween.Kill(this);
         OnVideoTutorialEnded();
     }
 
