@@ -58,6 +58,7 @@ public class VineFlowerBehaviour : EnemyBehaviour
         {
             print(stolenItem.master.name);
             stolenItem.Drop(pos, 30, room ? room.transform : null);
+            stolenItem = null;
         }
     }
 
@@ -199,8 +200,8 @@ public class VineFlowerBehaviour : EnemyBehaviour
         base.OnDeath();
         HeroStatistics.Instance.RegisterVineFlowerDeath();
 
-        // Called directly so a dying flower drops its stolen item at once; it drops again if the
-        // object is later disabled while the reference is kept.
+        // Called directly so a dying flower drops its stolen item at once; the reference is then
+        // cleared, so a later disable does not drop it again.
         OnDisable();
     }
 
