@@ -59,6 +59,7 @@ public class VineTangleBehaviour : MonoBehaviour
         endPoint.transform.position = transform.position;
         StartCoroutine(ChooseDirectionToGrow());
         venomous = false;
+        myLife = null;
         renderer.material.SetColor("_Color", venomousTintFirstPhase);
         auxColor = venomousTintFirstPhase;
     }
@@ -146,7 +147,10 @@ public class VineTangleBehaviour : MonoBehaviour
 
     void MoveComplete()
     {
-        myLife = StartCoroutine(Life());
+        if (myLife == null)
+        {
+            myLife = StartCoroutine(Life());
+        }
     }
 
     private void OnFirstMoveCompleted()
