@@ -301,8 +301,11 @@ public class VisitorMind : CommonVisitorMind
             _visitorAnimations.PlayBubbleAnimation(BubbleAnimation.Disable, ItemPriceInfo.Popularity.None);
             // This resumes whatever state was active when the shock began. Sub-states are kept,
             // but any pending movement is cleared so the step re-issues its move.
-            _state = _lastState;
-            _movingTo = MovingTo.None;
+            if (_state == State.Shocked)
+            {
+                _state = _lastState;
+                _movingTo = MovingTo.None;
+            }
             // This flag is read by the indecisive wait, which restarts its approach after a bird
             // leaves.
             _hasBirdLeft = true;
@@ -785,9 +788,9 @@ public class VisitorMind : CommonVisitorMind
             _lapse -= delta;
             return;
         }
-        // This pops unconditionally. An empty stack throws, so ChangeToRobbed clears the stack and
-        // waits for its Warning bubble to end before this runs.
-        if (_endedBubbleAnimations.Pop() == BubbleAnimation.Warning)
+        // This pops only once an animation has ended. ChangeToRobbed clears the stack, so this
+        // waits for its Warning bubble to end.
+        if (_endedBubbleAnimations.Count > 0 && _endedBubbleAnimations.Pop() == BubbleAnimation.Warning)
         {
             ChangeToLeaving();
         }
