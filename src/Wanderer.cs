@@ -311,14 +311,14 @@ public class Wanderer : EnemyBehaviour
 
     private void ChooseTarget()
     {
-        // Any active chest makes the first chest in the list the target, whether or not that chest
-        // is the active one.
+        // The first active chest in the list becomes the target.
         foreach (Chest chest in this.enemy.enemyRoom.roomChests)
         {
             if (chest.gameObject.activeInHierarchy)
             {
-                this.target = this.enemy.enemyRoom.roomChests[0].transform;
+                this.target = chest.transform;
                 this.isTargetItem = false;
+                break;
             }
         }
 
