@@ -226,6 +226,10 @@ public class WandererBossPhaseTwoBehaviour : BossBehaviour
 
     public void StartAttack()
     {
+        if (wiped)
+        {
+            return;
+        }
         // Cancelling first keeps only one pending StartAttack when this is called directly while
         // another is scheduled.
         CancelInvoke("StartAttack");
