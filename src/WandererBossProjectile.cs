@@ -121,6 +121,7 @@ public class WandererBossProjectile : MonoBehaviour
 
             transform.DOKill();
             body.DOKill();
+            flyingMove.Kill();
             body.velocity = Vector2.zero;
 
             // Becoming a trigger stops further collision callbacks during the crash delay.
