@@ -10,6 +10,7 @@ public class WandererNestPedestal : MonoBehaviour {
 
     private ItemStack stack;
     private ItemStack showStack;
+    private bool wandererSummoned;
 
     public Vector3 stackOffset = Vector3.one * 17f;
 
@@ -43,8 +44,8 @@ public class WandererNestPedestal : MonoBehaviour {
     }
 
     /// <summary>
-    /// Counts the items left. If none, removes the display and spawns a wanderer; otherwise shows
-    /// the last non-null item found.
+    /// Counts the items left. If none, removes the display and, the first time only, spawns a
+    /// wanderer; otherwise shows the last non-null item found.
     /// </summary>
     private void ChestClosed() {
         int count = 0;
@@ -58,7 +59,10 @@ public class WandererNestPedestal : MonoBehaviour {
 
         if(count == 0) {
             if (showStack) Destroy(showStack.gameObject);
-            DungeonManager.Instance.ForceSpawnWanderer();
+            if (!wandererSummoned) {
+                wandererSummoned = true;
+                DungeonManager.Instance.ForceSpawnWanderer();
+            }
         } else {
             if (showStack) Destroy(showStack.gameObject);
             var gp = GameManager.Instance.GetCurrentGamePlusLevel();
