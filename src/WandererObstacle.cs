@@ -117,7 +117,7 @@ public class WandererObstacle : MonoBehaviour
     private void OnSpawn()
     {
         // Fade only triggers the hide animation; removal itself happens through Death.
-        DOVirtual.DelayedCall(lifetime, Fade);
+        _fadeTween = DOVirtual.DelayedCall(lifetime, Fade);
         animator.SetTrigger("spawn");
 
         if(particlesWhenSpawned != null)
