@@ -1052,10 +1052,10 @@ public class Weapon : MonoBehaviour
             // level on the existing helper.
             if (_enchantedParticlesHelper == null)
             {
-                // If the container already has a helper that this field doesn't reference, none is
-                // created and the field stays null, so the Initialize call below needs a helper
-                // from an earlier path.
-                if (effectContainer.GetComponentInChildren<EnchantedParticlesHelper>() == null)
+                // If the container already has a helper that this field doesn't reference, that
+                // helper is reused and none is created.
+                _enchantedParticlesHelper = effectContainer.GetComponentInChildren<EnchantedParticlesHelper>();
+                if (_enchantedParticlesHelper == null)
                 {
                     GameObject enchantedParticlesAsset = Resources.Load<GameObject>("WeaponEffects/EnchantedWeaponParticles");
                     _enchantedParticlesHelper = Instantiate(enchantedParticlesAsset, effectContainer).GetComponent<EnchantedParticlesHelper>();
