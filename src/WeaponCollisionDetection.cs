@@ -100,7 +100,7 @@ public class WeaponCollisionDetection : MonoBehaviour
             {
                 // Repeats go through the trigger path even for solid contacts, so they also get
                 // the breakable-object filter.
-                OnTriggerEnter2D(collidingObject.GetComponent<Collider2D>());
+                OnTriggerEnter2D(collidingObject.GetComponentInChildren<Collider2D>());
                 currentAttackCollidedTime = 0;
             }
         }
