@@ -266,7 +266,7 @@ public class WillHealthBar : MonoBehaviour
     private void Shield_OnStateUpdated(float obj)
     {
         int value = (int) obj;
-        int childCount = rectShieldsParent.childCount;
+        int childCount = shieldImages == null ? 0 : System.Array.FindAll(shieldImages, s => s != null).Length;
         while (value != childCount)
         {
             if (value < childCount)
@@ -327,7 +327,7 @@ public class WillHealthBar : MonoBehaviour
             ,true);
         shieldImage.color = new Color(1,1,1,0);
         shieldImage.DOFade(1, 0.2f).SetUpdate(true);
-        shieldImages[rectShieldsParent.childCount-1] = shieldImage;
+        shieldImages[System.Array.IndexOf(shieldImages, null)] = shieldImage;
     }
     
     
@@ -402,7 +402,7 @@ public class WillHealthBar : MonoBehaviour
     
     private void MoonlighterEffect_OnEffectReset(MoonlighterEffect obj)
     {
-        if (_activeStatus.ContainsKey(obj))
+        if (_activeStatus.ContainsKey(obj) && _activeStatus[obj] != null)
         {
             _activeStatus[obj].Restart();
         }
@@ -439,6 +439,10 @@ public class WillHealthBar : MonoBehaviour
         {
             moveFilled.fillAmount = 1;
             _activeStatus.Add(obj,moveFilled.DOFillAmount(0,duration).SetUpdate(false).SetEase(Ease.Linear));
+        }
+        else
+        {
+            _activeStatus.Add(obj, null);
         }
     }
 }
