@@ -134,6 +134,7 @@ public class WindTreeSproutFamiliarProjectile : MonoBehaviour
 			projectileAnimator.SetTrigger("Crash");
 			transform.DOKill();
 			body.DOKill();
+			flyingMove?.Kill();
 			body.velocity = Vector2.zero;
 			// Switching to a trigger stops further crashes during the crash animation.
 			gameObject.GetComponent<BoxCollider2D>().isTrigger = true;
