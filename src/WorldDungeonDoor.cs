@@ -145,9 +145,6 @@ public class WorldDungeonDoor : MonoBehaviour, IActionable {
     public void OnWillHitTheFloor() {
         if (OnWillHitTheFloorOnSpit != null)
             OnWillHitTheFloorOnSpit(dungeonType);
-
-        if (OnFinishedSpitAnimationEvent != null)
-            OnFinishedSpitAnimationEvent(dungeonType);
     }
 
     public void OnFinishedSpitAnimation() {
