@@ -242,6 +242,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Tutorial_APreloadDoneAfterItsSceneEndedNeitherRepeatsNorSkipsAScene()
+        {
+            var gm = TestGame.Boot();
+            NewSlot(gm).dayTime = DayTime.Morning;
+            var time = new GameObject("TimeManager").AddComponent<TimeManagerV2>();
+            // Scenes 1 to 3 each end when the time of day changes.
+            var holder = new GameObject("TutorialPrefabs");
+            holder.SetActive(false);
+            for (int i = 1; i < TutorialManager.SCENE_COUNT; i++)
+            {
+                Resources.PutPrefabForTest("Tutorial/Scenes/Scene" + i, Child<TutorialScene3>(holder, "Scene" + i).gameObject);
+            }
+            var tutorial = new GameObject("TutorialManager").AddComponent<TutorialManager>();
+            tutorial.Start(1);
+            TestGame.StepUntil(() => UnityEngine.Object.FindObjectOfType<TutorialScene3>(), 10);
+
+            // Scene 1 ends before its preload of scene 2 is done, so the manager loads scene 2 itself.
+            tutorial.PreloadNextScene();
+            time.SwapDayTime();
+            TestGame.Step(3);
+            Assert.Equal("Scene2(Clone)", UnityEngine.Object.FindObjectOfType<TutorialScene3>().name);
+
+            // The preload that came in late is not kept: scene 3 follows scene 2.
+            time.SwapDayTime();
+            TestGame.Step(3);
+            Assert.Equal("Scene3(Clone)", UnityEngine.Object.FindObjectOfType<TutorialScene3>().name);
+        }
+
+        [Fact]
         public void DebugGiveItem_PutsTheStackInTheBag()
         {
             var gm = TestGame.Boot();
