@@ -452,6 +452,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HealthBar_StatusIconStaysWhileItsEffectLasts()
+        {
+            var a = Arena.Boot();
+            WillHealthBar bar = HealthBar(HUDManager.Instance);
+            TestGame.Step(); // its Start
+            var hero = a.Hero();
+            bar.Init();
+
+            // An amulet's effect has no end of its own: its icon goes when the amulet is taken off.
+            hero.heroMerchantInventory.SetEquippedItemByType(Amulet<GolemKingAmuletEffect>(a), HeroMerchantInventory.EquipmentSlot.Amulet1);
+            TestGame.Step();
+            Assert.Equal(1, bar.rectStatusParent.childCount);
+            hero.heroMerchantInventory.SetEquippedItemByType(null, HeroMerchantInventory.EquipmentSlot.Amulet1);
+            TestGame.Step();
+            Assert.Equal(0, bar.rectStatusParent.childCount);
+
+            // A second dose of a unique effect is erased at once; the first one's icon stays.
+            var prefab = new GameObject("Poison");
+            var poison = Wire(prefab.AddComponent<MoonlighterEffect>());
+            poison.unique = MoonlighterEffect.UniqueAction.EraseThis;
+            MoonlighterEffect.Create(poison, hero.gameObject);
+            MoonlighterEffect.Create(poison, hero.gameObject);
+            TestGame.Step();
+            Assert.Equal(1, bar.rectStatusParent.childCount);
+        }
+
+        [Fact]
         public void SpeedEmergencyAmulet_EquippedAtFullHealth_AddsSpeedOnlyWhileHealthIsLow()
         {
             var a = Arena.Boot();
@@ -561,6 +588,23 @@ namespace Game.Tests
             hero.DealDamageToPlayer(10f, "Trick", HeroMerchant.DamageType.Self);
             hero.DealDamageToPlayer(10f, "Trick", HeroMerchant.DamageType.Self);
             Assert.Equal(75f, (float)a.Stats.currentHealth.Value);
+        }
+
+        [Fact]
+        public void HealthBar_ShowsAShieldIconPerShieldPoint_WhenTwoAreLostInARow()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            WillHealthBar bar = HealthBar(HUDManager.Instance);
+            TestGame.Step(); // its Start
+            a.Hero();
+            bar.Init();
+            a.Stats.shield.maxValue = 3;
+            a.Stats.shield.Value = 3;
+            a.Stats.shield.Value = 2;
+            a.Stats.shield.Value = 1; // while the first lost icon still plays its break
+            TestGame.Step(120);
+            Assert.Equal(1, bar.rectShieldsParent.childCount);
         }
 
         [Fact]
