@@ -408,6 +408,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void StrengthPotions_ASecondOneExtendsTheFirstAndStrengthComesBackWhenItEnds()
+        {
+            var t = ShopTests.Town.Load();
+            var strength = t.HeroWithController().heroMerchantStats.strength;
+            float baseStrength = strength.Value;
+            var first = new GameObject("Strength Potion I").AddComponent<StrengthPotion>();
+            first.strenghtFactor = 10f;
+            first.effectTime = 1f;
+            var second = new GameObject("Strength Potion II").AddComponent<StrengthPotion>();
+            second.strenghtFactor = 20f;
+            second.effectTime = 1f;
+
+            first.Consume();
+            second.Consume();
+            Assert.Equal(baseStrength + 10f, (float)strength.Value, 3);
+            TestGame.Step(90);
+            Assert.Equal(baseStrength, (float)strength.Value, 3);
+        }
+
+        [Fact]
         public void Stats_EquipmentModifiersApplyOnlyTheirDifferenceAndComeOff()
         {
             var t = ShopTests.Town.Load();
