@@ -124,6 +124,17 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A solid contact with the collider, as the physics engine hands it to the collision
+        /// messages.
+        /// </summary>
+        static Collision2D Contact(Collider2D collider)
+        {
+            var contact = new Collision2D();
+            typeof(Collision2D).GetField("m_Collider", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(contact, collider);
+            return contact;
+        }
+
+        /// <summary>
         /// An amulet the game's item data doesn't list, with its effect in the prefab register.
         /// </summary>
         static ItemStack Amulet<T>(Arena a, Action<T> prefab = null) where T : AmuletMoonlighterEffect
@@ -255,6 +266,30 @@ namespace Game.Tests
             sword.Weapon.SendSecondaryAttackHit(enemy.gameObject);
             float multiplier = ((WeaponEquipmentMaster)sword.master).secondaryAttackDamageMultiplier;
             Assert.Equal(health - enemy.CalcHitDamage(strength * multiplier, defense), enemy.enemyStats.CurrentHealth);
+        }
+
+        [Fact]
+        public void Weapon_HeldAgainstABodyWithItsCollidersOnChildren_HitsAgainEachTick()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            var hero = a.Hero();
+            ItemStack sword = Item("Training Big Sword");
+            hero.heroMerchantInventory.SetEquippedItemByType(sword, HeroMerchantInventory.EquipmentSlot.Weapon1);
+            var detection = new GameObject("Hitbox").AddComponent<WeaponCollisionDetection>();
+            detection.SetWeapon(sword.Weapon);
+
+            // The body's rigidbody is on the enemy; its collider is a damage receiver child.
+            Enemy enemy = a.Enemy("GolemWarrior");
+            var part = Child<EnemyDamageReceiver>(enemy.gameObject, "Body", typeof(BoxCollider2D));
+            part.tag = "EnemyDamageReceiver";
+            part.gameObjectToAdvise = enemy.enemyBehaviour;
+            float health = enemy.enemyStats.CurrentHealth;
+            detection.OnCollisionEnter2D(Contact(part.GetComponent<BoxCollider2D>()));
+            float first = enemy.enemyStats.CurrentHealth;
+            Assert.True(first < health);
+
+            TestGame.StepUntil(() => enemy.enemyStats.CurrentHealth < first, 60);
         }
 
         [Fact]
@@ -544,6 +579,33 @@ namespace Game.Tests
                 Assert.NotNull(trick.TrickWeapon);
                 Assert.Equal(level == 0 ? 100 : 120, trick.Equipment.GetEquipmentStats().modificator.strength);
             }
+        }
+
+        [Fact]
+        public void PiercingTrickProjectile_CrossesAnEnemy_ThenCrashesOnAWall()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Wanderer, 0);
+            var hero = a.Hero();
+            var go = new GameObject("GhostSecondaryProjectile", typeof(Animator), typeof(Rigidbody2D), typeof(BoxCollider2D));
+            var projectile = Wire(go.AddComponent<TrickWeaponProjectile>());
+            projectile.InitializeProjectile(hero, HeroMerchantController.Direction.Right, false);
+            projectile.goTroughEnemies = true;
+            TestGame.Step();
+            projectile.StartMove();
+
+            Enemy enemy = a.Enemy("GolemSoldier");
+            float health = enemy.enemyStats.CurrentHealth;
+            go.SendMessage("OnTriggerEnter2D", enemy.gameObject.AddComponent<BoxCollider2D>());
+            Assert.True(enemy.enemyStats.CurrentHealth < health);
+            Assert.True(go.GetComponent<BoxCollider2D>().enabled, "it flies on past the enemy");
+
+            var wall = new GameObject("Wall", typeof(BoxCollider2D));
+            wall.tag = "LevelBoundary";
+            projectile.OnCollisionEnter2D(Contact(wall.GetComponent<BoxCollider2D>()));
+            Assert.False(go.GetComponent<BoxCollider2D>().enabled);
+            // Gone after its crash time, long before its 1.5 s flight would end.
+            TestGame.StepUntil(() => go == null, 30);
         }
 
         #endregion
