@@ -330,6 +330,63 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Wanderer_GoesForTheActiveChest_NotAHiddenFirstOne()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            a.Hero();
+            DungeonRoom room = a.dungeon.currentDungeonRoom;
+            var hidden = Wire(new GameObject("HiddenChest").AddComponent<Chest>());
+            hidden.gameObject.SetActive(false);
+            var shown = Wire(new GameObject("Chest").AddComponent<Chest>());
+            room.roomChests.AddRange(new[] { hidden, shown });
+            // Stats of a shipped enemy: the game's data holds none for the wanderer.
+            Enemy enemy = a.Enemy("GolemSoldier", typeof(Wanderer), typeof(Animator));
+            enemy.enemyRoom = room;
+            var wanderer = (Wanderer)enemy.enemyBehaviour;
+
+            wanderer.OnItemDroppedInRoom(room.GetDropList());
+            Assert.Same(shown.transform, wanderer.target);
+        }
+
+        [Fact]
+        public void WandererNest_ClosedEmpty_SummonsTheWandererOnce()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            a.Hero();
+            // The wanderer prefab, named for a shipped enemy's stats.
+            var holder = new GameObject("BundlePrefabs");
+            holder.SetActive(false);
+            var prefab = Child(holder, "GolemSoldier", typeof(Animator), typeof(Rigidbody2D));
+            Child(prefab, "Art").AddComponent<SpriteRenderer>();
+            Wire(prefab.AddComponent<Wanderer>());
+            Wire(prefab.AddComponent<Enemy>()).showHealthBar = false;
+            a.dungeon.wandererPrefab = prefab;
+            // The item stack prefab's depth orderers, which the pedestal links for its display.
+            var stack = ((GameObject)a.prefabs.prefabs.Find(x => x.name == "ItemStack")).GetComponent<ItemStack>();
+            Wire(stack.itemShadow.gameObject.AddComponent<SpriteDepthOrderRender>());
+            stack.depthOrderer = Wire(stack.itemArt.AddComponent<SpriteDepthOrderRender>());
+            Chest chest = ShopTests.NewChest("NestChest", 1);
+            var pedestal = Child<WandererNestPedestal>(null, "WandererNestPedestal");
+            Wire(Child(pedestal.gameObject, "Art").AddComponent<SpriteDepthOrderRender>());
+            pedestal.chest = chest;
+            TestGame.Step();
+            a.dungeon.currentDungeonRoom.roomChests.Add(chest);
+            a.dungeon.currentDungeonRoom.UnLockRoomChests();
+            Assert.Equal(1, chest.RemoveItem(chest.ChestContent[0].master));
+
+            chest.OpenChest();
+            chest.CloseChest();
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Wanderer>());
+            a.dungeon.RemoveWandererFromDungeon(); // as the boss room does
+            TestGame.Step();
+            chest.OpenChest();
+            chest.CloseChest();
+            Assert.Null(UnityEngine.Object.FindObjectOfType<Wanderer>());
+        }
+
+        [Fact]
         public void Boss_Death_ShowsTheChest_WhoseClosingOpensThePortal()
         {
             var a = Arena.Boot();
