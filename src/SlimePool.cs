@@ -94,7 +94,7 @@ public class SlimePool : MonoBehaviour {
 
   private void OnSpawn() {
     // Lifetime counts from landing, not from Spawn.
-    DOVirtual.DelayedCall(lifetime, Fade);
+    _fadeTween = DOVirtual.DelayedCall(lifetime, Fade);
     animator.SetTrigger("spawn");
     GetComponent<SlimeArea>().enabled = true;
     if (particlesWhenSpawned != null)
