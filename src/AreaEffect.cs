@@ -125,7 +125,7 @@ public class AreaEffect : MonoBehaviour
     private void OnSpawn()
     {
         // Lifetime counts from landing, not from Spawn.
-        DOVirtual.DelayedCall(lifetime, Fade);
+        _fadeTween = DOVirtual.DelayedCall(lifetime, Fade);
         animator.SetTrigger("spawn");
         if (particlesWhenSpawned != null)
         {
