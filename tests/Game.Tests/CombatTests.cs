@@ -387,6 +387,37 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WandererObstacle_EnemyDiesBeforeItsLifetime_TheObstacleTakenAgainIsNotHiddenByTheOldFade()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Wanderer, 0);
+            a.Hero();
+            Enemy enemy = a.Enemy("GolemSoldier");
+            enemy.enemyRoom = a.dungeon.currentDungeonRoom;
+            // The obstacle as its prefab holds it, pooled as the Wanderer boss pools it.
+            var prefab = new GameObject("WandererObstacle", typeof(BoxCollider2D));
+            prefab.SetActive(false);
+            var template = prefab.AddComponent<WandererObstacle>();
+            template.render = Child<SpriteRenderer>(prefab, "Art");
+            template.animator = prefab.AddComponent<Animator>();
+            template.lifetime = 1f;
+            a.dungeon.poolManager.CreateOrFillGameObjectPool("Obstacle", prefab, 1, false);
+            var obstacle = a.dungeon.poolManager.GetObject("Obstacle").GetComponent<WandererObstacle>();
+            obstacle.onShouldBeDestroyed = a.dungeon.poolManager.ReturnObject;
+            obstacle.enemyToAdvise = enemy.enemyBehaviour;
+            obstacle.Spawn();
+            TestGame.StepUntil(() => obstacle.animator.GetBool("spawn"), 120); // landed: its lifetime runs
+
+            enemy.DealDamageToEnemy(1000f);
+            Assert.False(obstacle.gameObject.activeSelf); // back in the pool
+            Assert.Same(obstacle.gameObject, a.dungeon.poolManager.GetObject("Obstacle"));
+            obstacle.enemyToAdvise = null;
+            obstacle.Spawn();
+            TestGame.Step(90); // past the first life's lifetime, within the second one's
+            Assert.False(obstacle.animator.GetBool("hide"));
+        }
+
+        [Fact]
         public void Boss_Death_ShowsTheChest_WhoseClosingOpensThePortal()
         {
             var a = Arena.Boot();
