@@ -124,6 +124,17 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A solid contact with the collider, as the physics engine hands it to the collision
+        /// messages.
+        /// </summary>
+        static Collision2D Contact(Collider2D collider)
+        {
+            var contact = new Collision2D();
+            typeof(Collision2D).GetField("m_Collider", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(contact, collider);
+            return contact;
+        }
+
+        /// <summary>
         /// An amulet the game's item data doesn't list, with its effect in the prefab register.
         /// </summary>
         static ItemStack Amulet<T>(Arena a, Action<T> prefab = null) where T : AmuletMoonlighterEffect
@@ -258,6 +269,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Weapon_HeldAgainstABodyWithItsCollidersOnChildren_HitsAgainEachTick()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            var hero = a.Hero();
+            ItemStack sword = Item("Training Big Sword");
+            hero.heroMerchantInventory.SetEquippedItemByType(sword, HeroMerchantInventory.EquipmentSlot.Weapon1);
+            var detection = new GameObject("Hitbox").AddComponent<WeaponCollisionDetection>();
+            detection.SetWeapon(sword.Weapon);
+
+            // The body's rigidbody is on the enemy; its collider is a damage receiver child.
+            Enemy enemy = a.Enemy("GolemWarrior");
+            var part = Child<EnemyDamageReceiver>(enemy.gameObject, "Body", typeof(BoxCollider2D));
+            part.tag = "EnemyDamageReceiver";
+            part.gameObjectToAdvise = enemy.enemyBehaviour;
+            float health = enemy.enemyStats.CurrentHealth;
+            detection.OnCollisionEnter2D(Contact(part.GetComponent<BoxCollider2D>()));
+            float first = enemy.enemyStats.CurrentHealth;
+            Assert.True(first < health);
+
+            TestGame.StepUntil(() => enemy.enemyStats.CurrentHealth < first, 60);
+        }
+
+        [Fact]
         public void EnemyStats_ScaleByFloorAndDifficulty()
         {
             var a = Arena.Boot();
@@ -292,6 +327,94 @@ namespace Game.Tests
             var drops = a.dungeon.currentDungeonRoom.GetComponentsInChildren<ItemStack>();
             Assert.Equal(2, Array.FindAll(drops, x => x.master.name == "Golem Shard").Length);
             Assert.Single(drops, x => x.master.name == "EggGolemTurret");
+        }
+
+        [Fact]
+        public void Wanderer_GoesForTheActiveChest_NotAHiddenFirstOne()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            a.Hero();
+            DungeonRoom room = a.dungeon.currentDungeonRoom;
+            var hidden = Wire(new GameObject("HiddenChest").AddComponent<Chest>());
+            hidden.gameObject.SetActive(false);
+            var shown = Wire(new GameObject("Chest").AddComponent<Chest>());
+            room.roomChests.AddRange(new[] { hidden, shown });
+            // Stats of a shipped enemy: the game's data holds none for the wanderer.
+            Enemy enemy = a.Enemy("GolemSoldier", typeof(Wanderer), typeof(Animator));
+            enemy.enemyRoom = room;
+            var wanderer = (Wanderer)enemy.enemyBehaviour;
+
+            wanderer.OnItemDroppedInRoom(room.GetDropList());
+            Assert.Same(shown.transform, wanderer.target);
+        }
+
+        [Fact]
+        public void WandererNest_ClosedEmpty_SummonsTheWandererOnce()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            a.Hero();
+            // The wanderer prefab, named for a shipped enemy's stats.
+            var holder = new GameObject("BundlePrefabs");
+            holder.SetActive(false);
+            var prefab = Child(holder, "GolemSoldier", typeof(Animator), typeof(Rigidbody2D));
+            Child(prefab, "Art").AddComponent<SpriteRenderer>();
+            Wire(prefab.AddComponent<Wanderer>());
+            Wire(prefab.AddComponent<Enemy>()).showHealthBar = false;
+            a.dungeon.wandererPrefab = prefab;
+            // The item stack prefab's depth orderers, which the pedestal links for its display.
+            var stack = ((GameObject)a.prefabs.prefabs.Find(x => x.name == "ItemStack")).GetComponent<ItemStack>();
+            Wire(stack.itemShadow.gameObject.AddComponent<SpriteDepthOrderRender>());
+            stack.depthOrderer = Wire(stack.itemArt.AddComponent<SpriteDepthOrderRender>());
+            Chest chest = ShopTests.NewChest("NestChest", 1);
+            var pedestal = Child<WandererNestPedestal>(null, "WandererNestPedestal");
+            Wire(Child(pedestal.gameObject, "Art").AddComponent<SpriteDepthOrderRender>());
+            pedestal.chest = chest;
+            TestGame.Step();
+            a.dungeon.currentDungeonRoom.roomChests.Add(chest);
+            a.dungeon.currentDungeonRoom.UnLockRoomChests();
+            Assert.Equal(1, chest.RemoveItem(chest.ChestContent[0].master));
+
+            chest.OpenChest();
+            chest.CloseChest();
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Wanderer>());
+            a.dungeon.RemoveWandererFromDungeon(); // as the boss room does
+            TestGame.Step();
+            chest.OpenChest();
+            chest.CloseChest();
+            Assert.Null(UnityEngine.Object.FindObjectOfType<Wanderer>());
+        }
+
+        [Fact]
+        public void WandererObstacle_EnemyDiesBeforeItsLifetime_TheObstacleTakenAgainIsNotHiddenByTheOldFade()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Wanderer, 0);
+            a.Hero();
+            Enemy enemy = a.Enemy("GolemSoldier");
+            enemy.enemyRoom = a.dungeon.currentDungeonRoom;
+            // The obstacle as its prefab holds it, pooled as the Wanderer boss pools it.
+            var prefab = new GameObject("WandererObstacle", typeof(BoxCollider2D));
+            prefab.SetActive(false);
+            var template = prefab.AddComponent<WandererObstacle>();
+            template.render = Child<SpriteRenderer>(prefab, "Art");
+            template.animator = prefab.AddComponent<Animator>();
+            template.lifetime = 1f;
+            a.dungeon.poolManager.CreateOrFillGameObjectPool("Obstacle", prefab, 1, false);
+            var obstacle = a.dungeon.poolManager.GetObject("Obstacle").GetComponent<WandererObstacle>();
+            obstacle.onShouldBeDestroyed = a.dungeon.poolManager.ReturnObject;
+            obstacle.enemyToAdvise = enemy.enemyBehaviour;
+            obstacle.Spawn();
+            TestGame.StepUntil(() => obstacle.animator.GetBool("spawn"), 120); // landed: its lifetime runs
+
+            enemy.DealDamageToEnemy(1000f);
+            Assert.False(obstacle.gameObject.activeSelf); // back in the pool
+            Assert.Same(obstacle.gameObject, a.dungeon.poolManager.GetObject("Obstacle"));
+            obstacle.enemyToAdvise = null;
+            obstacle.Spawn();
+            TestGame.Step(90); // past the first life's lifetime, within the second one's
+            Assert.False(obstacle.animator.GetBool("hide"));
         }
 
         [Fact]
@@ -452,6 +575,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HealthBar_StatusIconStaysWhileItsEffectLasts()
+        {
+            var a = Arena.Boot();
+            WillHealthBar bar = HealthBar(HUDManager.Instance);
+            TestGame.Step(); // its Start
+            var hero = a.Hero();
+            bar.Init();
+
+            // An amulet's effect has no end of its own: its icon goes when the amulet is taken off.
+            hero.heroMerchantInventory.SetEquippedItemByType(Amulet<GolemKingAmuletEffect>(a), HeroMerchantInventory.EquipmentSlot.Amulet1);
+            TestGame.Step();
+            Assert.Equal(1, bar.rectStatusParent.childCount);
+            hero.heroMerchantInventory.SetEquippedItemByType(null, HeroMerchantInventory.EquipmentSlot.Amulet1);
+            TestGame.Step();
+            Assert.Equal(0, bar.rectStatusParent.childCount);
+
+            // A second dose of a unique effect is erased at once; the first one's icon stays.
+            var prefab = new GameObject("Poison");
+            var poison = Wire(prefab.AddComponent<MoonlighterEffect>());
+            poison.unique = MoonlighterEffect.UniqueAction.EraseThis;
+            MoonlighterEffect.Create(poison, hero.gameObject);
+            MoonlighterEffect.Create(poison, hero.gameObject);
+            TestGame.Step();
+            Assert.Equal(1, bar.rectStatusParent.childCount);
+        }
+
+        [Fact]
         public void SpeedEmergencyAmulet_EquippedAtFullHealth_AddsSpeedOnlyWhileHealthIsLow()
         {
             var a = Arena.Boot();
@@ -519,6 +669,33 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void PiercingTrickProjectile_CrossesAnEnemy_ThenCrashesOnAWall()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Wanderer, 0);
+            var hero = a.Hero();
+            var go = new GameObject("GhostSecondaryProjectile", typeof(Animator), typeof(Rigidbody2D), typeof(BoxCollider2D));
+            var projectile = Wire(go.AddComponent<TrickWeaponProjectile>());
+            projectile.InitializeProjectile(hero, HeroMerchantController.Direction.Right, false);
+            projectile.goTroughEnemies = true;
+            TestGame.Step();
+            projectile.StartMove();
+
+            Enemy enemy = a.Enemy("GolemSoldier");
+            float health = enemy.enemyStats.CurrentHealth;
+            go.SendMessage("OnTriggerEnter2D", enemy.gameObject.AddComponent<BoxCollider2D>());
+            Assert.True(enemy.enemyStats.CurrentHealth < health);
+            Assert.True(go.GetComponent<BoxCollider2D>().enabled, "it flies on past the enemy");
+
+            var wall = new GameObject("Wall", typeof(BoxCollider2D));
+            wall.tag = "LevelBoundary";
+            projectile.OnCollisionEnter2D(Contact(wall.GetComponent<BoxCollider2D>()));
+            Assert.False(go.GetComponent<BoxCollider2D>().enabled);
+            // Gone after its crash time, long before its 1.5 s flight would end.
+            TestGame.StepUntil(() => go == null, 30);
+        }
+
         #endregion
 
         #region Rules
@@ -561,6 +738,23 @@ namespace Game.Tests
             hero.DealDamageToPlayer(10f, "Trick", HeroMerchant.DamageType.Self);
             hero.DealDamageToPlayer(10f, "Trick", HeroMerchant.DamageType.Self);
             Assert.Equal(75f, (float)a.Stats.currentHealth.Value);
+        }
+
+        [Fact]
+        public void HealthBar_ShowsAShieldIconPerShieldPoint_WhenTwoAreLostInARow()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            WillHealthBar bar = HealthBar(HUDManager.Instance);
+            TestGame.Step(); // its Start
+            a.Hero();
+            bar.Init();
+            a.Stats.shield.maxValue = 3;
+            a.Stats.shield.Value = 3;
+            a.Stats.shield.Value = 2;
+            a.Stats.shield.Value = 1; // while the first lost icon still plays its break
+            TestGame.Step(120);
+            Assert.Equal(1, bar.rectShieldsParent.childCount);
         }
 
         [Fact]
