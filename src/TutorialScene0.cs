@@ -295,10 +295,6 @@ public class TutorialScene0 : TutorialScene
     {
         // Stops the pending chain and its delayed calls; other tweens already scheduled keep
         // running.
-        if (co != null)
-        {
-            StopCoroutine(co);
-        }
         StopAllCoroutines();
         DOTween.Kill(this);
         OnVideoTutorialEnded();
