@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 5: GameManager as the start joins it: the boot, the slot menu's jobs, save and load,
+    /// GameManager as the start joins it: the boot, the slot menu's jobs, save and load,
     /// pause, and the travel between town and dungeon; then the rules they rest on.
     /// </summary>
     public class BootTests
@@ -382,7 +382,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Issue 27: the slot loaded after a return to the main menu gets the Will its town brings.
+        /// The slot loaded after a return to the main menu gets the Will its town brings.
         /// </summary>
         [Fact]
         public void SlotAfterReturnToMainMenu_HasItsOwnHero_SavesItsOwnEquipment_OneFloorPerDoor()

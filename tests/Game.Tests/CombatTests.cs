@@ -10,7 +10,7 @@ using static Game.Tests.TestScene;
 namespace Game.Tests
 {
     /// <summary>
-    /// Hero, weapons, enemies, bosses, familiars and amulets (issue 11), through the game's classes.
+    /// Hero, weapons, enemies, bosses, familiars and amulets, through the game's classes.
     /// </summary>
     public class CombatTests
     {

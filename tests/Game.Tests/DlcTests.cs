@@ -14,7 +14,7 @@ using static Game.Tests.TestScene;
 namespace Game.Tests
 {
     /// <summary>
-    /// The downloadable expansion (issue 13). Every test but the unowned one runs behind the
+    /// The downloadable expansion. Every test but the unowned one runs behind the
     /// ownership check: the test's own call marks the DLC installed in the Steamworks stand-in
     /// and unmarks it at the end. The bundle is the test data folder dlc/wanderer_dlc.
     /// </summary>
@@ -123,7 +123,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A slot saved in the morning, the shop and Will in town (issue 28): the load's morning has
+        /// A slot saved in the morning, the shop and Will in town: the load's morning has
         /// the haggler draw the day's offers from Will's bag and the shop's chest (no equipment
         /// asked), kept until the restock day and written to the slot's expansion save.
         /// </summary>

@@ -11,7 +11,7 @@ using static Game.Tests.TestScene;
 namespace Game.Tests
 {
     /// <summary>
-    /// Dungeon floors (issue 10): the layout miners, the room database, the floor plan, and the
+    /// Dungeon floors: the layout miners, the room database, the floor plan, and the
     /// floor jobs built the way the generator prefab and the room prefab would hold them.
     /// </summary>
     public class DungeonTests

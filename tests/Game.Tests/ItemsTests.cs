@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Items, bag, chests, potions and stats (issue 9), through the game's classes on the town
+    /// Items, bag, chests, potions and stats, through the game's classes on the town
     /// that ShopTests builds.
     /// </summary>
     public class ItemsTests
@@ -228,7 +228,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Issue 24: with the HUD under the GUI, the hero walks over two dropped stacks of one item;
+        /// With the HUD under the GUI, the hero walks over two dropped stacks of one item;
         /// the HUD flies each icon to the bag, and the second stack, wholly merged, is destroyed.
         /// </summary>
         [Fact]

@@ -13,7 +13,7 @@ using static Game.Tests.TestScene;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 12: GUI routing and the HUD, text and localization, the notebook, the tutorial start,
+    /// GUI routing and the HUD, text and localization, the notebook, the tutorial start,
     /// credits, the debug give-item, analytics, Razer lighting and music.
     /// </summary>
     public class MenuTests

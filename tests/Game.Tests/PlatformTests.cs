@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The platform layer (issue 8): achievements, DLC discovery, cloud save, options and button
+    /// The platform layer: achievements, DLC discovery, cloud save, options and button
     /// prompts. Platform is static and wired once per process, and the Steamworks stand-in keeps
     /// its state for the run, so no test relies on what another did: each unlocks achievements of
     /// its own and unmarks any DLC it marks installed.

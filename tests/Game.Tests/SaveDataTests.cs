@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Issue 7: the save classes a slot is made of, written to a file and read back, and the town
+    /// The save classes a slot is made of, written to a file and read back, and the town
     /// board's unlock and upgrade rules.
     /// </summary>
     public class SaveDataTests
