@@ -61,8 +61,7 @@ public class AgentSystem : MonoBehaviour
 			m_Mailbox.Add(agent, new List<AgentSystemMessage>());
 		}
 
-		var messages = m_Mailbox[agent];
-		return messages;
+		return m_Mailbox[agent];
 	}
 
 	public void SendAgentMessage(Agent destination, AgentSystemMessage message)
