@@ -55,10 +55,10 @@ public class Amulet : MonoBehaviour {
 	/// </summary>
 	private void HeroMerchantInventory_OnEquippedWeaponSetChange(int obj)
 	{
-        AmuletMoonlighterEffect aux = amuletEffect as AmuletMoonlighterEffect;
-        if (aux != null)
+        AmuletMoonlighterEffect amuletMoonlighterEffect = amuletEffect as AmuletMoonlighterEffect;
+        if (amuletMoonlighterEffect != null)
         {
-            aux.OnSetChange();
+            amuletMoonlighterEffect.OnSetChange();
         }
 		else
 		{
