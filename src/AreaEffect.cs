@@ -93,16 +93,16 @@ public class AreaEffect : MonoBehaviour
         currentAffectedItems.Clear();
         // Items inside are damaged every damageTime seconds for as long as the puddle exists.
         InvokeRepeating("ApplyDamageToItems", 0.1f, damageTime);
-        bool flag = false;
+        bool targetIsToTheRight = false;
         MakeJump(target, 60f, 0.8f, OnSpawn);
-        // Flag is true when the target lies to the right; the sprite spins to 0 degrees then, else
-        // to 180, and then back to 0.
-        flag = target.x - base.transform.position.x > 0f;
+        // When the target lies to the right the sprite spins to 0 degrees, else to 180, and then
+        // back to 0.
+        targetIsToTheRight = target.x - base.transform.position.x > 0f;
         render.transform.localEulerAngles = Vector3.forward * 90f;
         DOTween.To(() => render.transform.localEulerAngles.z, delegate (float value)
         {
             render.transform.localEulerAngles = Vector3.forward * value;
-        }, flag ? 0f : 180f, 0.4f).SetEase(Ease.Linear).SetUpdate(isIndependentUpdate: false);
+        }, targetIsToTheRight ? 0f : 180f, 0.4f).SetEase(Ease.Linear).SetUpdate(isIndependentUpdate: false);
         DOTween.To(() => render.transform.localEulerAngles.z, delegate (float value)
         {
             render.transform.localEulerAngles = Vector3.forward * value;
@@ -349,7 +349,7 @@ public class AreaEffect : MonoBehaviour
     {
         Vector3 zero = Vector3.zero;
         // Random.Range with ints gives 0 to 359 used as radians by Cos and Sin, not degrees.
-        float num = Random.Range(0, 360);
-        return new Vector3(Mathf.Cos(num), Mathf.Sin(num), 0f) * radius;
+        float angle = Random.Range(0, 360);
+        return new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f) * radius;
     }
 }
