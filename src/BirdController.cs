@@ -68,13 +68,13 @@ public class BirdController : MonoBehaviour, IBirdController
         animator = GetComponent<Animator>();
 
         animator.ResetTrigger("change");
-        GoToState(5);
+        GoToState((int)state.FlyBegin);
         Activate();
     }
     public virtual void Activate()
     {
         isActive = true;
-        GoToState(0);
+        GoToState((int)state.Stay);
     }
     public virtual void Deactivate()
     {
@@ -106,7 +106,7 @@ public class BirdController : MonoBehaviour, IBirdController
                     ChangeStatic();
                     break;
                 case state.FlyBegin:
-                    GoToState(6);
+                    GoToState((int)state.FlyStatic);
                     break;
                 case state.FlyStatic:
                     ChangeFly();
@@ -115,7 +115,7 @@ public class BirdController : MonoBehaviour, IBirdController
                     ChangeFly();
                     break;
                 case state.FlyEnd:
-                    GoToState(0);
+                    GoToState((int)state.Stay);
                     break;
             }
         }
@@ -125,7 +125,7 @@ public class BirdController : MonoBehaviour, IBirdController
     {
         animator.ResetTrigger("change");
         // Index 5 is FlyBegin, so a nearby hit sends the bird flying.
-        GoToState(5);
+        GoToState((int)state.FlyBegin);
     }
 
     public virtual void SetPath(List<Vector2> path)
