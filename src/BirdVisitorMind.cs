@@ -398,9 +398,9 @@ public class BirdVisitorMind : MonoBehaviour
         // Starts one infinite bobbing tween when the hint appears, replacing any earlier one.
         CaughtHUD.transform.DOKill();
         CaughtHUD.transform.DOLocalMoveY(10, 0.15f).SetLoops(-1, LoopType.Yoyo);                            // Move Sprite
-        var _meshRendererArr = CaughtHUD.GetComponentInChildren<MeshRenderer>();
-        _meshRendererArr.sortingLayerName = "UI";
-        _meshRendererArr.sortingOrder = 3;                                                                  // Set sort order
+        var meshRenderer = CaughtHUD.GetComponentInChildren<MeshRenderer>();
+        meshRenderer.sortingLayerName = "UI";
+        meshRenderer.sortingOrder = 3;                                                                      // Set sort order
     }
 
     #endregion
