@@ -903,8 +903,8 @@ public class BlacksmithPanel : InventoryPanel
         }
 
         // Merge pages of four crafts in pairs
-        Predicate<List<Recipe>> lambda = x => x.Count == 4;
-        var quartetsIndexes = recipes.FindAllIndexes(lambda);
+        Predicate<List<Recipe>> isFourRecipePage = x => x.Count == 4;
+        var quartetsIndexes = recipes.FindAllIndexes(isFourRecipePage);
         int pairs = quartetsIndexes.Count / 2;
         if (pairs > 0)
         {
@@ -932,11 +932,11 @@ public class BlacksmithPanel : InventoryPanel
         }
 
         // Merge pages of five crafts in pairs
-        Predicate<List<Recipe>> lambda2 = x => x.Count == 5;
+        Predicate<List<Recipe>> isFiveRecipePage = x => x.Count == 5;
         // Indexes are found again after the four-page merge, because that merge changes both the
         // page count and the positions. A merged eight-recipe page no longer matches the count of
         // four, so it is never merged twice.
-        var pentasIndexes = recipes.FindAllIndexes(lambda2);
+        var pentasIndexes = recipes.FindAllIndexes(isFiveRecipePage);
         int pentaPairs = pentasIndexes.Count / 2;
         if (pentaPairs > 0) {
             for (int i = 0; i < pentaPairs; ++i) {
