@@ -92,7 +92,7 @@ public class BladeTreeSproutBehaviour : EnemyBehaviour
     {
         // The integer Range excludes the upper bound, so points lie within the room rect minus its
         // last unit; unreachable picks are dropped until the next patrol.
-        Vector2 newDestination = new Vector2(UnityEngine.Random.Range(0, (int)dungeonRoomFloor.width), UnityEngine.Random.Range((int)0, (int)dungeonRoomFloor.height)) + dungeonRoomFloor.position;
+        Vector2 newDestination = new Vector2(UnityEngine.Random.Range(0, (int)dungeonRoomFloor.width), UnityEngine.Random.Range(0, (int)dungeonRoomFloor.height)) + dungeonRoomFloor.position;
         if (CheckIfDestinationPointIsReachable(newDestination))
         {
             enemy.navAgent.SetDestination(newDestination);
