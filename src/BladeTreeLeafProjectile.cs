@@ -70,7 +70,7 @@ public class BladeTreeLeafProjectile : MonoBehaviour
 		{
 			shouldTargetPlayer = playerHit.collider.CompareTag("Player") || playerHit.collider.CompareTag("ActionArea");
 		}
-		projectileDirection = (shouldTargetPlayer ? (HeroMerchant.Instance.transform.position - transform.position) : (Vector3)UnityEngine.Random.insideUnitSphere).normalized;
+		projectileDirection = (shouldTargetPlayer ? (HeroMerchant.Instance.transform.position - transform.position) : UnityEngine.Random.insideUnitSphere).normalized;
 
 		// The collision count is reset after the first move starts; if the BoxCast finds no wall,
 		// MoveTowards stops the leaf and returns null, so OnComplete is called on null.
