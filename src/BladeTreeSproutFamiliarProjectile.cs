@@ -78,7 +78,6 @@ public class BladeTreeSproutFamiliarProjectile : MonoBehaviour
     {
         projectileDirection = _direction;
         float scale = 16;
-        float w_new = scale;
         // The result is kept in a field because Bounce needs its normal after the tween ends.
         hit = Physics2D.BoxCast(transform.position, Vector2.one * scale, 0, projectileDirection, 1000, mask);
         // Kills any running move tween so two tweens never drive the transform at once.
@@ -89,7 +88,7 @@ public class BladeTreeSproutFamiliarProjectile : MonoBehaviour
             // Pulls the end point back 16 units along the path so the leaf stops short of the
             // wall. For a wall 100 units away the tween ends 84 units out. It still takes 100 /
             // 400 = 0.25 s, because the duration uses the full distance.
-            endPoint = (endPoint.magnitude - w_new) * endPoint.normalized + (Vector2) transform.position;
+            endPoint = (endPoint.magnitude - scale) * endPoint.normalized + (Vector2) transform.position;
             // SetUpdate(false) keeps the tween on scaled time, so it pauses with Time.timeScale.
             return transform.DOMove(endPoint, Vector2.Distance(transform.position, hit.point) / speed)
                 .SetEase(Ease.Linear).SetUpdate(false);
