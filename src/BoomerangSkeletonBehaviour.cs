@@ -40,9 +40,9 @@ public class BoomerangSkeletonBehaviour : EnemyBehaviour
     {
         get
         {
-            string arrowProjectileName = !projectilePrefab ? "projectile_object_is_missing" : projectilePrefab.name;
+            string projectileName = !projectilePrefab ? "projectile_object_is_missing" : projectilePrefab.name;
 
-            return enemy.name + "_" + arrowProjectileName;
+            return enemy.name + "_" + projectileName;
         }
     }
 
