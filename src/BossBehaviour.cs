@@ -45,16 +45,16 @@ public class BossBehaviour : EnemyBehaviour
     {
         base.HealthDecreasedWhenHit(newValue);
         // Constant is a fraction of max health; e.g. max 1000 and 0.3 give a threshold of 300.
-        float @float = Constants.GetFloat("bossHealthPercentToApplySpeedIncrease");
-        float num = enemy.enemyStats.maxHealth * @float;
-        if (newValue > 0f && newValue <= num)
+        float speedIncreaseHealthPercent = Constants.GetFloat("bossHealthPercentToApplySpeedIncrease");
+        float speedIncreaseThreshold = enemy.enemyStats.maxHealth * speedIncreaseHealthPercent;
+        if (newValue > 0f && newValue <= speedIncreaseThreshold)
         {
             // At 150 health of that threshold, (150-300)/(1-300) is about 0.5, times the speed
             // limit, plus 1 for the animator speed.
-            float num2 = (newValue - num) / (1f - num) * Constants.GetFloat("bossSpeedIncreaseLimit");
-            num2 += 1f;
+            float animatorSpeed = (newValue - speedIncreaseThreshold) / (1f - speedIncreaseThreshold) * Constants.GetFloat("bossSpeedIncreaseLimit");
+            animatorSpeed += 1f;
             // The scaled speed is applied only while isAlive is true; a dead boss gets speed 1.
-            enemyAnimator.speed = ((enemy.enemyStats.isAlive) ? num2 : 1f);
+            enemyAnimator.speed = ((enemy.enemyStats.isAlive) ? animatorSpeed : 1f);
         }
     }
 
