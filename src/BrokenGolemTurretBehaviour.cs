@@ -89,7 +89,7 @@ public class BrokenGolemTurretBehaviour : EnemyBehaviour
         {
             // Ray length is 2.4 tiles, so an obstacle farther than that does not block a
             // direction.
-            RaycastHit2D hit = (RaycastHit2D) Physics2D.Raycast(transform.position, checkDirections[raycastIndex],
+            RaycastHit2D hit = Physics2D.Raycast(transform.position, checkDirections[raycastIndex],
                                    Constants.GetFloat("tileSize") * 2.4f, levelRisenObstacleLayerMask);
             if (hit.collider == null)
             {
