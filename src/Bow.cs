@@ -144,8 +144,7 @@ public class Bow : MonoBehaviour
 
 	public GameObject CreateAndLaunchMainAttackProjectile ()
 	{
-		GameObject attackArrow = CreateAndLaunchProjectile(_attackArrowPrefab, 1, isMainAttack: true);
-		return attackArrow;
+		return CreateAndLaunchProjectile(_attackArrowPrefab, 1, isMainAttack: true);
 	}
 
 	public GameObject CreateAndLaunchSecondaryAttackProjectile ()
