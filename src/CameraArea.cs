@@ -17,7 +17,7 @@ public class CameraArea : MonoBehaviour
             // and down 500 the offset is 100 and the height grows by 1200.
             float offset = (YMarginUp - YMargin) * 0.5f;
             // Rect takes this point as its corner, not its centre.
-            _area = new Rect((Vector2)boxCollider.offset + (Vector2)transform.position + Vector2.up * offset, (Vector2)boxCollider.size + Vector2.up * (YMargin + YMarginUp));
+            _area = new Rect(boxCollider.offset + (Vector2)transform.position + Vector2.up * offset, boxCollider.size + Vector2.up * (YMargin + YMarginUp));
         }
     }
 
