@@ -153,11 +153,11 @@ public class CameraManager : MonoBehaviour
 		secondaryTarget = null;
 	}
 
-	public void SetArea(float minX, float minY, float maxX, float maxY, bool updatePosition = true)
+	public void SetArea(float minX, float maxX, float minY, float maxY, bool updatePosition = true)
 	{
 		AreaMinX = (int)(minX + horizExent * 0.5f);
-		AreaMaxX = (int)(minY - horizExent * 0.5f);
-		AreaMinY = (int)(maxX + vertExtent * 0.5f);
+		AreaMaxX = (int)(maxX - horizExent * 0.5f);
+		AreaMinY = (int)(minY + vertExtent * 0.5f);
 		AreaMaxY = (int)(maxY - vertExtent * 0.5f);
 
 		if (updatePosition)
