@@ -1058,17 +1058,17 @@ public class Chest : MonoBehaviour, IActionable
                         }
                         else if (i < ChestContent.Count && ChestContent[i])
                         {
-                            var tmp = ChestContent[i];
+                            var stack = ChestContent[i];
                             SetItem(null, i);
-                            Destroy(tmp.gameObject);
+                            Destroy(stack.gameObject);
                         }
                     }
                 }
                 else if (i < ChestContent.Count && ChestContent[i])
                 {
-                    var tmp = ChestContent[i];
+                    var stack = ChestContent[i];
                     SetItem(null, i);
-                    Destroy(tmp.gameObject);
+                    Destroy(stack.gameObject);
                 }
             }
         }
