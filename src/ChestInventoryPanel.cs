@@ -701,7 +701,7 @@ public class ChestInventoryPanel : SideInventoryPanelContainer
 							itemStack = animatingItem
 						};
 
-						Tween t = HUDManager.Instance.PlayItemAnimation(stackSprite, ((RectTransform)slot.RectTransform).position, ((RectTransform)chestSlots[openChestSlotIndex].RectTransform).position, 0.4F)
+						Tween t = HUDManager.Instance.PlayItemAnimation(stackSprite, slot.RectTransform.position, chestSlots[openChestSlotIndex].RectTransform.position, 0.4F)
 							.OnComplete(() => {
 								currentOppenedChest.ChestContent[openInventoryIndex].Quantity += item.itemStack.Quantity;
 								Destroy(item.itemStack);
