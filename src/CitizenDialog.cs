@@ -183,7 +183,7 @@ public class CitizenDialog : MonoBehaviour
 
 		// The stored option is the index into speeds, with 1 as default; a value outside 0..2
 		// throws.
-		float speed = speeds[(int)OptionsManager.Get("GAME", "TextSpeed", 1)];
+		float speed = speeds[OptionsManager.Get("GAME", "TextSpeed", 1)];
 
 
 		// Speed-based, so the values are characters per second and longer lines take longer. The
