@@ -432,7 +432,7 @@ public class Citizen : MonoBehaviour, IActionable {
         // Picks the first culture not yet defeated, skipping Developer; defeated cultures are bits
         // in culturesDefeated.
         while ((gs.culturesDefeated & (1 << (int)culture)) != 0 || culture == ItemMaster.Culture.Developer) {
-            culture = (ItemMaster.Culture)(culture + 1);
+            culture = culture + 1;
         }
 
         string text;
