@@ -264,7 +264,7 @@ public class Constants : ScriptableObject
             return null;
         }
 
-        return arrayList.ConvertAll(x => (string)x.AsString).ToArray();
+        return arrayList.ConvertAll(x => x.AsString).ToArray();
     }
 
     //Color
@@ -319,7 +319,7 @@ public class Constants : ScriptableObject
             return null;
         }
 
-        return arrayList.ConvertAll(x => x.AsList.ConvertAll(y => (string) y.AsString).ToArray()).ToArray();
+        return arrayList.ConvertAll(x => x.AsList.ConvertAll(y => y.AsString).ToArray()).ToArray();
 
     }
 
