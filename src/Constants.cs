@@ -125,8 +125,7 @@ public class Constants : ScriptableObject
         fsData valueData = GetValue(key);
         if (valueData.IsInt64)
         {
-            var num = valueData.AsInt64;
-            valueData = new fsData(num.ToString());
+            valueData = new fsData(valueData.AsInt64.ToString());
         }
         else if (valueData.IsDouble)
         {
