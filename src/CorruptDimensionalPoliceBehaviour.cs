@@ -730,8 +730,8 @@ public class CorruptDimensionalPoliceBehaviour : EnemyBehaviour
     private Vector2 GetNextZigZagPosition()
     {
         Rect room = GetCurrentRoomBounds();
-        Vector2 direction = (Vector2)transform.position;
-        Vector2 willerDirection = (Vector2)heroMerchantTransform.position - direction;
+        Vector2 enemyPosition = (Vector2)transform.position;
+        Vector2 willerDirection = (Vector2)heroMerchantTransform.position - enemyPosition;
         angleToWill = ((Vector2)transform.right).GetAngleFromVector(willerDirection);
         float nextAngle = (!positiveAngleInZigzag) ? angleToWill - zigzagAngle : angleToWill + zigzagAngle;
         Vector2 nextDirection = nextAngle.GetVectorFromAngle();
