@@ -1039,8 +1039,7 @@ public class CorruptDimensionalPoliceBehaviour : EnemyBehaviour
     {
         DungeonRoom room = DungeonManager.Instance.currentDungeonRoom;
         Vector3 roomPosition = room.transform.position;
-        Rect rect = room.GetRoomBounds();
-        return rect;
+        return room.GetRoomBounds();
     }
 
     public void EnableTurboParticles()
