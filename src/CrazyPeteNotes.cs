@@ -14,14 +14,14 @@ public class CrazyPeteNotes: MonoBehaviour
 		var culture = DungeonManager.Instance.culture;
 		GameSlot gameSlot = GameManager.Instance.currentGameSlot;
 
-		var paths = gameSlot.achievements.crazyPeteNotesRead;
+		var notesRead = gameSlot.achievements.crazyPeteNotesRead;
         var indexesLenth = 3;
 		// Each culture owns three note indexes starting at three times (culture minus one), so
 		// culture 2 uses 3, 4 and 5.
 		crazyPeteNoteIndex = indexesLenth * ((int)culture-1);
 		// This picks the first index of the culture that has not been read yet.
 		for (int i = 0; i < indexesLenth; i++) {
-            if(paths.IndexOf(crazyPeteNoteIndex) == -1)
+            if(notesRead.IndexOf(crazyPeteNoteIndex) == -1)
             {
                 break;
             }
