@@ -22,17 +22,17 @@ public static class CSVParser
     private static string RemoveComments(string text)
     {
         // Remove all commented code
-        int whitespace = text.IndexOf("//");
-        while(whitespace != -1)
+        int commentStart = text.IndexOf("//");
+        while(commentStart != -1)
         {
-            int endline = text.IndexOf("\n", whitespace);
+            int endline = text.IndexOf("\n", commentStart);
             // A line comment with no newline after it runs to the end of the text.
             if(endline == -1)
-                text = text.Remove(whitespace);
+                text = text.Remove(commentStart);
             else
-                text = text.Remove(whitespace, endline-whitespace+1);
+                text = text.Remove(commentStart, endline-commentStart+1);
 
-            whitespace = text.IndexOf("//");
+            commentStart = text.IndexOf("//");
         }
 
         // Remove all comment blocks
