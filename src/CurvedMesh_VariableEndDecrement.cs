@@ -177,8 +177,8 @@ using Sirenix.OdinInspector;
         bezierEstimationPoints = new List<Vector3>();
 
         // Holds one width multiplier per estimation point, index for index; the mesh loop below
-        // reads entries i and i - 1. This local hides the field of the same name.
-        List<float> curveSomething = new List<float>();
+        // reads entries i and i - 1.
+        List<float> currentSize = new List<float>();
 
         //define int 'd' for definition. Every 2 points along the control points array 
         //represents a "Curvature" so, if we have a flat board (4 control points) and define our definition
@@ -226,7 +226,7 @@ using Sirenix.OdinInspector;
                     // spline. shapeFactor 0 uses only shape, 1 only alterNateShape, and 0.25 gives
                     // 0.75 × shape + 0.25 × alterNateShape. Here the normal is unit length, so
                     // this value is the half-width itself and size plays no part.
-                    curveSomething.Add((1 - shapeFactor) * shape.Evaluate(linePosition) + shapeFactor * alterNateShape.Evaluate(linePosition));
+                    currentSize.Add((1 - shapeFactor) * shape.Evaluate(linePosition) + shapeFactor * alterNateShape.Evaluate(linePosition));
                 }
                 else
                 {
@@ -235,7 +235,7 @@ using Sirenix.OdinInspector;
                     // also the first, the i == 0 branch wins, and only the start tapers.
                     if(i != 0 && i != controlPoints.Length-4)
                     {
-                        curveSomething.Add(controlPoints[i].localScale.x * (1 - linePosition2) + controlPoints[i + 2].localScale.x * linePosition2);
+                        currentSize.Add(controlPoints[i].localScale.x * (1 - linePosition2) + controlPoints[i + 2].localScale.x * linePosition2);
                     }
                     else 
                     {
@@ -247,11 +247,11 @@ using Sirenix.OdinInspector;
                         // At 0 the condition never holds, so the division is not reached.
                         if(j < d*beginEndDecremment)
                         {
-                            curveSomething.Add((controlPoints[i].localScale.x * (1 - beginEndDecremment) + controlPoints[i + 2].localScale.x * beginEndDecremment) * linePosition2 / beginEndDecremment);
+                            currentSize.Add((controlPoints[i].localScale.x * (1 - beginEndDecremment) + controlPoints[i + 2].localScale.x * beginEndDecremment) * linePosition2 / beginEndDecremment);
                         }
                         else
                         {
-                            curveSomething.Add(controlPoints[i].localScale.x * (1 - linePosition2) + controlPoints[i + 2].localScale.x * linePosition2);
+                            currentSize.Add(controlPoints[i].localScale.x * (1 - linePosition2) + controlPoints[i + 2].localScale.x * linePosition2);
                         }
                     }
                     else
@@ -261,11 +261,11 @@ using Sirenix.OdinInspector;
                         // gives half the blend at 0.8.
                         if(j > d * (1-beginEndDecremment))
                         {
-                            curveSomething.Add((controlPoints[i].localScale.x * beginEndDecremment + controlPoints[i + 2].localScale.x * (1-beginEndDecremment)) * (1-linePosition2)/beginEndDecremment);
+                            currentSize.Add((controlPoints[i].localScale.x * beginEndDecremment + controlPoints[i + 2].localScale.x * (1-beginEndDecremment)) * (1-linePosition2)/beginEndDecremment);
                         }
                         else
                         {
-                            curveSomething.Add(controlPoints[i].localScale.x * (1 - linePosition2) + controlPoints[i + 2].localScale.x * linePosition2);
+                            currentSize.Add(controlPoints[i].localScale.x * (1 - linePosition2) + controlPoints[i + 2].localScale.x * linePosition2);
                         }
                     }
                     }
@@ -319,8 +319,8 @@ using Sirenix.OdinInspector;
             // edgeOffset still holds the previous point's normal here, so point_1a/1b equal the
             // previous iteration's point_2a/2b and neighbouring quads share their edge exactly.
             // For i = 0 these are placeholders, and no quad is added then.
-            point_1a = i <= 0 ? Vector3.zero : (Vector3)(prevPoint - edgeOffset * curveSomething[i - 1]);
-            point_1b = i <= 0 ? Vector3.zero : (Vector3)(prevPoint + edgeOffset * curveSomething[i - 1]);
+            point_1a = i <= 0 ? Vector3.zero : (Vector3)(prevPoint - edgeOffset * currentSize[i - 1]);
+            point_1b = i <= 0 ? Vector3.zero : (Vector3)(prevPoint + edgeOffset * currentSize[i - 1]);
 
 
             ////////
@@ -355,8 +355,8 @@ using Sirenix.OdinInspector;
 
             edgeOffset = bezierNormal;
 
-            point_2a = bezierPoint - edgeOffset * curveSomething[i];
-            point_2b = bezierPoint + edgeOffset * curveSomething[i];
+            point_2a = bezierPoint - edgeOffset * currentSize[i];
+            point_2b = bezierPoint + edgeOffset * currentSize[i];
 
             // Appending the b side and prepending the a side gives one closed outline: a points
             // from last to first, then b points from first to last.
