@@ -31,7 +31,6 @@ public static class CustomTuple
 {
     public static CustomTuple<T1, T2> New<T1, T2>(T1 first, T2 second)
     {
-        var tuple = new CustomTuple<T1, T2>(first, second);
-        return tuple;
+        return new CustomTuple<T1, T2>(first, second);
     }
 }
