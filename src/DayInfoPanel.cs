@@ -158,9 +158,9 @@ public class DayInfoPanel : MonoBehaviour
             this.imageStatus.sprite = this.spriteEmpty;
             // The singular term is picked at one day or fewer, so 0 remaining also reads as
             // singular; the count is inserted as-is.
-            string text2 = Localization.Get("GUI/" + ((activeQuest.completeDay - MoonlighterCalendar.TotalDays <= 1) ? "QUEST_REMAINING_DAY" : "QUEST_REMAINING_DAYS"));
-            text2 = text2.Replace("{[DAYS_REMAINING]}", (activeQuest.completeDay - MoonlighterCalendar.TotalDays) + String.Empty);
-            this.textStatus.text = text2;
+            string remainingDaysText = Localization.Get("GUI/" + ((activeQuest.completeDay - MoonlighterCalendar.TotalDays <= 1) ? "QUEST_REMAINING_DAY" : "QUEST_REMAINING_DAYS"));
+            remainingDaysText = remainingDaysText.Replace("{[DAYS_REMAINING]}", (activeQuest.completeDay - MoonlighterCalendar.TotalDays) + String.Empty);
+            this.textStatus.text = remainingDaysText;
         }
 
         // Reward
