@@ -211,16 +211,16 @@ public class DesertBossElementalBehaviour : EnemyBehaviour
         // The collider is off during the dash and comes back in EndCharge.
         enemyCollider.enabled = false;
         body.velocity = Vector3.zero;
-        int random = 20;
+        int maxDeviationDegrees = 20;
         chargePosition = transform.position;
-        Vector3 test = (heroMerchantTransform.position - transform.position).normalized;
+        Vector3 chargeDirection = (heroMerchantTransform.position - transform.position).normalized;
         // Random deviation of -20 to +20 degrees, both ends included, applied by a 2D rotation of
         // the unit vector toward the player.
-        float val = Random.Range(-random, random + 1) * Mathf.Deg2Rad;
-        float testX = test.x;
-        test.x = testX * Mathf.Cos(val) - test.y * Mathf.Sin(val);
-        test.y = testX * Mathf.Sin(val) + test.y * Mathf.Cos(val);
-        chargePosition += test * chargeDistance;
+        float deviation = Random.Range(-maxDeviationDegrees, maxDeviationDegrees + 1) * Mathf.Deg2Rad;
+        float chargeDirectionX = chargeDirection.x;
+        chargeDirection.x = chargeDirectionX * Mathf.Cos(deviation) - chargeDirection.y * Mathf.Sin(deviation);
+        chargeDirection.y = chargeDirectionX * Mathf.Sin(deviation) + chargeDirection.y * Mathf.Cos(deviation);
+        chargePosition += chargeDirection * chargeDistance;
         // The dash end is clamped inside the boss room, so it can be shorter than 200 units.
         chargePosition = new Vector3(Mathf.Clamp(chargePosition.x, bounds.x, bounds.x + bounds.width),
             Mathf.Clamp(chargePosition.y, bounds.y, bounds.y + bounds.height));
