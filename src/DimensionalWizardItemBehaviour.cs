@@ -33,7 +33,7 @@ public class DimensionalWizardItemBehaviour : MonoBehaviour
     private bool isFalling;
 
     private Vector3 bombExplosionPoint = new Vector3(0f, -5f, 0f);
-    private int fpsCounter = 0;
+    private int frameIndex = 0;
     private int fpsAnimationSpeed = 12;
 
     public enum DimensionalItemType
@@ -182,7 +182,7 @@ public class DimensionalWizardItemBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// Only one sprite animation runs at a time; starting one stops the previous. fpsCounter is
+    /// Only one sprite animation runs at a time; starting one stops the previous. frameIndex is
     /// reset, so the new list starts from its first frame.
     /// </summary>
     private void PlayAnimationList(List<Sprite> listToPlay, bool animationLoop, List<int> framesToApplyCallback = null, List<Action> callbackList = null)
@@ -191,7 +191,7 @@ public class DimensionalWizardItemBehaviour : MonoBehaviour
         {
             StopCoroutine(animationCoroutine);
         }
-        fpsCounter = 0;
+        frameIndex = 0;
         object[] paramaters = new object[] { listToPlay, animationLoop, framesToApplyCallback, callbackList };
         animationCoroutine = StartCoroutine(CO_PlayAnimationList(paramaters));
     }
@@ -206,31 +206,31 @@ public class DimensionalWizardItemBehaviour : MonoBehaviour
         WaitForSeconds animationWait = new WaitForSeconds(1f / fpsAnimationSpeed);
         while (true)
         {
-            if (fpsCounter >= listToPlay.Count)
+            if (frameIndex >= listToPlay.Count)
             {
-                fpsCounter = 0;
+                frameIndex = 0;
             }
 
-            itemRenderer.sprite = listToPlay[fpsCounter];
+            itemRenderer.sprite = listToPlay[frameIndex];
             // Frames advance at 12 per second.
             yield return animationWait;
-            fpsCounter += 1;
+            frameIndex += 1;
 
             if (framesToApplyCallback != null && framesToApplyCallback.Count > 0 && callbackList != null)
             {
                 // Callbacks match the counter after it advances, so index n fires once frame n - 1
                 // has been shown.
-                if (framesToApplyCallback.Contains(fpsCounter))
+                if (framesToApplyCallback.Contains(frameIndex))
                 {
-                    callbackList[framesToApplyCallback.IndexOf(fpsCounter)].Invoke();
+                    callbackList[framesToApplyCallback.IndexOf(frameIndex)].Invoke();
                 }
             }
 
-            if (fpsCounter > listToPlay.Count - 1)
+            if (frameIndex > listToPlay.Count - 1)
             {
                 if (animationLoop)
                 {
-                    fpsCounter = 0;
+                    frameIndex = 0;
                 }
                 else
                 {
