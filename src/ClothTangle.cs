@@ -20,7 +20,7 @@ public class ClothTangleBehaviour : EnemyBehaviour
     /// </summary>
     private string projectilePooledName { get { return this.enemy.name + "_" + this.projectilePrefab.name; } }
 
-    private float index = 0.0f;
+    private float swayTime = 0.0f;
 
     private float originalAmplitudeX = 50f,
                   originalAmplitudeY = 50f;
@@ -86,10 +86,10 @@ public class ClothTangleBehaviour : EnemyBehaviour
             }
 
 
-            index += Time.deltaTime;
+            swayTime += Time.deltaTime;
 
-            float forceToApplyX = this.amplitudeX * Mathf.Cos(this.omegaX * index);
-            float forceToApplyY = this.amplitudeY * Mathf.Cos(this.omegaY * index);
+            float forceToApplyX = this.amplitudeX * Mathf.Cos(this.omegaX * swayTime);
+            float forceToApplyY = this.amplitudeY * Mathf.Cos(this.omegaY * swayTime);
             
             LayerMask layerMask = 1 << LayerMask.NameToLayer("LevelBoundary") | 1 << LayerMask.NameToLayer("EnemyBoundary") | 1 << LayerMask.NameToLayer("RisenObstacle");
             // The sway is only applied when no boundary or raised obstacle lies within 24 units in
