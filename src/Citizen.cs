@@ -261,8 +261,7 @@ public class Citizen : MonoBehaviour, IActionable {
     public static T GetRandomEnum<T>() {
         System.Array A = System.Enum.GetValues(typeof(T));
         // Every enum value is equally likely, including any not handled by the direction switch.
-        T V = (T)A.GetValue(UnityEngine.Random.Range(0, A.Length));
-        return V;
+        return (T)A.GetValue(UnityEngine.Random.Range(0, A.Length));
     }
 
     private void LateUpdate() {
