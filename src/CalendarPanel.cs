@@ -64,8 +64,7 @@ public class CalendarPanel : SideInventoryPanelContainer
 
     public override bool OnRightBumperButtonPressed()
     {
-        var v = base.OnRightBumperButtonPressed();
-        if (v)
+        if (base.OnRightBumperButtonPressed())
         {
             ShowNextMonth();
             return true;
@@ -76,8 +75,7 @@ public class CalendarPanel : SideInventoryPanelContainer
 
     public override bool OnLeftBumperButtonPressed()
     {
-        var v = base.OnLeftBumperButtonPressed();
-        if (v)
+        if (base.OnLeftBumperButtonPressed())
         {
             ShowPreviousMonth();
             return true;
