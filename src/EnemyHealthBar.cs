@@ -98,7 +98,7 @@ public class EnemyHealthBar : MonoBehaviour
         // The damage strip trails the real fill by half a second, so the lost chunk stays visible
         // briefly before it shrinks.
         sliderDamage.rectTransform.DOLocalMove(sliderImage.rectTransform.localPosition, 0.5f).SetDelay(0.5f);
-        sliderDamage.rectTransform.DOScaleX(_health / (float)_maxHealth, 0.5f).SetDelay(0.5f);
+        sliderDamage.rectTransform.DOScaleX(_health / _maxHealth, 0.5f).SetDelay(0.5f);
         group.alpha = 1f;
         HideHealthBar(isDecrease);
     }
