@@ -69,8 +69,7 @@ public class FamiliarBase : MonoBehaviour {
         get
         {
             Stat statVar = HeroMerchant.Instance.heroMerchantStats.strength;
-            float ret = (float)Math.Max(1, statVar.Value * attackModifier);
-            return ret;
+            return Math.Max(1, statVar.Value * attackModifier);
         }
     }
 
@@ -824,8 +823,7 @@ public class FamiliarBase : MonoBehaviour {
             return true;
         }
         int index = CurrentDungeonRoom.TranslatePositionToTile(HeroMerchant.Instance.transform.position);
-        bool ret = CurrentDungeonRoom.IsWalkable(index);
-        return ret;
+        return CurrentDungeonRoom.IsWalkable(index);
     }
 
     protected bool CheckIfWillDestinationIsReachable()
