@@ -347,7 +347,7 @@ public class FamiliarBase : MonoBehaviour {
         int y = 0;
         CurrentDungeonRoom.TranslatePositionToTile(transform.position, ref x, ref y);
         List<UnityEngine.Vector2> pointsToRecalculate = new List<Vector2>() { new Vector2(x, y) };
-        List<UnityEngine.Vector2> directionSantana = new List<Vector2>() { Vector2.right, Vector2.up, Vector2.left, Vector2.down };
+        List<UnityEngine.Vector2> directions = new List<Vector2>() { Vector2.right, Vector2.up, Vector2.left, Vector2.down };
 
         Dictionary<UnityEngine.Vector2, bool> dict = new Dictionary<Vector2, bool>();
         dict[new UnityEngine.Vector2(x, y)] = true;
@@ -355,7 +355,7 @@ public class FamiliarBase : MonoBehaviour {
         while (pointsToRecalculate.Count > 0) {
 
             UnityEngine.Vector2 posToCheck = pointsToRecalculate[0];
-            UnityEngine.Vector2 temp = pointsToRecalculate[0];
+            UnityEngine.Vector2 neighbour = pointsToRecalculate[0];
 
             adjacentTiles[(int)posToCheck.x + (int)posToCheck.y * CurrentDungeonRoom.gridSlicesX] = true;
 
@@ -363,13 +363,13 @@ public class FamiliarBase : MonoBehaviour {
 
             if (CheckPos((int)posToCheck.x, (int)posToCheck.y)) {
 
-                for (int i = 0; i < directionSantana.Count; i++) {
+                for (int i = 0; i < directions.Count; i++) {
 
-                    temp = posToCheck + directionSantana[i];
+                    neighbour = posToCheck + directions[i];
 
-                    if (CheckPos((int)temp.x, (int)temp.y) && !dict.ContainsKey(temp)) {
-                        pointsToRecalculate.Add(temp);
-                        dict[temp] = true;
+                    if (CheckPos((int)neighbour.x, (int)neighbour.y) && !dict.ContainsKey(neighbour)) {
+                        pointsToRecalculate.Add(neighbour);
+                        dict[neighbour] = true;
                     }
                 }
             }
@@ -391,8 +391,8 @@ public class FamiliarBase : MonoBehaviour {
         }
 
         
-        int obsugda = CurrentDungeonRoom.obstaclesGrid[x + y * CurrentDungeonRoom.gridSlicesX];
-        return obsugda == 0 || obsugda == (int)DungeonRoomInfo.DungeonTile.None || obsugda == (int)DungeonRoomInfo.DungeonTile.Rocks;
+        int tileValue = CurrentDungeonRoom.obstaclesGrid[x + y * CurrentDungeonRoom.gridSlicesX];
+        return tileValue == 0 || tileValue == (int)DungeonRoomInfo.DungeonTile.None || tileValue == (int)DungeonRoomInfo.DungeonTile.Rocks;
     }
 
     /// <summary>
