@@ -76,8 +76,8 @@ public class FallingFloor : MonoBehaviour
             SoundManager.Instance.PlayFallingFloor(DungeonManager.Instance.currentDungeonRoom.roomInfo.culture);
 
             int index = myRoom.TranslatePositionToTile(transform.position);
-            // Marks the grid cell as fallen (2); Restart sets it back to 8.
-            myRoom.obstaclesGrid[index] = 2;
+            // Marks the grid cell as a hole once fallen; Restart sets it back to a falling floor.
+            myRoom.obstaclesGrid[index] = (int)DungeonRoomInfo.DungeonTile.Hole;
 
             OnFallingFloorFall?.Invoke();
         }
@@ -88,7 +88,7 @@ public class FallingFloor : MonoBehaviour
         isFall = false;
         animator.SetTrigger("Reset");
         int index = myRoom.TranslatePositionToTile(transform.position);
-        myRoom.obstaclesGrid[index] = 8;
+        myRoom.obstaclesGrid[index] = (int)DungeonRoomInfo.DungeonTile.FallingFloor;
     }
 
     private void OnTriggerEnter2D(Collider2D collision)
