@@ -293,9 +293,7 @@ public class DungeonRoom : MonoBehaviour
         int indexX = (int)Mathf.Floor(worldPosition.x / tileSize);
         int indexY = (int)Mathf.Floor(worldPosition.y / tileSize);
 
-        int index = indexX + indexY * gridSlicesX;
-
-        return index;
+        return indexX + indexY * gridSlicesX;
     }
 
 
