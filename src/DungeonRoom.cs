@@ -1692,8 +1692,7 @@ public class DungeonRoom : MonoBehaviour
 
         for (int i = 0; i < obstaclesGrid.Length; i++)
         {
-            // 32 is the grid value that marks a chest tile.
-            if (obstaclesGrid[i] == 32)
+            if (obstaclesGrid[i] == (int)DungeonRoomInfo.DungeonTile.Chest)
             {
                 string chestName = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer ?
                     GetWandererChestNameByFloor(!DungeonManager.Instance ? 0 : DungeonManager.Instance.level) :
