@@ -691,7 +691,7 @@ public class DungeonRoom : MonoBehaviour
     }
 
 
-    private void FillRoomWithBreakables(List<Rect> roomPositions, List<GameObject> creatures, int perzone, float probability)
+    private void FillRoomWithBreakables(List<Rect> roomPositions, List<GameObject> breakables, int perzone, float probability)
     {
         List<Rect> breakablesCreated = new List<Rect>();
 
@@ -739,7 +739,7 @@ public class DungeonRoom : MonoBehaviour
                     {
                         breakablesCreated.Add(breakableRect);
 
-                        var obstacle = GameObject.Instantiate(creatures.GetRandom(), createPosition + (Vector2)this.transform.position, Quaternion.identity);
+                        var obstacle = GameObject.Instantiate(breakables.GetRandom(), createPosition + (Vector2)this.transform.position, Quaternion.identity);
                         obstacle.transform.parent = this.transform;
                     }
                 }
@@ -851,14 +851,14 @@ public class DungeonRoom : MonoBehaviour
         //Set all the room textureAlpha to 0
         for (int y = 0; y < roomFloorHeight; y++)
         {
-            int calculatedMullable = y * roomFloorWidth;
+            int destRowStart = y * roomFloorWidth;
 
             for (int x = 0; x < roomFloorWidth; x++)
             {
                 // Only alpha is cleared. Pixels that no detail covers stay fully transparent
                 // whatever their colour.
                 destPix[x
-                    + calculatedMullable
+                    + destRowStart
                     ].a = 0;
             }
         }
@@ -878,7 +878,7 @@ public class DungeonRoom : MonoBehaviour
             // Copy the pixels
             for (int y = 0; y < srcHeight; y++)
             {
-                int calculatedHeight = y * srcWidth;
+                int srcRowStart = y * srcWidth;
                 for (int x = 0; x < srcWidth; x++)
                 {
                     // The sprite is randomly drawn either as is or mirrored horizontally.
@@ -889,7 +889,7 @@ public class DungeonRoom : MonoBehaviour
                     if (xSpriteIndex < roomFloorWidth - 2 && xSpriteIndex >= 2 && ySpriteIndex < roomFloorHeight - 2 && ySpriteIndex >= 2)
                     {
                         // Source and dest. pixel index
-                        int srcPixelIndex = x + calculatedHeight;
+                        int srcPixelIndex = x + srcRowStart;
                         Color32 spritePixel = srcPix[srcPixelIndex];
 
                         int destPixelIndex = xSpriteIndex + ySpriteIndex * roomFloorWidth;
@@ -981,10 +981,10 @@ public class DungeonRoom : MonoBehaviour
             enemiesContainer.transform.SetParent(transform);
             enemiesContainer.transform.localPosition = Vector2.zero;
         }
-        var enenmyContainer = CreateEnemyPrefab(tile, spawnPair.enemy, enemiesContainer.transform);
-        if (enenmyContainer != null)
+        var enemyObject = CreateEnemyPrefab(tile, spawnPair.enemy, enemiesContainer.transform);
+        if (enemyObject != null)
         {
-            Enemy createdEnemy = enenmyContainer.GetComponent<Enemy>();
+            Enemy createdEnemy = enemyObject.GetComponent<Enemy>();
 
             if (createdEnemy != null)
             {
@@ -1041,13 +1041,13 @@ public class DungeonRoom : MonoBehaviour
     {
         if (spawn != null && deadEnemies.Contains(spawn))
         {
-            var enenmyContainer = CreateEnemyPrefab(spawn.index, spawn.enemy, enemiesContainer.transform);
+            var enemyObject = CreateEnemyPrefab(spawn.index, spawn.enemy, enemiesContainer.transform);
             // The spawn is removed even if the prefab fails to load, so a failed resurrection is
             // not retried.
             deadEnemies.Remove(spawn);
-            if (enenmyContainer != null)
+            if (enemyObject != null)
             {
-                Enemy createdEnemy = enenmyContainer.GetComponent<Enemy>();
+                Enemy createdEnemy = enemyObject.GetComponent<Enemy>();
                 enemiesToSpawnSelection[createdEnemy] = spawn;
 
                 if (createdEnemy != null)
@@ -2032,12 +2032,12 @@ public class DungeonRoom : MonoBehaviour
         return count;
     }
 
-    void OnHeroPickedItem(ItemStack arg1, int arg2)
+    void OnHeroPickedItem(ItemStack pickedItem, int slotIndex)
     {
-        if (arg1 != null)
+        if (pickedItem != null)
         {
             // Matched by reference, so only the exact stack that was picked up leaves the list.
-            int index = _droppedItems.FindIndex(x => x == arg1);
+            int index = _droppedItems.FindIndex(x => x == pickedItem);
             if (index != -1)
             {
                 _droppedItems.RemoveAt(index);
