@@ -1106,7 +1106,7 @@ public class DungeonGenerator : MonoBehaviour
                 {
                     ++placementAttempts;
                     int tilePositionCandidate = UnityEngine.Random.Range(0, tileCountX * tileCountY);
-                    Vector2 candidateWorldPosition = (Vector2)roomWithMostEnemies.TranslateTileToPosition(tilePositionCandidate)
+                    Vector2 candidateWorldPosition = roomWithMostEnemies.TranslateTileToPosition(tilePositionCandidate)
                         + (Vector2)roomWithMostEnemies.transform.position;
                     if (roomWithMostEnemies.obstaclesGrid[tilePositionCandidate] == 0
                         && Vector2.Distance(candidateWorldPosition, roomWithMostEnemies.roomDoorsBoundaries[0].transform.position) > 40
