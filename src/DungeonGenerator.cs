@@ -1640,9 +1640,9 @@ public class DungeonGenerator : MonoBehaviour
             validObstaclePositions = new List<int>();
             for (int i = 0; i < room.obstaclesGrid.Length; ++i)
             {
-                // Only tiles of type 2 in the obstacle grid can hold the advisor; with none, the
+                // Only hole tiles in the obstacle grid can hold the advisor; with none, the
                 // advisor is created but not initialised.
-                if (room.obstaclesGrid[i] == 2)
+                if (room.obstaclesGrid[i] == (int)DungeonRoomInfo.DungeonTile.Hole)
                 {
                     validObstaclePositions.Add(i);
                 }
