@@ -2434,9 +2434,9 @@ public class DungeonGenerator : MonoBehaviour
     /// </summary>
     public IEnumerator GenerateSounds(ItemMaster.Culture culture, ItemMaster.Culture corruptedCulture = ItemMaster.Culture.Merchant)
     {
-        ResourceRequest req1 = null;
-        ResourceRequest req2 = null;
-        ResourceRequest req3 = null;
+        ResourceRequest cultureSoundsRequest = null;
+        ResourceRequest corruptedCultureSoundsRequest = null;
+        ResourceRequest generalSoundsRequest = null;
 
         // Sounds Base Dungeon
         string path = string.Empty;
@@ -2444,27 +2444,27 @@ public class DungeonGenerator : MonoBehaviour
         path = GetSoundPathByCulture(culture);
         if (!string.IsNullOrEmpty(path))
         {
-            req1 = Resources.LoadAsync<GameObject>(path);
+            cultureSoundsRequest = Resources.LoadAsync<GameObject>(path);
         }
 
         path = GetSoundPathByCulture(corruptedCulture);
         if (!string.IsNullOrEmpty(path))
         {
-            req2 = Resources.LoadAsync<GameObject>(path);
+            corruptedCultureSoundsRequest = Resources.LoadAsync<GameObject>(path);
         }
 
         path = "Sounds/Dungeon/Sounds - GeneralDungeons";
         if (!string.IsNullOrEmpty(path))
         {
-            req3 = Resources.LoadAsync<GameObject>(path);
+            generalSoundsRequest = Resources.LoadAsync<GameObject>(path);
         }
 
-        if (req1 != null)
+        if (cultureSoundsRequest != null)
         {
-            yield return req1;
-            if (req1.asset)
+            yield return cultureSoundsRequest;
+            if (cultureSoundsRequest.asset)
             {
-                var soundGo = Instantiate(req1.asset as GameObject);
+                var soundGo = Instantiate(cultureSoundsRequest.asset as GameObject);
                 soundGo.transform.SetParent(dungeonManager.transform);
             }
         }
@@ -2473,12 +2473,12 @@ public class DungeonGenerator : MonoBehaviour
             Debug.LogErrorFormat("Cannot load sounds for culture {0}", culture.ToString());
         }
 
-        if (req2 != null)
+        if (corruptedCultureSoundsRequest != null)
         {
-            yield return req2;
-            if (req2.asset)
+            yield return corruptedCultureSoundsRequest;
+            if (corruptedCultureSoundsRequest.asset)
             {
-                var soundGo = Instantiate(req2.asset as GameObject);
+                var soundGo = Instantiate(corruptedCultureSoundsRequest.asset as GameObject);
                 soundGo.transform.SetParent(dungeonManager.transform);
             }
         }
@@ -2487,12 +2487,12 @@ public class DungeonGenerator : MonoBehaviour
             Debug.LogErrorFormat("Cannot load sounds for culture {0}", culture.ToString());
         }
 
-        if (req3 != null)
+        if (generalSoundsRequest != null)
         {
-            yield return req3;
-            if (req3.asset)
+            yield return generalSoundsRequest;
+            if (generalSoundsRequest.asset)
             {
-                var soundGo = Instantiate(req3.asset as GameObject);
+                var soundGo = Instantiate(generalSoundsRequest.asset as GameObject);
                 soundGo.transform.SetParent(dungeonManager.transform);
             }
         }
