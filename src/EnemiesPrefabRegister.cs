@@ -140,29 +140,29 @@ public class EnemiesPrefabRegister
         {
             case ItemMaster.Culture.Golem:
                 // Assumes the region's package was loaded; an empty slot here throws.
-                prefabList.AddRange(_cultureBundles[1].LoadAllAssetsContaining<GameObject>("Enemies/Golem"));
+                prefabList.AddRange(_cultureBundles[(int)ItemMaster.Culture.Golem].LoadAllAssetsContaining<GameObject>("Enemies/Golem"));
                 break;
             case ItemMaster.Culture.Forest:
-                prefabList.AddRange(_cultureBundles[2].LoadAllAssetsContaining<GameObject>("Enemies/Forest"));
+                prefabList.AddRange(_cultureBundles[(int)ItemMaster.Culture.Forest].LoadAllAssetsContaining<GameObject>("Enemies/Forest"));
                 break;
             case ItemMaster.Culture.Desert:
-                prefabList.AddRange(_cultureBundles[3].LoadAllAssetsContaining<GameObject>("Enemies/Desert"));
+                prefabList.AddRange(_cultureBundles[(int)ItemMaster.Culture.Desert].LoadAllAssetsContaining<GameObject>("Enemies/Desert"));
                 break;
             case ItemMaster.Culture.Tech:
                 // Tech enemies live under the "Tesla" folder, but the DLC search below uses the
                 // enum name "Tech".
-                prefabList.AddRange(_cultureBundles[4].LoadAllAssetsContaining<GameObject>("Enemies/Tesla"));
+                prefabList.AddRange(_cultureBundles[(int)ItemMaster.Culture.Tech].LoadAllAssetsContaining<GameObject>("Enemies/Tesla"));
                 break;
             case ItemMaster.Culture.Unknown:
             case ItemMaster.Culture.Developer:
-                if (_cultureBundles[1] != null)
-                    prefabList.AddRange(_cultureBundles[1].LoadAllAssetsContaining<GameObject>("Enemies/Golem"));
-                if (_cultureBundles[2] != null)
-                    prefabList.AddRange(_cultureBundles[2].LoadAllAssetsContaining<GameObject>("Enemies/Forest"));
-                if (_cultureBundles[3] != null)
-                    prefabList.AddRange(_cultureBundles[3].LoadAllAssetsContaining<GameObject>("Enemies/Desert"));
-                if (_cultureBundles[4] != null)
-                    prefabList.AddRange(_cultureBundles[4].LoadAllAssetsContaining<GameObject>("Enemies/Tesla"));
+                if (_cultureBundles[(int)ItemMaster.Culture.Golem] != null)
+                    prefabList.AddRange(_cultureBundles[(int)ItemMaster.Culture.Golem].LoadAllAssetsContaining<GameObject>("Enemies/Golem"));
+                if (_cultureBundles[(int)ItemMaster.Culture.Forest] != null)
+                    prefabList.AddRange(_cultureBundles[(int)ItemMaster.Culture.Forest].LoadAllAssetsContaining<GameObject>("Enemies/Forest"));
+                if (_cultureBundles[(int)ItemMaster.Culture.Desert] != null)
+                    prefabList.AddRange(_cultureBundles[(int)ItemMaster.Culture.Desert].LoadAllAssetsContaining<GameObject>("Enemies/Desert"));
+                if (_cultureBundles[(int)ItemMaster.Culture.Tech] != null)
+                    prefabList.AddRange(_cultureBundles[(int)ItemMaster.Culture.Tech].LoadAllAssetsContaining<GameObject>("Enemies/Tesla"));
                 prefabList.AddRange(_commonBundle.LoadAllAssetsContaining<GameObject>("Enemies/Unknown"));
                 break;
         }
@@ -189,40 +189,40 @@ public class EnemiesPrefabRegister
         switch (culture)
         {
             case ItemMaster.Culture.Golem:
-                go = _cultureBundles[1].LoadAssetContaining<GameObject>($"{"Enemies/Golem"}/{name}");
+                go = _cultureBundles[(int)ItemMaster.Culture.Golem].LoadAssetContaining<GameObject>($"{"Enemies/Golem"}/{name}");
                 break;
             case ItemMaster.Culture.Forest:
-                go = _cultureBundles[2].LoadAssetContaining<GameObject>($"{"Enemies/Forest"}/{name}");
+                go = _cultureBundles[(int)ItemMaster.Culture.Forest].LoadAssetContaining<GameObject>($"{"Enemies/Forest"}/{name}");
                 break;
             case ItemMaster.Culture.Desert:
-                go = _cultureBundles[3].LoadAssetContaining<GameObject>($"{"Enemies/Desert"}/{name}");
+                go = _cultureBundles[(int)ItemMaster.Culture.Desert].LoadAssetContaining<GameObject>($"{"Enemies/Desert"}/{name}");
                 break;
             case ItemMaster.Culture.Tech:
-                go = _cultureBundles[4].LoadAssetContaining<GameObject>($"{"Enemies/Tesla"}/{name}");
+                go = _cultureBundles[(int)ItemMaster.Culture.Tech].LoadAssetContaining<GameObject>($"{"Enemies/Tesla"}/{name}");
                 break;
             case ItemMaster.Culture.Unknown:
                 // Unknown and Developer try each loaded region package in order, skipping empty
                 // slots, then the shared package.
-                if (!go && _cultureBundles[1] != null)
-                    go = _cultureBundles[1].LoadAssetContaining<GameObject>($"{"Enemies/Golem"}/{name}");
-                if (!go && _cultureBundles[2] != null)
-                    go = _cultureBundles[2].LoadAssetContaining<GameObject>($"{"Enemies/Forest"}/{name}");
-                if (!go && _cultureBundles[3] != null)
-                    go = _cultureBundles[3].LoadAssetContaining<GameObject>($"{"Enemies/Desert"}/{name}");
-                if (!go && _cultureBundles[4] != null)
-                    go = _cultureBundles[4].LoadAssetContaining<GameObject>($"{"Enemies/Tesla"}/{name}");
+                if (!go && _cultureBundles[(int)ItemMaster.Culture.Golem] != null)
+                    go = _cultureBundles[(int)ItemMaster.Culture.Golem].LoadAssetContaining<GameObject>($"{"Enemies/Golem"}/{name}");
+                if (!go && _cultureBundles[(int)ItemMaster.Culture.Forest] != null)
+                    go = _cultureBundles[(int)ItemMaster.Culture.Forest].LoadAssetContaining<GameObject>($"{"Enemies/Forest"}/{name}");
+                if (!go && _cultureBundles[(int)ItemMaster.Culture.Desert] != null)
+                    go = _cultureBundles[(int)ItemMaster.Culture.Desert].LoadAssetContaining<GameObject>($"{"Enemies/Desert"}/{name}");
+                if (!go && _cultureBundles[(int)ItemMaster.Culture.Tech] != null)
+                    go = _cultureBundles[(int)ItemMaster.Culture.Tech].LoadAssetContaining<GameObject>($"{"Enemies/Tesla"}/{name}");
                 if (!go)
                     go = _commonBundle.LoadAssetContaining<GameObject>($"{"Enemies/Unknown"}/{name}");
                 break;
             case ItemMaster.Culture.Developer:
-                if (!go && _cultureBundles[1] != null)
-                    go = _cultureBundles[1].LoadAssetContaining<GameObject>($"{"Enemies/Golem"}/{name}");
-                if (!go && _cultureBundles[2] != null)
-                    go = _cultureBundles[2].LoadAssetContaining<GameObject>($"{"Enemies/Forest"}/{name}");
-                if (!go && _cultureBundles[3] != null)
-                    go = _cultureBundles[3].LoadAssetContaining<GameObject>($"{"Enemies/Desert"}/{name}");
-                if (!go && _cultureBundles[4] != null)
-                    go = _cultureBundles[4].LoadAssetContaining<GameObject>($"{"Enemies/Tesla"}/{name}");
+                if (!go && _cultureBundles[(int)ItemMaster.Culture.Golem] != null)
+                    go = _cultureBundles[(int)ItemMaster.Culture.Golem].LoadAssetContaining<GameObject>($"{"Enemies/Golem"}/{name}");
+                if (!go && _cultureBundles[(int)ItemMaster.Culture.Forest] != null)
+                    go = _cultureBundles[(int)ItemMaster.Culture.Forest].LoadAssetContaining<GameObject>($"{"Enemies/Forest"}/{name}");
+                if (!go && _cultureBundles[(int)ItemMaster.Culture.Desert] != null)
+                    go = _cultureBundles[(int)ItemMaster.Culture.Desert].LoadAssetContaining<GameObject>($"{"Enemies/Desert"}/{name}");
+                if (!go && _cultureBundles[(int)ItemMaster.Culture.Tech] != null)
+                    go = _cultureBundles[(int)ItemMaster.Culture.Tech].LoadAssetContaining<GameObject>($"{"Enemies/Tesla"}/{name}");
                 if (!go)
                     go = _commonBundle.LoadAssetContaining<GameObject>($"{"Enemies/Unknown"}/{name}");
                 break;
