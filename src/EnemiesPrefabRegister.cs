@@ -287,7 +287,7 @@ public class EnemiesPrefabRegister
     /// </summary>
     public static SpriteAnimationData GetEnemyAnimation(ItemMaster.Culture culture, string name)
     {
-        SpriteAnimationData go = default;
+        SpriteAnimationData animation = default;
         string folder = string.Empty;
         switch (culture)
         {
@@ -316,16 +316,16 @@ public class EnemiesPrefabRegister
             // Synchronous load makes the asset available in this call even if the package had not
             // been loaded yet.
             handle.LoadBundleSync();
-            go = handle.LoadAssetContaining<SpriteAnimationData>(folder);
+            animation = handle.LoadAssetContaining<SpriteAnimationData>(folder);
         }
         else
         {
             folder = $"Enemies/Animations/{culture}/{name}";
             DLCHandle[] dls = Platform.DLC.GetByCategory("DUNGEON");
-            for (int i = 0; i < dls.Length && go == null; i++)
-                go = AssetBundleUtils.LoadAssetContaining<SpriteAnimationData>(dls[i].bundle, folder);
+            for (int i = 0; i < dls.Length && animation == null; i++)
+                animation = AssetBundleUtils.LoadAssetContaining<SpriteAnimationData>(dls[i].bundle, folder);
         }
-        return go;
+        return animation;
     }
 
     public static SpriteAnimationData GetCommonEnemyAnimation(string name)
