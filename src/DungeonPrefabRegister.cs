@@ -9,7 +9,6 @@ public class DungeonPrefabRegister : MonoBehaviour
     {
         // Culture values start at one, so culture 1 maps to the first door; a culture of zero
         // gives index -1 and throws.
-        int num = (int)(culture - 1);
-        return corruptedDoors[num];
+        return corruptedDoors[(int)(culture - 1)];
     }
 }
