@@ -77,10 +77,9 @@ public class DungeonToHomeChest : Chest
 	public void DropUnteleportedItems()
 	{
 		foreach (ItemStack itemStack in dropItems) {
-			ItemStack item = itemStack;
 			// Every kept item drops 64 units above the chest, parented to whichever room is
 			// current when this runs.
-			item.Drop((Vector2)(transform.position+Vector3.up*64f), 30, DungeonManager.Instance.currentDungeonRoom.transform);
+			itemStack.Drop((Vector2)(transform.position+Vector3.up*64f), 30, DungeonManager.Instance.currentDungeonRoom.transform);
 		}
 	}
 }
