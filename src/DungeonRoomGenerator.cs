@@ -915,7 +915,7 @@ public class DungeonRoomGenerator : ScriptableObject
                     GameObject prefab = GetObstacle(rockpath);
                     if (prefab)
                     {
-                        GameObject rockObject = Instantiate(prefab) as GameObject;
+                        GameObject rockObject = Instantiate(prefab);
                         rockObject.transform.parent = parent.transform;
                         rockObject.transform.localPosition = new Vector2(centerOffsetX + i * tileSize, centerOffsetY + j * tileSize);
                         rockObject.transform.localRotation = Quaternion.identity;
@@ -1056,7 +1056,7 @@ public class DungeonRoomGenerator : ScriptableObject
                     GameObject prefab = GetObstacle(rockpath);
                     if (prefab)
                     {
-                        GameObject fallingfloorObject = Instantiate(prefab) as GameObject;
+                        GameObject fallingfloorObject = Instantiate(prefab);
                         fallingfloorObject.transform.parent = parent.transform;
                         fallingfloorObject.transform.localPosition = new Vector2(centerOffsetX + i * tileSize, centerOffsetY + j * tileSize);
                         fallingfloorObject.transform.localRotation = Quaternion.identity;
@@ -1410,8 +1410,7 @@ public class DungeonRoomGenerator : ScriptableObject
         {
             dir = new Vector2(-rightVector.y, rightVector.x).normalized * mult;
         }
-        Vector2 proj = dir * wDivSinBy2 * mult;
-        return proj;
+        return dir * wDivSinBy2 * mult;
     }
 
     private bool PolygonInside(PolygonCollider2D innerPoly, PolygonCollider2D outerPoly)
