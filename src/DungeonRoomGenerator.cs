@@ -75,7 +75,7 @@ public class DungeonRoomGenerator : ScriptableObject
     int borderX = 2;
     int borderY = 2;
 
-    Vector2 aux;
+    Vector2 polygonPoint;
 
     [SerializeField]
     public enum EditionMode
@@ -224,16 +224,16 @@ public class DungeonRoomGenerator : ScriptableObject
         // The outline texture is padded by 30 pixels on each side, and the usual 2 pixel border is
         // put back afterwards because the rasterizers and FillTextureWithSpriteTransforms read
         // these fields.
-        int auxX = borderX;
-        int auxY = borderY;
+        int savedBorderX = borderX;
+        int savedBorderY = borderY;
 
         borderX = 30;
         borderY = 30;
 
         RasterizeOutlineImage(holesObject, new Vector2Int(gridX + borderX * 2, gridY + borderY * 2), Vector2Int.zero);
 
-        borderX = auxX;
-        borderY = auxY;
+        borderX = savedBorderX;
+        borderY = savedBorderY;
     }
 
     public void GenerateHolesPrefab(DungeonRoom room, DungeonGenerationHoleData holeData)
@@ -525,13 +525,13 @@ public class DungeonRoomGenerator : ScriptableObject
     {
         List<int> unusedTiles = new List<int> { (int)DungeonRoomInfo.DungeonTile.Hole ,(int)DungeonRoomInfo.DungeonTile.FallingFloor };
         sprites.Clear();
-        Texture2D aux = new Texture2D(textureSize.x, textureSize.y);
-        texturePixels = aux.GetPixels32();
-        aux.filterMode = FilterMode.Point;
+        Texture2D texture = new Texture2D(textureSize.x, textureSize.y);
+        texturePixels = texture.GetPixels32();
+        texture.filterMode = FilterMode.Point;
 
         Color32 transparent = new Color32(255, 255, 255, 0);
-        int width = aux.width;
-        int height = aux.height;
+        int width = texture.width;
+        int height = texture.height;
         for (int i = 0; i < height; i++)
         {
             int lineInit = i * width;
@@ -636,11 +636,11 @@ public class DungeonRoomGenerator : ScriptableObject
         {
             FillTextureWithSpriteTransforms(width, height, textureOffset);
 
-            aux.SetPixels32(texturePixels);
-            aux.filterMode = FilterMode.Point;
-            aux.Apply();
+            texture.SetPixels32(texturePixels);
+            texture.filterMode = FilterMode.Point;
+            texture.Apply();
             var rend = holesObject.GetOrAddComponent<SpriteRenderer>();
-            rend.sprite = Sprite.Create(aux, new Rect(0.0f, 0.0f, aux.width, aux.height), Vector2.one * 0.5f, 1.0f);
+            rend.sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), Vector2.one * 0.5f, 1.0f);
             // With outlines on, the pit image doubles as a sprite mask that hides the background,
             // as set in SetBackgroundImages.
             if (currentHoleData != null && currentHoleData.generateOutline)
@@ -668,21 +668,21 @@ public class DungeonRoomGenerator : ScriptableObject
     {
         List<int> unusedTiles = new List<int> { (int)DungeonRoomInfo.DungeonTile.Hole, (int)DungeonRoomInfo.DungeonTile.FallingFloor };
         sprites.Clear();
-        Texture2D aux = new Texture2D(textureSize.x, textureSize.y);
-        texturePixels = aux.GetPixels32();
-        aux.filterMode = FilterMode.Point;
+        Texture2D texture = new Texture2D(textureSize.x, textureSize.y);
+        texturePixels = texture.GetPixels32();
+        texture.filterMode = FilterMode.Point;
 
-        // Although named transparent, this fill is opaque black; the outline image covers
-        // everything except the painted floor tiles.
-        Color32 transparent = new Color32(0, 0, 0, 255);
-        int width = aux.width;
-        int height = aux.height;
+        // The fill is opaque black; the outline image covers everything except the painted
+        // floor tiles.
+        Color32 opaqueBlack = new Color32(0, 0, 0, 255);
+        int width = texture.width;
+        int height = texture.height;
         for (int i = 0; i < height; i++)
         {
             int lineInit = i * width;
             for (int j = 0; j < width; j++)
             {
-                texturePixels[j + lineInit] = transparent;
+                texturePixels[j + lineInit] = opaqueBlack;
             }
         }
 
@@ -714,13 +714,13 @@ public class DungeonRoomGenerator : ScriptableObject
             }
             FillTextureWithSpriteTransforms(width, height, textureOffset, true);
 
-            aux.SetPixels32(texturePixels);
-            aux.filterMode = FilterMode.Point;
-            aux.Apply();
+            texture.SetPixels32(texturePixels);
+            texture.filterMode = FilterMode.Point;
+            texture.Apply();
 
             var rend = outlineObject.GetOrAddComponent<SpriteRenderer>();
 
-            rend.sprite = Sprite.Create(aux, new Rect(0.0f, 0.0f, aux.width, aux.height), Vector2.one * 0.5f, 1.0f, 0, SpriteMeshType.FullRect);
+            rend.sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), Vector2.one * 0.5f, 1.0f, 0, SpriteMeshType.FullRect);
             rend.sortingLayerName = "Background";
             rend.sortingOrder = -13;
             rend.material = currentHoleData.outlineMaterial;
@@ -928,12 +928,12 @@ public class DungeonRoomGenerator : ScriptableObject
 
     public List<Vector2> GetTilesWithDungeonTile(DungeonRoomInfo.DungeonTile tileType)
     {
-        List<Vector2> auxSlime = new List<Vector2>();
+        List<Vector2> matchingTiles = new List<Vector2>();
         for (int i = 0; i < currentRoom.gridSlicesX; i++)
             for (int j = 0; j < currentRoom.gridSlicesY; j++)
                 if (currentRoom.obstaclesGrid[i + j * currentRoom.gridSlicesX] == (int)tileType)
-                    auxSlime.Add(new Vector2(i, j));
-        return auxSlime;
+                    matchingTiles.Add(new Vector2(i, j));
+        return matchingTiles;
     }
 
     private SpriteRenderer RasterizeSlimeImage(List<Vector2> slimeTiles, GameObject parent, DungeonRoomInfo.DungeonTile tileType, List<Sprite> spritesList)
@@ -942,13 +942,13 @@ public class DungeonRoomGenerator : ScriptableObject
         float tileSizeX = Constants.GetFloat("tileSize");
         float tileSizeY = Constants.GetFloat("tileSize");
         sprites.Clear();
-        Texture2D aux = new Texture2D(gridX + borderX * 2, gridY + borderY * 2);
-        texturePixels = aux.GetPixels32();
-        aux.filterMode = FilterMode.Point;
+        Texture2D texture = new Texture2D(gridX + borderX * 2, gridY + borderY * 2);
+        texturePixels = texture.GetPixels32();
+        texture.filterMode = FilterMode.Point;
 
         Color32 transparent = new Color32(255, 255, 255, 0);
-        int width = aux.width;
-        int height = aux.height;
+        int width = texture.width;
+        int height = texture.height;
         for (int i = 0; i < height; i++)
         {
             int lineInit = i * width;
@@ -990,11 +990,11 @@ public class DungeonRoomGenerator : ScriptableObject
         if (finalWrittenTiles > 0)
         {
             FillTextureWithSpriteTransforms(width, height, Vector2Int.zero);
-            aux.SetPixels32(texturePixels);
-            aux.filterMode = FilterMode.Point;
-            aux.Apply();
+            texture.SetPixels32(texturePixels);
+            texture.filterMode = FilterMode.Point;
+            texture.Apply();
             res = parent.AddComponent<SpriteRenderer>();
-            res.sprite = Sprite.Create(aux, new Rect(0.0f, 0.0f, aux.width, aux.height), Vector2.one * 0.5f, 1.0f);
+            res.sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), Vector2.one * 0.5f, 1.0f);
             res.sortingLayerName = "Background";
             res.sortingOrder = 5;
         }
@@ -1104,13 +1104,13 @@ public class DungeonRoomGenerator : ScriptableObject
         // first one recorded.
         for (i = 0; i < startVertex.Count; i++)
         {
-            Vector2 whiteWall = startVertex[i];
+            Vector2 startTile = startVertex[i];
 
             float nodeStepX = 0.5f;
             float nodeStepY = 0.5f;
 
             Vector2 nextMove;
-            nextMove = whiteWall;
+            nextMove = startTile;
 
             Vector2 lastVertex = new Vector2(nodeStepX, -nodeStepY);
             List<Vector2> vertexes = new List<Vector2>();
@@ -1439,12 +1439,12 @@ public class DungeonRoomGenerator : ScriptableObject
         var maxY = polygon[0].y;
         for (var i = 1; i < polygon.Length; i++)
         {
-            // Writes to the shared aux field, so this method stores state on the instance.
-            aux = polygon[i];
-            minX = Math.Min(aux.x, minX);
-            maxX = Math.Max(aux.x, maxX);
-            minY = Math.Min(aux.y, minY);
-            maxY = Math.Max(aux.y, maxY);
+            // Writes to the shared polygonPoint field, so this method stores state on the instance.
+            polygonPoint = polygon[i];
+            minX = Math.Min(polygonPoint.x, minX);
+            maxX = Math.Max(polygonPoint.x, maxX);
+            minY = Math.Min(polygonPoint.y, minY);
+            maxY = Math.Max(polygonPoint.y, maxY);
         }
 
         // Points outside the bounding box are rejected before the ray crossing count.
