@@ -42,13 +42,13 @@ public class Doberman : MonoBehaviour, IActionable
             // dog.
             target = hit.point - (Vector2)((Vector3)hit.point - transform.position).normalized * doberOffset;
         }
-        // Despite its name this is a distance; dividing by speed turns it into seconds.
-        float time = Vector3.Distance(target, transform.position);
+        // Dividing the distance by speed turns it into seconds.
+        float distance = Vector3.Distance(target, transform.position);
         // Moves shorter than two body sizes are skipped and a new heading is tried after 0.2 s.
-        if(time > doberOffset * 2)
+        if(distance > doberOffset * 2)
         {
             animator.SetBool("isMoving", true);
-            transform.DOMove(target, time / speed).OnComplete(() =>
+            transform.DOMove(target, distance / speed).OnComplete(() =>
             {
                 animator.SetBool("isMoving", false);
             }).SetUpdate(false).SetEase(Ease.Linear);
@@ -82,8 +82,8 @@ public class Doberman : MonoBehaviour, IActionable
     private void LookToDirection()
     {
         // True means horizontal movement dominates; ties fall to the up/down branch.
-        bool direcVertical = Mathf.Abs(direction.x) > Mathf.Abs(direction.y);
-        if(direcVertical)
+        bool isHorizontal = Mathf.Abs(direction.x) > Mathf.Abs(direction.y);
+        if(isHorizontal)
         {
             if (direction.x >= 0)
             {
