@@ -87,17 +87,17 @@ public class DummyBehaviour : EnemyBehaviour
 	private void GetAndClampNewPosition(ref UnityEngine.Vector2 pos)
 	{
 		LayerMask main = (1 << LayerMask.NameToLayer("RisenObstacle")) | (1 << LayerMask.NameToLayer("SunkenObstacle")) | (1 << LayerMask.NameToLayer("LevelBoundary"));
-		bool flag = false;
+		bool freeSpotFound = false;
 		// Up to 5 random tries for a spot whose 9x9 box overlaps no obstacle or boundary; after
 		// that the last try is kept anyway.
-		for (int i = 5; !flag && i > 0; i--)
+		for (int i = 5; !freeSpotFound && i > 0; i--)
 		{
 			pos.x = UnityEngine.Random.Range(bounds.xMin, bounds.xMax);
 			pos.y = UnityEngine.Random.Range(bounds.yMin, bounds.yMax);
 			var raycastHit2D = Physics2D.BoxCast(pos, UnityEngine.Vector2.one * 9f, 0f, UnityEngine.Vector2.zero, Mathf.Infinity, main);
 			if (raycastHit2D.collider == null)
 			{
-				flag = true;
+				freeSpotFound = true;
 			}
 		}
 		ClampPosition(ref pos);
