@@ -193,15 +193,15 @@ public class EmblemPortal : MonoBehaviour, IActionable
 				// A run ends for good only in a normal dungeon's boss room during an actual fight
 				// and outside the Wanderer culture; every other exit saves the dungeon so it can
 				// be resumed.
-				bool flag = DungeonManager.Instance.currentDungeonRoom == DungeonManager.Instance.bossRoom && DungeonManager.Instance.currentDungeonRoom is DungeonBossRoom && ((DungeonBossRoom)DungeonManager.Instance.currentDungeonRoom).isBossBattle;
-				flag &= (DungeonManager.Instance.culture != ItemMaster.Culture.Wanderer);
-				flag &= (DungeonManager.Instance.intermediateInfo.dungeonType == DungeonManager.DungeonType.Normal);
+				bool endsRun = DungeonManager.Instance.currentDungeonRoom == DungeonManager.Instance.bossRoom && DungeonManager.Instance.currentDungeonRoom is DungeonBossRoom && ((DungeonBossRoom)DungeonManager.Instance.currentDungeonRoom).isBossBattle;
+				endsRun &= (DungeonManager.Instance.culture != ItemMaster.Culture.Wanderer);
+				endsRun &= (DungeonManager.Instance.intermediateInfo.dungeonType == DungeonManager.DungeonType.Normal);
 				GUIManager.Instance.AllowPanelChange();
 				// Panel changes are let through just for this switch and are held again right
 				// after.
-				GUIManager.Instance.GoToResultsPanel(!flag, false);
+				GUIManager.Instance.GoToResultsPanel(!endsRun, false);
 				GUIManager.Instance.PreventPanelChange();
-				if (!flag)
+				if (!endsRun)
 				{
 					Debug.Log("EmblemPortal - Saving dungeon");
 					GameManager.Instance.currentGameSlot.emblemDungeon = new DungeonSaveInfo(DungeonManager.Instance);
