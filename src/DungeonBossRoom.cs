@@ -245,9 +245,9 @@ public class DungeonBossRoom : DungeonRoom
         HeroMerchant.Instance.depthOrderer.forcedOrderValue = 1;
         HeroMerchant.Instance.depthOrderer.forceOrderValue = true;
 
-        foreach (SpriteRenderer spriteHero in bossKey.GetComponentsInChildren<SpriteRenderer>()) {
-            spriteHero.sortingLayerName = "Effects";
-            spriteHero.sortingOrder = 1;
+        foreach (SpriteRenderer spriteKey in bossKey.GetComponentsInChildren<SpriteRenderer>()) {
+            spriteKey.sortingLayerName = "Effects";
+            spriteKey.sortingOrder = 1;
         }
 
         _fade.sortingLayerName = "Effects";
