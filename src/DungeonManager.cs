@@ -612,7 +612,7 @@ public class DungeonManager : MonoBehaviour
             return true;
         }
 
-        DungeonRoom auxRoom = null;
+        DungeonRoom neighbourRoom = null;
         Func<DungeonRoom, bool> isInnerTreeTargetRoom = room =>
         {
             if (room != null && !visitedRooms.Contains(room) && room.roomDoors != null)
@@ -624,17 +624,17 @@ public class DungeonManager : MonoBehaviour
             return false;
         };
 
-        auxRoom = currentRoom.GetNorthRoom();
-        if (isInnerTreeTargetRoom(auxRoom)) return true;
+        neighbourRoom = currentRoom.GetNorthRoom();
+        if (isInnerTreeTargetRoom(neighbourRoom)) return true;
 
-        auxRoom = currentRoom.GetSouthRoom();
-        if (isInnerTreeTargetRoom(auxRoom)) return true;
+        neighbourRoom = currentRoom.GetSouthRoom();
+        if (isInnerTreeTargetRoom(neighbourRoom)) return true;
 
-        auxRoom = currentRoom.GetEastRoom();
-        if (isInnerTreeTargetRoom(auxRoom)) return true;
+        neighbourRoom = currentRoom.GetEastRoom();
+        if (isInnerTreeTargetRoom(neighbourRoom)) return true;
 
-        auxRoom = currentRoom.GetWestRoom();
-        if (isInnerTreeTargetRoom(auxRoom)) return true;
+        neighbourRoom = currentRoom.GetWestRoom();
+        if (isInnerTreeTargetRoom(neighbourRoom)) return true;
 
         return false;
     }
@@ -648,50 +648,50 @@ public class DungeonManager : MonoBehaviour
     {
         guide = new Dictionary<DungeonRoom, DungeonDoor>();
         NextLevelDoor nextLevelDoor = GetComponentInChildren<NextLevelDoor>(true);
-        DungeonRoom auxRoom = bossRoom != null ? bossRoom : nextLevelDoor != null ? nextLevelDoor.doorRoom : null;
-        if (auxRoom)
+        DungeonRoom currentRoom = bossRoom != null ? bossRoom : nextLevelDoor != null ? nextLevelDoor.doorRoom : null;
+        if (currentRoom)
         {
             // The exit room stores the next-level door, or null when that door does not exist.
-            guide[auxRoom] = nextLevelDoor;
+            guide[currentRoom] = nextLevelDoor;
             DungeonRoom nextRoom = null;
             List<DungeonRoom> visitedRooms = new List<DungeonRoom>();
-            visitedRooms.Add(auxRoom);
+            visitedRooms.Add(currentRoom);
             
             while (visitedRooms.Count > 0)
             {
-                auxRoom = visitedRooms.GetRandom();
+                currentRoom = visitedRooms.GetRandom();
                 
-                nextRoom = auxRoom.GetNorthRoom();
+                nextRoom = currentRoom.GetNorthRoom();
                 if (nextRoom && !guide.ContainsKey(nextRoom) && nextRoom.roomDoors != null)
                 {
-                    guide[nextRoom] = nextRoom.roomDoors.Find(x => x != null && x.destinationRoom == auxRoom);
+                    guide[nextRoom] = nextRoom.roomDoors.Find(x => x != null && x.destinationRoom == currentRoom);
                     visitedRooms.Add(nextRoom);
                 }
 
-                nextRoom = auxRoom.GetEastRoom();
+                nextRoom = currentRoom.GetEastRoom();
                 if (nextRoom && !guide.ContainsKey(nextRoom) && nextRoom.roomDoors != null)
                 {
-                    guide[nextRoom] = nextRoom.roomDoors.Find(x => x != null && x.destinationRoom == auxRoom);
+                    guide[nextRoom] = nextRoom.roomDoors.Find(x => x != null && x.destinationRoom == currentRoom);
                     visitedRooms.Add(nextRoom);
                 }
 
-                nextRoom = auxRoom.GetWestRoom();
+                nextRoom = currentRoom.GetWestRoom();
                 if (nextRoom && !guide.ContainsKey(nextRoom) && nextRoom.roomDoors != null)
                 {
-                    guide[nextRoom] = nextRoom.roomDoors.Find(x => x != null && x.destinationRoom == auxRoom);
+                    guide[nextRoom] = nextRoom.roomDoors.Find(x => x != null && x.destinationRoom == currentRoom);
                     visitedRooms.Add(nextRoom);
                 }
 
-                nextRoom = auxRoom.GetSouthRoom();
+                nextRoom = currentRoom.GetSouthRoom();
                 if (nextRoom && !guide.ContainsKey(nextRoom) && nextRoom.roomDoors != null)
                 {
-                    guide[nextRoom] = nextRoom.roomDoors.Find(x => x != null && x.destinationRoom == auxRoom);
+                    guide[nextRoom] = nextRoom.roomDoors.Find(x => x != null && x.destinationRoom == currentRoom);
                     visitedRooms.Add(nextRoom);
                 }
 
                 // Only this item is removed; a room is never added twice because guide is checked
                 // first, so the loop ends.
-                visitedRooms.Remove(auxRoom);
+                visitedRooms.Remove(currentRoom);
             }
 
             isGuideActive = true;
