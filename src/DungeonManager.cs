@@ -754,16 +754,16 @@ public class DungeonManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Despite its local name, this sums the count of the given item over every room.
+    /// Sums the count of the given item over every room.
     /// </summary>
     public int GetItemCountInDungeon(ItemMaster item)
     {
-        var chestCount = 0;
+        var itemCount = 0;
         foreach (var room in dungeonRooms)
         {
-            chestCount += room.GetItemCountInRoom(item);
+            itemCount += room.GetItemCountInRoom(item);
         }
-        return chestCount;
+        return itemCount;
     }
     
     public void SetDungeonAsIntermediate(ItemMaster.Culture dungeonCulture, int dungeonLevel, ItemMaster.Culture intermediateCulture, int intermediateLevel)
