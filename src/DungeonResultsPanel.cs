@@ -280,35 +280,35 @@ public class DungeonResultsPanel : InventoryPanel
         }
 
         // Merchant and Unknown cultures leave the background sprites unchanged.
-        DungeonData commonDungeonData = null;
+        DungeonData cultureDungeonData = null;
         switch (DungeonManager.Instance.culture)
         {
             case ItemMaster.Culture.Merchant:
                 break;
             case ItemMaster.Culture.Golem:
-                commonDungeonData = golemDungeonData;
+                cultureDungeonData = golemDungeonData;
                 break;
             case ItemMaster.Culture.Forest:
-                commonDungeonData = forestDungeonData;
+                cultureDungeonData = forestDungeonData;
                 break;
             case ItemMaster.Culture.Desert:
-                commonDungeonData = desertDungeonData;
+                cultureDungeonData = desertDungeonData;
                 break;
             case ItemMaster.Culture.Tech:
-                commonDungeonData = teslaDungeonData;
+                cultureDungeonData = teslaDungeonData;
                 break;
             case ItemMaster.Culture.Wanderer:
-                commonDungeonData = wandererDungeonData;
+                cultureDungeonData = wandererDungeonData;
                 break;
             case ItemMaster.Culture.Unknown:
                 break;
         }
 
-        if (commonDungeonData)
+        if (cultureDungeonData)
         {
-            imageReason.sprite = commonDungeonData.resultBaseReason;
-            imageChest.sprite = commonDungeonData.resultBaseChests;
-            imageEnemies.sprite = commonDungeonData.resultBaseEnemies;
+            imageReason.sprite = cultureDungeonData.resultBaseReason;
+            imageChest.sprite = cultureDungeonData.resultBaseChests;
+            imageEnemies.sprite = cultureDungeonData.resultBaseEnemies;
         }
 
         dungeonTrailGizmo.ClearProgress();
