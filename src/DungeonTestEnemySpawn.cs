@@ -21,15 +21,15 @@ public class DungeonTestEnemySpawn : MonoBehaviour
     {
         // Each spawn makes a fresh holder child, so holders pile up under this object over
         // repeated deaths.
-        GameObject gameObject = new GameObject("EnemySpawn");
-        gameObject.transform.SetParent(transform);
-        gameObject.transform.localPosition = Vector3.zero;
-        GameObject gameObject2 = UnityEngine.Object.Instantiate(enemyPrefab);
-        gameObject2.SetActive(true);
-        gameObject2.transform.localRotation = Quaternion.identity;
-        gameObject2.transform.localScale = Vector3.one;
-        gameObject2.transform.localPosition = Vector3.zero;
-        enemy = gameObject2.GetComponent<Enemy>();
+        GameObject holder = new GameObject("EnemySpawn");
+        holder.transform.SetParent(transform);
+        holder.transform.localPosition = Vector3.zero;
+        GameObject enemyObject = UnityEngine.Object.Instantiate(enemyPrefab);
+        enemyObject.SetActive(true);
+        enemyObject.transform.localRotation = Quaternion.identity;
+        enemyObject.transform.localScale = Vector3.one;
+        enemyObject.transform.localPosition = Vector3.zero;
+        enemy = enemyObject.GetComponent<Enemy>();
         // Stats, behaviour, agent and sprite must be wired before Init, which runs with them in
         // place.
         if (!(enemy == null))
@@ -44,8 +44,8 @@ public class DungeonTestEnemySpawn : MonoBehaviour
             enemy.enemyStats.OnDeath += OnDeath;
             // Clearing the room list keeps the test enemy from counting as a room enemy.
             room.roomEnemies.Clear();
-            gameObject2.transform.SetParent(gameObject.transform);
-            gameObject2.transform.localPosition = Vector3.zero;
+            enemyObject.transform.SetParent(holder.transform);
+            enemyObject.transform.localPosition = Vector3.zero;
         }
     }
 
