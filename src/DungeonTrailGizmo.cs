@@ -191,16 +191,16 @@ public class DungeonTrailGizmo : MonoBehaviour
             _imageNinthFullCircle = transformCircles[8].Find("Image - FullCircle").GetComponent<Image>();
         }
 
-        var intermediateFirstInterGoer = currentTrail.transform.Find("Image - FirstIntermediateProgress");
-        if (intermediateFirstInterGoer)
+        var firstIntermediateMarker = currentTrail.transform.Find("Image - FirstIntermediateProgress");
+        if (firstIntermediateMarker)
         {
-            _intermediateFirstInterrogation = intermediateFirstInterGoer.gameObject;
+            _intermediateFirstInterrogation = firstIntermediateMarker.gameObject;
         }
 
-        var intermediateSecondInterGoer = currentTrail.transform.Find("Image - SecondIntermediateProgress");
-        if (intermediateSecondInterGoer)
+        var secondIntermediateMarker = currentTrail.transform.Find("Image - SecondIntermediateProgress");
+        if (secondIntermediateMarker)
         {
-            _intermediateSecondInterrogation = intermediateSecondInterGoer.gameObject;
+            _intermediateSecondInterrogation = secondIntermediateMarker.gameObject;
         }
 
         ClearProgress();
