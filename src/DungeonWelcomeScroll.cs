@@ -36,12 +36,12 @@ public class DungeonWelcomeScroll : Panel
 	/// </summary>
 	void Start ()
     {
-		Color32 tempColor = new Color32 (255, 255, 255, 0);
-		textDungeon.color = tempColor;
-		textFloor.color = tempColor;
-		imageFade.color = tempColor;
-		imagePointLeft.color = tempColor;
-		imagePointRight.color = tempColor;
+		Color32 transparent = new Color32 (255, 255, 255, 0);
+		textDungeon.color = transparent;
+		textFloor.color = transparent;
+		imageFade.color = transparent;
+		imagePointLeft.color = transparent;
+		imagePointRight.color = transparent;
 	}
 
 	/// <summary>
