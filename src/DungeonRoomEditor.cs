@@ -19,14 +19,14 @@ public class DungeonRoomEditor : MonoBehaviour {
         if (room.obstaclesGrid.Length == 0) { room.obstaclesGrid = new int[room.gridSlicesX * room.gridSlicesY]; };
         float tileWidth = Constants.GetFloat("tileSize");
         float tileHeight = Constants.GetFloat("tileSize");
-        Vector3 vTemp = Vector3.one;
+        Vector3 cell = Vector3.one;
         // Turns a room-centred position into a grid cell by moving the origin to the bottom-left
         // corner. Example: tile 64, 4 slices, x = -10 gives floor(118/64) = 1.
-        vTemp.x = Mathf.Floor((currentX + ((float)room.gridSlicesX *tileWidth / 2.0f)) / tileWidth);
-        vTemp.y = Mathf.Floor((currentY + ((float)room.gridSlicesY *tileHeight / 2.0f)) / tileHeight);
+        cell.x = Mathf.Floor((currentX + ((float)room.gridSlicesX *tileWidth / 2.0f)) / tileWidth);
+        cell.y = Mathf.Floor((currentY + ((float)room.gridSlicesY *tileHeight / 2.0f)) / tileHeight);
 
         // Row-major index x + width*y. A false value writes NONE.
-        room.obstaclesGrid[(int)vTemp.x + room.gridSlicesX * (int)vTemp.y] = (int)(value?mode:DungeonRoomGenerator.EditionMode.NONE);
+        room.obstaclesGrid[(int)cell.x + room.gridSlicesX * (int)cell.y] = (int)(value?mode:DungeonRoomGenerator.EditionMode.NONE);
     }
 
     /// <summary>
@@ -48,10 +48,10 @@ public class DungeonRoomEditor : MonoBehaviour {
         if (room != null)
         {
             if (room.obstaclesGrid.Length == 0) { room.obstaclesGrid = new int[room.gridSlicesX * room.gridSlicesY]; };
-            float tileLimit = Constants.GetFloat("tileSize");
+            float tileSize = Constants.GetFloat("tileSize");
             // Drawn size is cut down to whole tiles.
-            float shownWidth = room.roomFloorWidth - (room.roomFloorWidth % tileLimit);
-            float shownHeight = room.roomFloorHeight - (room.roomFloorHeight % tileLimit);
+            float shownWidth = room.roomFloorWidth - (room.roomFloorWidth % tileSize);
+            float shownHeight = room.roomFloorHeight - (room.roomFloorHeight % tileSize);
             
 
             Gizmos.color = new Color(1, 1, 1, 0.5f);
@@ -61,7 +61,7 @@ public class DungeonRoomEditor : MonoBehaviour {
             {
                 for (int y = 0; y < room.gridSlicesY; y++)
                 {
-                    Vector3 vTemp = new Vector3(x * tileLimit - shownWidth * 0.5f + tileLimit * 0.5f, y * tileLimit - shownHeight * 0.5f + tileLimit*0.5f, 0);
+                    Vector3 cellCentre = new Vector3(x * tileSize - shownWidth * 0.5f + tileSize * 0.5f, y * tileSize - shownHeight * 0.5f + tileSize*0.5f, 0);
                     int value = room.obstaclesGrid[x + y * room.gridSlicesX];
                     // Zero cells are not drawn. Values with no colour listed reuse the previous
                     // colour.
@@ -73,7 +73,7 @@ public class DungeonRoomEditor : MonoBehaviour {
 					if (value == (int)DungeonRoomGenerator.EditionMode.ELECTRIC_OBSTACLE) Gizmos.color = new Color(1, 1, 0, 0.5f);
 
 
-					Gizmos.DrawCube(vTemp, new Vector3(tileLimit, tileLimit, 0));
+					Gizmos.DrawCube(cellCentre, new Vector3(tileSize, tileSize, 0));
                 }
             }
         }
