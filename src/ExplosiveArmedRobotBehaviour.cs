@@ -169,9 +169,9 @@ public class ExplosiveArmedRobotBehaviour : EnemyBehaviour
             currentMinimumDistanceToPlayer -= direction.magnitude;
             // A zero offset normalizes to zero, so the destination becomes the current position.
             direction.Normalize();
-            Vector2 randomDestination = (Vector2)transform.position + direction * currentMinimumDistanceToPlayer;
+            Vector2 fleeDestination = (Vector2)transform.position + direction * currentMinimumDistanceToPlayer;
             // Clamped to the room floor so the navmesh target never lies outside the room.
-            Vector2 clampedDestination = new Vector2(Mathf.Clamp(randomDestination.x, dungeonRoomFloor.x, dungeonRoomFloor.max.x), Mathf.Clamp(randomDestination.y, dungeonRoomFloor.y, dungeonRoomFloor.max.y));
+            Vector2 clampedDestination = new Vector2(Mathf.Clamp(fleeDestination.x, dungeonRoomFloor.x, dungeonRoomFloor.max.x), Mathf.Clamp(fleeDestination.y, dungeonRoomFloor.y, dungeonRoomFloor.max.y));
             enemy.navAgent.SetDestination(clampedDestination);
 
             LookToPosition(clampedDestination);
@@ -368,22 +368,22 @@ public class ExplosiveArmedRobotBehaviour : EnemyBehaviour
         proyectileObject.transform.position = projectileSpawnTransform.position;
         proyectileObject.transform.rotation = Quaternion.identity;
         proyectileObject.transform.localScale = transform.localScale;
-        ExplosiveArmedRobotProjectile ExplosiveArmedRobotProjectile = proyectileObject.GetComponent<ExplosiveArmedRobotProjectile>();
+        ExplosiveArmedRobotProjectile projectile = proyectileObject.GetComponent<ExplosiveArmedRobotProjectile>();
         // The projectile returns itself to the pool through this callback when done.
-        ExplosiveArmedRobotProjectile.onShouldBeDestroyed = DungeonManager.Instance.poolManager.ReturnObject;
-        ExplosiveArmedRobotProjectile.projectileOwner = gameObject;
-        ExplosiveArmedRobotProjectile.projectileDirection = enemyDirection;
-        ExplosiveArmedRobotProjectile.projectileDepthOrderRenderer.over = bodyDepthOrderRenderer;
-        ExplosiveArmedRobotProjectile.randomDirection = attackHero;
+        projectile.onShouldBeDestroyed = DungeonManager.Instance.poolManager.ReturnObject;
+        projectile.projectileOwner = gameObject;
+        projectile.projectileDirection = enemyDirection;
+        projectile.projectileDepthOrderRenderer.over = bodyDepthOrderRenderer;
+        projectile.randomDirection = attackHero;
         // The floor rect is passed so random landings stay inside the room.
-        ExplosiveArmedRobotProjectile.dungeonRoomFloor = dungeonRoomFloor;
-        ExplosiveArmedRobotProjectile.StartMove();
+        projectile.dungeonRoomFloor = dungeonRoomFloor;
+        projectile.StartMove();
 
         // The last spawned bomb sets bombPosition, so with two hero-aimed bombs the robot chases
         // the second one's landing spot.
         if (attackHero)
         {
-            bombPosition = ExplosiveArmedRobotProjectile.destPos;
+            bombPosition = projectile.destPos;
         }
         else
         {
