@@ -349,20 +349,20 @@ public class EvilWillBehaviour : EnemyBehaviour
 
         List<Vector2> directions = new List<Vector2> { Vector2.up, Vector2.down, Vector2.left, Vector2.right };
         Vector3 destination = hero.transform.position;
-        Vector3 tempDest;
+        Vector3 candidate;
         float distance = float.PositiveInfinity;
-        float tempdistance;
+        float candidateDistance;
         foreach (Vector2 dir in directions)
         {
             // The four candidate points lie offsetToHero units above, below, left and right of the
             // hero. The nearest one is taken, which lines the boss up on an axis that
             // CheckIfPlayerInReach can see along.
-            tempDest = hero.transform.position + (Vector3)(dir.normalized * offsetToHero);
-            tempdistance = Vector3.Distance(transform.position, tempDest); 
-            if (tempdistance < distance)
+            candidate = hero.transform.position + (Vector3)(dir.normalized * offsetToHero);
+            candidateDistance = Vector3.Distance(transform.position, candidate); 
+            if (candidateDistance < distance)
             {
-                destination = tempDest;
-                distance = tempdistance;
+                destination = candidate;
+                distance = candidateDistance;
             }
         }
 
@@ -1019,17 +1019,17 @@ public class EvilWillBehaviour : EnemyBehaviour
 
     void ResetDecissionTime()
     {
-        float distToHeroToChangeReaction;
+        float timeBetweenDecisions;
         if (Vector3.Distance(transform.position, hero.transform.position) < closeRangeUpperLimit)
         {
-            distToHeroToChangeReaction = baseTimeBetweenDecisionWhenPlayerClose;
+            timeBetweenDecisions = baseTimeBetweenDecisionWhenPlayerClose;
         }
         else
         {
-            distToHeroToChangeReaction = baseTimeBetweenDecisionWhenPlayerFar;
+            timeBetweenDecisions = baseTimeBetweenDecisionWhenPlayerFar;
         }
         // The delay is chosen from the distance at reset time: 0.2 s close and 1 s far by default.
-        timeUntilNextDecission = distToHeroToChangeReaction;
+        timeUntilNextDecission = timeBetweenDecisions;
     }
 
     /// <summary>
@@ -1046,13 +1046,13 @@ public class EvilWillBehaviour : EnemyBehaviour
             LayerMask mask = (1 << LayerMask.NameToLayer("WeaponCollider") | 
                 1 << LayerMask.NameToLayer("Default"));
             hitInfo = Physics2D.RaycastAll(transform.position, attackDirection, closeRangeUpperLimit, mask);
-            foreach (RaycastHit2D enemyInfo in hitInfo)
+            foreach (RaycastHit2D hit in hitInfo)
             {
-                if (enemyInfo.transform.CompareTag("Shield"))
+                if (hit.transform.CompareTag("Shield"))
                 {
                     return true;
                 }
-                else if (enemyInfo.transform.CompareTag("Player"))
+                else if (hit.transform.CompareTag("Player"))
                 {
                     return false;
                 }
