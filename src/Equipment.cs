@@ -447,9 +447,9 @@ public class Equipment : MonoBehaviour
 
         // The first hero parameter serves as a marker; a target animator without it is left
         // untouched.
-        int pAux = from.GetParameter(0).nameHash;
+        int firstParameterHash = from.GetParameter(0).nameHash;
 
-        if (to.parameters.All(x => x.nameHash != pAux))
+        if (to.parameters.All(x => x.nameHash != firstParameterHash))
         {
             return;
         }
@@ -459,26 +459,26 @@ public class Equipment : MonoBehaviour
         to.CrossFade(from.GetCurrentAnimatorStateInfo(0).fullPathHash,0,0,from.GetCurrentAnimatorStateInfo(0).normalizedTime);
         for (int i = 0; i < from.parameterCount; i++)
         {
-            AnimatorControllerParameter parameterAux = from.GetParameter(i);
+            AnimatorControllerParameter parameter = from.GetParameter(i);
 
             // Parameters the target lacks are skipped.
-            if (to.parameters.All(x => x.nameHash != parameterAux.nameHash))
+            if (to.parameters.All(x => x.nameHash != parameter.nameHash))
             {
                 continue;
             }
             
-            switch (parameterAux.type)
+            switch (parameter.type)
             {
                 case AnimatorControllerParameterType.Float:
-                    to.SetFloat(parameterAux.nameHash, from.GetFloat(parameterAux.nameHash));
+                    to.SetFloat(parameter.nameHash, from.GetFloat(parameter.nameHash));
                     break;
                 case AnimatorControllerParameterType.Int:
-                    to.SetInteger(parameterAux.nameHash, from.GetInteger(parameterAux.nameHash));
+                    to.SetInteger(parameter.nameHash, from.GetInteger(parameter.nameHash));
                     break;
                 case AnimatorControllerParameterType.Bool:
                 // Triggers are copied through GetBool/SetBool.
                 case AnimatorControllerParameterType.Trigger:
-                    to.SetBool(parameterAux.nameHash, from.GetBool(parameterAux.nameHash));
+                    to.SetBool(parameter.nameHash, from.GetBool(parameter.nameHash));
                     break;
                 default:
                     break;
