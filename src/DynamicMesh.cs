@@ -113,8 +113,8 @@ public class DynamicMesh : MonoBehaviour
         if (verts1[0] != (Vector2)point_1a) verts1.Reverse();
         if (verts2[0] != (Vector2)point_1b) verts2.Reverse();
 
-        int switchB = verts1.Count >= verts2.Count ? (int)(verts1.Count / verts2.Count) + 1 : 1;
-        int switchA = verts2.Count >= verts1.Count ? (int)(verts2.Count / verts1.Count) + 1 : 1;
+        int switchB = verts1.Count >= verts2.Count ? verts1.Count / verts2.Count + 1 : 1;
+        int switchA = verts2.Count >= verts1.Count ? verts2.Count / verts1.Count + 1 : 1;
 
         bool addA = switchB > switchA;
         int verticeAID = 0;
