@@ -256,9 +256,9 @@ public class DimensionalWizardSphereBehaviour : MonoBehaviour
 
         // Items still attached are destroyed after 5 seconds, even if their own pull has not
         // finished.
-        var tempItens = GetComponentsInChildren<ItemStack>();
+        var attachedItems = GetComponentsInChildren<ItemStack>();
                 
-        foreach (var i in tempItens)
+        foreach (var i in attachedItems)
         {            
             Destroy(i.gameObject, 5);
         }
