@@ -63,15 +63,15 @@ public static class FamiliarsManager
         List<FamiliarSlotGUIResources.SlotResources> allSlotResources = new List<FamiliarSlotGUIResources.SlotResources>();
 
         // Built in familiars
-        foreach(var familiar in familiarSlotGUIResources)
-            allSlotResources.AddRange(familiar.familiars);
+        foreach(var guiResources in familiarSlotGUIResources)
+            allSlotResources.AddRange(guiResources.familiars);
 
         // DLC familiars
         List<Moonlighter.DLC.IDLCController> dlcControllers = GameManager.Instance.dlcControllers;
         List<IDLCControllerFamiliarsManager> result = dlcControllers.FindAll((x) => x is IDLCControllerFamiliarsManager).ConvertAll((x) => x as IDLCControllerFamiliarsManager);
-        foreach (var familiar in result)
+        foreach (var dlcController in result)
         {
-            var resources = familiar.GetGUIResources();
+            var resources = dlcController.GetGUIResources();
             if(resources != null)
                 allSlotResources.AddRange(resources.familiars);
         }
