@@ -41,13 +41,13 @@ public class DungeonSpawn
     /// Obstacles fall back to the common register when the culture has no match; enemies and chests
     /// have no fallback.
     /// </summary>
-    public DungeonSpawSelection Select(ItemMaster.Culture c, SpawnPacksType t)
+    public DungeonSpawSelection Select(ItemMaster.Culture culture, SpawnPacksType type)
     {
         GameObject gameObject = null;
-        switch (t)
+        switch (type)
         {
             case SpawnPacksType.Obstacles:
-                gameObject = ObstaclePrefabRegister.GetObstacleByName(c, prefabName);
+                gameObject = ObstaclePrefabRegister.GetObstacleByName(culture, prefabName);
                 if (!gameObject)
                 {
                     gameObject = ObstaclePrefabRegister.GetCommonObstacleByName(prefabName);
@@ -55,7 +55,7 @@ public class DungeonSpawn
 
                 break;
             case SpawnPacksType.Enemies:
-                gameObject = EnemiesPrefabRegister.GetEnemyByName(c, prefabName);
+                gameObject = EnemiesPrefabRegister.GetEnemyByName(culture, prefabName);
                 break;
             case SpawnPacksType.Chests:
                 gameObject = PrefabRegister.Instance.GetPrefabByName(prefabName);
@@ -74,7 +74,7 @@ public class DungeonSpawn
         }
         else
         {
-            UnityEngine.Debug.LogError("Prefab with name " + prefabName + " not found for culture " + c);
+            UnityEngine.Debug.LogError("Prefab with name " + prefabName + " not found for culture " + culture);
         }
 
         return dungeonSpawSelection;
