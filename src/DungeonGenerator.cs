@@ -2200,19 +2200,19 @@ public class DungeonGenerator : MonoBehaviour
         bossRoomInstance.y = y;
 
 
-        var dungeonBossRoomEnterDoorPrefab = Instantiate(bossRoomInstance.enterRoomPrefab).GetComponent<DungeonBossRoomEnterDoor>();
-        dungeonManager.dungeonBoosEnterDoor = dungeonBossRoomEnterDoorPrefab;
-        dungeonBossRoomEnterDoorPrefab.bossRoom = bossRoomInstance;
-        dungeonBossRoomEnterDoorPrefab.transform.SetParent(room.GetNorthDoor().transform.parent);
+        var enterDoor = Instantiate(bossRoomInstance.enterRoomPrefab).GetComponent<DungeonBossRoomEnterDoor>();
+        dungeonManager.dungeonBoosEnterDoor = enterDoor;
+        enterDoor.bossRoom = bossRoomInstance;
+        enterDoor.transform.SetParent(room.GetNorthDoor().transform.parent);
         // Fixed local offset of the boss entrance within the north door's parent.
-        dungeonBossRoomEnterDoorPrefab.transform.localPosition = new Vector3(0, 165, 0);
-        dungeonBossRoomEnterDoorPrefab.doorRoom = room;
+        enterDoor.transform.localPosition = new Vector3(0, 165, 0);
+        enterDoor.doorRoom = room;
 
-        room.ReplaceSpecialDoor(dungeonBossRoomEnterDoorPrefab.gameObject, room.GetNorthDoor());
+        room.ReplaceSpecialDoor(enterDoor.gameObject, room.GetNorthDoor());
 
         room.isEnd = true;
 
-        bossRoomInstance.bossRoomEnterDoor = dungeonBossRoomEnterDoorPrefab;
+        bossRoomInstance.bossRoomEnterDoor = enterDoor;
         dungeonManager.bossRoom = bossRoomInstance;
 
         // The old north door is destroyed once its replacement is in place.
@@ -2220,24 +2220,24 @@ public class DungeonGenerator : MonoBehaviour
 
         DungeonDoor bossRoomSouthDoor = bossRoomInstance.GetSouthDoor();
 
-        dungeonBossRoomEnterDoorPrefab.previousRoom = room;
-        dungeonBossRoomEnterDoorPrefab.destinationRoom = bossRoomInstance;
+        enterDoor.previousRoom = room;
+        enterDoor.destinationRoom = bossRoomInstance;
         bossRoomSouthDoor.destinationRoom = room;
 
         Vector3 newposition = room.transform.position;
         newposition.y += room.size.y;
 
         bossRoomInstance.transform.position = newposition;
-        dungeonBossRoomEnterDoorPrefab.bossRoomDoor = bossRoomSouthDoor.gameObject;
+        enterDoor.bossRoomDoor = bossRoomSouthDoor.gameObject;
 
-        dungeonBossRoomEnterDoorPrefab.Boss = bossRoomInstance.Boss;
+        enterDoor.Boss = bossRoomInstance.Boss;
 
         // Moves boundary 0 to the EnemyBoundary layer.
         room.roomDoorsBoundaries[0].gameObject.layer = LayerMask.NameToLayer("EnemyBoundary");
 
         // The player enters two tiles above the boss room's south door.
-        dungeonBossRoomEnterDoorPrefab.playerEnterDestinyRoomPoint.position = new Vector3(
-            dungeonBossRoomEnterDoorPrefab.playerEnterDestinyRoomPoint.position.x, bossRoomSouthDoor.transform.position.y + Constants.GetFloat("tileSize") * 2f, dungeonBossRoomEnterDoorPrefab.playerEnterDestinyRoomPoint.position.z);
+        enterDoor.playerEnterDestinyRoomPoint.position = new Vector3(
+            enterDoor.playerEnterDestinyRoomPoint.position.x, bossRoomSouthDoor.transform.position.y + Constants.GetFloat("tileSize") * 2f, enterDoor.playerEnterDestinyRoomPoint.position.z);
 
         bossRoomInstance.RoomPlaced(level, 0);
     }
