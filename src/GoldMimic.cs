@@ -116,8 +116,8 @@ public class GoldMimic : Mimic
 		// Cancels a pending retry so AttackPlayer never runs twice from overlapping schedules.
 		base.CancelInvoke("AttackPlayer");
 		this.enemyState = EnemyBehaviour.EnemyState.Attacking;
-		Vector2 a = base.transform.position - this.heroMerchantTransform.position;
-		float num = Mathf.Atan2(a.y, a.x);
+		Vector2 awayFromHero = base.transform.position - this.heroMerchantTransform.position;
+		float awayAngle = Mathf.Atan2(awayFromHero.y, awayFromHero.x);
 		// With the default radii (spin 40, projectile 50), the hero between 40 and 50 units away
 		// gets no attack and a retry after one second.
 		if (Vector2.Distance(base.transform.position, this.heroMerchantTransform.position) < this.spinAttackRadius)
@@ -160,30 +160,30 @@ public class GoldMimic : Mimic
 			float apertureRadius = 30f;
 
 
-			GameObject bat = DungeonManager.Instance.poolManager.GetObject(this.projectilePooledName, true);
-			bat.transform.SetParent(this.enemy.enemyRoom.transform);
-			bat.transform.position = this.GetProyectileSpawnPosition();
-			bat.transform.rotation = Quaternion.identity;
+			GameObject projectileObject = DungeonManager.Instance.poolManager.GetObject(this.projectilePooledName, true);
+			projectileObject.transform.SetParent(this.enemy.enemyRoom.transform);
+			projectileObject.transform.position = this.GetProyectileSpawnPosition();
+			projectileObject.transform.rotation = Quaternion.identity;
 			// Copies this mimic's scale, including any mirroring, onto the projectile.
-			bat.transform.localScale = this.transform.localScale;
+			projectileObject.transform.localScale = this.transform.localScale;
 
-			GoldMimicProjectile bowProjectile = bat.GetComponent<GoldMimicProjectile>();
+			GoldMimicProjectile projectile = projectileObject.GetComponent<GoldMimicProjectile>();
 
 
 			// Pooled projectiles return to the pool instead of being destroyed.
-			bowProjectile.onShouldBeDestroyed = DungeonManager.Instance.poolManager.ReturnObject;
-			bowProjectile.projectileDirection = this.AlterDirection(this.shootDirection, apertureRadius);
-			bowProjectile.projectileOwner = base.gameObject;
-			bowProjectile.StartMove();
+			projectile.onShouldBeDestroyed = DungeonManager.Instance.poolManager.ReturnObject;
+			projectile.projectileDirection = this.AlterDirection(this.shootDirection, apertureRadius);
+			projectile.projectileOwner = base.gameObject;
+			projectile.StartMove();
 		}
 	}
 
 	private Vector2 AlterDirection(Vector2 direction, float apertureRadius)
 	{
 		// Converts degrees to radians; e.g. aim 90 and a roll of 20 gives 90 + 5 = 95 degrees.
-		float d = 0.017453292f * (UnityEngine.Random.Range(0f, apertureRadius) - apertureRadius / 2f) +
+		float angle = 0.017453292f * (UnityEngine.Random.Range(0f, apertureRadius) - apertureRadius / 2f) +
 					 0.017453292f * Extensions.GetAngleFromVector(Vector2.right, direction);
-		return new Vector2(Mathf.Cos(d), Mathf.Sin(d));
+		return new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
 	}
 
 	private void StartSpinAttack()
@@ -207,44 +207,44 @@ public class GoldMimic : Mimic
 		{
 			this.bounds = this.enemy.enemyRoom.GetRoomBounds();
 		}
-		float d = 0.6f;
+		float jumpDuration = 0.6f;
 		this.isAttackSpinning = true;
-		Vector2 vector = this.pushCollider.size;
-		Vector3 vector2 = this.heroMerchantTransform.position - base.transform.position;
-		Vector3 a = vector2;
+		Vector2 pushColliderSize = this.pushCollider.size;
+		Vector3 toHero = this.heroMerchantTransform.position - base.transform.position;
+		Vector3 axisOffset = toHero;
 		// Snaps the hero direction to its dominant axis; a tie picks the x axis.
-		a.x = ((Mathf.Max(Mathf.Abs(a.x), Mathf.Abs(a.y)) != Mathf.Abs(a.x)) ? 0f : Mathf.Sign(vector2.x));
-		a.y = ((a.x != 0f) ? 0f : Mathf.Sign(vector2.y));
+		axisOffset.x = ((Mathf.Max(Mathf.Abs(axisOffset.x), Mathf.Abs(axisOffset.y)) != Mathf.Abs(axisOffset.x)) ? 0f : Mathf.Sign(toHero.x));
+		axisOffset.y = ((axisOffset.x != 0f) ? 0f : Mathf.Sign(toHero.y));
 		LayerMask layerMask = 1 << LayerMask.NameToLayer("LevelBoundary") |
 		 1 << LayerMask.NameToLayer("RisenObstacle") | 1 << LayerMask.NameToLayer("SunkenObstacle") |
 		 1 << LayerMask.NameToLayer("EnemyBoundary");
 		// Starts from the direction away from the hero; if that is not among the four moves,
 		// IndexOf returns -1.
-		int num = this.posibleMoves.IndexOf(-a);
+		int moveIndex = this.posibleMoves.IndexOf(-axisOffset);
 		int i;
 		for (i = 0; i < this.posibleMoves.Count; i++)
 		{
 			// Stops at the first of the four directions whose 8-unit box is blocked within 24
-			// units; num keeps the rotated candidate reached before the break.
+			// units; moveIndex keeps the rotated candidate reached before the break.
 			RaycastHit2D raycastHit2D = Physics2D.BoxCast(base.transform.position, Vector2.one * 8f,
 				0f, this.posibleMoves[i], 24f, layerMask);
 			if (raycastHit2D.collider != null)
 			{
 				break;
 			}
-			num = (i + 1 + num) % this.posibleMoves.Count;
+			moveIndex = (i + 1 + moveIndex) % this.posibleMoves.Count;
 		}
-		RaycastHit2D raycastHit2D2 = Physics2D.Raycast(base.transform.position,
-			this.posibleMoves[num], this.spinAttackRadius, layerMask);
+		RaycastHit2D spinPathHit = Physics2D.Raycast(base.transform.position,
+			this.posibleMoves[moveIndex], this.spinAttackRadius, layerMask);
 		// Leaves a 24-unit margin before a hit obstacle; with no hit the full spin radius is
 		// allowed.
-		float num2 = raycastHit2D2.collider != null ?
-			Vector2.Distance(raycastHit2D2.point, base.transform.position) - 24f : this.spinAttackRadius;
+		float freeDistance = spinPathHit.collider != null ?
+			Vector2.Distance(spinPathHit.point, base.transform.position) - 24f : this.spinAttackRadius;
 		// Overshoots the hero's dominant-axis distance by 24 units, capped by the free distance;
 		// e.g. hero 30 away with a wall 50 away gives min(54, 26) = 26.
-		float num3 = Mathf.Max(Mathf.Abs(vector2.x), Mathf.Abs(vector2.y)) + 24f;
-		a = this.posibleMoves[num] * Mathf.Min(num3, num2);
-		this.MakeJump(a + base.transform.position, 0f, d, new Action(()=> {
+		float spinDistance = Mathf.Max(Mathf.Abs(toHero.x), Mathf.Abs(toHero.y)) + 24f;
+		axisOffset = this.posibleMoves[moveIndex] * Mathf.Min(spinDistance, freeDistance);
+		this.MakeJump(axisOffset + base.transform.position, 0f, jumpDuration, new Action(()=> {
 			this.rollEffect.Stop();}),Ease.Linear);
 	}
 
@@ -289,11 +289,11 @@ public class GoldMimic : Mimic
 
 	private void LookToDirection()
 	{
-		bool flag = Mathf.Abs(this.shootDirection.x) > Mathf.Abs(this.shootDirection.y);
-		float num = Mathf.Sign((!flag) ? this.shootDirection.y : this.shootDirection.x);
-		if (flag)
+		bool isHorizontal = Mathf.Abs(this.shootDirection.x) > Mathf.Abs(this.shootDirection.y);
+		float directionSign = Mathf.Sign((!isHorizontal) ? this.shootDirection.y : this.shootDirection.x);
+		if (isHorizontal)
 		{
-			if (num > 0f)
+			if (directionSign > 0f)
 			{
 				this.enemyAnimator.SetBool("DirectionRight", true);
 				this.enemyAnimator.SetBool("DirectionLeft", false);
@@ -309,7 +309,7 @@ public class GoldMimic : Mimic
 		}
 		else
 		{
-			if (num > 0f)
+			if (directionSign > 0f)
 			{
 				this.enemyAnimator.SetBool("DirectionRight", false);
 				this.enemyAnimator.SetBool("DirectionLeft", false);
