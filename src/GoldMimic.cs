@@ -181,8 +181,8 @@ public class GoldMimic : Mimic
 	private Vector2 AlterDirection(Vector2 direction, float apertureRadius)
 	{
 		// Converts degrees to radians; e.g. aim 90 and a roll of 20 gives 90 + 5 = 95 degrees.
-		float angle = 0.017453292f * (UnityEngine.Random.Range(0f, apertureRadius) - apertureRadius / 2f) +
-					 0.017453292f * Extensions.GetAngleFromVector(Vector2.right, direction);
+		float angle = Mathf.Deg2Rad * (UnityEngine.Random.Range(0f, apertureRadius) - apertureRadius / 2f) +
+					 Mathf.Deg2Rad * Extensions.GetAngleFromVector(Vector2.right, direction);
 		return new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
 	}
 
