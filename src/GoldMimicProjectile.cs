@@ -71,12 +71,12 @@ public class GoldMimicProjectile : MonoBehaviour
 	/// </summary>
 	public static float Angle(Vector2 me, Vector2 other)
 	{
-		float num = Vector2.Angle(other, me);
+		float angle = Vector2.Angle(other, me);
 		if (Vector3.Cross(other, (Vector3)me).z > 0f)
 		{
-			num = 360f - num;
+			angle = 360f - angle;
 		}
-		return num;
+		return angle;
 	}
 
 	public void OnCollisionEnter2D(Collision2D other)
