@@ -876,7 +876,7 @@ public class HeroMerchantInventory : MonoBehaviour
                 return 0;
             }
 
-            stack =  equippedItems[(int)slotIndex].GetComponent<ItemStack>();
+            stack =  equippedItems[slotIndex].GetComponent<ItemStack>();
         }
         else
         {
@@ -951,7 +951,7 @@ public class HeroMerchantInventory : MonoBehaviour
                 return false;
             }
 
-            stack =  equippedItems[(int)slotIndex].GetComponent<ItemStack>();
+            stack =  equippedItems[slotIndex].GetComponent<ItemStack>();
         }
         else
         {
@@ -1096,7 +1096,7 @@ public class HeroMerchantInventory : MonoBehaviour
             }
 
             if (slot != -1) {
-                ItemStack stack = equippedItems[(int)slot];
+                ItemStack stack = equippedItems[slot];
                 if (stack != null && stack.master == item) {
                     return stack;
                 }
