@@ -192,7 +192,7 @@ public class GraafGeneratorFamiliar : FamiliarBase
         desiredPos = new Vector3( Mathf.Clamp(desiredPos.x, roomBounds.x, roomBounds.x + roomBounds.width),
                                   Mathf.Clamp(desiredPos.y, roomBounds.y, roomBounds.y + roomBounds.height));
 
-        return (Vector2)desiredPos;
+        return desiredPos;
     }
 
     // ------------ Actions during attack animation  -------------
