@@ -113,7 +113,7 @@ public class FlyingKamikazeGolemBehaviour : EnemyBehaviour
                 );
         }
 
-        desiredDirection = desiredDirection * positionPercent + ((Vector2)(straightTarget - (Vector2)transform.position)).normalized * enemy.enemyStats.speed * 3f * (1f - positionPercent);
+        desiredDirection = desiredDirection * positionPercent + (straightTarget - (Vector2)transform.position).normalized * enemy.enemyStats.speed * 3f * (1f - positionPercent);
 
         angle += Time.deltaTime * 3f;
     }
