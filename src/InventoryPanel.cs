@@ -621,7 +621,7 @@ public class InventoryPanel : Panel
         
         if (prefabTemp)
         {	
-            GameObject animationObject = GameObject.Instantiate((prefabTemp as GameObject).gameObject) as GameObject;
+            GameObject animationObject = GameObject.Instantiate(prefabTemp.gameObject);
 
             // Each effect destroys itself after 2 s. The tween targets the effect's transform, so
             // the DOKill in Disable also stops it.
@@ -645,7 +645,7 @@ public class InventoryPanel : Panel
         
         if (prefabTemp)
         { 
-            GameObject animationObject = GameObject.Instantiate((prefabTemp as GameObject).gameObject) as GameObject;
+            GameObject animationObject = GameObject.Instantiate(prefabTemp.gameObject);
 
             DOVirtual.DelayedCall(2.0f, () => 
                                         {
@@ -665,7 +665,7 @@ public class InventoryPanel : Panel
         
         if (prefabTemp)
         {	
-            GameObject animationObject = GameObject.Instantiate((prefabTemp as GameObject).gameObject) as GameObject;
+            GameObject animationObject = GameObject.Instantiate(prefabTemp.gameObject);
 
             DOVirtual.DelayedCall(2.0f, () => 
                                   {
