@@ -151,8 +151,7 @@ public class GasSuitBehaviour : EnemyBehaviour
     {
         // Nearby means within attackPlayerTilesDistance tiles, inclusive. Example: 3 tiles with
         // tileSize 16 gives a 48-unit range.
-        bool isNearby = Vector3.Distance(heroMerchantTransform.position, transform.position) > attackPlayerTilesDistance * Constants.GetFloat("tileSize") ? false : true;
-        return isNearby;
+        return Vector3.Distance(heroMerchantTransform.position, transform.position) > attackPlayerTilesDistance * Constants.GetFloat("tileSize") ? false : true;
     }
 
     public Vector3 SelectGasDirection()
@@ -183,8 +182,7 @@ public class GasSuitBehaviour : EnemyBehaviour
 
     public Vector3 GetWillDirection()
     {
-        Vector3 direction = heroMerchantTransform.position -transform.position;
-        return direction;
+        return heroMerchantTransform.position -transform.position;
     }
 
 
@@ -239,8 +237,7 @@ public class GasSuitBehaviour : EnemyBehaviour
 
     private bool CheckIfDestinationPointIsReachable(Vector3 point)
     {
-        bool isReachable = PolyNav2D.current.PointIsValid(point);
-        return isReachable;
+        return PolyNav2D.current.PointIsValid(point);
     }
     public void LookToPosition(Vector3 position)
     {
