@@ -89,8 +89,7 @@ public class FruitTreeProjectile_Corrupted : MonoBehaviour {
 
 			// Duration is distance over speed, so the motion keeps a constant speed. It uses the
 			// full hit distance, not the shortened one.
-			var tweener = transform.DOMove(realHitPoint, Vector2.Distance(transform.position, hit.point) / speed).SetEase(Ease.Linear).SetUpdate (false);
-            return tweener;
+			return transform.DOMove(realHitPoint, Vector2.Distance(transform.position, hit.point) / speed).SetEase(Ease.Linear).SetUpdate (false);
         }
         StopProjectile();
         return null;
