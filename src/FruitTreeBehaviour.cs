@@ -283,8 +283,7 @@ public class FruitTreeBehaviour : EnemyBehaviour
             }
 
             // Pushes with a zero vector, so a hit applies no knockback.
-            Vector2 auxForce = Vector2.zero;
-            other.gameObject.GetComponent<HeroMerchantController>().AddForce(auxForce);
+            other.gameObject.GetComponent<HeroMerchantController>().AddForce(Vector2.zero);
         }
     }
 
