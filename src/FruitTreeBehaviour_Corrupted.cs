@@ -267,9 +267,7 @@ public class FruitTreeBehaviour_Corrupted : EnemyBehaviour {
         {
             if (enemy.enemyStats.isAlive)
 				HeroMerchant.Instance.DealDamageToPlayer(enemy.enemyStats.strength, enemy.name, HeroMerchant.DamageType.Normal, enemy);
-            Vector2 f = Vector2.zero;
-
-            other.gameObject.GetComponent<HeroMerchantController>().AddForce(f);
+            other.gameObject.GetComponent<HeroMerchantController>().AddForce(Vector2.zero);
         }
 
     }
