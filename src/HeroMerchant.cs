@@ -167,8 +167,8 @@ public class HeroMerchant : MonoBehaviour {
       }
 
       bool isIntermediateAvailableForEmblem = DungeonManager.Instance.intermediateInfo.dungeonType == DungeonManager.DungeonType.Intermediate;
-      bool isWandererIntermediate = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && !isIntermediateAvailableForEmblem;
-      bool isWandererCountryPortal = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && isIntermediateAvailableForEmblem;
+      bool isWandererCountryPortal = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && !isIntermediateAvailableForEmblem;
+      bool isWandererIntermediate = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && isIntermediateAvailableForEmblem;
       bool isUnknownOrMerchant = DungeonManager.Instance.culture == ItemMaster.Culture.Unknown ||
                                  DungeonManager.Instance.culture == ItemMaster.Culture.Merchant;
 
@@ -205,8 +205,8 @@ public class HeroMerchant : MonoBehaviour {
       }
 
       bool isIntermediateAvailableForMirror = DungeonManager.Instance.intermediateInfo.dungeonType == DungeonManager.DungeonType.Intermediate;
-      bool isWandererIntermediate = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && !isIntermediateAvailableForMirror;
-      bool isWandererCountryPortal = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && isIntermediateAvailableForMirror;
+      bool isWandererCountryPortal = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && !isIntermediateAvailableForMirror;
+      bool isWandererIntermediate = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && isIntermediateAvailableForMirror;
       bool isUnknownOrMerchant = DungeonManager.Instance.culture == ItemMaster.Culture.Unknown ||
                                  DungeonManager.Instance.culture == ItemMaster.Culture.Merchant;
 
