@@ -155,8 +155,7 @@ public class HeroMerchant : MonoBehaviour {
       // Otherwise only the Unknown and Merchant cultures block it.
       bool isAvailableForDungeon = isWandererIntermediate || isWandererCountryPortal || !isUnknownOrMerchant;
 
-      bool isPendantAvailable = GameManager.Instance.IsWillInDungeon() && canUsePendant && isAvailableForDungeon;
-      return isPendantAvailable;
+      return GameManager.Instance.IsWillInDungeon() && canUsePendant && isAvailableForDungeon;
     }
   }
 
@@ -177,7 +176,7 @@ public class HeroMerchant : MonoBehaviour {
 
       // On top of the culture rule, the emblem also needs: no portal already open, enough gold, no
       // secret room, no active boss battle, and the emblem unlocked.
-      bool isPendantAvailable = GameManager.Instance.IsWillInDungeon()
+      return GameManager.Instance.IsWillInDungeon()
         && !GameManager.Instance._dungeonPortal
         && GetEmblemCost() <= Instance.heroMerchantStats.gold.Value
         && canUseEmblem
@@ -185,7 +184,6 @@ public class HeroMerchant : MonoBehaviour {
         && !(DungeonManager.Instance.currentDungeonRoom is DungeonBossRoom && ((DungeonBossRoom)DungeonManager.Instance.currentDungeonRoom).isBossBattle)
         && UnlockedEmblem
         && isAvailableForDungeon;
-      return isPendantAvailable;
     }
   }
 
@@ -212,8 +210,7 @@ public class HeroMerchant : MonoBehaviour {
 
       bool isAvailableForDungeon = isWandererIntermediate || isWandererCountryPortal || !isUnknownOrMerchant;
 
-      bool isPendantAvailable = GameManager.Instance.IsWillInDungeon() && canUseMirror && UnlockedMirror && isAvailableForDungeon;
-      return isPendantAvailable;
+      return GameManager.Instance.IsWillInDungeon() && canUseMirror && UnlockedMirror && isAvailableForDungeon;
     }
   }
 
