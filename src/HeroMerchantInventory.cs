@@ -489,11 +489,7 @@ public class HeroMerchantInventory : MonoBehaviour
     }
 
     public ItemStack GetEquippedStackBySlot(EquipmentSlot type) {
-        ItemStack   itemStack = null;
-
-        itemStack = GetEquippedItemByType(type);
-        
-        return itemStack;
+        return GetEquippedItemByType(type);
     }
 
     /// <summary>
