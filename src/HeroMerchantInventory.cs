@@ -536,15 +536,15 @@ public class HeroMerchantInventory : MonoBehaviour
             return null;
         }
 
-        ItemStack i = null;
+        ItemStack stack = null;
         
-        i = GetItem(rand);
+        stack = GetItem(rand);
 
         if (deleteFromInventory) {
             SetItem(null, rand);
         }
 
-        return i;
+        return stack;
     }
 
     /// <summary>
@@ -745,23 +745,23 @@ public class HeroMerchantInventory : MonoBehaviour
             return false;
         }
 
-        InventorySlot i = slots[index];
-        if (i.isBlocked) {
+        InventorySlot slot = slots[index];
+        if (slot.isBlocked) {
             return false;
         }
 
         if (checkStacking) {
-            if (i.item != null) {
-                if (i.item.master != item.master) {
+            if (slot.item != null) {
+                if (slot.item.master != item.master) {
                     return false;
                 }
-                if (i.item.FreeStack <= 0) {
+                if (slot.item.FreeStack <= 0) {
                     return false;
                 }
-                if ((item.effect && !i.item.effect) || (!item.effect && i.item.effect)) {
+                if ((item.effect && !slot.item.effect) || (!item.effect && slot.item.effect)) {
                     return false;
                 }
-                if (item.effect && i.item.effect && !i.item.effect.IsEqualTo(item.effect)) {
+                if (item.effect && slot.item.effect && !slot.item.effect.IsEqualTo(item.effect)) {
                     return false;
                 }
             }
@@ -1272,15 +1272,15 @@ public class HeroMerchantInventory : MonoBehaviour
     /// </summary>
     private void SetInitialItems() {
         GameSlot slot   = GameManager.Instance.currentGameSlot;
-        int      slots  = Constants.GetInt("bagSize");
+        int      bagSize = Constants.GetInt("bagSize");
         
-        for (int i = 0; i < slots; ++i) {
+        for (int i = 0; i < bagSize; ++i) {
             if (i < slot.willInventory.Count) {
                 string    itemName        = slot.willInventory[i].name;
-                int       stack           = slot.willInventory[i].plusLevel;
+                int       plusLevel       = slot.willInventory[i].plusLevel;
                 
                 if (!string.IsNullOrEmpty(itemName)) {
-                    ItemMaster    item            = ItemDatabase.GetItemByName(itemName, stack);
+                    ItemMaster    item            = ItemDatabase.GetItemByName(itemName, plusLevel);
                     if (item != null) {
                         int quantity = slot.willInventory[i].quantity;
                         
@@ -1336,11 +1336,11 @@ public class HeroMerchantInventory : MonoBehaviour
             if (slot.willEquippedItems[i] != null)
             {
                 string itemName = slot.willEquippedItems[i].name;
-                int stack = slot.willEquippedItems[i].plusLevel;
+                int plusLevel = slot.willEquippedItems[i].plusLevel;
 
                 if (!string.IsNullOrEmpty(itemName))
                 {
-                    ItemMaster    item            = ItemDatabase.GetItemByName(itemName, stack);
+                    ItemMaster    item            = ItemDatabase.GetItemByName(itemName, plusLevel);
                     if (item != null) {
                         int quantity = slot.willEquippedItems[i].quantity;
                         ItemStack newItemStack = ItemStack.Create(item, quantity);
