@@ -44,10 +44,10 @@ public class FruitTreeProjectile : MonoBehaviour
         // every reuse.
         if (UnityEngine.Random.value > 0.5)
         {
-            AnimatorOverrideController auxAnimatorControl =
+            AnimatorOverrideController overrideController =
                 new AnimatorOverrideController(projectileAnimator.runtimeAnimatorController);
-            auxAnimatorControl["Flying"] = projectile2Clip;
-            projectileAnimator.runtimeAnimatorController = auxAnimatorControl;
+            overrideController["Flying"] = projectile2Clip;
+            projectileAnimator.runtimeAnimatorController = overrideController;
         }
     }
 
