@@ -99,34 +99,34 @@ public class FruitTreeRoot : MonoBehaviour
     /// </summary>
     public void SetDirection()
     {
-        bool left = false;
+        bool rollRight = false;
         if (movingLeft)
         {
-            left = true;
+            rollRight = true;
         }
         else if (movingRight)
         {
-            left = false;
+            rollRight = false;
         }
         else if (Random.value > 0.5)
         {
-            left = true;
+            rollRight = true;
         }
         else
         {
-            left = false;
+            rollRight = false;
         }
 
-        var auxVelocityOverLiveTime = dustParticleSystem.velocityOverLifetime;
-        var auxVelocity = dustParticleSystem.velocityOverLifetime.x;
+        var velocityOverLifetime = dustParticleSystem.velocityOverLifetime;
+        var velocityX = dustParticleSystem.velocityOverLifetime.x;
 
-        if (left)
+        if (rollRight)
         {
             movingLeft = false;
             movingRight = true;
             projectileDirection = new Vector3(1,0,0).normalized;
             rootAnimator.SetTrigger(ROLL_RIGHT_TRIGG_KEY);
-            auxVelocity.constant = -Mathf.Abs(auxVelocity.constant);
+            velocityX.constant = -Mathf.Abs(velocityX.constant);
         }
         else
         {
@@ -134,10 +134,10 @@ public class FruitTreeRoot : MonoBehaviour
             movingLeft = true;
             projectileDirection = new Vector3(-1,0,0).normalized;
             rootAnimator.SetTrigger(ROLL_LEFT_TRIGG_KEY);
-            auxVelocity.constant = Mathf.Abs(auxVelocity.constant);
+            velocityX.constant = Mathf.Abs(velocityX.constant);
         }
 
-        auxVelocityOverLiveTime.x = auxVelocity;
+        velocityOverLifetime.x = velocityX;
         StartMove();
     }
 
