@@ -186,8 +186,8 @@ public class FlyingRepairGolemFamiliar : FamiliarBase {
 
         // The charge aims 48 units past the current position toward the enemy, with a tiny
         // stopping distance, so the familiar dashes through it.
-        const float el = 48;
-        Vector2 attackDestination = dir * el;
+        const float chargeDistance = 48;
+        Vector2 attackDestination = dir * chargeDistance;
 
 		SetStoppingDistance(stoppingDistance_chargeAttack);
 		SetMaxSpeed(chargeMaxSpeed);
