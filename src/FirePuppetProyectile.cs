@@ -53,9 +53,9 @@ public class FirePuppetProyectile : MonoBehaviour {
         // With zero amplitude the sine term is always 0 and the flight is a straight line.
         float amplitude = 0f;
         float speed = 408.5f;
-        float frontVel = 2.5f;
+        float flightDuration = 2.5f;
         
-        flyingMove = DOTween.To(() => time, (float value) => time = value, 2.0f * Mathf.PI * 10, frontVel)
+        flyingMove = DOTween.To(() => time, (float value) => time = value, 2.0f * Mathf.PI * 10, flightDuration)
             .OnUpdate(() =>
             {
                 var angle = Mathf.Sin(time) * amplitude;
