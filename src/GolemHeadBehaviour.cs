@@ -104,19 +104,19 @@ public class GolemHeadBehaviour : EnemyBehaviour
     private void TakeNextMove(Vector2[] path)
     {
         enemy.navAgent.maxSpeed = 0;
-        Vector3 t = heroMerchantTransform.position + playerOffset - transform.position;
+        Vector3 chargeDirection = heroMerchantTransform.position + playerOffset - transform.position;
         // Offset of up to 20 units makes the aim inexact.
-        t += (Vector3) Random.insideUnitCircle * 20f; // Add a random vector inside the unitary circle
-        t.z = 0;
+        chargeDirection += (Vector3) Random.insideUnitCircle * 20f; // Add a random vector inside the unitary circle
+        chargeDirection.z = 0;
         if (path != null)
         {
             // More than two points means an obstacle is in the way, so the charge heads to the
             // first waypoint instead of the hero, and TryRunOverPlayer keeps that direction.
             if (path.Length > 2)
             {
-                Vector2 v2 =
+                Vector2 toWaypoint =
                     new Vector2(path[1].x - transform.position.x, path[1].y - transform.position.y);
-                t = v2.normalized;
+                chargeDirection = toWaypoint.normalized;
                 isDirectAttack = false;
             }
 
@@ -126,7 +126,7 @@ public class GolemHeadBehaviour : EnemyBehaviour
             }
         }
 
-        runOverDirection = t.normalized;
+        runOverDirection = chargeDirection.normalized;
     }
 
 
