@@ -115,10 +115,10 @@ public class GolemKamikazeBehaviour : EnemyBehaviour
         var randomCircle = Random.insideUnitCircle;
         // Random point 60 to 90 units from the enemy itself, not the hero; skipped if off the nav
         // mesh.
-        Vector3 aroundPlayerPos = transform.position + new Vector3(randomCircle.x, randomCircle.y, transform.position.z) * Random.Range(60, 90);
-        if (CheckIfDestinationPointIsReachable(aroundPlayerPos))
+        Vector3 wanderDestination = transform.position + new Vector3(randomCircle.x, randomCircle.y, transform.position.z) * Random.Range(60, 90);
+        if (CheckIfDestinationPointIsReachable(wanderDestination))
         {
-            enemy.navAgent.SetDestination(aroundPlayerPos);
+            enemy.navAgent.SetDestination(wanderDestination);
         }
     }
 
@@ -127,9 +127,9 @@ public class GolemKamikazeBehaviour : EnemyBehaviour
         // Blocks further decisions until something sets canMove again after the jump.
         canMove = false;
         enemy.navAgent.Stop();
-        float idleTimeBeforeJump = 0.3f;
+        float jumpDuration = 0.3f;
         float randomPositionRadius = 10f;
-        float rotationZ = 0;
+        float jumpHeight = 0;
 
         Vector3 aroundPlayerPos = transform.position + (heroMerchantTransform.position - transform.position) + (Vector3) Random.insideUnitCircle * randomPositionRadius; // Add a random vector inside the unitary circle
         enemyAnimator.SetTrigger("Jump");
@@ -137,7 +137,7 @@ public class GolemKamikazeBehaviour : EnemyBehaviour
         // Flying layer during the jump avoids ground collisions; the callback restores the ground
         // layer on landing.
         gameObject.layer = LayerMask.NameToLayer("FlyingEnemy");
-        MakeJump(aroundPlayerPos, rotationZ, idleTimeBeforeJump, () =>
+        MakeJump(aroundPlayerPos, jumpHeight, jumpDuration, () =>
         {
             gameObject.layer = LayerMask.NameToLayer("GroundEnemy");
         }, Ease.Linear);
