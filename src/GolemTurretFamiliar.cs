@@ -285,15 +285,15 @@ public class GolemTurretFamiliar : FamiliarBase
         Debug.Log("ShootToEnemy - enemy.name: " + enemy.name + " - enemy.gameObject.name: " + enemy.gameObject.name + " - (id: " + enemy.gameObject.GetInstanceID() + ")");
         float destX = enemy.GetEnemyDamageablePosition().x;
         float destY = enemy.GetEnemyDamageablePosition().y;
-        float currentEnemyX = this.transform.position.x;
-        float currentEnemyY = this.transform.position.y;
+        float turretX = this.transform.position.x;
+        float turretY = this.transform.position.y;
         HeroMerchantController.Direction shootDirection;
         int shootingDirection = 0; // back
-        Debug.Log("ShootToEnemy - distanceX: " + Mathf.Abs(destX - currentEnemyX));
-        Debug.Log("ShootToEnemy - distanceY: " + Mathf.Abs(destY - currentEnemyY));
-        if (Mathf.Abs(destX - currentEnemyX) > Mathf.Abs(destY -  currentEnemyY))
+        Debug.Log("ShootToEnemy - distanceX: " + Mathf.Abs(destX - turretX));
+        Debug.Log("ShootToEnemy - distanceY: " + Mathf.Abs(destY - turretY));
+        if (Mathf.Abs(destX - turretX) > Mathf.Abs(destY -  turretY))
         {
-            if (destX > currentEnemyX)
+            if (destX > turretX)
             {
                 shootDirection = HeroMerchantController.Direction.Right;
                 shootingDirection = 1;
@@ -306,7 +306,7 @@ public class GolemTurretFamiliar : FamiliarBase
         }
         else
         {
-            if (destY > currentEnemyY)
+            if (destY > turretY)
             {
                 shootDirection = HeroMerchantController.Direction.Back;
                 shootingDirection = 0;
