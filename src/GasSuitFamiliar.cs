@@ -148,12 +148,12 @@ public class GasSuitFamiliar : FamiliarBase {
         float desiredX = enemy.GetEnemyDamageablePosition().x;
         float desiredY = enemy.GetEnemyDamageablePosition().y;
 
-        float willX = transform.position.x;
-        float willY = transform.position.y;
+        float familiarX = transform.position.x;
+        float familiarY = transform.position.y;
 
         // Ties in distance go to the vertical branch, so a perfect diagonal shoots up or down.
-        if (Mathf.Abs(desiredX - willX) > Mathf.Abs(desiredY - willY)) {
-            if (desiredX > willX) {
+        if (Mathf.Abs(desiredX - familiarX) > Mathf.Abs(desiredY - familiarY)) {
+            if (desiredX > familiarX) {
                 shootDirection = HeroMerchantController.Direction.Right;
                 shootingDirection = 1;
             } else {
@@ -161,7 +161,7 @@ public class GasSuitFamiliar : FamiliarBase {
                 shootingDirection = 3;
             }
         } else {
-            if (desiredY > willY) {
+            if (desiredY > familiarY) {
                 shootDirection = HeroMerchantController.Direction.Back;
                 shootingDirection = 0;
             } else {
