@@ -239,8 +239,8 @@ public class GUIManager : MonoBehaviour
             {
                 if (DungeonManager.Instance && DungeonManager.Instance.culture != ItemMaster.Culture.Unknown)
                 {
-                    bool detailOpen = InputActionsManager.Instance.actions.ButtonSelect.WasPressed;
-                    if (detailOpen)
+                    bool selectPressed = InputActionsManager.Instance.actions.ButtonSelect.WasPressed;
+                    if (selectPressed)
                     {
                         if (canOpenPanels)
                         {
@@ -280,16 +280,16 @@ public class GUIManager : MonoBehaviour
             bool x = input.Action3.WasPressed;
             // WasRepeated covers an A press held long enough to auto-repeat. It is passed on so
             // the panel can tell a repeat from a fresh press.
-            bool a1 = input.Action1.WasRepeated;
-            bool a = input.Action1.WasPressed || a1;
-            bool aa = input.Action1.WasReleased;
+            bool aRepeated = input.Action1.WasRepeated;
+            bool a = input.Action1.WasPressed || aRepeated;
+            bool aReleased = input.Action1.WasReleased;
             bool y = input.Action4.WasPressed;
             bool r = input.RightBumper.WasPressed;
             bool l = input.LeftBumper.WasPressed;
             bool left = input.LeftStick.HasChanged;
             bool ls = input.ButtonLeftStick.WasPressed;
             bool right = input.RightStick.HasChanged;
-            bool irht = input.RightStick.IsPressed;
+            bool rightHeld = input.RightStick.IsPressed;
             bool tl = input.LeftTrigger.HasChanged;
             bool tr = input.RightTrigger.HasChanged;
             bool pad = input.DPad.HasChanged;
@@ -353,9 +353,9 @@ public class GUIManager : MonoBehaviour
             // A press and release do not reset panelChangedDuringInput, unlike the other buttons.
             if (a && !this.preventInputPropagation)
             {
-                panel.OnAButtonPressed(a1);
+                panel.OnAButtonPressed(aRepeated);
             }
-            if (aa && !this.preventInputPropagation)
+            if (aReleased && !this.preventInputPropagation)
             {
                 panel.OnAButtonReleased();
             }
@@ -404,7 +404,7 @@ public class GUIManager : MonoBehaviour
                     this.inInput = false;
                 }
             }
-            if (irht && !this.preventInputPropagation)
+            if (rightHeld && !this.preventInputPropagation)
             {
                 // Fires every frame the right stick is held, not only when it changes.
                 panel.OnRightStickPressed(input.RightStick.LastValue);
