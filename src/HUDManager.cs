@@ -194,8 +194,8 @@ public class HUDManager : MonoBehaviour {
 		if (fromCinematic != cinematicMode) return;
 		cinematicMode = false;
 
-		var isInTown = GameManager.Instance.IsWillInDungeon();
-		var showMinimap = isInTown
+		var isInDungeon = GameManager.Instance.IsWillInDungeon();
+		var showMinimap = isInDungeon
 			&& DungeonManager.Instance
 			&& DungeonManager.Instance.culture != ItemMaster.Culture.Unknown;
 		
@@ -215,11 +215,11 @@ public class HUDManager : MonoBehaviour {
 								.InsertCallback(0, () => { MiniMap.enabled = true; })
 								.Insert(_showHideDuration, BagInfo.GetComponent<CanvasGroup>().DOFade(1, _showHideDuration))
 								.InsertCallback(0, () => { BagInfo.enabled = true; })
-								.Insert(_showHideDuration, PendantInfo.GetComponent<CanvasGroup>().DOFade(isInTown ? 1 : 0, _showHideDuration))
+								.Insert(_showHideDuration, PendantInfo.GetComponent<CanvasGroup>().DOFade(isInDungeon ? 1 : 0, _showHideDuration))
 								.InsertCallback(0, () => { PendantInfo.enabled = true; })
-								.Insert(_showHideDuration, PriceUpdateInfo.GetComponent<CanvasGroup>().DOFade(isInTown ? 0 : 1, _showHideDuration))
+								.Insert(_showHideDuration, PriceUpdateInfo.GetComponent<CanvasGroup>().DOFade(isInDungeon ? 0 : 1, _showHideDuration))
 								.InsertCallback(0, () => { PriceUpdateInfo.enabled = true; })
-							    .Insert(_showHideDuration, SlimeDropsInfo.GetComponent<CanvasGroup>().DOFade(isInTown && wandererDLC && showWandererDLC ? 1 : 0, _showHideDuration))
+							    .Insert(_showHideDuration, SlimeDropsInfo.GetComponent<CanvasGroup>().DOFade(isInDungeon && wandererDLC && showWandererDLC ? 1 : 0, _showHideDuration))
 							    .InsertCallback(0, () => { GoldInfo.enabled = true; });
 		
 
