@@ -659,7 +659,7 @@ public class HeroInventoryPanel : SideInventoryPanelContainer
         }           
     }
 
-    private void OnItemUnequipped(ItemStack arg1, HeroMerchantInventory.EquipmentSlot slot)
+    private void OnItemUnequipped(ItemStack stack, HeroMerchantInventory.EquipmentSlot slot)
     {
         EquipmentInventorySlotGUI gui = null;
         gui = GetSlotByEquipmentSlot(slot);
@@ -669,7 +669,7 @@ public class HeroInventoryPanel : SideInventoryPanelContainer
         gui.SetItemStack(null, true);
         UpdateLabels();
     }
-    private void OnItemEquipped(ItemStack arg1, HeroMerchantInventory.EquipmentSlot slot)
+    private void OnItemEquipped(ItemStack stack, HeroMerchantInventory.EquipmentSlot slot)
     {
         EquipmentInventorySlotGUI gui = null;
         gui = GetSlotByEquipmentSlot(slot);
@@ -677,7 +677,7 @@ public class HeroInventoryPanel : SideInventoryPanelContainer
         // A slot with no mapping in GetSlotByEquipmentSlot returns null and is ignored.
         if (gui)
         {
-            gui.SetItemStack(arg1, true);
+            gui.SetItemStack(stack, true);
             UpdateLabels();
         }
     }
@@ -685,10 +685,10 @@ public class HeroInventoryPanel : SideInventoryPanelContainer
     /// <summary>
     /// This maps an inventory slot to its panel widget. Values not listed return null.
     /// </summary>
-    private EquipmentInventorySlotGUI GetSlotByEquipmentSlot(HeroMerchantInventory.EquipmentSlot arg2)
+    private EquipmentInventorySlotGUI GetSlotByEquipmentSlot(HeroMerchantInventory.EquipmentSlot slot)
     {
         EquipmentInventorySlotGUI gui = null;
-        switch (arg2)
+        switch (slot)
         {
             case HeroMerchantInventory.EquipmentSlot.Head:
                 gui = headSlot;
