@@ -606,22 +606,22 @@ public class HeroInventoryPanel : SideInventoryPanelContainer
         // Bit n of culturesDefeated marks culture n as defeated. Golem is 2^1 = 2, Forest is 4,
         // Desert is 8 and Tech is 16, so bit 0 is not used here. bossDefeatedCulture also lights a
         // key before the save slot flag is set.
-        if (instance.bossDefeatedCulture == ItemMaster.Culture.Golem || (gameSlot.culturesDefeated & (int)Mathf.Pow(2, 1)) > 0)
+        if (instance.bossDefeatedCulture == ItemMaster.Culture.Golem || (gameSlot.culturesDefeated & (int)Mathf.Pow(2, (int)ItemMaster.Culture.Golem)) > 0)
             golemKey.DOFade(1, 0.1f);
         else
             golemKey.DOFade(0, 0.1f);
 
-        if (instance.bossDefeatedCulture == ItemMaster.Culture.Forest || (gameSlot.culturesDefeated & (int)Mathf.Pow(2, 2)) > 0)
+        if (instance.bossDefeatedCulture == ItemMaster.Culture.Forest || (gameSlot.culturesDefeated & (int)Mathf.Pow(2, (int)ItemMaster.Culture.Forest)) > 0)
             forestKey.DOFade(1, 0.1f);
         else
             forestKey.DOFade(0, 0.1f);
 
-        if (instance.bossDefeatedCulture == ItemMaster.Culture.Desert || (gameSlot.culturesDefeated & (int)Mathf.Pow(2, 3)) > 0)
+        if (instance.bossDefeatedCulture == ItemMaster.Culture.Desert || (gameSlot.culturesDefeated & (int)Mathf.Pow(2, (int)ItemMaster.Culture.Desert)) > 0)
             desertKey.DOFade(1, 0.1f);
         else
             desertKey.DOFade(0, 0.1f);
 
-        if (instance.bossDefeatedCulture == ItemMaster.Culture.Tech || (gameSlot.culturesDefeated & (int)Mathf.Pow(2, 4)) > 0)
+        if (instance.bossDefeatedCulture == ItemMaster.Culture.Tech || (gameSlot.culturesDefeated & (int)Mathf.Pow(2, (int)ItemMaster.Culture.Tech)) > 0)
             techKey.DOFade(1, 0.1f);
         else
             techKey.DOFade(0, 0.1f);
