@@ -103,7 +103,7 @@ public class HeroMerchantProjectile : MonoBehaviour
         Enemy[] enemyArray = GameObject.FindObjectsOfType<Enemy>();
 
         Enemy target = null;
-        float _distance = Mathf.Infinity;
+        float closestDistance = Mathf.Infinity;
 
         foreach (Enemy enemy in enemyArray)
         {
@@ -114,7 +114,7 @@ public class HeroMerchantProjectile : MonoBehaviour
             
             // Only candidates closer than the current best are angle-tested, so a far enemy in the
             // cone can still win when nearer ones are outside it.
-            if (target == null || _distance > distance)
+            if (target == null || closestDistance > distance)
             {
                 var angle = direction.GetAngleFromVector(enemy.transform.position - transform.position);
                 if (angle > 180)
@@ -122,7 +122,7 @@ public class HeroMerchantProjectile : MonoBehaviour
                 
                 if (angle < 45)
                 {
-                    _distance = distance;
+                    closestDistance = distance;
                     target = enemy;
                 }
             }
