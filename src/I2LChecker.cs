@@ -78,20 +78,20 @@ public class I2LChecker : MonoBehaviour {
 		bool previousCharacterWasOpenPar = false;
 		bool isCharacterN = false;
 		List<string> toret = new List<string>();
-		string auxString = string.Empty;
+		string currentPiece = string.Empty;
 		// Holds the "(" or "(n" read so far, which becomes text again if the marker is not
 		// completed.
-		string auxString2 = string.Empty;
+		string pendingMarker = string.Empty;
 		for(int i = 0; i < dialog.Length; i++){
 			switch(dialog[i]){
 				case '(':{
 					if(!previousCharacterWasOpenPar){
 						previousCharacterWasOpenPar = true;
-						auxString2 += '(';
+						pendingMarker += '(';
 					}
 					else{
-						auxString += dialog[i];
-						auxString2 = string.Empty;
+						currentPiece += dialog[i];
+						pendingMarker = string.Empty;
 						previousCharacterWasOpenPar = false;
 						isCharacterN = false;
 					}
@@ -100,11 +100,11 @@ public class I2LChecker : MonoBehaviour {
 				case 'n':{
 					if(previousCharacterWasOpenPar && !isCharacterN){
 						isCharacterN = true;
-						auxString2 += 'n';
+						pendingMarker += 'n';
 					}
 					else{
-						auxString += auxString2 + dialog[i];
-						auxString2 = string.Empty;
+						currentPiece += pendingMarker + dialog[i];
+						pendingMarker = string.Empty;
 						previousCharacterWasOpenPar = false;
 						isCharacterN = false;
 					}
@@ -113,22 +113,22 @@ public class I2LChecker : MonoBehaviour {
 				case ')':{
 					// Only a ")" right after "(n" ends a piece.
 					if(previousCharacterWasOpenPar && isCharacterN){
-						toret.Add (auxString);
-						auxString = string.Empty;
-						auxString2 = string.Empty;
+						toret.Add (currentPiece);
+						currentPiece = string.Empty;
+						pendingMarker = string.Empty;
 						previousCharacterWasOpenPar = false;
 						isCharacterN = false;
 					}
 					else{
-						auxString += auxString2 + dialog[i];
-						auxString2 = string.Empty;
+						currentPiece += pendingMarker + dialog[i];
+						pendingMarker = string.Empty;
 						previousCharacterWasOpenPar = false;
 						isCharacterN = false;
 					}
 					break;
 				}
 				default:{
-					auxString += dialog[i];
+					currentPiece += dialog[i];
 					previousCharacterWasOpenPar = false;
 					isCharacterN = false;
 					break;
@@ -136,7 +136,7 @@ public class I2LChecker : MonoBehaviour {
 			}
 		}
 		// Adds the text after the last marker, even when it is empty.
-		toret.Add (auxString);
+		toret.Add (currentPiece);
 		return toret;
 	}
 	
@@ -250,22 +250,22 @@ public class I2LChecker : MonoBehaviour {
 	/// </summary>
 	void CheckTokensGot(){
 		// True when the count is even.
-		bool odd = ((allTokensList.Count % 2) == 0);
+		bool even = ((allTokensList.Count % 2) == 0);
 		bool thereIsACloseBeforeOpen = false;
 		if(allTokensList.Count == 0){
 			allTokensList.Clear();
 			return;
 		}
-		if(!odd){
+		if(!even){
 			reportList.Add ("ERROR - " + currentKeyChecking + ", " + currentLanguageChecking + ": Tokens not closed correctly (Odd list)");
 			allTokensList.Clear();
 			return;
 		}
-		Stack<string> auxStack = new Stack<string>();
+		Stack<string> unmatchedTokens = new Stack<string>();
 		for(int i = 0; i < allTokensList.Count; i++){
-			if (auxStack.Count == 0){
+			if (unmatchedTokens.Count == 0){
 				if(AreOpenToken(allTokensList[i])){
-					auxStack.Push(allTokensList[i]);
+					unmatchedTokens.Push(allTokensList[i]);
 				}
 				else{
 					thereIsACloseBeforeOpen = true;
@@ -275,15 +275,15 @@ public class I2LChecker : MonoBehaviour {
 			else {
 				// A tag that does not close the top of the stack is pushed, so nesting like
 				// "<b><i></i></b>" resolves fully.
-				if(!AreTokensPared(auxStack.Peek(), allTokensList[i])){
-					auxStack.Push(allTokensList[i]);
+				if(!AreTokensPared(unmatchedTokens.Peek(), allTokensList[i])){
+					unmatchedTokens.Push(allTokensList[i]);
 				}
 				else{
-					auxStack.Pop();
+					unmatchedTokens.Pop();
 				}
 			}
 		}
-		if(auxStack.Count > 0 || thereIsACloseBeforeOpen){
+		if(unmatchedTokens.Count > 0 || thereIsACloseBeforeOpen){
 			reportList.Add ("ERROR - " + currentKeyChecking + ", " + currentLanguageChecking + ": Tokens not closed correctly");
 		}
 		allTokensList.Clear();
