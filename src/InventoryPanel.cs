@@ -87,23 +87,22 @@ public class InventoryPanel : Panel
 			navigation = selectable.navigation;
 			navigation.mode = Navigation.Mode.Explicit;
 
-			// Despite the names, "line" is the column within a row (0-4) and "column" is the row
-			// index (0-3). Index 7 gives line 2, column 1.
-			int line = i % gridColumns;
-			int column = i / gridColumns; 
+			// Column within the row (0-4) and row index (0-3): index 7 gives column 2, row 1.
+			int column = i % gridColumns;
+			int row = i / gridColumns; 
 
 			// The first two columns hand vertical wrap-around to utility slot 0, the last two to
 			// slot 2 and the middle column to slot 1, so each utility slot sits above its third of
 			// the grid.
-			if (line < 2)
+			if (column < 2)
 			{
 				// Top row: moving up leaves the bag and lands on the utility slot for this third.
-				if(column == 0)
+				if(row == 0)
 				{
 					navigation.selectOnUp = utilitySlots[0].GetComponent<Selectable>();
 					navigation.selectOnDown = slots[i + gridColumns].GetComponent<Selectable>();
 				}
-				else if (column == gridLines - 1)
+				else if (row == gridLines - 1)
 				{
 					navigation.selectOnUp = slots[i - gridColumns].GetComponent<Selectable>();
 					navigation.selectOnDown = utilitySlots[0].GetComponent<Selectable>();
@@ -115,7 +114,7 @@ public class InventoryPanel : Panel
 				}
 				// Leftmost column wraps left to the rightmost slot of the same row, for example
 				// index 5 goes to index 9.
-				if(line == 0)
+				if(column == 0)
 				{
 					navigation.selectOnLeft = slots[i + (gridColumns - 1)].GetComponent<Selectable>();
 				}
@@ -125,14 +124,14 @@ public class InventoryPanel : Panel
 				}
 				navigation.selectOnRight = slots[i + 1].GetComponent<Selectable>();
 			}
-			else if (line > 2)
+			else if (column > 2)
 			{
-				if (column == 0)
+				if (row == 0)
 				{
 					navigation.selectOnUp = utilitySlots[2].GetComponent<Selectable>();
 					navigation.selectOnDown = slots[i + gridColumns].GetComponent<Selectable>();
 				}
-				else if (column == gridLines - 1)
+				else if (row == gridLines - 1)
 				{
 					navigation.selectOnUp = slots[i - gridColumns].GetComponent<Selectable>();
 					navigation.selectOnDown = utilitySlots[2].GetComponent<Selectable>();
@@ -144,7 +143,7 @@ public class InventoryPanel : Panel
 				}
 
 				// Rightmost column does not wrap right; navigation stops there.
-				if (line == gridColumns - 1)
+				if (column == gridColumns - 1)
 				{
 					navigation.selectOnRight = null;
 				}
@@ -157,12 +156,12 @@ public class InventoryPanel : Panel
 			}
 			else
 			{
-				if (column == 0)
+				if (row == 0)
 				{
 					navigation.selectOnUp = utilitySlots[1].GetComponent<Selectable>();
 					navigation.selectOnDown = slots[i + gridColumns].GetComponent<Selectable>();
 				}
-				else if (column == gridLines - 1)
+				else if (row == gridLines - 1)
 				{
 					navigation.selectOnUp = slots[i - gridColumns].GetComponent<Selectable>();
 					navigation.selectOnDown = utilitySlots[1].GetComponent<Selectable>();
