@@ -871,11 +871,11 @@ public class InventoryPanel : Panel
         while (slotIndex < list.Count && stack.Quantity > 0)
         {
             AnimatingItemStack animation = list[slotIndex];
-            ItemStack pluginSlot = animation.itemStack;
+            ItemStack flyingStack = animation.itemStack;
 
-            if (stack.CanStackWith(pluginSlot))
+            if (stack.CanStackWith(flyingStack))
             {
-                int freeQty = pluginSlot.FreeStack;
+                int freeQty = flyingStack.FreeStack;
 
                 // Room already used by the destination slot's current stack is subtracted from the
                 // flying stack's free space.
@@ -888,7 +888,7 @@ public class InventoryPanel : Panel
                 if (qty > 0)
                 {
                     stack.Quantity -= qty;
-                    pluginSlot.Quantity += qty;
+                    flyingStack.Quantity += qty;
                     itemsAdded += qty;
 
                     int index = animation.to.slotIndex;
