@@ -8,8 +8,8 @@ public static class FsJSONManager {
         _serializer.AddConverter(conv);
     }
 
-    public static void AddProcessor(fsObjectProcessor conv) {
-        _serializer.AddProcessor(conv);
+    public static void AddProcessor(fsObjectProcessor processor) {
+        _serializer.AddProcessor(processor);
     }
 
     public static void DeserializeFromFile<T>(string path, ref T instance, bool assert = false) {
