@@ -59,7 +59,7 @@ public class ItemEffectManager : MonoBehaviour
             {
                 if (probabilities[e] > 0)
                 {
-                    var effects = effectPrefabs.FindAll(x => x != null && x.GetComponent<InventorySlotAction>() && (int)x.GetComponent<InventorySlotAction>().evil == e);
+                    var effects = effectPrefabs.FindAll(x => x != null && x.GetComponent<InventorySlotAction>() && x.GetComponent<InventorySlotAction>().evil == e);
                     prefabsByEvilness.AddItem(effects, probabilities[e]);
                 }
                 else

@@ -760,7 +760,7 @@ public class ItemStack : MonoBehaviour
 
     public bool CheckIfInSunkenObstacle()
     {
-        var sunkenObstacleMask = (int)LayerMask.GetMask("SunkenObstacle");
+        var sunkenObstacleMask = LayerMask.GetMask("SunkenObstacle");
 
         var gizmosRadius = 5f;
         var directionLeftUp = transform.position - Vector3.right * gizmosRadius + Vector3.up * gizmosRadius;

@@ -167,7 +167,7 @@ public class LavaCatapultBehaviour : EnemyBehaviour
         proyectile.transform.position = GetProyectileSpawnPosition();
         proyectile.transform.rotation = Quaternion.identity;
 
-        AreaEffect proyectileScript = (AreaEffect)proyectile.GetComponent<AreaEffect>();
+        AreaEffect proyectileScript = proyectile.GetComponent<AreaEffect>();
         proyectileScript.onShouldBeDestroyed = DungeonManager.Instance.poolManager.ReturnObject;
 
 

@@ -111,7 +111,7 @@ public class MagicianPuppetBehaviour : EnemyBehaviour
         }
 
         // If no direction qualifies, the puppet stays in place, but timesMoved still advances.
-        if (targetPos != (Vector3)transform.position)
+        if (targetPos != transform.position)
         {
             LookToDirection(targetPos - transform.position);
             // Eases in on the first dash, out on the last, and moves linearly in between.

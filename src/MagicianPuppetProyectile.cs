@@ -37,7 +37,7 @@ public class MagicianPuppetProyectile : MonoBehaviour
         {
             if (_crashParticleSystem == null)
             {
-                GameObject newSystem = Instantiate(particles.gameObject) as GameObject;
+                GameObject newSystem = Instantiate(particles.gameObject);
                 _crashParticleSystem = newSystem.GetComponent<ParticleSystem>();
             }
             return _crashParticleSystem;

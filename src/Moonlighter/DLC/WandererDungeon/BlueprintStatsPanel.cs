@@ -100,7 +100,7 @@ namespace Moonlighter.DLC.WandererDungeon
         private void UpdateOldStatsInfo(InventorySlotGUI slot)
         {
             var heroMerchantInventory = HeroMerchant.Instance.heroMerchantInventory;
-            var weaponType = (HeroMerchantInventory.EquipmentSlot)(heroMerchantInventory.GetEquippedWeaponSet() == 0 ? HeroMerchantInventory.EquipmentSlot.Weapon1 : HeroMerchantInventory.EquipmentSlot.Weapon2);
+            var weaponType = heroMerchantInventory.GetEquippedWeaponSet() == 0 ? HeroMerchantInventory.EquipmentSlot.Weapon1 : HeroMerchantInventory.EquipmentSlot.Weapon2;
             var equipedItem = heroMerchantInventory.GetEquippedItemByType(weaponType);
 
             if (equipedItem == null)
@@ -169,7 +169,7 @@ namespace Moonlighter.DLC.WandererDungeon
             newStats.Speed.text = (speed <= 0 ? string.Empty : "+") + speed.ToString();
 
             var heroMerchantInventory = HeroMerchant.Instance.heroMerchantInventory;
-            var weaponType = (HeroMerchantInventory.EquipmentSlot)(heroMerchantInventory.GetEquippedWeaponSet() == 0 ? HeroMerchantInventory.EquipmentSlot.Weapon1 : HeroMerchantInventory.EquipmentSlot.Weapon2);
+            var weaponType = heroMerchantInventory.GetEquippedWeaponSet() == 0 ? HeroMerchantInventory.EquipmentSlot.Weapon1 : HeroMerchantInventory.EquipmentSlot.Weapon2;
             var equipedItem = heroMerchantInventory.GetEquippedItemByType(weaponType);
 
             if (equipedItem == null)

@@ -43,7 +43,7 @@ namespace Moonlighter.DLC.WandererDungeon
             {
                 // Returns only the extra damage, not the total: with 0.1 and 50 applied damage,
                 // 1.1 * 50 - 50 = 5.
-                return ((float)(extraDamagePercent + 1) * actualAppliedDamage) - actualAppliedDamage;
+                return ((extraDamagePercent + 1) * actualAppliedDamage) - actualAppliedDamage;
             }
 
             return 0f;

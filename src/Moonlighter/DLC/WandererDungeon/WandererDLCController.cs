@@ -138,7 +138,7 @@ namespace Moonlighter.DLC.WandererDungeon
             TimeManagerV2.Instance.OnDayTimeChange += TimeManagerV2_OnDayTimeChange;
             // Bit for culture N is 1 << N; the end-game cinematic sets the Developer bit when the
             // base game is finished.
-            int iCTCulture = (int) 1 << (int) ItemMaster.Culture.Developer;
+            int iCTCulture = 1 << (int) ItemMaster.Culture.Developer;
             var iCTCultureDefeated = (GameManager.Instance.currentGameSlot.culturesDefeated & iCTCulture) > 0;
             // Instance must be set before SubscribeToIntroductionTriggers, because that method
             // subscribes the popup through Instance.
@@ -341,7 +341,7 @@ namespace Moonlighter.DLC.WandererDungeon
 
         private void GameManager_OnTownLoadStarted()
         {
-            int iCTCulture = (int)1 << (int) ItemMaster.Culture.Developer;
+            int iCTCulture = 1 << (int) ItemMaster.Culture.Developer;
             var iCTCultureDefeated = (GameManager.Instance.currentGameSlot.culturesDefeated & iCTCulture) > 0;
             // DLC town content only appears after the base game is finished and the intro has
             // played. Before the intro ends, the intro itself spawns the spawners.

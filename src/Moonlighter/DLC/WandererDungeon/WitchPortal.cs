@@ -37,7 +37,7 @@ namespace Moonlighter.DLC.WandererDungeon {
             get {
                 if (_citizenDialog == null) {
                     var citizenPrefab = Resources.Load ("Citizen/CitizenDialog") as GameObject;
-                    var instance = (GameObject)Instantiate (citizenPrefab);
+                    var instance = Instantiate (citizenPrefab);
                     _citizenDialog = instance.GetComponent<CitizenDialog> ();
                     _citizenDialog.transform.SetParent (GameObject.Find ("Canvas - GUI").transform);
                     _citizenDialog.HideDialog ();

@@ -132,7 +132,7 @@ namespace Moonlighter.DLC.WandererDungeon.Town {
                     var canvas = GameObject.Find ("Canvas - GUI");
                     var citizenPrefab = Resources.Load ("Citizen/CitizenDialog") as GameObject;
 
-                    var instance = (GameObject)Instantiate (citizenPrefab);
+                    var instance = Instantiate (citizenPrefab);
 
                     _citizenDialog = instance.GetComponent<CitizenDialog> ();
                     _citizenDialog.transform.SetParent (canvas.transform);
