@@ -261,8 +261,7 @@ public class ItemDatabase : ScriptableObject
     public static bool IsGenerated(ItemMaster master)
     {
         var instance = Instance;
-        var result = instance.itemCollections[master.plusLevel].createdItems.Contains(master);
-        return result;
+        return instance.itemCollections[master.plusLevel].createdItems.Contains(master);
     }
 
     public static bool IsFromDLC(ItemMaster master)

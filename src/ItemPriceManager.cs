@@ -269,8 +269,7 @@ public class ItemPriceManager : ScriptableObject , ISerializationCallbackReceive
         // The result must be at least two above the max correct price. This keeps the overpriced
         // band non-empty when rounding or small factors would make it collapse, for example when a
         // price of 1 rounds to the same value in both bands.
-        int maxOverpriced = Mathf.Max(GetMinOverpricedPrice(item, hasHighBudget, isShowcaseCool) + 1, Mathf.CeilToInt(price * expensiveFactor));
-        return maxOverpriced;
+        return Mathf.Max(GetMinOverpricedPrice(item, hasHighBudget, isShowcaseCool) + 1, Mathf.CeilToInt(price * expensiveFactor));
     }
 
     public int GetMinCorrectPrice(ItemMaster item, bool isShowcaseCool = false)
@@ -290,8 +289,7 @@ public class ItemPriceManager : ScriptableObject , ISerializationCallbackReceive
             return 0;
         // Keeps the too-expensive limit strictly above the overpriced band, whatever the
         // configured factor is.
-        int result = Mathf.Max(GetMaxOverpricedPrice(item, hasHighBudget, isShowcaseCool)+1, Mathf.CeilToInt(price * tooExpensiveFactor));
-        return result;
+        return Mathf.Max(GetMaxOverpricedPrice(item, hasHighBudget, isShowcaseCool)+1, Mathf.CeilToInt(price * tooExpensiveFactor));
     }
 
     public int GetSlightlyOverpricedPrice(ItemMaster item, bool hasHighBudget = false, bool isShowcaseCool = false)

@@ -380,8 +380,7 @@ public class MinimapPanel : Panel
         texture.filterMode = FilterMode.Point;
         texture.Apply();
 
-        Sprite finalSprite = Sprite.Create(texture, new Rect(0, 0, roomWidth, roomHeight), new Vector2(0.5f, 0.5f), 1.0f);
-        return finalSprite;
+        return Sprite.Create(texture, new Rect(0, 0, roomWidth, roomHeight), new Vector2(0.5f, 0.5f), 1.0f);
     }
 
     /// <summary>

@@ -1333,8 +1333,7 @@ namespace Moonlighter.DungeonGeneration
 			Vector2 coords = GetTileCoordsFromMousePosition();
 			// Tiles are numbered row by row. With a 20-column grid, the tile at column 3, row 2
 			// has index 3 + 2 * 20 = 43. The flip methods rely on this same layout.
-			int indexpos = (int)(coords.x + coords.y * _gridSlices.x);
-			return indexpos;
+			return (int)(coords.x + coords.y * _gridSlices.x);
 		}
 
 		private Vector2 GetTileCoordsFromMousePosition()

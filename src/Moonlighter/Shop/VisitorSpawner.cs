@@ -22,11 +22,9 @@ namespace Moonlighter.Shop
         /// </summary>
         protected Agent GetUniqueValidVisitor()
         {
-            Agent uniqueAgent = _validVisitors.GetRandom((x) =>
+            return _validVisitors.GetRandom((x) =>
                         // True if the agent is not already in queue
                         { return !_visitorGenerator.generatedVisitors.Find((y) => { return x.item.GetComponent<Animator>().runtimeAnimatorController.name.Equals(y.GetComponent<Animator>().runtimeAnimatorController.name); }); });
-
-            return uniqueAgent;
         }
 
         /// <summary>

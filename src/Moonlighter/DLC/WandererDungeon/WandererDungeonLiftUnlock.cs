@@ -112,9 +112,7 @@ namespace Moonlighter.DLC.WandererDungeon
             int unlockedFloors = WandererDLCController.Instance.saveInfo.unlockedLiftToFloors;
             int floorValue = 1 << DungeonManager.Instance.level;
 
-            bool isUnlocked = ((unlockedFloors & floorValue) == floorValue);
-
-            return isUnlocked;
+            return ((unlockedFloors & floorValue) == floorValue);
         }
 
         /// <summary>

@@ -395,8 +395,7 @@ namespace Moonlighter.DLC.WandererDungeon
             bool itesmGoldATP = HeroMerchant.Instance.GetCurrentGold() >= _paymentInfo.goldQuantity;
             bool itesmSlimeATP = HeroMerchant.Instance.GetCurrentSlimeCoins() >= _paymentInfo.slimeQuantity;
 
-            bool haveItems = itemsSlot1ATP && itemsSlot2ATP && itesmGoldATP && itesmSlimeATP;
-            return haveItems;
+            return itemsSlot1ATP && itemsSlot2ATP && itesmGoldATP && itesmSlimeATP;
         }
 
         private void ValidateConfirmButton()
