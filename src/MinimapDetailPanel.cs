@@ -155,8 +155,8 @@ public class MinimapDetailPanel : Panel
             // This list is replaced on each load. Particles on earlier rooms are destroyed
             // together with their parent graphics.
             mapParticles = new List<ParticleSystem>();
-            minPos = Vector2.one * 2147483647;
-            maxPos = Vector2.one * (-2147483647);
+            minPos = Vector2.one * int.MaxValue;
+            maxPos = Vector2.one * (-int.MaxValue);
             MinimapPanel minimap = HUDManager.Instance.minimap;
 
             foreach (MinimapRoom mr in minimapRooms)
