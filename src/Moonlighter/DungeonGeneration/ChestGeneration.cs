@@ -31,7 +31,7 @@ namespace Moonlighter.DungeonGeneration
 
             // Chest types 0 to 4 line up with the five tables from GetConstantsProbArrays; a type
             // missing a table gets no tiers, so its culture lists stay empty.
-            for (Chest.chestType j = 0; j <= (Chest.chestType)4; j++)
+            for (Chest.chestType j = 0; j <= Chest.chestType.PURPLE; j++)
             {
                 List<float> probs;
                 if ((int)j < probabilities.Count)
@@ -98,7 +98,7 @@ namespace Moonlighter.DungeonGeneration
 
 
 
-            for (Chest.chestType j = 0; j <= (Chest.chestType)4; j++)
+            for (Chest.chestType j = 0; j <= Chest.chestType.PURPLE; j++)
             {
                 List<float> probs;
                 if ((int)j < probabilities.Count)
