@@ -48,10 +48,10 @@ namespace Moonlighter.DungeonGeneration
                     WeightedList<WeightedList<ItemMaster>> wl = new WeightedList<WeightedList<ItemMaster>>();
                     for (int k = 0; k < probs.Count; k++)
                     {
-                        float preferC = probs[k];
+                        float tierWeight = probs[k];
                         // A tier with zero or negative weight is left out, so it can never be
                         // rolled.
-                        if (preferC <= 0)
+                        if (tierWeight <= 0)
                             continue;
 
                         // The index in the probability array is the tier, e.g. index 2 weights
@@ -68,7 +68,7 @@ namespace Moonlighter.DungeonGeneration
 
                         // Two-stage roll: first a tier by its chest weight, then an item within
                         // that tier by its own chestWeight.
-                        wl.AddItem(subWL, preferC);
+                        wl.AddItem(subWL, tierWeight);
                     }
 
                     dict.Add((ItemMaster.Culture)i, wl);
@@ -114,8 +114,8 @@ namespace Moonlighter.DungeonGeneration
                 var allWandererItems = ItemDatabase.GetItems(x => x.canAppearInChest && x.culture == ItemMaster.Culture.Wanderer, currentPlusLevel);
                 for (int k = 0; k < probs.Count; k++)
                 {
-                    float preferC = probs[k];
-                    if (preferC <= 0)
+                    float tierWeight = probs[k];
+                    if (tierWeight <= 0)
                         continue;
 
                     ItemMaster.Tier tier = (ItemMaster.Tier)k;
@@ -128,7 +128,7 @@ namespace Moonlighter.DungeonGeneration
                     var subWL = new WeightedList<ItemMaster>();
                     subWL.SetItems(items, weights);
 
-                    wl.AddItem(subWL, preferC);
+                    wl.AddItem(subWL, tierWeight);
                 }
 
                 dict.Add(ItemMaster.Culture.Wanderer, wl);
