@@ -138,8 +138,8 @@ namespace Moonlighter.DLC.WandererDungeon
             TimeManagerV2.Instance.OnDayTimeChange += TimeManagerV2_OnDayTimeChange;
             // Bit for culture N is 1 << N; the end-game cinematic sets the Developer bit when the
             // base game is finished.
-            int iCTCulture = 1 << (int) ItemMaster.Culture.Developer;
-            var iCTCultureDefeated = (GameManager.Instance.currentGameSlot.culturesDefeated & iCTCulture) > 0;
+            int developerCultureBit = 1 << (int) ItemMaster.Culture.Developer;
+            var developerCultureDefeated = (GameManager.Instance.currentGameSlot.culturesDefeated & developerCultureBit) > 0;
             // Instance must be set before SubscribeToIntroductionTriggers, because that method
             // subscribes the popup through Instance.
             Instance = this;
@@ -147,7 +147,7 @@ namespace Moonlighter.DLC.WandererDungeon
             // Players who already finished the base game can start the intro right away. Everyone
             // else waits for the end-game cinematic, which then subscribes the triggers without
             // the wake-up popup.
-            if (iCTCultureDefeated)
+            if (developerCultureDefeated)
             {
                 if (!saveInfo.hasPlayedDLCIntro)
                 {
@@ -341,11 +341,11 @@ namespace Moonlighter.DLC.WandererDungeon
 
         private void GameManager_OnTownLoadStarted()
         {
-            int iCTCulture = 1 << (int) ItemMaster.Culture.Developer;
-            var iCTCultureDefeated = (GameManager.Instance.currentGameSlot.culturesDefeated & iCTCulture) > 0;
+            int developerCultureBit = 1 << (int) ItemMaster.Culture.Developer;
+            var developerCultureDefeated = (GameManager.Instance.currentGameSlot.culturesDefeated & developerCultureBit) > 0;
             // DLC town content only appears after the base game is finished and the intro has
             // played. Before the intro ends, the intro itself spawns the spawners.
-            if (iCTCultureDefeated && saveInfo.hasPlayedDLCIntro)
+            if (developerCultureDefeated && saveInfo.hasPlayedDLCIntro)
             {
                 SpawnDLCSpawners();
                 LoadEndGameContent();
