@@ -140,13 +140,13 @@ public class IronMimic : Mimic
 		}
 		// With no usable path, aims straight at the hero; otherwise at the first waypoint after
 		// the start.
-		Vector3 a = (path == null || path.Length <= 1) ? (this.heroMerchantTransform.position - base.transform.position) : ((Vector3)path[1] - base.transform.position);
-		this.direction = a;
+		Vector3 toTarget = (path == null || path.Length <= 1) ? (this.heroMerchantTransform.position - base.transform.position) : ((Vector3)path[1] - base.transform.position);
+		this.direction = toTarget;
 		// Snaps to the dominant axis, then scales by the distance along it capped at
 		// biteAttackRadius; e.g. (30, 10) becomes (30, 0), and (70, 10) becomes (40, 0).
-		this.direction.x = ((Mathf.Max(Mathf.Abs(this.direction.x), Mathf.Abs(this.direction.y)) != Mathf.Abs(this.direction.x)) ? 0f : Mathf.Sign(a.x));
-		this.direction.y = ((this.direction.x != 0f) ? 0f : Mathf.Sign(a.y));
-		this.direction *= Mathf.Min(a.x * this.direction.x + a.y * this.direction.y, this.biteAttackRadius);
+		this.direction.x = ((Mathf.Max(Mathf.Abs(this.direction.x), Mathf.Abs(this.direction.y)) != Mathf.Abs(this.direction.x)) ? 0f : Mathf.Sign(toTarget.x));
+		this.direction.y = ((this.direction.x != 0f) ? 0f : Mathf.Sign(toTarget.y));
+		this.direction *= Mathf.Min(toTarget.x * this.direction.x + toTarget.y * this.direction.y, this.biteAttackRadius);
 		this.LookToDirection();
 		this.enemyAnimator.SetTrigger("Bite");
 	}
@@ -166,11 +166,11 @@ public class IronMimic : Mimic
 
 	private void LookToDirection()
 	{
-		bool flag = Mathf.Abs(this.direction.x) > Mathf.Abs(this.direction.y);
-		float num = Mathf.Sign((!flag) ? this.direction.y : this.direction.x);
-		if (flag)
+		bool isHorizontal = Mathf.Abs(this.direction.x) > Mathf.Abs(this.direction.y);
+		float directionSign = Mathf.Sign((!isHorizontal) ? this.direction.y : this.direction.x);
+		if (isHorizontal)
 		{
-			if (num > 0f)
+			if (directionSign > 0f)
 			{
 				this.enemyAnimator.SetBool("DirectionRight", true);
 				this.enemyAnimator.SetBool("DirectionLeft", false);
@@ -186,7 +186,7 @@ public class IronMimic : Mimic
 		}
 		else
 		{
-			if (num > 0f)
+			if (directionSign > 0f)
 			{
 				this.enemyAnimator.SetBool("DirectionRight", false);
 				this.enemyAnimator.SetBool("DirectionLeft", false);
