@@ -44,54 +44,54 @@ public class MelvalioTest : MonoBehaviour
 	{
 		// The margin is jittered by an integer from -10 to 9, since the int overload of Range
 		// excludes its upper bound, so the chosen corner moves slightly on each call.
-		float num = this.pointMargin + UnityEngine.Random.Range(-10, 10);
-		List<Vector3> list = new List<Vector3>
+		float margin = this.pointMargin + UnityEngine.Random.Range(-10, 10);
+		List<Vector3> corners = new List<Vector3>
 		{
-			new Vector3(this.minX + num, this.minY + num, 0f),
-			new Vector3(this.maxX - num, this.minY + num, 0f),
-			new Vector3(this.maxX - num, this.maxY - num, 0f),
-			new Vector3(this.minX + num, this.maxY - num, 0f)
+			new Vector3(this.minX + margin, this.minY + margin, 0f),
+			new Vector3(this.maxX - margin, this.minY + margin, 0f),
+			new Vector3(this.maxX - margin, this.maxY - margin, 0f),
+			new Vector3(this.minX + margin, this.maxY - margin, 0f)
 		};
-		Vector3 vector = list[0];
-		float num2 = 0f;
-		foreach (Vector3 vector2 in list)
+		Vector3 farthestCorner = corners[0];
+		float farthestDistance = 0f;
+		foreach (Vector3 corner in corners)
 		{
-			if (Vector3.Distance(base.transform.position, vector2) > num2)
+			if (Vector3.Distance(base.transform.position, corner) > farthestDistance)
 			{
-				num2 = Vector3.Distance(base.transform.position, vector2);
-				vector = vector2;
+				farthestDistance = Vector3.Distance(base.transform.position, corner);
+				farthestCorner = corner;
 			}
 			if (this.debug)
 			{
-				Debug.DrawLine(base.transform.position, vector2, Color.blue);
+				Debug.DrawLine(base.transform.position, corner, Color.blue);
 			}
 		}
-		return vector;
+		return farthestCorner;
 	}
 
 	private void BoostMovement()
 	{
-		Vector3 vector = this.willTransform.position;
+		Vector3 target = this.willTransform.position;
 		Vector3 position = base.transform.position;
 		if (this.useFarPoint)
 		{
-			vector = this.crashPosition;
+			target = this.crashPosition;
 		}
-		Vector3 vector2 = (vector - position).normalized;
+		Vector3 direction = (target - position).normalized;
 		// Perpendicular to the direction of travel, used to place two points on either side of the
 		// target.
-		Vector3 vector3 = new Vector3(vector2.y, -vector2.x);
-		Vector3 a = vector + vector3 * this.amplitude;
-		Vector3 b = vector + vector3 * -this.amplitude;
+		Vector3 perpendicular = new Vector3(direction.y, -direction.x);
+		Vector3 sidePoint = target + perpendicular * this.amplitude;
+		Vector3 otherSidePoint = target + perpendicular * -this.amplitude;
 		// t runs from 0 at a distance of 16 to 1 at waveDistanceLerp (512 by default), so the aim
 		// slides from one side point to the other as the gap changes.
-		float t = Mathf.InverseLerp(16f, this.waveDistanceLerp, Vector3.Distance(vector, position));
-		float d = this.afterBoostSped;
+		float t = Mathf.InverseLerp(16f, this.waveDistanceLerp, Vector3.Distance(target, position));
+		float speed = this.afterBoostSped;
 		// Within boostDuration (0.5 s) the hero moves straight along the original direction at
 		// boostSpeed; after that it moves at afterBoostSped.
 		if (this.timeSpentInBoost < this.boostDuration)
 		{
-			d = this.boostSpeed;
+			speed = this.boostSpeed;
 			this.finalPosition = position + this.originalBoostDirection * 10f;
 			this.boostLerpedDir = (this.finalPosition - base.transform.position).normalized;
 		}
@@ -106,16 +106,16 @@ public class MelvalioTest : MonoBehaviour
 				this.useFarPoint = true;
 			}
 			this.particleTrigger = true;
-			this.finalPosition = Vector3.Lerp(a, b, t);
+			this.finalPosition = Vector3.Lerp(sidePoint, otherSidePoint, t);
 		}
 		if (this.debug)
 		{
-			Debug.DrawLine(vector, a);
-			Debug.DrawLine(vector, b);
-			Debug.DrawLine(vector, position);
+			Debug.DrawLine(target, sidePoint);
+			Debug.DrawLine(target, otherSidePoint);
+			Debug.DrawLine(target, position);
 			Debug.DrawLine(position, this.finalPosition, Color.red);
 		}
-		this.MoveTowardsWillBoost(d);
+		this.MoveTowardsWillBoost(speed);
 	}
 
 	public void MoveTowardsWillBoost(float speed)
@@ -127,16 +127,16 @@ public class MelvalioTest : MonoBehaviour
 			this.explosionParticle.Stop();
 			return;
 		}
-		Vector3 vector = base.transform.position;
-		Vector3 vector2 = this.finalPosition - vector;
+		Vector3 position = base.transform.position;
+		Vector3 toTarget = this.finalPosition - position;
 		if (this.timeSpentInBoost > this.boostDuration)
 		{
 			// After the boost, the heading is the angle to the target plus Perlin noise centred on
 			// zero, so it sways by up to half of varianceAmmount on either side.
-			this.boostLerpedDir = Extensions.GetVectorFromAngle(Extensions.GetAngleFromVector(Vector3.right, vector2) + this.varianceAmmount * (Mathf.PerlinNoise(Time.realtimeSinceStartup * this.varianceSpeed, 0f) - 0.5f), false);
+			this.boostLerpedDir = Extensions.GetVectorFromAngle(Extensions.GetAngleFromVector(Vector3.right, toTarget) + this.varianceAmmount * (Mathf.PerlinNoise(Time.realtimeSinceStartup * this.varianceSpeed, 0f) - 0.5f), false);
 		}
-		vector += speed * this.boostLerpedDir.normalized * Time.deltaTime;
-		base.transform.position = vector;
+		position += speed * this.boostLerpedDir.normalized * Time.deltaTime;
+		base.transform.position = position;
 	}
 
 	public float cycleTime = 1f;
