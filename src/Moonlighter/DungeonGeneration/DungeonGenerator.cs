@@ -1205,10 +1205,10 @@ namespace Moonlighter.DungeonGeneration
             List<DungeonRoomInfo> rooms = new List<DungeonRoomInfo>();
             for (int j = 0; j < roomDatabases.Count; j++)
             {
-                List<DungeonRoomInfo> oRoom = roomDatabases[j].GetRoomsByCultureAndLevel(culture, floor);
-                if (oRoom != null)
+                List<DungeonRoomInfo> databaseRooms = roomDatabases[j].GetRoomsByCultureAndLevel(culture, floor);
+                if (databaseRooms != null)
                 {
-                    rooms.AddRange(oRoom);
+                    rooms.AddRange(databaseRooms);
                 }
             }
             return rooms;
@@ -1283,13 +1283,13 @@ namespace Moonlighter.DungeonGeneration
                 }
                 else
                 {
-                    ResourceRequest aux = Resources.LoadAsync<GameObject>(path);
-                    if (aux != null)
+                    ResourceRequest fallbackSoundReq = Resources.LoadAsync<GameObject>(path);
+                    if (fallbackSoundReq != null)
                     {
-                        yield return aux;
-                        if (aux.asset)
+                        yield return fallbackSoundReq;
+                        if (fallbackSoundReq.asset)
                         {
-                            GameObject sound = Instantiate((GameObject)aux.asset);
+                            GameObject sound = Instantiate((GameObject)fallbackSoundReq.asset);
                             sound.transform.SetParent(dungeonManager.transform);
                         }
                     }
@@ -1427,16 +1427,16 @@ namespace Moonlighter.DungeonGeneration
             }
 
             cave.areMinersAlive = true;
-            int tmp = iterations;
+            int remainingIterations = iterations;
             // Iterations cap this loop, so a cave that can't reach roomNumber still finishes, with
             // fewer rooms.
-            while (cave.rooms.Count < roomNumber && cave.areMinersAlive && tmp > 0)
+            while (cave.rooms.Count < roomNumber && cave.areMinersAlive && remainingIterations > 0)
             {
                 cave.IterateMinners();
-                tmp--;
+                remainingIterations--;
             }
 
-            if (tmp <= 0)
+            if (remainingIterations <= 0)
             {
                 Debug.LogError("BAAD THINGS ARE HAPPENING GENERIC");
             }
