@@ -241,25 +241,25 @@ public class MinimapDetailPanel : Panel
                             }
 
                             var icon = mr.iconsSprites[i];
-                            var go2 = new GameObject(icon.name, new Type[] { typeof(RectTransform) });
-                            var img2 = go2.AddComponent<Image>();
+                            var iconGo = new GameObject(icon.name, new Type[] { typeof(RectTransform) });
+                            var iconImg = iconGo.AddComponent<Image>();
 
-                            img2.rectTransform.SetParent(minimapContainer.transform);
-                            img2.rectTransform.localScale = Vector2.one;
+                            iconImg.rectTransform.SetParent(minimapContainer.transform);
+                            iconImg.rectTransform.localScale = Vector2.one;
 
-                            img2.sprite = icon;
-                            img2.SetNativeSize();
+                            iconImg.sprite = icon;
+                            iconImg.SetNativeSize();
 
                             
                             // Offsets are in sprite widths and heights around the room point, so
                             // the grid is centred on the room whatever the sprite size.
-                            float xPos = img2.sprite.rect.width * (column + columnOffset);
-                            float yPos = img2.sprite.rect.height * (row + rowOffset);
-                            img2.rectTransform.anchoredPosition = new Vector2(xPos + point.x, yPos + point.y);
+                            float xPos = iconImg.sprite.rect.width * (column + columnOffset);
+                            float yPos = iconImg.sprite.rect.height * (row + rowOffset);
+                            iconImg.rectTransform.anchoredPosition = new Vector2(xPos + point.x, yPos + point.y);
 
-                            log.AppendFormat("    icon{0} offset: {1} position: {2}\n", i, new Vector2(xPos, yPos), img2.rectTransform.anchoredPosition);
+                            log.AppendFormat("    icon{0} offset: {1} position: {2}\n", i, new Vector2(xPos, yPos), iconImg.rectTransform.anchoredPosition);
 
-                            graphics.Add(go2);
+                            graphics.Add(iconGo);
                         }
                     }
 
@@ -436,7 +436,7 @@ public class MinimapDetailPanel : Panel
 
                 foreach (Chest c in r.roomChests)
                 {
-                    List<ItemStack> enPotito = c.ChestContent;
+                    List<ItemStack> chestContent = c.ChestContent;
                     
                     if (c.hasBeenOpened)
                     {
