@@ -180,11 +180,11 @@ namespace Moonlighter.DLC.WandererDungeon
                 List<ItemStack> playerItems = ShopManager.Instance.GetItems();
 
                 //getting all items for player that can be selected
-                List<ItemMaster> goldsOfPlayer = playerItems.ConvertAll(x => x.master);
+                List<ItemMaster> playerGoods = playerItems.ConvertAll(x => x.master);
                 // Keeps only player items whose gold value goes into itemForWill between
                 // minUnitsForInitialOffer and maxUnitsForInitialOffer times; e.g. will 600 and
                 // candidate 50 gives 12, within 6..60.
-                goldsOfPlayer.RemoveAll(master => 
+                playerGoods.RemoveAll(master => 
                                                          master == null ||
                                                          master == itemForWill ||
                                                          master is EquipmentItemMaster ||
@@ -217,21 +217,21 @@ namespace Moonlighter.DLC.WandererDungeon
                 //and then a random item from that list to do the offer
                 int suffleCount = 100;
                 List<List<ItemMaster>> plusList = new List<List<ItemMaster>>(suffleCount);
-                float probM = p.probWillInventories * 100;
-                float prob1 = p.probNormalItem * 100;
+                float willInventoriesPercent = p.probWillInventories * 100;
+                float normalItemPercent = p.probNormalItem * 100;
 
                 // Each slot adds a reference to the same list, so the draw below picks the
                 // player's items or the database items in proportion to the slots each one got.
                 for (int i = 0; i < suffleCount; i++)
                 {
-                    // With probWillInventories 0.85, probM is 85, so slots 0..83 go to the
-                    // player's items.
-                    if (i < probM - 1)
+                    // With probWillInventories 0.85, willInventoriesPercent is 85, so slots 0..83 go
+                    // to the player's items.
+                    if (i < willInventoriesPercent - 1)
                     {
-                        if(goldsOfPlayer.Count > 0)
-                            plusList.Add(goldsOfPlayer);
+                        if(playerGoods.Count > 0)
+                            plusList.Add(playerGoods);
                     }
-                    else if (i - probM * 100 < prob1 * 100)
+                    else if (i - willInventoriesPercent * 100 < normalItemPercent * 100)
                     {
                         if(normalItemsDB.Count > 0)
                             plusList.Add(normalItemsDB);
