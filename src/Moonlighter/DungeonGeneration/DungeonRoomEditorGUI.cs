@@ -769,11 +769,11 @@ namespace Moonlighter.DungeonGeneration
 		#region Refresh Data
 		private void RefreshRoomData()
 		{
-			var lvl = edittingRoom != null;
-			roomReferences.toggleEast.interactable = lvl;
-			roomReferences.toggleNorth.interactable = lvl;
-			roomReferences.toggleSouth.interactable = lvl;
-			roomReferences.toggleWest.interactable = lvl;
+			var isEditingRoom = edittingRoom != null;
+			roomReferences.toggleEast.interactable = isEditingRoom;
+			roomReferences.toggleNorth.interactable = isEditingRoom;
+			roomReferences.toggleSouth.interactable = isEditingRoom;
+			roomReferences.toggleWest.interactable = isEditingRoom;
 
 			// The listeners are cleared before isOn is set, so refreshing the toggles cannot write
 			// back into the room. The toggle handlers are expected to be hooked up in the scene
@@ -785,7 +785,7 @@ namespace Moonlighter.DungeonGeneration
 
 			_tileEnemyImages.ForEach(x => { x.texture = this.spriteEmpty.texture; });
 			_tileObstacleImages.ForEach(x => { x.overrideSprite = null; });
-			if (lvl)
+			if (isEditingRoom)
 			{
 				this.roomReferences.toggleEast.isOn = edittingRoom.availableDoors.Contains(DungeonRoomInfo.Doors.East);
 				this.roomReferences.toggleNorth.isOn = edittingRoom.availableDoors.Contains(DungeonRoomInfo.Doors.North);
@@ -1612,11 +1612,11 @@ namespace Moonlighter.DungeonGeneration
 
 		void RefreshRoomContents()
 		{
-			var lvl = this.hasLoadedDatabase && edittingRoom != null;
-			_imageEnemyButtons.ForEach(x => x.interactable = lvl);
-			_imageBreackableButtons.ForEach(x => x.interactable = lvl);
-			_imageObstacleButtons.ForEach(x => x.interactable = lvl);
-			_imagePrefabButtons.ForEach(x => x.interactable = lvl);
+			var canEditRoom = this.hasLoadedDatabase && edittingRoom != null;
+			_imageEnemyButtons.ForEach(x => x.interactable = canEditRoom);
+			_imageBreackableButtons.ForEach(x => x.interactable = canEditRoom);
+			_imageObstacleButtons.ForEach(x => x.interactable = canEditRoom);
+			_imagePrefabButtons.ForEach(x => x.interactable = canEditRoom);
 		}
 		#endregion
 
@@ -1955,22 +1955,22 @@ namespace Moonlighter.DungeonGeneration
 
 		public void RefreshRoomInfoData()
 		{
-			var lvl = edittingRoom != null;
-			roomInfoReferences.inputRoomName.interactable = lvl;
-			roomInfoReferences.dropdownRoomCulture.interactable = lvl;
-			roomInfoReferences.inputRoomWeight.interactable = lvl;
-			roomInfoReferences.toggleRoomTimed.interactable = lvl;
-			roomInfoReferences.toggleRoomChampions.interactable = lvl;
-			roomInfoReferences.inputMinFloor.interactable = lvl;
-			roomInfoReferences.inputMaxFloor.interactable = lvl;
+			var isEditingRoom = edittingRoom != null;
+			roomInfoReferences.inputRoomName.interactable = isEditingRoom;
+			roomInfoReferences.dropdownRoomCulture.interactable = isEditingRoom;
+			roomInfoReferences.inputRoomWeight.interactable = isEditingRoom;
+			roomInfoReferences.toggleRoomTimed.interactable = isEditingRoom;
+			roomInfoReferences.toggleRoomChampions.interactable = isEditingRoom;
+			roomInfoReferences.inputMinFloor.interactable = isEditingRoom;
+			roomInfoReferences.inputMaxFloor.interactable = isEditingRoom;
 
 			roomInfoReferences.buttonAddNew.interactable = edittingRooms != null;
-			roomInfoReferences.buttonX.interactable = lvl;
-			roomInfoReferences.buttonAdd.interactable = lvl;
-			roomInfoReferences.buttonRemove.interactable = lvl;
+			roomInfoReferences.buttonX.interactable = isEditingRoom;
+			roomInfoReferences.buttonAdd.interactable = isEditingRoom;
+			roomInfoReferences.buttonRemove.interactable = isEditingRoom;
 
 
-			if (lvl)
+			if (isEditingRoom)
 			{
 				roomInfoReferences.inputRoomName.text = edittingRoom.name;
 
