@@ -617,19 +617,19 @@ namespace Moonlighter.DLC.WandererDungeon
                 int gamePlusLevel = GameManager.Instance.GetCurrentGamePlusLevel();
                 // The received item is looked up by name at the current game-plus level, so the
                 // stack given to the player matches that level rather than the stored offer item.
-                ItemStack that = ItemStack.Create(ItemDatabase.GetItemByName(_haggleOffer.ItemForWill.name, gamePlusLevel), _haggleOffer.ItemForWillQuantity);
+                ItemStack reward = ItemStack.Create(ItemDatabase.GetItemByName(_haggleOffer.ItemForWill.name, gamePlusLevel), _haggleOffer.ItemForWillQuantity);
                 // The player's items are removed before the reward is added; if adding fails the
                 // reward is dropped instead, so the trade is never undone.
                 ShopManager.Instance.RemoveItems(_haggleOffer.ItemForVisitor, _quantity);
 
                 // When the inventory cannot take the whole stack, the rest is dropped: at the
                 // panel when nothing is left in it, otherwise at the hero.
-                if (!HeroMerchant.Instance.heroMerchantInventory.TryAddItem(that))
+                if (!HeroMerchant.Instance.heroMerchantInventory.TryAddItem(reward))
                 {
-                    if (that.Quantity == 0)
-                        that.Drop(transform.position, 30f);
+                    if (reward.Quantity == 0)
+                        reward.Drop(transform.position, 30f);
                     else
-                        that.Drop(HeroMerchant.Instance.transform.position, 30f);
+                        reward.Drop(HeroMerchant.Instance.transform.position, 30f);
                 }
                 haggleRefs.textForVisitorOwned.text = ShopManager.Instance.GetItemCount(_haggleOffer.ItemForVisitor).ToString("#.");
                 GameManager.Instance.UnpauseGame();
