@@ -171,8 +171,8 @@ namespace Moonlighter.DungeonGeneration
             var position = (Vector2) _room.transform.position;
             // With two chests they stand 25 units either side of the room centre; a single chest
             // sits at the centre.
-            var secondChestPosition = new Vector2(spawnAmuletChest ? -25 : 0, 0) + position;
-            var firstChestPosition = new Vector2(spawnWeaponChest ? 25 : 0, 0) + position;
+            var weaponChestPosition = new Vector2(spawnAmuletChest ? -25 : 0, 0) + position;
+            var amuletChestPosition = new Vector2(spawnWeaponChest ? 25 : 0, 0) + position;
             if (spawnWeaponChest)
             {
                 const string WANDERER_DLC = "WANDERER_DLC";
@@ -193,17 +193,17 @@ namespace Moonlighter.DungeonGeneration
                             .Find(x => (x as WandererBlueprintItemMaster).unlockedWeaponName == selected.name);
                     }
                 
-                    var b = _room.SpawnChest(_room.TranslatePositionToTile(secondChestPosition), chestPrefab)
+                    var weaponChest = _room.SpawnChest(_room.TranslatePositionToTile(weaponChestPosition), chestPrefab)
                         .GetComponent<Chest>();
                     Debug.Log($"Spawning this weapon in chest: " + (selected != null ? selected.name : "NULL"));
                     if (selected != null)
                     {
                         var stack = ItemStack.Create(selected);
-                        b.TryAddItem(stack);
-                        _chestSpawns.Add(new ChestSpawn() {chest = b, stack = stack});
+                        weaponChest.TryAddItem(stack);
+                        _chestSpawns.Add(new ChestSpawn() {chest = weaponChest, stack = stack});
                     }
                     
-                    b.PlayChestSpawnAnimation();
+                    weaponChest.PlayChestSpawnAnimation();
                 }
                 else
                 {
@@ -213,15 +213,15 @@ namespace Moonlighter.DungeonGeneration
 
             if (spawnAmuletChest)
             {
-                var c = _room.SpawnChest(_room.TranslatePositionToTile(firstChestPosition), chestPrefab)
+                var amuletChest = _room.SpawnChest(_room.TranslatePositionToTile(amuletChestPosition), chestPrefab)
                     .GetComponent<Chest>();
-                var amulet = AmuletUtility.Instance.GetAmuletToGenerate(c.type, ItemMaster.Culture.Wanderer);
+                var amulet = AmuletUtility.Instance.GetAmuletToGenerate(amuletChest.type, ItemMaster.Culture.Wanderer);
                 if (amulet != null)
                 {
                     var stack = ItemStack.Create(amulet);
-                    c.TryAddItem(stack);
-                    _chestSpawns.Add(new ChestSpawn() {chest = c, stack = stack});
-                    c.PlayChestSpawnAnimation();
+                    amuletChest.TryAddItem(stack);
+                    _chestSpawns.Add(new ChestSpawn() {chest = amuletChest, stack = stack});
+                    amuletChest.PlayChestSpawnAnimation();
                 }
             }
 
