@@ -89,7 +89,7 @@ namespace Moonlighter.DLC.WandererDungeon
         /// </summary>
         public void SetupDecorations(ItemMaster.Culture culture, int floor)
         {
-            int floor2 = DungeonManager.Instance.level;
+            int currentFloor = DungeonManager.Instance.level;
 
             ConnectorChestItemI.DOFade(0f, 0f);
             ConnectorChestItemII.DOFade(0f, 0f);
@@ -97,7 +97,7 @@ namespace Moonlighter.DLC.WandererDungeon
 
             floorIndicatorActive.DOKill();
 
-            floorIndicatorInactive.overrideSprite = GetInactiveSpriteForFloor(floor2);
+            floorIndicatorInactive.overrideSprite = GetInactiveSpriteForFloor(currentFloor);
 
             floorIndicatorActive.DOFade(0f, 0f);
         }
