@@ -651,13 +651,13 @@ namespace Moonlighter.DLC.WandererDungeon
             int slimeCost = _activeRecipe.ingredients.Find(x => x.itemName == "Slime Drop").quantity;
 
             // Shows the total for one unit, or 0 once the stock is empty.
-            int atLeastOne = Mathf.Min(1, maxQuantityToSell);
+            int atMostOne = Mathf.Min(1, maxQuantityToSell);
 
             UnitGoldCost.text = goldCost.ToString();
             UnitSlimeCost.text = slimeCost.ToString();
 
-            TotalGoldCost.text = (goldCost * atLeastOne).ToString();
-            TotalSlimeCost.text = (slimeCost * atLeastOne).ToString();
+            TotalGoldCost.text = (goldCost * atMostOne).ToString();
+            TotalSlimeCost.text = (slimeCost * atMostOne).ToString();
 
             ItemMaster potion = _activeRecipe.GetCraftedItem();
 
