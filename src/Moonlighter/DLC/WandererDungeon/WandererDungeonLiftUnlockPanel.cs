@@ -472,10 +472,10 @@ namespace Moonlighter.DLC.WandererDungeon
             if (quantityDif <= 0 || originalStack == null)
                 return;
 
-            var stackAux = originalStack.Clone(howMany: quantityDif);            
+            var surplusStack = originalStack.Clone(howMany: quantityDif);            
             // The result of TryAddItem is not checked, so a full bag gets no separate handling
             // here.
-            HeroMerchant.Instance.heroMerchantInventory.TryAddItem(stackAux);
+            HeroMerchant.Instance.heroMerchantInventory.TryAddItem(surplusStack);
             slot.itemStack.Quantity -= quantityDif;
             slot.UpdateItem();
         }
