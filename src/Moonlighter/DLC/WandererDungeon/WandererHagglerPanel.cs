@@ -515,13 +515,13 @@ namespace Moonlighter.DLC.WandererDungeon
             }
         }
 
-        void SetItemGUI(Image image, Sprite spriteForVisitor, int v, bool haveEnoughItems)
+        void SetItemGUI(Image image, Sprite sprite, int quantity, bool haveEnoughItems)
         {
-            image.overrideSprite = spriteForVisitor;
+            image.overrideSprite = sprite;
             Text text = image.GetComponentInChildren<Text>();
             if (text)
             {
-                text.text = v.ToString("#.");
+                text.text = quantity.ToString("#.");
             }
             // text is dereferenced here even when no child Text was found.
             text.color = !haveEnoughItems ? Color.red : Color.black;
