@@ -17,9 +17,9 @@ public class InventorySlot
         isAffected = false;
     }
 
-    public InventorySlot(ItemStack go)
+    public InventorySlot(ItemStack stack)
     {
-        SetItem(go);
+        SetItem(stack);
     }
 
     /// <summary>
