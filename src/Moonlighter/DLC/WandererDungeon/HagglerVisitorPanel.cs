@@ -58,16 +58,16 @@ namespace Moonlighter.DLC.WandererDungeon
 			{
 				if (_interactiveDialog == null)
 				{
-					GameObject gameObject = base.transform.AddChild(this.prefab, true);
-					Transform transform = gameObject.transform;
-					RectTransform component = transform.GetChild(0).GetComponent<RectTransform>();
-					_interactiveDialog = gameObject.GetComponent<InteractiveDialog>();
+					GameObject dialogObject = base.transform.AddChild(this.prefab, true);
+					Transform dialogTransform = dialogObject.transform;
+					RectTransform firstChildRect = dialogTransform.GetChild(0).GetComponent<RectTransform>();
+					_interactiveDialog = dialogObject.GetComponent<InteractiveDialog>();
 					_interactiveDialog.GetRectTransform().anchorMin = Vector2.zero;
 					_interactiveDialog.GetRectTransform().anchorMax = Vector2.zero;
 					_interactiveDialog.GetRectTransform().pivot = Vector2.zero;
 					_interactiveDialog.GetRectTransform().anchoredPosition3D = new Vector3(378f, 200f, 0f);
-					transform.localScale = Vector3.one;
-					transform.SetAsLastSibling();
+					dialogTransform.localScale = Vector3.one;
+					dialogTransform.SetAsLastSibling();
 				}
 				return _interactiveDialog;
 			}
