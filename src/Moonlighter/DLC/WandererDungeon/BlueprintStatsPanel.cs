@@ -78,8 +78,8 @@ namespace Moonlighter.DLC.WandererDungeon
         {
             text.text = "0";
             // Each stat Text needs a child Image at index 0, which serves as the arrow hint.
-            var hintText = text.transform.GetChild(0).GetComponent<Image>();
-            hintText.gameObject.SetActive(false);
+            var hintArrow = text.transform.GetChild(0).GetComponent<Image>();
+            hintArrow.gameObject.SetActive(false);
         }
 
         private void ShowHintForStat(GameObject text, int oldStat, int newStat)
