@@ -321,7 +321,7 @@ public class ItemPriceManager : ScriptableObject , ISerializationCallbackReceive
             // A cool showcase raises the reported popularity by one level, capped at 3. The stored
             // value is not changed. Untracked items stay None, so the bonus never makes them
             // tracked.
-            return (ItemPriceInfo.Popularity)Mathf.Min(3, ((int)itemPriceInfo.popularity + 1));
+            return (ItemPriceInfo.Popularity)Mathf.Min((int)ItemPriceInfo.Popularity.Popular, ((int)itemPriceInfo.popularity + 1));
         }
         return itemPriceInfo.popularity;
     }
@@ -438,7 +438,7 @@ public class ItemPriceManager : ScriptableObject , ISerializationCallbackReceive
                         // not shown, but Low is the value this code moves items to and resets
                         // cycles for. Items with no tracked popularity are skipped above, so this
                         // cannot go below 1.
-                        priceInfo.popularity = (ItemPriceInfo.Popularity)Mathf.Max(1, (int)priceInfo.popularity - 1);
+                        priceInfo.popularity = (ItemPriceInfo.Popularity)Mathf.Max((int)ItemPriceInfo.Popularity.Low, (int)priceInfo.popularity - 1);
                     }
                     switch (priceInfo.popularity)
                     {
@@ -460,7 +460,7 @@ public class ItemPriceManager : ScriptableObject , ISerializationCallbackReceive
                         // If the upgrade reaches Popular, the countdown stays at 0 and is only
                         // reloaded once a sale downgrades the item.
                         bool wasPopular = priceInfo.popularity == ItemPriceInfo.Popularity.Popular;
-                        priceInfo.popularity = (ItemPriceInfo.Popularity)Mathf.Min(3, (int)priceInfo.popularity + 1);
+                        priceInfo.popularity = (ItemPriceInfo.Popularity)Mathf.Min((int)ItemPriceInfo.Popularity.Popular, (int)priceInfo.popularity + 1);
                         if (priceInfo.popularity == ItemPriceInfo.Popularity.Neutral)
                         {
                             priceInfo.cyclesToUpgradePopularity = cyclesNormalPopularity;
