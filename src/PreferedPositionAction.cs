@@ -25,8 +25,8 @@ public class PreferedPositionAction : InventorySlotAction
 			{
 				// Index 0-19 maps to a 5-wide grid of 4 rows, so this keeps rows 0 and 3, e.g.
 				// index 17 gives row 3.
-				int num = index / 5;
-				if (num == 0 || num == 3)
+				int row = index / 5;
+				if (row == 0 || row == 3)
 				{
 					return true;
 				}
@@ -34,8 +34,8 @@ public class PreferedPositionAction : InventorySlotAction
 			if ((affectedPositions & 2) > 0)
 			{
 				// Columns 0 and 4 are the grid edges, e.g. index 9 gives column 4.
-				int num2 = index % 5;
-				if (num2 == 0 || num2 == 4)
+				int column = index % 5;
+				if (column == 0 || column == 4)
 				{
 					return true;
 				}
