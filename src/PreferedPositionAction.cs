@@ -21,20 +21,20 @@ public class PreferedPositionAction : InventorySlotAction
 	{
 		if (base.CanPlaceItemAt(index) && affectedPositions > 0)
 		{
-			if ((affectedPositions & 1) > 0)
+			if ((affectedPositions & (int)Position.Vertical) > 0)
 			{
 				// Index 0-19 maps to a 5-wide grid of 4 rows, so this keeps rows 0 and 3, e.g.
 				// index 17 gives row 3.
-				int row = index / 5;
+				int row = index / BagColumns;
 				if (row == 0 || row == 3)
 				{
 					return true;
 				}
 			}
-			if ((affectedPositions & 2) > 0)
+			if ((affectedPositions & (int)Position.Horizontal) > 0)
 			{
 				// Columns 0 and 4 are the grid edges, e.g. index 9 gives column 4.
-				int column = index % 5;
+				int column = index % BagColumns;
 				if (column == 0 || column == 4)
 				{
 					return true;
@@ -68,7 +68,7 @@ public class PreferedPositionAction : InventorySlotAction
 		if (selectRandom)
 		{
 			// Random choice is only ever one flag, never both.
-			affectedPositions = (new List<int> { 1, 2 }).GetRandom();
+			affectedPositions = (new List<int> { (int)Position.Vertical, (int)Position.Horizontal }).GetRandom();
 		}
 		SetAffectedPositionSprite();
 	}
@@ -76,11 +76,11 @@ public class PreferedPositionAction : InventorySlotAction
 	private void SetAffectedPositionSprite()
 	{
 		// When both bits are set the Horizontal sprite wins, since it is assigned last.
-		if ((affectedPositions & 1) > 0)
+		if ((affectedPositions & (int)Position.Vertical) > 0)
 		{
 			GetComponent<Effect>().spriteEffect = spritesPositions[0];
 		}
-		if ((affectedPositions & 2) > 0)
+		if ((affectedPositions & (int)Position.Horizontal) > 0)
 		{
 			GetComponent<Effect>().spriteEffect = spritesPositions[1];
 		}
