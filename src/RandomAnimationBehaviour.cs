@@ -32,19 +32,19 @@ public class RandomAnimationBehaviour : MonoBehaviour
 
     private void ChangeStatic()
     {
-        int num = 0;
+        int totalWeight = 0;
         for (int i = 0; i < weight.Length; i++)
         {
-            num += weight[i];
+            totalWeight += weight[i];
         }
         // Upper bound is exclusive, so the roll is 0..total; a roll of 0 skips the loop and picks
         // Idle.
-        int num2 = Random.Range(0, num + 1);
+        int roll = Random.Range(0, totalWeight + 1);
         int choosenState = 0;
         // Subtracts weights until the roll is used up; the last index visited is the chosen state.
-        for (int j = 0; j < weight.Length && num2 > 0; j++)
+        for (int j = 0; j < weight.Length && roll > 0; j++)
         {
-            num2 -= weight[j];
+            roll -= weight[j];
             choosenState = j;
         }
         GoToState(choosenState);
