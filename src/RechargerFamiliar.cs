@@ -75,9 +75,7 @@ public class RechargerFamiliar : FamiliarBase
 
     private bool IsTransmutationAvailable()
     {
-        bool flag = CurrentDungeonRoom == null;
-        bool flag2 = !flag;
-        return flag2;
+        return CurrentDungeonRoom != null;
     }
 
     private List<DungeonRoomInfo.EnemySpawn> GetAllAvailableAndReachableCorpses()
