@@ -83,12 +83,12 @@ public class PostmanInteractable : MonoBehaviour, IActionable
 	{
 		HUDManager.Instance.HideAll();
 		HeroMerchant.Instance.heroMerchantController.canAttack = false;
-		Vector3 a = base.transform.position;
-		float num = a.x;
-		a = base.transform.position;
+		Vector3 postmanPosition = base.transform.position;
+		float postmanX = postmanPosition.x;
+		postmanPosition = base.transform.position;
 		// The hero is walked to a spot 30 units below the courier at 20 units per second; 60 units
 		// away takes 3 seconds.
-		Vector3 destination = new Vector3(num, a.y - 30f, 0f);
+		Vector3 destination = new Vector3(postmanX, postmanPosition.y - 30f, 0f);
 		float time = Vector3.Distance(HeroMerchant.Instance.transform.position, destination) / 20f;
 		HeroMerchant.Instance.heroMerchantController.MoveAutomaticallyToPoint(destination, time, true, false);
 		yield return new WaitForSeconds(time);
@@ -110,12 +110,12 @@ public class PostmanInteractable : MonoBehaviour, IActionable
 	private void GiveWillBackerWeapon()
 	{
 		HeroMerchantInventory heroMerchantInventory = HeroMerchant.Instance.heroMerchantInventory;
-		GameObject gameObject = GameObject.Find("@WorldCanvas");
+		GameObject worldCanvas = GameObject.Find("@WorldCanvas");
 		int currentGamePlusLevel = GameManager.Instance.GetCurrentGamePlusLevel();
 		ItemStack itemStack = ItemStack.Create(ItemDatabase.GetItemByName("Gold Bow", currentGamePlusLevel), 1);
-		if ((bool)gameObject)
+		if ((bool)worldCanvas)
 		{
-			itemStack.transform.SetParent(gameObject.transform);
+			itemStack.transform.SetParent(worldCanvas.transform);
 		}
 		itemStack.transform.position = new Vector3(base.transform.position.x + 30f, base.transform.position.y, 0f);
 		itemStack.Show();
