@@ -49,19 +49,19 @@ public class SendItemToShopAction : InventorySlotAction
 		Apply();
 	}
 
-	private void HeroMerchantInventory_OnItemRemovedFromInventory(ItemStack arg1, int arg2)
+	private void HeroMerchantInventory_OnItemRemovedFromInventory(ItemStack stack, int slotIndex)
 	{
 		// Only undoes when this effect's own slot is emptied while applied.
-		if (arg2 == _slotIndex && _applied)
+		if (slotIndex == _slotIndex && _applied)
 		{
 			Undo();
 			_applied = false;
 		}
 	}
 
-	private void HeroMerchantInventory_OnItemAddedToInventory(ItemStack arg1, int arg2)
+	private void HeroMerchantInventory_OnItemAddedToInventory(ItemStack stack, int slotIndex)
 	{
-		if (arg2 == _slotIndex)
+		if (slotIndex == _slotIndex)
 		{
 			Apply();
 		}
@@ -93,15 +93,15 @@ public class SendItemToShopAction : InventorySlotAction
 		for (int i = 0; i < affectedDirections.Count; i++)
 		{
 			InventorySlotAction.Direction direction = affectedDirections[i];
-			int num = _slotIndex + InventorySlotAction.GetIndexByDirection(direction);
+			int targetIndex = _slotIndex + InventorySlotAction.GetIndexByDirection(direction);
 			// Skips neighbours outside the 20 slots or across a row edge that the direction cannot
 			// reach.
-			if (num < 0 || num >= 20 || !InventorySlotAction.CanAffectSlotFrom(_slotIndex, direction))
+			if (targetIndex < 0 || targetIndex >= 20 || !InventorySlotAction.CanAffectSlotFrom(_slotIndex, direction))
 			{
 				continue;
 			}
 			HeroMerchantInventory heroMerchantInventory = HeroMerchant.Instance.heroMerchantInventory;
-			ItemStack item = heroMerchantInventory.GetItem(num);
+			ItemStack item = heroMerchantInventory.GetItem(targetIndex);
 			if (!item)
 			{
 				continue;
@@ -111,22 +111,22 @@ public class SendItemToShopAction : InventorySlotAction
 			{
 				return;
 			}
-			int num2 = 0;
+			int freeShopSlots = 0;
 			GameSlot currentGameSlot = GameManager.Instance.currentGameSlot;
 			// Counts empty shop chest entries, then subtracts items already waiting under
 			// RescuedItems, e.g. 3 empty minus 2 waiting leaves room for 1.
 			foreach (ChestSaveInfo shopChest in currentGameSlot.shopSaveInfo.shopChests)
 			{
-				foreach (ItemSaveInfo item2 in shopChest.items)
+				foreach (ItemSaveInfo savedItem in shopChest.items)
 				{
-					if (string.IsNullOrEmpty(item2.name))
+					if (string.IsNullOrEmpty(savedItem.name))
 					{
-						num2++;
+						freeShopSlots++;
 					}
 				}
 			}
-			num2 -= rescuedItemsParent.childCount;
-			if (num2 > 0)
+			freeShopSlots -= rescuedItemsParent.childCount;
+			if (freeShopSlots > 0)
 			{
 				item.transform.SetParent(rescuedItemsParent);
 				if ((bool)item.effect)
@@ -140,10 +140,10 @@ public class SendItemToShopAction : InventorySlotAction
 				// the current room instead.
 				item.Drop(base.transform.position + (Vector3)UnityEngine.Random.insideUnitCircle * 50f, 30f, DungeonManager.Instance.currentDungeonRoom.transform);
 			}
-			heroMerchantInventory.SetItem(null, num);
+			heroMerchantInventory.SetItem(null, targetIndex);
 			if (OnSendToShopActionApplied != null)
 			{
-				OnSendToShopActionApplied(num);
+				OnSendToShopActionApplied(targetIndex);
 			}
 			// The effect is consumed after its first successful send.
 			_item.effect.Destroy();
