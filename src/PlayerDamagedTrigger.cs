@@ -10,15 +10,15 @@ public class PlayerDamagedTrigger : EffectTrigger
 		_lastHealth = HeroMerchant.Instance.heroMerchantStats.currentHealth.Value;
 	}
 
-	private void CurrentHealth_OnStateUpdated(float obj)
+	private void CurrentHealth_OnStateUpdated(float health)
 	{
 		// Only a drop in health counts as damage; heals and equal updates just refresh the stored
 		// value.
-		if (obj < _lastHealth)
+		if (health < _lastHealth)
 		{
 			TriggerApply();
 		}
-		_lastHealth = obj;
+		_lastHealth = health;
 	}
 
 	public override void Disable()
