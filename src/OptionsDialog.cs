@@ -275,14 +275,14 @@ public class OptionsDialog : MonoBehaviour
         // default 1); a value outside 0 to 2 throws.
         float[] speeds = new float[] {12, 24, 50};
 
-        float upm = speeds[OptionsManager.Get("GAME", "TextSpeed", 1)];
+        float speed = speeds[OptionsManager.Get("GAME", "TextSpeed", 1)];
         // The buttons fade in as typing ends; e.g. 120 characters at speed 24 gives a 5 second
         // delay.
-        _showTweens.Add(_dialogButtonsCanvas.DOFade(1, 0.1f).SetDelay(text.Length / upm));
+        _showTweens.Add(_dialogButtonsCanvas.DOFade(1, 0.1f).SetDelay(text.Length / speed));
         
         _animating = true;
         
-        _showTweens.Add(_dialogText.DOText(text, upm, true).SetEase(Ease.Linear).SetSpeedBased().OnComplete(() =>
+        _showTweens.Add(_dialogText.DOText(text, speed, true).SetEase(Ease.Linear).SetSpeedBased().OnComplete(() =>
         {
             _waitingForInput = true;
             StopDialogInProgressSound();
