@@ -232,12 +232,12 @@ public class ShopHelperMind : CommonVisitorMind
                     point = _interestingPoints.GetRandom(x => !x.InUse && x != _lastTargetPoint);
 
                 _lastTargetPoint = point;
-                var forceVector = (Vector2)_lastTargetPoint.transform.position;
-                var direction = (Vector2)transform.position;
+                var pointPosition = (Vector2)_lastTargetPoint.transform.position;
+                var ownPosition = (Vector2)transform.position;
                 const float force = 20;
-                var target = (direction - forceVector);
-                var raiz = target.sqrMagnitude;
-                var r = new Vector2(forceVector.x + target.x / raiz + force, forceVector.y + target.y / raiz + force);
+                var offset = (ownPosition - pointPosition);
+                var sqrDistance = offset.sqrMagnitude;
+                var r = new Vector2(pointPosition.x + offset.x / sqrDistance + force, pointPosition.y + offset.y / sqrDistance + force);
 
                 m_OwnerBody.MoveTo(r);
             }
