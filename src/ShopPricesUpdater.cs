@@ -165,27 +165,27 @@ public class ShopPricesUpdater : MonoBehaviour {
 
         objectToAnimate.SetActive (true);
 
-        Sequence animptoObj = DOTween.Sequence ().SetId (_itemAnimationTweenId).SetUpdate (false).Pause ();
-        animptoObj.Insert (0, rectTransform.DOMoveX (to.x, duration, false).SetEase (Ease.Linear));
+        Sequence bubbleAnimation = DOTween.Sequence ().SetId (_itemAnimationTweenId).SetUpdate (false).Pause ();
+        bubbleAnimation.Insert (0, rectTransform.DOMoveX (to.x, duration, false).SetEase (Ease.Linear));
         // The arc: X moves linearly the whole time while Y rises to 50 units above the higher of
         // start and end during the first half, then falls to the target in the second half.
-        animptoObj.Insert (0, rectTransform.DOMoveY (Mathf.Max (to.y, from.y) + 50, duration * 0.5f, false).SetEase (Ease.OutQuad));
-        animptoObj.Insert (duration * 0.5f, rectTransform.DOMoveY (to.y, duration * 0.5f, false).SetEase (Ease.InQuad));
+        bubbleAnimation.Insert (0, rectTransform.DOMoveY (Mathf.Max (to.y, from.y) + 50, duration * 0.5f, false).SetEase (Ease.OutQuad));
+        bubbleAnimation.Insert (duration * 0.5f, rectTransform.DOMoveY (to.y, duration * 0.5f, false).SetEase (Ease.InQuad));
         // At 70% of the flight the notebook starts reacting, so the card appears roughly as the
         // bubble lands instead of after it vanishes.
-        animptoObj.InsertCallback (duration * 0.7f, () => {
+        bubbleAnimation.InsertCallback (duration * 0.7f, () => {
             ShowNotebookAnimation ();
         });
         // Returned to the pool 0.05s after the flight ends and removed from the tracking list
         // first, so ClearAll never returns the same bubble twice.
-        animptoObj.InsertCallback (duration + 0.05f, () => {
+        bubbleAnimation.InsertCallback (duration + 0.05f, () => {
             objectToAnimate.SetActive (false);
 
             spawnedBubbleObjectsList.Remove(objectToAnimate);
             ShopManager.Instance.poolManager.ReturnObject(objectToAnimate);
         });
 
-        return animptoObj;
+        return bubbleAnimation;
 
     }
 
