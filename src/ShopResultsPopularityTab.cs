@@ -69,13 +69,13 @@ public class ShopResultsPopularityTab : ShopResultsTab
 
                 go.transform.GetChild(0).GetComponent<Image>().overrideSprite = ItemDatabase.GetSprite(item);
 
-                Image arrept = go.transform.GetChild(1).GetComponent<Image>();
+                Image arrow = go.transform.GetChild(1).GetComponent<Image>();
 
-                arrept.overrideSprite = spriteDownArrow;
+                arrow.overrideSprite = spriteDownArrow;
                 // The same down-arrow sprite is used for both directions. A 180° turn makes it
                 // point up for rises.
-                arrept.rectTransform.localRotation = Quaternion.Euler(0, 0, 180);
-                arrept.color = colorAscend;
+                arrow.rectTransform.localRotation = Quaternion.Euler(0, 0, 180);
+                arrow.color = colorAscend;
             }
 
             currentHeight -= tabs[0].GetHeight();
@@ -96,11 +96,11 @@ public class ShopResultsPopularityTab : ShopResultsTab
 
                 go.transform.GetChild(0).GetComponent<Image>().overrideSprite = ItemDatabase.GetSprite(item);
 
-                Image arrept = go.transform.GetChild(1).GetComponent<Image>();
+                Image arrow = go.transform.GetChild(1).GetComponent<Image>();
 
-                arrept.overrideSprite = spriteDownArrow;
-                arrept.rectTransform.localRotation = Quaternion.Euler(0, 0, 180);
-                arrept.color = colorAscend;
+                arrow.overrideSprite = spriteDownArrow;
+                arrow.rectTransform.localRotation = Quaternion.Euler(0, 0, 180);
+                arrow.color = colorAscend;
 
             }
 
@@ -113,11 +113,11 @@ public class ShopResultsPopularityTab : ShopResultsTab
 
                 go.transform.GetChild(0).GetComponent<Image>().overrideSprite = ItemDatabase.GetSprite(item);
 
-                Image arrept = go.transform.GetChild(1).GetComponent<Image>();
+                Image arrow = go.transform.GetChild(1).GetComponent<Image>();
 
-                arrept.overrideSprite = spriteDownArrow;
+                arrow.overrideSprite = spriteDownArrow;
                 // Items that fell keep the arrow unrotated, pointing down.
-                arrept.color = colorDescend;
+                arrow.color = colorDescend;
             }
 
             currentHeight -= tabs[1].GetHeight();
@@ -138,10 +138,10 @@ public class ShopResultsPopularityTab : ShopResultsTab
 
                 go.transform.GetChild(0).GetComponent<Image>().overrideSprite = ItemDatabase.GetSprite(item);
 
-                Image arrept = go.transform.GetChild(1).GetComponent<Image>();
+                Image arrow = go.transform.GetChild(1).GetComponent<Image>();
 
-                arrept.overrideSprite = spriteDownArrow;
-                arrept.color = colorDescend;
+                arrow.overrideSprite = spriteDownArrow;
+                arrow.color = colorDescend;
             }
 
             currentHeight -= tabs[2].GetHeight();
