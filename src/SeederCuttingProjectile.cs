@@ -41,10 +41,10 @@ public class SeederCuttingProjectile : MonoBehaviour
     /// </summary>
     public static float Angle(Vector2 me, Vector2 other)
     {
-        float dot = Vector2.Angle(other, me);
+        float angle = Vector2.Angle(other, me);
         if (Vector3.Cross(other, me).z > 0)
-            dot = 360f - dot;
-        return dot;
+            angle = 360f - angle;
+        return angle;
     }
 
 
@@ -57,7 +57,7 @@ public class SeederCuttingProjectile : MonoBehaviour
         {
             if (projectileOwner)
             {
-                (projectileOwner.GetComponent<SeederCuttingBehaviour>() as SeederCuttingBehaviour).AttackHit(other.gameObject);
+                projectileOwner.GetComponent<SeederCuttingBehaviour>().AttackHit(other.gameObject);
             }
             projectileAnimator.SetTrigger("Crash");
             if(particles)
