@@ -147,7 +147,7 @@ public class NormalSlimeBehaviour : SlimeBossBehaviour
 				HeroMerchant.Instance.heroMerchantController.MoveAutomaticallyToPoint(new Vector2(this.willAbsorbedPoint.position.x, this.willAbsorbedPoint.position.y), 0f, false,
 					false);
 				HeroMerchantActions inputDevice = HeroMerchant.Instance.heroMerchantController.inputDevice;
-				HeroMerchantController.Direction isFacing = HeroMerchantController.Direction.Right;
+				HeroMerchantController.Direction facingDirection = HeroMerchantController.Direction.Right;
 				Vector2 direction = inputDevice.LeftStick.Value.normalized;
 				float absX = Mathf.Abs(direction.x);
 				float absY = Mathf.Abs(direction.y);
@@ -157,24 +157,24 @@ public class NormalSlimeBehaviour : SlimeBossBehaviour
 				{
 					if (direction.y > 0)
 					{
-						isFacing = HeroMerchantController.Direction.Back;
+						facingDirection = HeroMerchantController.Direction.Back;
 					}
 					else
 					{
-						isFacing = HeroMerchantController.Direction.Front;
+						facingDirection = HeroMerchantController.Direction.Front;
 					}
 				}
 				else
 				{
 					if (direction.x > 0)
 					{
-						isFacing = HeroMerchantController.Direction.Right;
+						facingDirection = HeroMerchantController.Direction.Right;
 					} else
 					{
-						isFacing = HeroMerchantController.Direction.Left;
+						facingDirection = HeroMerchantController.Direction.Left;
 					}
 				}
-				HeroMerchant.Instance.heroMerchantController.SetDirection(isFacing);
+				HeroMerchant.Instance.heroMerchantController.SetDirection(facingDirection);
                 if (!this.isReleasing)
                 {
                     // A sign change on either axis between frames counts as one shake; with the
@@ -380,8 +380,8 @@ public class NormalSlimeBehaviour : SlimeBossBehaviour
 	{
 		Vector3 point = Vector3.zero;
 		// Random.Range with ints gives a whole number 0..359, which Cos and Sin take as radians.
-		float randularDirection = Random.Range(0, 360);
-		point = new Vector3(Mathf.Cos(randularDirection), Mathf.Sin(randularDirection), 0) * radius;
+		float angle = Random.Range(0, 360);
+		point = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0) * radius;
 		return point;
 	}
 
