@@ -216,9 +216,9 @@ public class ShowcaseSlotGUI : InventorySlotGUI
 		// e.g. "<color=#32323244>00</color>120" becomes "00120" and parses to 120.
 		while (_labelString.Contains ("<"))
 		{
-			int firstNumber = _labelString.IndexOf ("<");
-			int lastNumber = _labelString.IndexOf (">") + 1;
-			_labelString = _labelString.Remove (firstNumber, lastNumber - firstNumber);
+			int tagStart = _labelString.IndexOf ("<");
+			int tagEnd = _labelString.IndexOf (">") + 1;
+			_labelString = _labelString.Remove (tagStart, tagEnd - tagStart);
 		}
 
 		return int.Parse (_labelString);
@@ -263,9 +263,9 @@ public class ShowcaseSlotGUI : InventorySlotGUI
 	private void AddMoney (int moneyToAdd)
 	{
 		int _currentMoney = ParseLabelNumber();
-		string _zeros = string.Join(string.Empty, buttonPrizeHandlers.ConvertAll<string> (x => "9").ToArray());
+		string _nines = string.Join(string.Empty, buttonPrizeHandlers.ConvertAll<string> (x => "9").ToArray());
 		// Upper bound is all nines over the digit count, e.g. 5 buttons allow at most 99999.
-		int _maxMoney = int.Parse(_zeros);
+		int _maxMoney = int.Parse(_nines);
 		
 		_currentMoney = Mathf.Clamp (_currentMoney + moneyToAdd, 0, _maxMoney);
 
@@ -273,13 +273,13 @@ public class ShowcaseSlotGUI : InventorySlotGUI
 
 	}
 
-	private void SubtractMoney (int moneyToAdd)
+	private void SubtractMoney (int moneyToSubtract)
 	{
 		int _currentMoney = ParseLabelNumber ();
-		string _zeros = string.Join(string.Empty, buttonPrizeHandlers.ConvertAll<string> (x => "9").ToArray());
-		int _maxMoney = int.Parse(_zeros);
+		string _nines = string.Join(string.Empty, buttonPrizeHandlers.ConvertAll<string> (x => "9").ToArray());
+		int _maxMoney = int.Parse(_nines);
 
-		_currentMoney = Mathf.Clamp (_currentMoney - moneyToAdd, 0, _maxMoney);
+		_currentMoney = Mathf.Clamp (_currentMoney - moneyToSubtract, 0, _maxMoney);
 
 
 		SetLabelNumber (_currentMoney, itemStack.Quantity);
