@@ -67,8 +67,7 @@ namespace SeasonalBehaviours
             // Reset first, so a failed lookup leaves Default rather than the previous scene's
             // season.
             currentSeason = Seasons.Default;
-            Seasons updatedSeason = GetCurrentSeason();
-            currentSeason = updatedSeason;
+            currentSeason = GetCurrentSeason();
             Debug.Log("SEASON IS: " + currentSeason);
              
         }
@@ -261,19 +260,19 @@ namespace SeasonalBehaviours
                         posibilities = birdSpawnInfo.entries.Length;
                     }
 
-                    int cont = UnityEngine.Random.Range(0, posibilities);
+                    int chosenIndex = UnityEngine.Random.Range(0, posibilities);
 
                     // Lowers the chosen entry's min, floored at 0. After re-sorting, another entry
                     // can move to the top.
-                    birdSpawnInfo.entries[cont].min = Mathf.Max(birdSpawnInfo.entries[cont].min - 1, 0);
+                    birdSpawnInfo.entries[chosenIndex].min = Mathf.Max(birdSpawnInfo.entries[chosenIndex].min - 1, 0);
 
-                    if(controllers[cont])
+                    if(controllers[chosenIndex])
                     {
-                        IBirdController birdController = AddBirdController(birdsToChange[j].birdBehaviour, birdSpawnInfo.entries[cont].controller);
+                        IBirdController birdController = AddBirdController(birdsToChange[j].birdBehaviour, birdSpawnInfo.entries[chosenIndex].controller);
 
                         if(birdController != null)
                         {
-                            birdsToChange[j].birdBehaviour.Init(controllers[cont], birdController);
+                            birdsToChange[j].birdBehaviour.Init(controllers[chosenIndex], birdController);
                         }
                     }
                     else
