@@ -114,8 +114,8 @@ public class PolyNavFamiliarMovement : MonoBehaviour, IFamiliarMovement
     public List<Vector2> GetValidDungeonRoomPositionsNearWill()
     {
         var result = new List<Vector2>();
-        var will = FamiliarBase.CurrentDungeonRoom.TranslatePositionToTile(HeroMerchant.Instance.transform.position);
-        var worldWillPosition = this.FamiliarBase.CurrentDungeonRoom.TranslateTileToPosition(will) + (Vector2)this.FamiliarBase.CurrentDungeonRoom.transform.position;
+        var willTile = FamiliarBase.CurrentDungeonRoom.TranslatePositionToTile(HeroMerchant.Instance.transform.position);
+        var worldWillPosition = this.FamiliarBase.CurrentDungeonRoom.TranslateTileToPosition(willTile) + (Vector2)this.FamiliarBase.CurrentDungeonRoom.transform.position;
         var tileSize = Constants.GetFloat("tileSize");
         var posibleDirs = new List<Vector2>
         {
@@ -137,7 +137,7 @@ public class PolyNavFamiliarMovement : MonoBehaviour, IFamiliarMovement
             }
         }
 
-        if (result.Count == 0 && this.FamiliarBase.CurrentDungeonRoom.IsWalkable(will))
+        if (result.Count == 0 && this.FamiliarBase.CurrentDungeonRoom.IsWalkable(willTile))
         {
             result.Add(worldWillPosition);
         }
