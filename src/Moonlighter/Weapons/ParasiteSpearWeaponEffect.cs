@@ -51,7 +51,7 @@ namespace Moonlighter.Weapons
         {
             if (weapon is TrickWeapon && weapon == trickWeapon)
             {
-                damageCall = DOVirtual.DelayedCall(0.12f, ApplyPercentualDamageToPlayerAndCreateSlam, false);
+                damageCall = DOVirtual.DelayedCall(0.12f, ApplyPercentualDamageToPlayerAndCreateGas, false);
             }
         }
 
@@ -62,7 +62,7 @@ namespace Moonlighter.Weapons
             base.Destroy();
         }
 
-        private void ApplyPercentualDamageToPlayerAndCreateSlam()
+        private void ApplyPercentualDamageToPlayerAndCreateGas()
         {
             // The int cast applies to max health before the percentage, so the cost can be
             // fractional: 55 max at 10 percent is 5.5.
