@@ -579,8 +579,7 @@ public class MoonlighterConsoleDebugPanel : MonoBehaviour
 
 	ItemMaster.Culture GetCultureByPage(int page)
 	{
-		var culture = (ItemMaster.Culture)Enum.Parse(typeof(ItemMaster.Culture), enemySpawnerTabNames[page]);
-		return culture;
+		return (ItemMaster.Culture)Enum.Parse(typeof(ItemMaster.Culture), enemySpawnerTabNames[page]);
 	}
 	
 	static int GetPageByCulture(ItemMaster.Culture culture)

@@ -140,9 +140,7 @@ public class MotherGolemFamiliar : FamiliarBase
 
     private Enemy GetRandomValidEnemy()
     {
-        Enemy enemy = GetRandomEnemyInRoom();
-
-        return enemy;
+        return GetRandomEnemyInRoom();
     }
     
     // called on event from animation on a middle frame

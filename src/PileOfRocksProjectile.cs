@@ -284,9 +284,7 @@ public class PileOfRocksProjectile : MonoBehaviour
     private Rect GetCurrentRoomBounds(){
         DungeonRoom room = DungeonManager.Instance.currentDungeonRoom;
         Vector3 roomPosition = room.transform.position;
-        Rect bounds = room.GetRoomBounds();
-
-        return bounds;
+        return room.GetRoomBounds();
     }
 
      IEnumerator FadeOutline()

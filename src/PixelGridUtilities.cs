@@ -149,9 +149,7 @@ public class PixelGridUtilities {
         }
 
         // Viewport (0,0) is the bottom-left of the view in world space.
-        var anchorPosition = camera.ViewportToWorldPoint(Vector3.zero);
-
-        return anchorPosition;
+        return camera.ViewportToWorldPoint(Vector3.zero);
     }
 
     #endregion

@@ -238,8 +238,7 @@ public class PostBossSpawnEnemyController : MonoBehaviour
 
 		string[] chestIDList = Constants.GetStringArray("ChestsIDs");
 		// ChestsIDs must line up with the probability table index for index.
-		string chestName = chestIDList[i];
-		return chestName;
+		return chestIDList[i];
 	}
 
 	#region Display Helpers

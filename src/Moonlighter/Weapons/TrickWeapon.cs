@@ -319,8 +319,7 @@ namespace Moonlighter.Weapons
 
         public GameObject CreateAndLaunchMainAttackProjectile()
         {
-            GameObject instantiatedProjectile = CreateAndLaunchProjectile(_attackArrowPrefab, 1f);
-            return instantiatedProjectile;
+            return CreateAndLaunchProjectile(_attackArrowPrefab, 1f);
         }
         public GameObject CreateAndLaunchSecondaryAttackProjectile()
         {
