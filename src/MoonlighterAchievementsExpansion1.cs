@@ -6,7 +6,6 @@ public class MoonlighterAchievementsExpansion1 : EvsaLin.Platforms.AchievementDa
 {
 	public MoonlighterAchievementsExpansion1()
 	{
-		MoonlighterAchievementsExpansion1 moonlighterAchievementsExpansion = this;
 		// Entries with an empty StatID and a requirement of 0 unlock directly; entries with a
 		// StatID unlock once that stat reaches StatRequirement, e.g. 5 defeats for each boss-count
 		// achievement.
@@ -159,6 +158,6 @@ public class MoonlighterAchievementsExpansion1 : EvsaLin.Platforms.AchievementDa
 		};
 		// The array replaces the inherited achievements field as a whole, so this list is the
 		// complete set this database holds.
-		moonlighterAchievementsExpansion.achievements = array;
+		achievements = array;
 	}
 }
