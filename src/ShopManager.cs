@@ -334,7 +334,7 @@ public class ShopManager : MonoBehaviour
                 }
                 else
                 {
-                    GameObject go = (GameObject)references.shopHelperStartPoint.AddChild(shopHelperPrefab);
+                    GameObject go = references.shopHelperStartPoint.AddChild(shopHelperPrefab);
                     go.SetActive(TimeManagerV2.Instance.CurrrentDayTime == DayTime.Morning || helperSoldAtLeastOneItem);
                     references.shopEntranceDoor.PlayShopDoorBell();
                 }
@@ -347,7 +347,7 @@ public class ShopManager : MonoBehaviour
         // Replaces any existing bed. The new one is loaded from "Shop/Bed_Lvl" plus the level.
         if (bed)
             Destroy(bed.gameObject);
-        bed = ((GameObject)references.bedSpawnPoint.AddChild(Resources.Load<GameObject>("Shop/Bed_Lvl" + level))).GetComponent<Bed>();
+        bed = references.bedSpawnPoint.AddChild(Resources.Load<GameObject>("Shop/Bed_Lvl" + level)).GetComponent<Bed>();
         bedAnimator = bed.GetComponent<Animator>();
         // Waking up only ends through OnAnimationFinished, so every new bed has to register this
         // callback.
@@ -362,7 +362,7 @@ public class ShopManager : MonoBehaviour
         Chest oldBedChest = bedChest;
         // Refreshes bedChestStartPoint from the current bed before the new chest is placed on it.
         UpdateBedSpawnPoints();
-        bedChest = ((GameObject)bedChestStartPoint.AddChild(Resources.Load<GameObject>("Shop/Bed_Chest_Lvl" + level))).GetComponent<Chest>();
+        bedChest = bedChestStartPoint.AddChild(Resources.Load<GameObject>("Shop/Bed_Chest_Lvl" + level)).GetComponent<Chest>();
         // The chest is parented next to the bed and not under the spawn point, so destroying the
         // bed later does not destroy the chest.
         bedChest.transform.parent = bed.transform.parent;
