@@ -58,7 +58,7 @@ public class PatrolGolemBehaviour : EnemyBehaviour {
 		// Boss rooms use the raw position; other rooms snap it to the centre of the current tile
 		// first.
 		var currentTile = enemy.enemyRoom is DungeonBossRoom ? (Vector2) transform.position :
-			(Vector2) enemy.enemyRoom.TranslateTileToPosition(enemy.enemyRoom.TranslatePositionToTile(transform.position)) + (Vector2) enemy.enemyRoom.transform
+			enemy.enemyRoom.TranslateTileToPosition(enemy.enemyRoom.TranslatePositionToTile(transform.position)) + (Vector2) enemy.enemyRoom.transform
 				.position;
 		Vector2 inspectedPosition = currentTile + posibleMoves[currentDirectionIndex] * tileSize;
 		var mask = 1 << LayerMask.NameToLayer("EnemyBoundary") | 1 << LayerMask.NameToLayer("SunkenObstacle") | 1 << LayerMask.NameToLayer("RisenObstacle") | 1 << LayerMask.NameToLayer("LevelBoundary");
