@@ -321,15 +321,15 @@ public class QuestPanel : Panel
         var gs = GameManager.Instance.currentGameSlot;
         // In New Game Plus the factor depends on whether the add-on was completed; otherwise it is
         // 1. The value is truncated to an int, e.g. 150 * 1.25 = 187.5 pays 187.
-        var isPostDLC = (gs.gameType == GameSlot.GameType.NewGamePlus && !gs.wasDlcCompleted);
-        var isDLC = (gs.gameType == GameSlot.GameType.NewGamePlus && gs.wasDlcCompleted);
+        var isPreDlcNG = (gs.gameType == GameSlot.GameType.NewGamePlus && !gs.wasDlcCompleted);
+        var isPostDlcNGP = (gs.gameType == GameSlot.GameType.NewGamePlus && gs.wasDlcCompleted);
 
-        if (isPostDLC)
+        if (isPreDlcNG)
         {
             gamePlusLutIncreaser = Constants.GetFloat("ngpItemsValueFactor");
         }
 
-        if (isDLC)
+        if (isPostDlcNGP)
         {
             gamePlusLutIncreaser = Constants.GetFloat("ngpPostDLCItemsValueFactor");
         }
@@ -442,15 +442,15 @@ public class QuestPanel : Panel
         var gamePlusLutIncreaser = 0.0f;
 
         var gs = GameManager.Instance.currentGameSlot;
-        var isPostDLC = (gs.gameType == GameSlot.GameType.NewGamePlus && !gs.wasDlcCompleted);
-        var isDLC = (gs.gameType == GameSlot.GameType.NewGamePlus && gs.wasDlcCompleted);
+        var isPreDlcNG = (gs.gameType == GameSlot.GameType.NewGamePlus && !gs.wasDlcCompleted);
+        var isPostDlcNGP = (gs.gameType == GameSlot.GameType.NewGamePlus && gs.wasDlcCompleted);
 
-        if (isPostDLC)
+        if (isPreDlcNG)
         {
             gamePlusLutIncreaser = Constants.GetFloat("ngpItemsValueFactor");
         }
 
-        if (isDLC)
+        if (isPostDlcNGP)
         {
             gamePlusLutIncreaser = Constants.GetFloat("ngpPostDLCItemsValueFactor");
         }
