@@ -146,8 +146,8 @@ public class RepairDroneBehaviour : EnemyBehaviour
     {
         if (wasHit)
         {
-            Vector2 playerVelocity = body.velocity;
-            if (playerVelocity.magnitude == 0)
+            Vector2 droneVelocity = body.velocity;
+            if (droneVelocity.magnitude == 0)
             {
                 Vector2 direction = Random.insideUnitCircle;
                 // When hit and stopped, pushes the drone straight away from the hero with speed
