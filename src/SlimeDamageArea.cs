@@ -110,6 +110,6 @@ public class SlimeDamageArea : SlimeArea
     
     void ApplyPlayerDamageEffect()
     {
-        MoonlighterEffect.Create(slimeDamageAreaInfo.damageEffectPrefab, HeroMerchant.Instance.gameObject, enemyStats as EnemyStats);
+        MoonlighterEffect.Create(slimeDamageAreaInfo.damageEffectPrefab, HeroMerchant.Instance.gameObject, enemyStats);
     }
 }
