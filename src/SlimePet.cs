@@ -40,18 +40,18 @@ public class SlimePet : EnemyBehaviour
 		int culturesDefeated = GameManager.Instance.currentGameSlot.culturesDefeated;
 		// Bit masks 8, 4 and 2 over culturesDefeated; the highest set bit checked first picks the
 		// upgrade, so slimeUpgrades needs at least five entries.
-		int num = (int)Mathf.Pow(2f, 3f);
-		int num2 = (int)Mathf.Pow(2f, 2f);
-		int num3 = (int)Mathf.Pow(2f, 1f);
-		if ((num & culturesDefeated) > 0)
+		int desertBit = (int)Mathf.Pow(2f, 3f);
+		int forestBit = (int)Mathf.Pow(2f, 2f);
+		int golemBit = (int)Mathf.Pow(2f, 1f);
+		if ((desertBit & culturesDefeated) > 0)
 		{
 			enemyAnimator.runtimeAnimatorController = slimeUpgrades[4];
 		}
-		else if ((num2 & culturesDefeated) > 0)
+		else if ((forestBit & culturesDefeated) > 0)
 		{
 			enemyAnimator.runtimeAnimatorController = slimeUpgrades[3];
 		}
-		else if ((num3 & culturesDefeated) > 0)
+		else if ((golemBit & culturesDefeated) > 0)
 		{
 			enemyAnimator.runtimeAnimatorController = slimeUpgrades[2];
 		}
@@ -66,11 +66,11 @@ public class SlimePet : EnemyBehaviour
 
 	public override void MoveEnemy()
 	{
-		float num = Vector2.Distance(base.transform.position, heroMerchantTransform.position);
+		float distanceToHero = Vector2.Distance(base.transform.position, heroMerchantTransform.position);
 		if (canMove)
 		{
 			// Beyond 100 units the slime wanders; within it, it heads straight for the hero.
-			if (num > distanceToPlayerToStartChasing)
+			if (distanceToHero > distanceToPlayerToStartChasing)
 			{
 				MoveRandomly();
 			}
