@@ -37,7 +37,7 @@ public class SlimeWaveController : MonoBehaviour
         DOTween.To(() => currentRadius, (value) => currentRadius = value, finalLenght - torusSize * 0.5f, waveTime)
             .SetUpdate(true).SetEase(Ease.Linear).OnUpdate(()=>
             {
-                List<Vector2> aux = new List<Vector2>();
+                List<Vector2> outerRing = new List<Vector2>();
                 List<Vector2> convex = new List<Vector2>();
 
                 float initialAngle = 0;
@@ -53,16 +53,16 @@ public class SlimeWaveController : MonoBehaviour
                     // so joining both closed loops forms one polygon with a hole-like slit and no
                     // self-crossing.
                     convex.Add(initialAngle.GetVectorFromAngle() * (currentRadius - torusSize * 0.5f));
-                    aux.Insert(0, initialAngle.GetVectorFromAngle() * (currentRadius + torusSize * 0.5f));
+                    outerRing.Insert(0, initialAngle.GetVectorFromAngle() * (currentRadius + torusSize * 0.5f));
                     initialAngle += deltaAngle;
                 }
                 
                 convex.Add(convex[0]);
-                aux.Add(aux[0]);
-                convex.AddRange(aux);
+                outerRing.Add(outerRing[0]);
+                convex.AddRange(outerRing);
                 waveCircle.points = convex.ToArray();
-                waveLine.positionCount = aux.Count;
-                waveLine.SetPositions(ToVector3Array(aux));
+                waveLine.positionCount = outerRing.Count;
+                waveLine.SetPositions(ToVector3Array(outerRing));
 
                 foreach (var item in waveEffects)
                 {
