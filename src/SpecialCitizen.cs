@@ -49,27 +49,27 @@ public class SpecialCitizen : Citizen, IActionable
 	private void SetAnimatorValues(bool moving, Vector2 dir)
 	{
 		Vector2 vector = new Vector2(Mathf.Abs(dir.x), Mathf.Abs(dir.y));
-		bool flag = false;
-		bool flag2 = false;
-		bool flag3 = false;
-		bool flag4 = false;
+		bool faceUp = false;
+		bool faceRight = false;
+		bool faceDown = false;
+		bool faceLeft = false;
 		// The dominant axis decides facing, so exactly one Face flag is set; a tie with equal
 		// magnitudes counts as vertical.
 		if (vector.x > vector.y)
 		{
-			flag4 = (dir.x < 0f);
-			flag2 = !flag4;
+			faceLeft = (dir.x < 0f);
+			faceRight = !faceLeft;
 		}
 		else
 		{
-			flag3 = (dir.y < 0f);
-			flag = !flag3;
+			faceDown = (dir.y < 0f);
+			faceUp = !faceDown;
 		}
 		citizenAnimator.SetBool("Moving", moving);
-		citizenAnimator.SetBool("FaceUp", flag);
-		citizenAnimator.SetBool("FaceDown", flag3);
-		citizenAnimator.SetBool("FaceLeft", flag4);
-		citizenAnimator.SetBool("FaceRight", flag2);
+		citizenAnimator.SetBool("FaceUp", faceUp);
+		citizenAnimator.SetBool("FaceDown", faceDown);
+		citizenAnimator.SetBool("FaceLeft", faceLeft);
+		citizenAnimator.SetBool("FaceRight", faceRight);
 	}
 
 	private void OnDrawGizmos()
@@ -88,18 +88,18 @@ public class SpecialCitizen : Citizen, IActionable
 		{
 			culture++;
 		}
-		string empty = string.Empty;
+		string sentenceSuffix = string.Empty;
 		// Sentence keys are one-based: sentenceCount 0 gives suffix "1".
-		int num = sentenceCount + 1;
-		empty = num.ToString();
-		string text = string.Empty;
+		int sentenceNumber = sentenceCount + 1;
+		sentenceSuffix = sentenceNumber.ToString();
+		string key = string.Empty;
 		if (culture <= ItemMaster.Culture.Tech)
 		{
-			string text2 = culture.ToString().ToUpper();
+			string cultureName = culture.ToString().ToUpper();
 			// Floor number is one-based and clamped so a negative stored level still gives FLOOR1;
 			// stored level 2 gives FLOOR3.
-			string text3 = $"FLOOR{Mathf.Max(currentGameSlot.maxDungeonLevelVisited[(int)culture], 0) + 1}";
-			text = $"CITIZENS/SPECIALCITIZEN_{text2}_{text3}_{localizationKey}_{empty}";
+			string floorName = $"FLOOR{Mathf.Max(currentGameSlot.maxDungeonLevelVisited[(int)culture], 0) + 1}";
+			key = $"CITIZENS/SPECIALCITIZEN_{cultureName}_{floorName}_{localizationKey}_{sentenceSuffix}";
 		}
 		else if (culture == ItemMaster.Culture.Wanderer)
 		{
@@ -107,22 +107,22 @@ public class SpecialCitizen : Citizen, IActionable
 			// is returned.
 			if (WandererDLCController.Instance != null && WandererDLCController.Instance.saveInfo.hasPlayedDLCIntro)
 			{
-				string text4 = culture.ToString().ToUpper();
-				string text5 = (currentGameSlot.maxDungeonLevelVisited[(int)culture] < 4) ? "FLOOR1_4" : "FLOOR5_10";
-				text = $"WANDERER_DLC/SPECIALCITIZEN_{text5}_{localizationKey}_{empty}";
+				string cultureName = culture.ToString().ToUpper();
+				string floorRange = (currentGameSlot.maxDungeonLevelVisited[(int)culture] < 4) ? "FLOOR1_4" : "FLOOR5_10";
+				key = $"WANDERER_DLC/SPECIALCITIZEN_{floorRange}_{localizationKey}_{sentenceSuffix}";
 			}
 			else
 			{
-				text = $"CITIZENS/SPECIALCITIZEN_END_{localizationKey}_{empty}";
+				key = $"CITIZENS/SPECIALCITIZEN_END_{localizationKey}_{sentenceSuffix}";
 			}
 		}
 		else
 		{
-			string arg = culture.ToString().ToUpper();
-			string arg2 = "BOSS_DEFEATED";
-			text = $"WANDERER_DLC/SPECIALCITIZEN_{arg2}_{localizationKey}_{empty}";
+			string cultureName = culture.ToString().ToUpper();
+			string stage = "BOSS_DEFEATED";
+			key = $"WANDERER_DLC/SPECIALCITIZEN_{stage}_{localizationKey}_{sentenceSuffix}";
 		}
-		Debug.Log(text);
-		return text;
+		Debug.Log(key);
+		return key;
 	}
 }
