@@ -29,11 +29,9 @@ public class SpecialCitizen : Citizen, IActionable
 
 	public override Vector3 GetRandomDirectionToWalk()
 	{
-		Vector3 a = base.transform.position;
 		// Target lies anywhere within movementRadius of the origin; with radius 100 a point can be
 		// up to 100 units from spawn in any direction.
-		a = originPos + (Vector3)(Random.insideUnitCircle * movementRadius);
-		return a;
+		return originPos + (Vector3)(Random.insideUnitCircle * movementRadius);
 	}
 
 	public void GoToPoint(Vector3 point)
