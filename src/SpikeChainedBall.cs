@@ -55,7 +55,7 @@ public class SpikeChainedBall : MonoBehaviour
     public void ThrowBall(Transform _target)
     {
         this.target = _target;
-        launchAngle = ((Vector2)Vector2.right).GetAngleFromVector((Vector2)target.position - (Vector2)start.position);
+        launchAngle = Vector2.right.GetAngleFromVector((Vector2)target.position - (Vector2)start.position);
 
         // Stretches chain tiling from 1 up to the value PlaceBallFromAngle uses at full reach, so
         // the texture does not jump when spinning starts.
