@@ -86,8 +86,8 @@ public class SpikeChainedArmour : EnemyBehaviour
             if(i != 0){
                 index --;
             }
-            Vector2 angle = directions[index];
-            Vector2 normal = Extensions.Normal(angle);
+            Vector2 segmentDirection = directions[index];
+            Vector2 normal = Extensions.Normal(segmentDirection);
             Vector2 normalNormalised = normal.normalized;
             Vector2 inverseNormalNormalised = new Vector2(- normalNormalised.x, - normalNormalised.y);
             //Draw Upside
