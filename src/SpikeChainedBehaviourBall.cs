@@ -39,8 +39,8 @@ public class SpikeChainedBehaviourBall : MonoBehaviour {
         Vector3 interimDestination = (willPos - mainEnemy.transform.position).normalized * maxBallDistance + transform.position;
 
         // Duration scales with distance so the ball travels at movementSpeed units per second.
-        float moveTo = (interimDestination - ownerPosition).magnitude / movementSpeed;
-        ballObj.transform.DOMove(interimDestination, moveTo).SetEase(Ease.Linear).SetDelay(timeUntilBallThrown).OnComplete(OnDestinationReached);
+        float travelTime = (interimDestination - ownerPosition).magnitude / movementSpeed;
+        ballObj.transform.DOMove(interimDestination, travelTime).SetEase(Ease.Linear).SetDelay(timeUntilBallThrown).OnComplete(OnDestinationReached);
     }
 
     public void OnDestinationReached()
@@ -51,23 +51,23 @@ public class SpikeChainedBehaviourBall : MonoBehaviour {
     public void StartRotation()
     {
         mainEnemy.ThrowBallComplete();
-        float moveTo = rotationSpeed * rotationDuration;
+        float totalRotation = rotationSpeed * rotationDuration;
         // Spin amount is three quarters of rotationSpeed times duration: 180 * 4 gives 720, so 540
         // degrees.
-        rotationTween = transform.DORotate(new Vector3(0, 0, moveTo / 4 * 3), rotationDuration, RotateMode.FastBeyond360).SetEase(Ease.InSine).OnComplete(PickUpBall).SetUpdate(false);
+        rotationTween = transform.DORotate(new Vector3(0, 0, totalRotation / 4 * 3), rotationDuration, RotateMode.FastBeyond360).SetEase(Ease.InSine).OnComplete(PickUpBall).SetUpdate(false);
     }
 
     private void PickUpBall()
     {
         // Return takes three times as long as a flight at movementSpeed over the current distance.
-        float moveTo = (ballObj.transform.localPosition.magnitude / movementSpeed * 3f);
-        float distanceToGo = rotationSpeed * moveTo;
+        float returnTime = (ballObj.transform.localPosition.magnitude / movementSpeed * 3f);
+        float distanceToGo = rotationSpeed * returnTime;
         // Adds the current angle so the reel-in keeps spinning forward from where the spin
         // stopped.
         distanceToGo += transform.rotation.eulerAngles.z;
 
-        rotationTween = transform.DORotate(new Vector3(0, 0, distanceToGo), moveTo, RotateMode.FastBeyond360).SetEase(Ease.OutSine).SetUpdate(false);
-        ballObj.transform.DOLocalMove(new Vector3(0, 0, 0), moveTo).SetEase(Ease.Linear).OnComplete(EndAttack);
+        rotationTween = transform.DORotate(new Vector3(0, 0, distanceToGo), returnTime, RotateMode.FastBeyond360).SetEase(Ease.OutSine).SetUpdate(false);
+        ballObj.transform.DOLocalMove(new Vector3(0, 0, 0), returnTime).SetEase(Ease.Linear).OnComplete(EndAttack);
     }
 
     public void EndAttack()
