@@ -255,8 +255,7 @@ public class SpikeChainFamiliar : FamiliarBase
     {
         // The delay lets the launch animation reach its throw frame before the ball starts
         // spinning.
-        WaitForSeconds time = new WaitForSeconds(waitTimeBall);
-        yield return time;
+        yield return new WaitForSeconds(waitTimeBall);
         ball.StartSpinning();
         StopCoroutine("WaitThrowBall");
     }
