@@ -356,9 +356,8 @@ public class SporeBushBehaviour : EnemyBehaviour
     {
         // Spreads the shot randomly across apertureRadius degrees centered on the aim, e.g.
         // aperture 30 gives -15 to +15 degrees around the hero direction, converted to radians.
-        float aux = (0.0174532925f * (Random.Range(0, apertureRadius) - apertureRadius/2f)) + (0.0174532925f * Angle(Vector2.right, direction)); // converting to radian.
-        Vector2 newDirec = new Vector2(Mathf.Cos(aux), Mathf.Sin(aux));
-        return newDirec;
+        float shotAngle = (0.0174532925f * (Random.Range(0, apertureRadius) - apertureRadius/2f)) + (0.0174532925f * Angle(Vector2.right, direction)); // converting to radian.
+        return new Vector2(Mathf.Cos(shotAngle), Mathf.Sin(shotAngle));
     }
 
     /// <summary>
@@ -366,10 +365,10 @@ public class SporeBushBehaviour : EnemyBehaviour
     /// </summary>
     public static float Angle(Vector2 me, Vector2 other)
     {
-        float dot = Vector2.Angle(other, me);
+        float angle = Vector2.Angle(other, me);
         if (Vector3.Cross(other, me).z > 0)
-            dot = 360f - dot;
-        return dot;
+            angle = 360f - angle;
+        return angle;
     }
 
     float AngleBetweenVector2(Vector2 vec1, Vector2 vec2)
