@@ -72,10 +72,10 @@ public class SporeBushProjectile : MonoBehaviour
     /// </summary>
     public static float Angle(Vector2 me, Vector2 other)
     {
-        float dot = Vector2.Angle(other, me);
+        float angle = Vector2.Angle(other, me);
         if (Vector3.Cross(other, me).z > 0)
-            dot = 360f - dot;
-        return dot;
+            angle = 360f - angle;
+        return angle;
     }
 
 
@@ -88,7 +88,7 @@ public class SporeBushProjectile : MonoBehaviour
         {
             if (projectileOwner)
             {
-                (projectileOwner.GetComponent<SporeBushBehaviour>() as SporeBushBehaviour).AttackHit(other.gameObject);
+                projectileOwner.GetComponent<SporeBushBehaviour>().AttackHit(other.gameObject);
             }
             projectileAnimator.SetTrigger("Crash");
             if(particles)
