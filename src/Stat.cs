@@ -117,11 +117,11 @@ public class Stat
 		}
 		set
 		{
-			float arg = _maxValue;
+			float oldValue = _maxValue;
 			_maxValue = value;
 			if (this.OnMaxValueStateUpdatedEvent != null)
 			{
-				this.OnMaxValueStateUpdatedEvent(arg, _maxValue);
+				this.OnMaxValueStateUpdatedEvent(oldValue, _maxValue);
 			}
 			// Clamp assumes min is not above max; if the maximum is set below the minimum,
 			// Mathf.Clamp returns the minimum.
