@@ -42,16 +42,16 @@ public class TangleBehaviour : EnemyBehaviour
 	{
 		if (this.targetPlayer)
 		{
-			Vector3 a = (Vector3)((Vector2)this.heroMerchantTransform.position + HeroMerchant.Instance.heroMerchantController.GetColliderOffsset());
-			float b = Extensions.DiamondDistance(a, base.transform.position);
+			Vector3 heroColliderCenter = (Vector3)((Vector2)this.heroMerchantTransform.position + HeroMerchant.Instance.heroMerchantController.GetColliderOffsset());
+			float distanceToHero = Extensions.DiamondDistance(heroColliderCenter, base.transform.position);
 			// Weaving stops within one and a half tiles of the hero, measured by diamond distance
 			// from the collider centre.
-			if (b > Constants.GetFloat("tileSize") * 1.5f)
+			if (distanceToHero > Constants.GetFloat("tileSize") * 1.5f)
 			{
-				Vector2 b2 = this.heroMerchantTransform.position - base.transform.position;
+				Vector2 toHero = this.heroMerchantTransform.position - base.transform.position;
 				// When the hero is mostly sideways, sway vertically; otherwise sway horizontally,
 				// so the sway never pushes along the approach.
-				if (Mathf.Abs(b2.x) > Mathf.Abs(b2.y))
+				if (Mathf.Abs(toHero.x) > Mathf.Abs(toHero.y))
 				{
 					this.amplitudeY = this.originalAmplitudeY;
 					this.amplitudeX = 0f;
@@ -62,17 +62,17 @@ public class TangleBehaviour : EnemyBehaviour
 					this.amplitudeX = this.originalAmplitudeX;
 				}
 				this.index += Time.deltaTime;
-				float num = this.amplitudeX * Mathf.Cos(this.omegaX * this.index);
-				float num2 = this.amplitudeY * Mathf.Cos(this.omegaY * this.index);
+				float swayX = this.amplitudeX * Mathf.Cos(this.omegaX * this.index);
+				float swayY = this.amplitudeY * Mathf.Cos(this.omegaY * this.index);
 				// Only boundaries and risen obstacles block the sway; sunken obstacles are
 				// ignored.
 				LayerMask layerMask = 1 << LayerMask.NameToLayer("LevelBoundary") | 1 << LayerMask.NameToLayer("EnemyBoundary") | 1 << LayerMask.NameToLayer("RisenObstacle");
-				RaycastHit2D raycastHit2D = Physics2D.Raycast(base.transform.position, new Vector2(num, num2), 30f, layerMask);
+				RaycastHit2D raycastHit2D = Physics2D.Raycast(base.transform.position, new Vector2(swayX, swayY), 30f, layerMask);
 				// Sway is added only when nothing lies within 30 units in the sway direction, so
 				// the inner scale factor is always 1.
 				if (raycastHit2D.collider == null)
 				{
-					this.enemy.navAgent.velocity += new Vector2(num, num2) * ((!(raycastHit2D.collider == null)) ? (Vector2.Distance(raycastHit2D.point, base.transform.position) / 30f) : 1f);
+					this.enemy.navAgent.velocity += new Vector2(swayX, swayY) * ((!(raycastHit2D.collider == null)) ? (Vector2.Distance(raycastHit2D.point, base.transform.position) / 30f) : 1f);
 				}
 			}
 		}
