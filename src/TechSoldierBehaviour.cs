@@ -333,12 +333,12 @@ public class TechSoldierBehaviour : EnemyBehaviour
 		}
 		if (predicate != null)
 		{
-			T[] array2 = Array.FindAll(array, predicate);
-			if (array2.Length == 0)
+			T[] matches = Array.FindAll(array, predicate);
+			if (matches.Length == 0)
 			{
 				return -1;
 			}
-			return Array.IndexOf(array, array2[UnityEngine.Random.Range(0, array2.Length)]);
+			return Array.IndexOf(array, matches[UnityEngine.Random.Range(0, matches.Length)]);
 		}
 		return UnityEngine.Random.Range(0, array.Length);
 	}
