@@ -101,77 +101,77 @@ public class TownBoardPanel : InventoryPanel
 	/// the base handling.
 	/// </summary>
 	public override bool OnXButtonPressed() {
-		bool enc = animator.GetBool("EnchantmentOpen");
-		if (enc) {
+		bool shopShowing = animator.GetBool("EnchantmentOpen");
+		if (shopShowing) {
 			shopPanel.DisableTooltip();
 		} else {
-			if (!enc) {
+			if (!shopShowing) {
 				staffPanel.DisableTooltip();
 			}
 		}
 		return base.OnXButtonPressed ();
 	}
 	public override bool OnLeftBumperButtonPressed() {
-		bool enc = animator.GetBool("EnchantmentOpen");
-		if (enc) {
+		bool shopShowing = animator.GetBool("EnchantmentOpen");
+		if (shopShowing) {
 			shopPanel.DisableTooltip();
 		} else {
-			if (!enc) {
+			if (!shopShowing) {
 				staffPanel.DisableTooltip();
 			}
 		}
 		return base.OnLeftBumperButtonPressed ();
 	}
 	public override bool OnRightBumperButtonPressed() {
-		bool enc = animator.GetBool("EnchantmentOpen");
-		if (enc) {
+		bool shopShowing = animator.GetBool("EnchantmentOpen");
+		if (shopShowing) {
 			shopPanel.DisableTooltip();
 		} else {
-			if (!enc) {
+			if (!shopShowing) {
 				staffPanel.DisableTooltip();
 			}
 		}
 		return base.OnRightBumperButtonPressed ();
 	}
 	public override bool OnStartButtonPressed() {
-		bool enc = animator.GetBool("EnchantmentOpen");
-		if (enc) {
+		bool shopShowing = animator.GetBool("EnchantmentOpen");
+		if (shopShowing) {
 			shopPanel.DisableTooltip();
 		} else {
-			if (!enc) {
+			if (!shopShowing) {
 				staffPanel.DisableTooltip();
 			}
 		}
 		return base.OnStartButtonPressed ();
 	}
 	protected override void OnInventorySlotDeselected(InventorySlotGUI obj) {
-		bool enc = animator.GetBool("EnchantmentOpen");
-		if (enc) {
+		bool shopShowing = animator.GetBool("EnchantmentOpen");
+		if (shopShowing) {
 			shopPanel.DisableTooltip();
 		} else {
-			if (!enc) {
+			if (!shopShowing) {
 				staffPanel.DisableTooltip();
 			}
 		}
 		base.OnInventorySlotDeselected (obj);
 	}
 	public override bool OnRightStickPressed(Vector2 lastValue) {
-		bool enc = animator.GetBool("EnchantmentOpen");
-		if (enc) {
+		bool shopShowing = animator.GetBool("EnchantmentOpen");
+		if (shopShowing) {
 			shopPanel.DisableTooltip();
 		} else {
-			if (!enc) {
+			if (!shopShowing) {
 				staffPanel.DisableTooltip();
 			}
 		}
 		return base.OnRightStickPressed (lastValue);
 	}
 	public override bool OnYButtonPressed() {
-		bool enc = animator.GetBool("EnchantmentOpen");
-		if (enc) {
+		bool shopShowing = animator.GetBool("EnchantmentOpen");
+		if (shopShowing) {
 			shopPanel.DisableTooltip();
 		} else {
-			if (!enc) {
+			if (!shopShowing) {
 				staffPanel.DisableTooltip();
 			}
 		}
@@ -179,11 +179,11 @@ public class TownBoardPanel : InventoryPanel
 	}
 
 	public override bool OnLeftStickMove(Vector2 direction) {
-		bool enc = animator.GetBool("EnchantmentOpen");
-		if (enc) {
+		bool shopShowing = animator.GetBool("EnchantmentOpen");
+		if (shopShowing) {
 			shopPanel.DisableTooltip();
 		} else {
-			if (!enc) {
+			if (!shopShowing) {
 				staffPanel.DisableTooltip();
 			}
 		}
@@ -191,11 +191,11 @@ public class TownBoardPanel : InventoryPanel
 	}
 
 	public override bool OnDPadChange(Vector2 lastValue) {
-		bool enc = animator.GetBool("EnchantmentOpen");
-		if (enc) {
+		bool shopShowing = animator.GetBool("EnchantmentOpen");
+		if (shopShowing) {
 			shopPanel.DisableTooltip();
 		} else {
-			if (!enc) {
+			if (!shopShowing) {
 				staffPanel.DisableTooltip();
 			}
 		}
