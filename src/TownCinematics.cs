@@ -147,35 +147,35 @@ public class TownCinematics : MonoBehaviour
     {
         GameSlot gameSlot = GameManager.Instance.currentGameSlot;
         // Bit 0 stands for enum value 0, the case handled as the post-tutorial visit.
-        var t = 1;
-        var g = gameSlot.culturesDefeated;
+        var postTutorialBit = 1;
+        var culturesDefeated = gameSlot.culturesDefeated;
         var golem = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Golem);
         var forest = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Forest);
         var desert = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Desert);
         var tech = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Tech);
         // Each defeated boss fires its own trigger, so any mix of bosses can already be shown on
         // the portal.
-        if ((g & golem) > 0)
+        if ((culturesDefeated & golem) > 0)
         {
             lastLevelDungeonDoor.portalAnimator.SetTrigger("GolemBossDefeated");
         }
-        if ((g & forest) > 0)
+        if ((culturesDefeated & forest) > 0)
         {
             lastLevelDungeonDoor.portalAnimator.SetTrigger("ForestBossDefeated");
         }
-        if ((g & desert) > 0)
+        if ((culturesDefeated & desert) > 0)
         {
             lastLevelDungeonDoor.portalAnimator.SetTrigger("DesertBossDefeated");
         }
-        if ((g & tech) > 0)
+        if ((culturesDefeated & tech) > 0)
         {
             lastLevelDungeonDoor.portalAnimator.SetTrigger("TechBossDefeated");
         }
-        g = gameSlot.culturesDefeated;
+        culturesDefeated = gameSlot.culturesDefeated;
         // The portal opens only when the mask equals exactly bit 0 plus the four boss bits. Any
         // other bit set in the mask keeps it closed.
-        float expectedCulturesAmount = t + golem + desert + forest + tech;
-        if (g == expectedCulturesAmount)
+        float expectedCulturesAmount = postTutorialBit + golem + desert + forest + tech;
+        if (culturesDefeated == expectedCulturesAmount)
         {
             lastLevelDungeonDoor.OpennedPortal();
             lastLevelDungeonDoor.GetComponent<ActionTrigger>().enabled = true;
@@ -271,11 +271,11 @@ public class TownCinematics : MonoBehaviour
     /// </summary>
     private void ContinueUnlockAnimationInDungeonEntrance()
     {
-        var t = 1;
-        var g = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Golem);
-        var f = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Forest);
-        var d = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Desert);
-        var x = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Tech);
+        var postTutorialBit = 1;
+        var golem = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Golem);
+        var forest = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Forest);
+        var desert = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Desert);
+        var tech = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Tech);
         HeroMerchantController controller = HeroMerchant.Instance.heroMerchantController;
         controller.SetDirection(HeroMerchantController.Direction.Back);
         controller.ForbidMovement();
@@ -285,7 +285,7 @@ public class TownCinematics : MonoBehaviour
         // Reads the stored mask, which does not yet hold the boss just beaten; that bit is added
         // in UnlockBossEndAnimation. Only when the mask already equals the full value does the
         // wait grow from 6 to 15 seconds.
-        if (GameManager.Instance.currentGameSlot.culturesDefeated == t + g + d + f + x)
+        if (GameManager.Instance.currentGameSlot.culturesDefeated == postTutorialBit + golem + desert + forest + tech)
         {
             delta = 15f;
         }
@@ -546,11 +546,11 @@ public class TownCinematics : MonoBehaviour
         var gameSlot = GameManager.Instance.currentGameSlot;
         if ((int)defeated != 0)
         {
-            var t = 1;
-            var c = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Golem);
-            var s = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Forest);
-            var p = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Desert);
-            var r = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Tech);
+            var postTutorialBit = 1;
+            var golem = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Golem);
+            var forest = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Forest);
+            var desert = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Desert);
+            var tech = (int)Mathf.Pow(2, (int)ItemMaster.Culture.Tech);
             switch (defeated)
             {
                 case ItemMaster.Culture.Golem:
@@ -569,7 +569,7 @@ public class TownCinematics : MonoBehaviour
             // Example: if the saved mask holds bit 0 and three boss bits, ORing the fourth boss
             // bit gives the full value and the portal opens.
             int result = gameSlot.culturesDefeated | (int)Mathf.Pow(2, (int)defeated);
-            if (result == t + c + p + s + r)
+            if (result == postTutorialBit + golem + desert + forest + tech)
             {
                 DOVirtual.DelayedCall(2f, () =>
                 {
