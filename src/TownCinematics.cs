@@ -703,11 +703,11 @@ public class TownCinematics : MonoBehaviour
                     });
                     // Sum of the two points; the halving below makes it their midpoint for the
                     // camera.
-                    Vector2 diff = ShopAnimationOuterPoint.position + ShopAnimationShopPoint.position;
+                    Vector2 pointSum = ShopAnimationOuterPoint.position + ShopAnimationShopPoint.position;
 
                     DOVirtual.DelayedCall(1.5f, () =>
                     {
-                        CameraManager.Instance.MoveCamera(diff * 0.5f, () =>
+                        CameraManager.Instance.MoveCamera(pointSum * 0.5f, () =>
                         {
                         CameraManager.Instance.SetTownArea();
                         CameraManager.Instance.SetFollowTarget(null);
@@ -746,11 +746,11 @@ public class TownCinematics : MonoBehaviour
                         worker.isActive = true;
                         OnWorkerInteract();
                     });
-                    Vector2 diff = ((Vector2)HeroMerchant.Instance.transform.position + (Vector2)ShopAnimationShopPoint.position);
+                    Vector2 pointSum = ((Vector2)HeroMerchant.Instance.transform.position + (Vector2)ShopAnimationShopPoint.position);
 
                     DOVirtual.DelayedCall(1.5f, () =>
                     {
-                        CameraManager.Instance.MoveCamera(diff * 0.5f, () =>                    
+                        CameraManager.Instance.MoveCamera(pointSum * 0.5f, () =>                    
                         {
                             CameraManager.Instance.SetTownArea();
                             CameraManager.Instance.SetFollowTarget(null);
