@@ -200,20 +200,20 @@ public class TreeItemSelector : MonoBehaviour
             SelectPage(0);
             if (_selectedPage != null)
             {
-                int v;
+                int slotIndex;
                 if (IsSpecialPage())
                 {
-                    v = -1;
+                    slotIndex = -1;
                 }
                 else if (_selectedPage.isWeaponFamily)
                 {
-                    v = 1;
+                    slotIndex = 1;
                 }
                 else
                 {
-                    v = 1;
+                    slotIndex = 1;
                 }
-                SelectSlot(v);
+                SelectSlot(slotIndex);
             }
         }
     }
@@ -270,10 +270,10 @@ public class TreeItemSelector : MonoBehaviour
 
     public void MovePageUp()
     {
-        int v = Mathf.Max(0, _selectedPageIndex - 1);
-        if (v != _selectedPageIndex)
+        int pageIndex = Mathf.Max(0, _selectedPageIndex - 1);
+        if (pageIndex != _selectedPageIndex)
         {
-            SelectPage(v);
+            SelectPage(pageIndex);
             if (IsSpecialPage())
             {
                 SelectSlot(-2);
@@ -289,10 +289,10 @@ public class TreeItemSelector : MonoBehaviour
 
     public void MovePageDown()
     {
-        int v = Mathf.Min(_selectedPageIndex + 1, _selectedTab.pages.Count - 1);
-        if (v != _selectedPageIndex)
+        int pageIndex = Mathf.Min(_selectedPageIndex + 1, _selectedTab.pages.Count - 1);
+        if (pageIndex != _selectedPageIndex)
         {
-            SelectPage(v);
+            SelectPage(pageIndex);
             if (IsSpecialPage())
             {
                 SelectSlot(-1);
@@ -317,21 +317,21 @@ public class TreeItemSelector : MonoBehaviour
         return items.Count == 5 || items.Count == 10;
     }
 
-    public void SelectSlot(int v)
+    public void SelectSlot(int slotIndex)
     {
         // Accepts only -1 and -2 as side slots. Clearing the selection first makes the EventSystem
         // raise a fresh select event.
-        if (v < 0 && v > -3)
+        if (slotIndex < 0 && slotIndex > -3)
         {
-            GameObject selected = v == -1 ? upNonFamilySlot.gameObject : downNonFamilySlot.gameObject;
+            GameObject selected = slotIndex == -1 ? upNonFamilySlot.gameObject : downNonFamilySlot.gameObject;
             DeselectSlot();
             EventSystem.current.SetSelectedGameObject(selected);
         }
 
-        if (v >= 0 && v < slots.Count)
+        if (slotIndex >= 0 && slotIndex < slots.Count)
         {
             DeselectSlot();
-            EventSystem.current.SetSelectedGameObject(slots[v].gameObject);
+            EventSystem.current.SetSelectedGameObject(slots[slotIndex].gameObject);
         }
     }
 
@@ -346,7 +346,7 @@ public class TreeItemSelector : MonoBehaviour
     /// </summary>
     private void SelectSlot(Vector2 dir)
     {
-        int v = -1;
+        int nextSlotIndex = -1;
         if (IsSpecialPage())
         {
             // A 5-item page has only the top row, so down does nothing.
@@ -441,20 +441,20 @@ public class TreeItemSelector : MonoBehaviour
         {
             if (dir.y > 0 || dir.x > 0)
             {
-                if (v == -1)
+                if (nextSlotIndex == -1)
                 {
-                    v = 1;
+                    nextSlotIndex = 1;
                 }
             }
 
-            if (dir.y < 0 && v == -1)
+            if (dir.y < 0 && nextSlotIndex == -1)
             {
-                v = 5;
+                nextSlotIndex = 5;
             }
 
-            if (dir.x < 0 && v == -1)
+            if (dir.x < 0 && nextSlotIndex == -1)
             {
-                v = 4;
+                nextSlotIndex = 4;
             }
         }
         else
@@ -463,23 +463,23 @@ public class TreeItemSelector : MonoBehaviour
             // slot goes to the lone slot 0.
             if (_selectedPage.isWeaponFamily && (_selectedSlotIndex == 1 || _selectedSlotIndex == 5) && dir.x < 0)
             {
-                v = 0;
+                nextSlotIndex = 0;
                 goto end;
             }
 
             if (_selectedPage.isWeaponFamily && (_selectedSlotIndex == 4 || _selectedSlotIndex == 8) && dir.x > 0)
             {
-                v = 0;
+                nextSlotIndex = 0;
                 goto end;
             }
 
             if (dir.y < 0)
             {
                 // Down from the top row moves four slots ahead. From the bottom row it turns the
-                // page instead and leaves v at -1.
+                // page instead and leaves nextSlotIndex at -1.
                 if (_selectedSlotIndex < 5)
                 {
-                    v = _selectedSlotIndex + 4;
+                    nextSlotIndex = _selectedSlotIndex + 4;
                 }
 
                 if (_selectedSlotIndex >= 5)
@@ -496,7 +496,7 @@ public class TreeItemSelector : MonoBehaviour
 
                 if (_selectedSlotIndex >= 5)
                 {
-                    v = _selectedSlotIndex - 4;
+                    nextSlotIndex = _selectedSlotIndex - 4;
                 }
             }
             else
@@ -509,18 +509,18 @@ public class TreeItemSelector : MonoBehaviour
                 {
                     // Left and right wrap within the current row, for example left from 1 goes to
                     // 4.
-                    v = _selectedSlotIndex == first ? last : _selectedSlotIndex - 1;
+                    nextSlotIndex = _selectedSlotIndex == first ? last : _selectedSlotIndex - 1;
                 }
 
                 if (dir.x > 0)
                 {
-                    v = _selectedSlotIndex == last ? first : _selectedSlotIndex + 1;
+                    nextSlotIndex = _selectedSlotIndex == last ? first : _selectedSlotIndex + 1;
                 }
             }
         }
-        end: if (v != -1)
+        end: if (nextSlotIndex != -1)
         {
-            SelectSlot(v);
+            SelectSlot(nextSlotIndex);
         }
     }
 
@@ -536,16 +536,16 @@ public class TreeItemSelector : MonoBehaviour
         }
         // Listeners get the item index, not the slot index. On non-family pages slot 1 holds item
         // 0. Special pages add no offset, so side slot -1 reports -1.
-        int n = _selectedPage.isWeaponFamily ? 0 : 1;
+        int itemIndexOffset = _selectedPage.isWeaponFamily ? 0 : 1;
         if (IsSpecialPage())
         {
-            n = 0;
+            itemIndexOffset = 0;
         }
 
 
         if (OnSelectedIndexChange != null)
         {
-            OnSelectedIndexChange(index - n);
+            OnSelectedIndexChange(index - itemIndexOffset);
         }
 
         if (OnSelectedItemChange != null)
@@ -568,7 +568,7 @@ public class TreeItemSelector : MonoBehaviour
         // Works on a copy so the side slots can be spliced in without changing the serialized slot
         // list.
         List<InventorySlotGUI> slots = this.slots.ToList();
-        bool f = ignoreFirstSlot;
+        bool skipFirstSlot = ignoreFirstSlot;
         for (int i = 1; i < slots.Count; i++)
         {
             slots[i].gameObject.SetActive(true);
@@ -587,7 +587,7 @@ public class TreeItemSelector : MonoBehaviour
             slots.RemoveAt(0);
             slots.Insert(0, upNonFamilySlot);
             slots.Insert(5, downNonFamilySlot);
-            f = false;
+            skipFirstSlot = false;
             // Empty entries are dropped, so the count may stop matching 5 or 10 after this.
             _items = _items.Where(x => x != null);
             if (_items.Count == 5)
@@ -607,13 +607,13 @@ public class TreeItemSelector : MonoBehaviour
         for (int i = 0; i < slots.Count; i++)
         {
             // On non-family pages slot 0 is left blank and item j fills slot j+1.
-            if (i == 0 && f)
+            if (i == 0 && skipFirstSlot)
             {
                 slots[i].SetItem(null, 0);
             }
             else
             {
-                int j = i - (f ? 1 : 0);
+                int j = i - (skipFirstSlot ? 1 : 0);
                 if (j >= _items.Count)
                 {
                     slots[i].SetItem(null, 0);
