@@ -31,8 +31,7 @@ public class TrickGasAreaEffect : MonoBehaviour
 
     private void Start()
     {
-        float lifetTimeFloat = lifeTime;
-        Invoke("StopAreaEffect", lifetTimeFloat);
+        Invoke("StopAreaEffect", lifeTime);
         Invoke("StartAreaEffect", startDamageTime);
         transform.parent = null;
     }
