@@ -29,7 +29,7 @@ public class TrickWeaponProjectile : HeroMerchantProjectile
         {
             if (_crashParticleSystem == null)
             {
-                GameObject crashParticleSystemObject = GameObject.Instantiate(crashParticles.gameObject, transform.parent) as GameObject;
+                GameObject crashParticleSystemObject = GameObject.Instantiate(crashParticles.gameObject, transform.parent);
                 _crashParticleSystem = crashParticleSystemObject.GetComponent<ParticleSystem>();
             }
             return _crashParticleSystem;
