@@ -62,7 +62,7 @@ public class TutorialBrokenGolemTurretBehaviour : EnemyBehaviour
 
         for (int i = 0; i < checkDirections.Count; i++)
         {
-            RaycastHit2D hit = (RaycastHit2D) Physics2D.Raycast(transform.position, checkDirections[raycastIndex],
+            RaycastHit2D hit = Physics2D.Raycast(transform.position, checkDirections[raycastIndex],
                                    Constants.GetFloat("tileSize") * 3, levelRisenObstacleLayerMask);
             if (hit.collider == null)
             {
