@@ -158,8 +158,8 @@ public class UnlockUtilityCampGenerator : MonoBehaviour {
                     if (!_isEmblem)
                         unlockedUtility.GetComponent<CanvasGroup>().alpha = 1;
 
-                    Color orangeColor = Constants.GetColor("greenMoonlighter");
-                    TutorialUtils.HighlightImage(unlockedUtility.imageUtility, Color.white, orangeColor, 3).SetDelay(2.5f);
+                    Color greenColor = Constants.GetColor("greenMoonlighter");
+                    TutorialUtils.HighlightImage(unlockedUtility.imageUtility, Color.white, greenColor, 3).SetDelay(2.5f);
                     // Both this call and the highlight carry a 2.5s delay, so input comes back
                     // about 5.5s after the inventory opens, once the 3s highlight has run.
                     DOVirtual.DelayedCall(3, () => {
