@@ -123,58 +123,58 @@ public class UpgradeDetailsPanel : MonoBehaviour {
 
         // Rows are matched by exact GameObject name, and children with other names are ignored.
         // Every row used later must exist under these names.
-        foreach (Transform garment in oldStatGrid) {
-            if (garment.name == "Health") {
-                _OldHealth = new StatReferences(garment);
+        foreach (Transform statRow in oldStatGrid) {
+            if (statRow.name == "Health") {
+                _OldHealth = new StatReferences(statRow);
                 continue;
             }
 
-            if (garment.name == "Strength") {
-                _OldStrength = new StatReferences(garment);
+            if (statRow.name == "Strength") {
+                _OldStrength = new StatReferences(statRow);
                 continue;
             }
 
-            if (garment.name == "Armor") {
-                _OldArmor = new StatReferences(garment);
+            if (statRow.name == "Armor") {
+                _OldArmor = new StatReferences(statRow);
                 continue;
             }
 
-            if (garment.name == "Speed") {
-                _OldSpeed = new StatReferences(garment);
+            if (statRow.name == "Speed") {
+                _OldSpeed = new StatReferences(statRow);
                 continue;
             }
 
-            if (garment.name == "Int") {
-                _OldInt = new StatReferences(garment);
+            if (statRow.name == "Int") {
+                _OldInt = new StatReferences(statRow);
                 continue;
             }
 
             continue;
         }
 
-        foreach (Transform garment in newStatGrid) {
-            if (garment.name == "Health") {
-                _NewHealth = new StatReferences(garment);
+        foreach (Transform statRow in newStatGrid) {
+            if (statRow.name == "Health") {
+                _NewHealth = new StatReferences(statRow);
                 continue;
             }
 
-            if (garment.name == "Strength") {
-                _NewStrength = new StatReferences(garment);
+            if (statRow.name == "Strength") {
+                _NewStrength = new StatReferences(statRow);
                 continue;
             }
 
-            if (garment.name == "Armor") {
-                _NewArmor = new StatReferences(garment);
+            if (statRow.name == "Armor") {
+                _NewArmor = new StatReferences(statRow);
                 continue;
             }
 
-            if (garment.name == "Speed") {
-                _NewSpeed = new StatReferences(garment);
+            if (statRow.name == "Speed") {
+                _NewSpeed = new StatReferences(statRow);
                 continue;
             }
 
-            if (garment.name == "Int") {
-                _NewInt = new StatReferences(garment);
+            if (statRow.name == "Int") {
+                _NewInt = new StatReferences(statRow);
                 continue;
             }
 
@@ -471,7 +471,7 @@ public class UpgradeDetailsPanel : MonoBehaviour {
         EquipmentItemMaster oldEMaster = null;
 
         StatsModificator oldValue = null;
-        float tempValue = 0;
+        float oldStatValue = 0;
 
         ResetDetails();
 
@@ -502,14 +502,14 @@ public class UpgradeDetailsPanel : MonoBehaviour {
                 oldEMaster = item as EquipmentItemMaster;
                 oldValue = oldEMaster.stats;
 
-                tempValue = oldValue.armor;
-                SetStatLabelValue(_OldArmor, tempValue);
-                tempValue = oldValue.health;
-                SetStatLabelValue(_OldHealth, tempValue);
-                tempValue = oldValue.speed;
-                SetStatLabelValue(_OldSpeed, tempValue);
-                tempValue = oldValue.strength;
-                SetStatLabelValue(_OldStrength, tempValue);
+                oldStatValue = oldValue.armor;
+                SetStatLabelValue(_OldArmor, oldStatValue);
+                oldStatValue = oldValue.health;
+                SetStatLabelValue(_OldHealth, oldStatValue);
+                oldStatValue = oldValue.speed;
+                SetStatLabelValue(_OldSpeed, oldStatValue);
+                oldStatValue = oldValue.strength;
+                SetStatLabelValue(_OldStrength, oldStatValue);
                 if (item is WeaponEquipmentMaster)
                 {
                     string combatEffectName = (item as WeaponEquipmentMaster).combatEffect;
@@ -528,8 +528,8 @@ public class UpgradeDetailsPanel : MonoBehaviour {
                     _OldStrength.combatEffect.gameObject.SetActive(false);
                 }
 
-                tempValue = oldValue.intelligence;
-                SetStatLabelValue(_OldInt, tempValue);
+                oldStatValue = oldValue.intelligence;
+                SetStatLabelValue(_OldInt, oldStatValue);
             }
         }
         else
@@ -551,14 +551,14 @@ public class UpgradeDetailsPanel : MonoBehaviour {
             var newValue = ((craftedItem) as EquipmentItemMaster).stats;
             // With no current item, or one without equipment stats, the baseline is 0, so every
             // stat of the crafted item reads as a change.
-            tempValue = oldValue == null ? 0 : oldValue.armor;
-            SetStatLabelValue(_NewArmor, tempValue, newValue.armor);
-            tempValue = oldValue == null ? 0 : oldValue.health;
-            SetStatLabelValue(_NewHealth, tempValue, newValue.health);
-            tempValue = oldValue == null ? 0 : oldValue.speed;
-            SetStatLabelValue(_NewSpeed, tempValue, newValue.speed);
-            tempValue = oldValue == null ? 0 : oldValue.strength;
-            SetStatLabelValue(_NewStrength, tempValue, newValue.strength);
+            oldStatValue = oldValue == null ? 0 : oldValue.armor;
+            SetStatLabelValue(_NewArmor, oldStatValue, newValue.armor);
+            oldStatValue = oldValue == null ? 0 : oldValue.health;
+            SetStatLabelValue(_NewHealth, oldStatValue, newValue.health);
+            oldStatValue = oldValue == null ? 0 : oldValue.speed;
+            SetStatLabelValue(_NewSpeed, oldStatValue, newValue.speed);
+            oldStatValue = oldValue == null ? 0 : oldValue.strength;
+            SetStatLabelValue(_NewStrength, oldStatValue, newValue.strength);
 
             if (craftedItem is WeaponEquipmentMaster)
             {
@@ -579,8 +579,8 @@ public class UpgradeDetailsPanel : MonoBehaviour {
                 _NewStrength.combatEffect.gameObject.SetActive(false);
             }
 
-            tempValue = oldValue == null ? 0 : oldValue.intelligence;
-            SetStatLabelValue(_NewInt, tempValue, newValue.intelligence);
+            oldStatValue = oldValue == null ? 0 : oldValue.intelligence;
+            SetStatLabelValue(_NewInt, oldStatValue, newValue.intelligence);
 
             // Ingredients
 
@@ -599,9 +599,9 @@ public class UpgradeDetailsPanel : MonoBehaviour {
                     slot.ingredient = ingredients[i];
                     slot.discovered = discovered;
 
-                    Color tmpColor = !discovered ? Color.black : Color.white;
-                    tmpColor.a = !discovered ? 0.2f : 1f;
-                    slot.RequiredItemImage.color = tmpColor;
+                    Color color = !discovered ? Color.black : Color.white;
+                    color.a = !discovered ? 0.2f : 1f;
+                    slot.RequiredItemImage.color = color;
                     slot.RequiredItemImage.sprite = ItemDatabase.GetSprite(ingredients[i].GetRequiredItem());
                     slot.RequiredQuantity.text = ingredients[i].quantity.ToString();
                     var ownedQuantity = ingredients[i].GetIngredientCount();
