@@ -37,7 +37,7 @@ public class VineTangleBehaviour : MonoBehaviour
     private Vector3 finalEndContolPos;
     private Vector3 finalBeginControlPos;
 
-    private Color auxColor;
+    private Color tintColor;
     private List<Tween> mTweens;
     private Coroutine myLife;
     private int distanceToAppearInHeroPosition = 5;
@@ -61,7 +61,7 @@ public class VineTangleBehaviour : MonoBehaviour
         venomous = false;
         myLife = null;
         renderer.material.SetColor("_Color", venomousTintFirstPhase);
-        auxColor = venomousTintFirstPhase;
+        tintColor = venomousTintFirstPhase;
     }
 
     public IEnumerator ChooseDirectionToGrow()
@@ -198,16 +198,16 @@ public class VineTangleBehaviour : MonoBehaviour
 
     /// <summary>
     /// Pushes the tweened colour into the material every frame, because DOTween only changes the
-    /// auxColor field.
+    /// tintColor field.
     /// </summary>
     IEnumerator UpdateVineColorProgressively()
     {
-        DOTween.To(() => auxColor, x => auxColor = x, venomousTintSecondPhase, 0.15f)
+        DOTween.To(() => tintColor, x => tintColor = x, venomousTintSecondPhase, 0.15f)
             .OnComplete(StopColorChangeCoroutine);
         while (true)
         {
             yield return null;
-            renderer.material.SetColor("_Color", auxColor);
+            renderer.material.SetColor("_Color", tintColor);
         }
     }
     private void StopColorChangeCoroutine()
