@@ -199,17 +199,17 @@ public class VisitorGenerator : MonoBehaviour
     {
         var defaultSpawner = _weigthtedVisitorSpawners.Find(x => x.id == "DEFAULT");
         var visitors = defaultSpawner.visitorGeneration;
-        var thiefProbPerShopMax = Constants.GetFloatArray("minRichProbPerShop");
+        var minRichProbPerShop = Constants.GetFloatArray("minRichProbPerShop");
         // This floor is the per-level minimum plus the "luxury" stat; high-budget weights drop by
         // the decrement but never go below it.
-        var thiefProbMax = thiefProbPerShopMax[_shopLevel < thiefProbPerShopMax.Length ? _shopLevel : thiefProbPerShopMax.Length - 1] + ShopManager.Instance.shopStats["luxury"];
+        var minRichWeight = minRichProbPerShop[_shopLevel < minRichProbPerShop.Length ? _shopLevel : minRichProbPerShop.Length - 1] + ShopManager.Instance.shopStats["luxury"];
         var dec = Constants.GetFloat("richProbDecrement");
 
         for (var i = 0; i < visitors.Count; i++)
         {
             if (visitors[i].agent.GetComponent<VisitorMind>().hasHighBudget)
             {
-                visitors[i].weight = Mathf.Max(visitors[i].weight - dec, thiefProbMax);
+                visitors[i].weight = Mathf.Max(visitors[i].weight - dec, minRichWeight);
             }
         }
 
