@@ -973,20 +973,20 @@ public class VisitorMind : CommonVisitorMind
                 else if (_endedBubbleAnimations.Count > 0)
                 {
                     Debug.LogFormat("VisitorMind.ShowcaseValidatingState - !pickItem animation = {0}", _endedBubbleAnimations.Peek());
-                    BubbleAnimation animation0 = _endedBubbleAnimations.Pop();
-                    if (animation0 == BubbleAnimation.TalkTooExpensive)
+                    BubbleAnimation endedAnimation = _endedBubbleAnimations.Pop();
+                    if (endedAnimation == BubbleAnimation.TalkTooExpensive)
                     {
                         // The slot is remembered with its current price so IsShowcaseInteresting
                         // can bring it back after a price change.
                         _rejectedShowcasePoints.Add(new RejectedShowcaseSlot(_showcaseSelected));
                         ChangeToVisiting();
                     }
-                    else if (animation0 == BubbleAnimation.TalkAngry)
+                    else if (endedAnimation == BubbleAnimation.TalkAngry)
                     {
                         ChangeToVisiting();
                         _visitorAnimations.PlayBubbleAnimation(BubbleAnimation.Disable, ItemPriceInfo.Popularity.None);
                     }
-                    else if (animation0 == BubbleAnimation.Disable)
+                    else if (endedAnimation == BubbleAnimation.Disable)
                     {
                         ChangeToVisiting();
                     }
@@ -995,10 +995,10 @@ public class VisitorMind : CommonVisitorMind
             else if (_endedBubbleAnimations.Count > 0)
             {
                 Debug.LogFormat("VisitorMind.ShowcaseValidatingState - pickItem animation = {0}", _endedBubbleAnimations.Peek());
-                BubbleAnimation animation1 = _endedBubbleAnimations.Pop();
+                BubbleAnimation endedAnimation = _endedBubbleAnimations.Pop();
                 // Only the talk bubble for a pickable verdict advances to Pick. Any other ended
                 // animation is discarded and the next one is awaited.
-                if (animation1 == BubbleAnimation.TalkCheap || animation1 == BubbleAnimation.TalkExpensive || animation1 == BubbleAnimation.TalkTooCheap)
+                if (endedAnimation == BubbleAnimation.TalkCheap || endedAnimation == BubbleAnimation.TalkExpensive || endedAnimation == BubbleAnimation.TalkTooCheap)
                 {
                     _showcaseState = ShowcaseState.Pick;
                     _showcasePriceChanged = false;
@@ -1241,18 +1241,18 @@ public class VisitorMind : CommonVisitorMind
                 }
                 else if (_endedBubbleAnimations.Count > 0)
                 {
-                    BubbleAnimation animation0 = _endedBubbleAnimations.Pop();
-                    if (animation0 == BubbleAnimation.TalkTooExpensive)
+                    BubbleAnimation endedAnimation = _endedBubbleAnimations.Pop();
+                    if (endedAnimation == BubbleAnimation.TalkTooExpensive)
                     {
                         _rejectedShowcasePoints.Add(new RejectedShowcaseSlot(_showcaseSelected));
                         ChangeToVisiting();
                     }
-                    else if (animation0 == BubbleAnimation.TalkAngry)
+                    else if (endedAnimation == BubbleAnimation.TalkAngry)
                     {
                         ChangeToVisiting();
                         _visitorAnimations.PlayBubbleAnimation(BubbleAnimation.Disable, ItemPriceInfo.Popularity.None);
                     }
-                    else if (animation0 == BubbleAnimation.Disable)
+                    else if (endedAnimation == BubbleAnimation.Disable)
                     {
                         ChangeToVisiting();
                     }
@@ -1498,8 +1498,8 @@ public class VisitorMind : CommonVisitorMind
 
     protected override bool IsShowcaseInteresting(ShowcaseSlot slot)
     {
-        bool flag = base.IsShowcaseInteresting(slot);
-        if (!flag)
+        bool passesBaseCheck = base.IsShowcaseInteresting(slot);
+        if (!passesBaseCheck)
         {
             return false;
         }
@@ -1554,11 +1554,11 @@ public class VisitorMind : CommonVisitorMind
     /// </summary>
     public static bool IsAnyoneBuying()
     {
-        VisitorMind[] array = Resources.FindObjectsOfTypeAll<VisitorMind>();
-        for (int i = 0; i < array.Length; i++)
+        VisitorMind[] minds = Resources.FindObjectsOfTypeAll<VisitorMind>();
+        for (int i = 0; i < minds.Length; i++)
         {
             // A shocked visitor whose saved state was one of these is not counted while shocked.
-            if ((array[i]._state == State.Showcase && array[i]._showcaseState != ShowcaseState.Approaching) || array[i]._state == State.Paying)
+            if ((minds[i]._state == State.Showcase && minds[i]._showcaseState != ShowcaseState.Approaching) || minds[i]._state == State.Paying)
             {
                 return true;
             }
