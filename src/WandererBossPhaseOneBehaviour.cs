@@ -344,8 +344,7 @@ public class WandererBossPhaseOneBehaviour : BossBehaviour
         float step = 360 / numberOfProjectiles;
         for (int i = 0; i < numberOfProjectiles; i++)
         {
-            var go = DungeonManager.Instance.poolManager.GetObject(spawnedPooledName);
-            var clone = go;
+            var clone = DungeonManager.Instance.poolManager.GetObject(spawnedPooledName);
             clone.transform.position = GetProyectileSpawnPosition();
             clone.transform.rotation = Quaternion.identity;
             clone.transform.parent = DungeonManager.Instance.currentDungeonRoom.transform;
@@ -636,8 +635,7 @@ public class WandererBossPhaseOneBehaviour : BossBehaviour
     {
         var room = DungeonManager.Instance.currentDungeonRoom;
         var pos = room.transform.position;
-        var bounds = room.GetRoomBounds();
-        return bounds;
+        return room.GetRoomBounds();
     }
 
     #endregion
