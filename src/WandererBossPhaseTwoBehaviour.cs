@@ -546,7 +546,7 @@ public class WandererBossPhaseTwoBehaviour : BossBehaviour
 
   private Vector2 GetTeleportPosition()
   {
-    Vector2 newTargetTransform = Vector2.zero;
+    Vector2 newTargetPosition = Vector2.zero;
 
     if (enemyAnimator.GetBool("Teleport"))
     {
@@ -557,7 +557,7 @@ public class WandererBossPhaseTwoBehaviour : BossBehaviour
       // earlier ones pick a random distance between the two limits, in tiles.
       float distance = teleportsDone < teleportRepetitions ? UnityEngine.Random.Range(minDistanceFromWill * tileSize, maxDistanceFromWill * tileSize) : minDistanceFromWill * tileSize;
 
-      newTargetTransform = (Vector2) heroMerchantTransform.position + newPositionNormalized * distance;
+      newTargetPosition = (Vector2) heroMerchantTransform.position + newPositionNormalized * distance;
     }
     else
     {
@@ -576,14 +576,14 @@ public class WandererBossPhaseTwoBehaviour : BossBehaviour
 
       SetEyeRotation(horizontal, bottomOrLeft);
 
-      newTargetTransform = new Vector2(teleportToX, teleportToY);
+      newTargetPosition = new Vector2(teleportToX, teleportToY);
     }
 
     // x is kept xBoundOffset of the room width in from both sides. y keeps the yBoundOffset margin
     // only at the bottom and may reach the top edge itself.
-    float x = Mathf.Clamp(newTargetTransform.x, bounds.position.x + bounds.width * xBoundOffset,
+    float x = Mathf.Clamp(newTargetPosition.x, bounds.position.x + bounds.width * xBoundOffset,
       bounds.width + bounds.position.x - bounds.width * xBoundOffset);
-    float y = Mathf.Clamp(newTargetTransform.y, bounds.position.y + yBoundOffset * bounds.height,
+    float y = Mathf.Clamp(newTargetPosition.y, bounds.position.y + yBoundOffset * bounds.height,
       bounds.height + bounds.position.y);
     return new Vector2(x, y);
   }
@@ -1016,8 +1016,7 @@ public class WandererBossPhaseTwoBehaviour : BossBehaviour
     {
         DungeonRoom room = DungeonManager.Instance.currentDungeonRoom;
         Vector3 bottomLeftCorner = room.transform.position;
-        Rect roomBounds = room.GetRoomBounds();
-        return roomBounds;
+        return room.GetRoomBounds();
     }
     
     private bool CheckIfInsideRoom()
