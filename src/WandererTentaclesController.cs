@@ -63,8 +63,7 @@ public class WandererTentaclesController : MonoBehaviour
 
     private float FirstTentacleXPosition()
     {
-        float pos = wanderer.heroMerchantTransform.position.x;
-        return pos;
+        return wanderer.heroMerchantTransform.position.x;
     }
 
     private float SecondTentacleXPosition()
