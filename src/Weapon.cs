@@ -822,10 +822,10 @@ public class Weapon : MonoBehaviour
         var mainModule = effectInstance.GetComponentInChildren<ParticleSystem>().main;
 
         var rotation = 0f;
-        Vector3 heroDirection = other.transform.position - transform.position;
+        Vector3 hitOffset = other.transform.position - transform.position;
         // The larger axis of the offset from weapon to enemy decides the facing, which snaps it to
         // one of four angles. A tie, such as an exact diagonal, falls to the vertical branch.
-        if (Mathf.Abs((heroDirection).x) > Mathf.Abs((other.transform.position - this.transform.position).y))
+        if (Mathf.Abs((hitOffset).x) > Mathf.Abs((other.transform.position - this.transform.position).y))
         {
             if (other.transform.position.x < this.transform.position.x)
             {
@@ -868,8 +868,8 @@ public class Weapon : MonoBehaviour
         var mainModule = effectInstance.GetComponentInChildren<ParticleSystem>().main;
 
         var rotation = 0f;
-        Vector3 heroDirection = other.transform.position - transform.position;
-        if (Mathf.Abs((heroDirection).x) > Mathf.Abs((other.transform.position - this.transform.position).y))
+        Vector3 hitOffset = other.transform.position - transform.position;
+        if (Mathf.Abs((hitOffset).x) > Mathf.Abs((other.transform.position - this.transform.position).y))
         {
             if (other.transform.position.x < this.transform.position.x)
             {
