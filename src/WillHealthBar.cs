@@ -425,20 +425,20 @@ public class WillHealthBar : MonoBehaviour
         if(!obj.sprite || obj.target != MoonlighterEffect.EffectDamageTarget.Player)
             return;
         var rectTransform = rectStatusParent.AddChild(obj.name, true, new[] { typeof(RectTransform) }).GetComponent<RectTransform>();
-        var move = rectTransform.gameObject.AddComponent<Image>();
-        move.sprite = obj.sprite;
-        move.color = Color.gray;
-        move.SetNativeSize();
-        var moveFilled = rectTransform.AddChild(obj.name, true, new[] { typeof(RectTransform), typeof(Image) }).GetComponent<Image>();
-        moveFilled.sprite = obj.sprite;
-        moveFilled.SetNativeSize();
-        moveFilled.type = Image.Type.Filled;
-        moveFilled.fillMethod = Image.FillMethod.Vertical;
+        var statusImage = rectTransform.gameObject.AddComponent<Image>();
+        statusImage.sprite = obj.sprite;
+        statusImage.color = Color.gray;
+        statusImage.SetNativeSize();
+        var statusFillImage = rectTransform.AddChild(obj.name, true, new[] { typeof(RectTransform), typeof(Image) }).GetComponent<Image>();
+        statusFillImage.sprite = obj.sprite;
+        statusFillImage.SetNativeSize();
+        statusFillImage.type = Image.Type.Filled;
+        statusFillImage.fillMethod = Image.FillMethod.Vertical;
         float duration = obj.GetDuration();
         if (duration > 0)
         {
-            moveFilled.fillAmount = 1;
-            _activeStatus.Add(obj,moveFilled.DOFillAmount(0,duration).SetUpdate(false).SetEase(Ease.Linear));
+            statusFillImage.fillAmount = 1;
+            _activeStatus.Add(obj,statusFillImage.DOFillAmount(0,duration).SetUpdate(false).SetEase(Ease.Linear));
         }
         else
         {
