@@ -40,7 +40,7 @@ public class WindTreeSproutFamiliarProjectile : MonoBehaviour
 		// restored on every shot.
 		gameObject.GetComponent<BoxCollider2D>().isTrigger = false;
 
-		float stuff = 0;
+		float blend = 0;
 		float time = 0.5f;
 		float destroyTime = 3.0f;
 
@@ -50,13 +50,13 @@ public class WindTreeSproutFamiliarProjectile : MonoBehaviour
 		}
 
 		// Start velocity is 300 along the facing axis; it blends toward the target over 0.5 s with
-		// stuff going from 0 to 1.
+		// blend going from 0 to 1.
 		Vector2 velocity = GetVectorFromDirection() * 300;
 		Vector2 newVelocity = velocity;
 		
 		body.velocity = Vector2.zero;
 
-		flyingMove = DOTween.To(() => stuff, (value) => stuff = value, 1, time).SetUpdate(isIndependentUpdate: false)
+		flyingMove = DOTween.To(() => blend, (value) => blend = value, 1, time).SetUpdate(isIndependentUpdate: false)
 		                    .OnUpdate(FlyMove).SetEase(Ease.InSine);
 
 		// Returns the projectile after 3 s even if it never hits anything.
@@ -75,7 +75,7 @@ public class WindTreeSproutFamiliarProjectile : MonoBehaviour
 			// direction; otherwise it keeps flying straight.
 			if (velocity == Vector2.zero || angle < 90 || angle > 270)
 			{
-				body.velocity = (1 - stuff) * velocity + newVelocity * stuff;
+				body.velocity = (1 - blend) * velocity + newVelocity * blend;
 			}
 			else
 			{
