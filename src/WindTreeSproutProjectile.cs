@@ -56,7 +56,7 @@ public class WindTreeSproutProjectile : MonoBehaviour
         body.velocity = Vector2.zero;
         // value eases from 0 to 1, blending the launch velocity into a hero-seeking one at 300
         // units per second.
-        flyingMove = (Tweener)DOTween.To(() => value, x => value = x, 1, duration).SetUpdate(false).OnUpdate(delegate ()
+        flyingMove = DOTween.To(() => value, x => value = x, 1, duration).SetUpdate(false).OnUpdate(delegate ()
         {
             Vector2 newVelocity = ((Vector2)(HeroMerchant.Instance.transform.position - transform.position).normalized) * 300;
             float ang = velocity.GetAngleFromVector(newVelocity);
