@@ -43,8 +43,7 @@ public class WitchInteractive : ShopkeeperInteractive, IActionable
 
     public override void RefreshHasToSeeSomething()
     {
-        // True when an unseen witch recipe exists, despite the variable name.
-        bool hasSeenRecipes = RecipeManager.Instance.HasAnyWitchRecipeUnseen(PlusLevel);
+        bool hasUnseenRecipes = RecipeManager.Instance.HasAnyWitchRecipeUnseen(PlusLevel);
 
         List<ItemStack> items = ShopManager.Instance.GetAllItemsOfType(
             HeroMerchantInventory.EquipmentSlot.Head, 
@@ -61,9 +60,9 @@ public class WitchInteractive : ShopkeeperInteractive, IActionable
         // What is left are enchantments still unseen; any remaining one turns the marker on.
         enchantments.RemoveAll(x => x.IsSeen());
 
-        bool hasSeenEnchantmentRecipes = enchantments.Count > 0;
+        bool hasUnseenEnchantmentRecipes = enchantments.Count > 0;
 
-        bool hasSomethingToReview = hasSeenEnchantmentRecipes || hasSeenRecipes;
+        bool hasSomethingToReview = hasUnseenEnchantmentRecipes || hasUnseenRecipes;
 
         this.gameObjectWarningSignal.SetActive(hasSomethingToReview);
     }
