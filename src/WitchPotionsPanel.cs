@@ -457,12 +457,11 @@ public class WitchPotionsPanel : MonoBehaviour {
         ItemMaster craftedItem = selectedRecipe.GetCraftedItem();
 
         // Calculate how much stacks we need to get based on maxStack
-        int quantityToErase = quantity;
         // The crafted quantity is split into full stacks plus a remainder. For example, a quantity
         // of 23 with maxStack 10 gives two stacks of 10 and a rest of 3. A maxStack of 0 would
         // throw here.
-        int numStacks       = quantityToErase / craftedItem.maxStack;
-        int lastStackSize   = quantityToErase % craftedItem.maxStack;
+        int numStacks       = quantity / craftedItem.maxStack;
+        int lastStackSize   = quantity % craftedItem.maxStack;
 
         // Add complete stacks of craftedItem to HeroMerchant inventory
         for (int i = 0; i < numStacks; i++)
