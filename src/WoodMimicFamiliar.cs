@@ -423,12 +423,10 @@ public class WoodMimicFamiliar : FamiliarBase
 
     private Enemy GetRandomValidEnemy()
     {
-        Enemy enemy = GetRandomEnemyInRoom(enemy => 
+        return GetRandomEnemyInRoom(enemy => 
         {
             return IsReachableEnemy(enemy) && IsEnemyNearWill(enemy);
         });
-
-        return enemy;
     }
 
     private bool IsReachableEnemy(Enemy enemy)
