@@ -74,7 +74,7 @@ public class WorldDungeonDoor : MonoBehaviour, IActionable {
         // wins. For example, 5 (bits 0 and 2) gives last defeated (Culture)2 and status
         // (Culture)3. With no bits set, the defaults stay.
         for (int i = 0; i < 5; i++) { //Set the dungeon status by each culture
-            if (((int)Math.Pow(2, (int)i) & currentGameSlot.culturesDefeated) > 0) {
+            if (((int)Math.Pow(2, i) & currentGameSlot.culturesDefeated) > 0) {
                 lastCultureDefeated = (ItemMaster.Culture)i;
                 currentDungeonCultureStatus = (ItemMaster.Culture)i + 1;
             }
