@@ -41,8 +41,7 @@ namespace DG.Tweening
 			t.delayComplete = true;
 			t.isPlaying = true;
 			t.isSpeedBased = false;
-			Item item = new Item { start = atPosition, length = t.duration * t.loops, tween = t, order = nextOrder++ };
-			AddItem(item);
+			AddItem(new Item { start = atPosition, length = t.duration * t.loops, tween = t, order = nextOrder++ });
 		}
 
 		internal void InsertCallback(float atPosition, TweenCallback callback)
