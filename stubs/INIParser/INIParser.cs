@@ -50,7 +50,7 @@ public class INIParser
 	{
 		string text = ReadValue(SectionName, Key, (string)null);
 		long number;
-		bool flag;
+		bool value;
 		if (text == null)
 		{
 			return DefaultValue;
@@ -59,9 +59,9 @@ public class INIParser
 		{
 			return number != 0;
 		}
-		if (bool.TryParse(text, out flag))
+		if (bool.TryParse(text, out value))
 		{
-			return flag;
+			return value;
 		}
 		return DefaultValue;
 	}
