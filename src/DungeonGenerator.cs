@@ -1106,7 +1106,7 @@ public class DungeonGenerator : MonoBehaviour
                 {
                     ++placementAttempts;
                     int tilePositionCandidate = UnityEngine.Random.Range(0, tileCountX * tileCountY);
-                    Vector2 candidateWorldPosition = (Vector2)roomWithMostEnemies.TranslateTileToPosition(tilePositionCandidate)
+                    Vector2 candidateWorldPosition = roomWithMostEnemies.TranslateTileToPosition(tilePositionCandidate)
                         + (Vector2)roomWithMostEnemies.transform.position;
                     if (roomWithMostEnemies.obstaclesGrid[tilePositionCandidate] == 0
                         && Vector2.Distance(candidateWorldPosition, roomWithMostEnemies.roomDoorsBoundaries[0].transform.position) > 40
@@ -1640,9 +1640,9 @@ public class DungeonGenerator : MonoBehaviour
             validObstaclePositions = new List<int>();
             for (int i = 0; i < room.obstaclesGrid.Length; ++i)
             {
-                // Only tiles of type 2 in the obstacle grid can hold the advisor; with none, the
+                // Only hole tiles in the obstacle grid can hold the advisor; with none, the
                 // advisor is created but not initialised.
-                if (room.obstaclesGrid[i] == 2)
+                if (room.obstaclesGrid[i] == (int)DungeonRoomInfo.DungeonTile.Hole)
                 {
                     validObstaclePositions.Add(i);
                 }
@@ -2200,19 +2200,19 @@ public class DungeonGenerator : MonoBehaviour
         bossRoomInstance.y = y;
 
 
-        var dungeonBossRoomEnterDoorPrefab = Instantiate(bossRoomInstance.enterRoomPrefab).GetComponent<DungeonBossRoomEnterDoor>();
-        dungeonManager.dungeonBoosEnterDoor = dungeonBossRoomEnterDoorPrefab;
-        dungeonBossRoomEnterDoorPrefab.bossRoom = bossRoomInstance;
-        dungeonBossRoomEnterDoorPrefab.transform.SetParent(room.GetNorthDoor().transform.parent);
+        var enterDoor = Instantiate(bossRoomInstance.enterRoomPrefab).GetComponent<DungeonBossRoomEnterDoor>();
+        dungeonManager.dungeonBoosEnterDoor = enterDoor;
+        enterDoor.bossRoom = bossRoomInstance;
+        enterDoor.transform.SetParent(room.GetNorthDoor().transform.parent);
         // Fixed local offset of the boss entrance within the north door's parent.
-        dungeonBossRoomEnterDoorPrefab.transform.localPosition = new Vector3(0, 165, 0);
-        dungeonBossRoomEnterDoorPrefab.doorRoom = room;
+        enterDoor.transform.localPosition = new Vector3(0, 165, 0);
+        enterDoor.doorRoom = room;
 
-        room.ReplaceSpecialDoor(dungeonBossRoomEnterDoorPrefab.gameObject, room.GetNorthDoor());
+        room.ReplaceSpecialDoor(enterDoor.gameObject, room.GetNorthDoor());
 
         room.isEnd = true;
 
-        bossRoomInstance.bossRoomEnterDoor = dungeonBossRoomEnterDoorPrefab;
+        bossRoomInstance.bossRoomEnterDoor = enterDoor;
         dungeonManager.bossRoom = bossRoomInstance;
 
         // The old north door is destroyed once its replacement is in place.
@@ -2220,24 +2220,24 @@ public class DungeonGenerator : MonoBehaviour
 
         DungeonDoor bossRoomSouthDoor = bossRoomInstance.GetSouthDoor();
 
-        dungeonBossRoomEnterDoorPrefab.previousRoom = room;
-        dungeonBossRoomEnterDoorPrefab.destinationRoom = bossRoomInstance;
+        enterDoor.previousRoom = room;
+        enterDoor.destinationRoom = bossRoomInstance;
         bossRoomSouthDoor.destinationRoom = room;
 
         Vector3 newposition = room.transform.position;
         newposition.y += room.size.y;
 
         bossRoomInstance.transform.position = newposition;
-        dungeonBossRoomEnterDoorPrefab.bossRoomDoor = bossRoomSouthDoor.gameObject;
+        enterDoor.bossRoomDoor = bossRoomSouthDoor.gameObject;
 
-        dungeonBossRoomEnterDoorPrefab.Boss = bossRoomInstance.Boss;
+        enterDoor.Boss = bossRoomInstance.Boss;
 
         // Moves boundary 0 to the EnemyBoundary layer.
         room.roomDoorsBoundaries[0].gameObject.layer = LayerMask.NameToLayer("EnemyBoundary");
 
         // The player enters two tiles above the boss room's south door.
-        dungeonBossRoomEnterDoorPrefab.playerEnterDestinyRoomPoint.position = new Vector3(
-            dungeonBossRoomEnterDoorPrefab.playerEnterDestinyRoomPoint.position.x, bossRoomSouthDoor.transform.position.y + Constants.GetFloat("tileSize") * 2f, dungeonBossRoomEnterDoorPrefab.playerEnterDestinyRoomPoint.position.z);
+        enterDoor.playerEnterDestinyRoomPoint.position = new Vector3(
+            enterDoor.playerEnterDestinyRoomPoint.position.x, bossRoomSouthDoor.transform.position.y + Constants.GetFloat("tileSize") * 2f, enterDoor.playerEnterDestinyRoomPoint.position.z);
 
         bossRoomInstance.RoomPlaced(level, 0);
     }
@@ -2434,9 +2434,9 @@ public class DungeonGenerator : MonoBehaviour
     /// </summary>
     public IEnumerator GenerateSounds(ItemMaster.Culture culture, ItemMaster.Culture corruptedCulture = ItemMaster.Culture.Merchant)
     {
-        ResourceRequest req1 = null;
-        ResourceRequest req2 = null;
-        ResourceRequest req3 = null;
+        ResourceRequest cultureSoundsRequest = null;
+        ResourceRequest corruptedCultureSoundsRequest = null;
+        ResourceRequest generalSoundsRequest = null;
 
         // Sounds Base Dungeon
         string path = string.Empty;
@@ -2444,27 +2444,27 @@ public class DungeonGenerator : MonoBehaviour
         path = GetSoundPathByCulture(culture);
         if (!string.IsNullOrEmpty(path))
         {
-            req1 = Resources.LoadAsync<GameObject>(path);
+            cultureSoundsRequest = Resources.LoadAsync<GameObject>(path);
         }
 
         path = GetSoundPathByCulture(corruptedCulture);
         if (!string.IsNullOrEmpty(path))
         {
-            req2 = Resources.LoadAsync<GameObject>(path);
+            corruptedCultureSoundsRequest = Resources.LoadAsync<GameObject>(path);
         }
 
         path = "Sounds/Dungeon/Sounds - GeneralDungeons";
         if (!string.IsNullOrEmpty(path))
         {
-            req3 = Resources.LoadAsync<GameObject>(path);
+            generalSoundsRequest = Resources.LoadAsync<GameObject>(path);
         }
 
-        if (req1 != null)
+        if (cultureSoundsRequest != null)
         {
-            yield return req1;
-            if (req1.asset)
+            yield return cultureSoundsRequest;
+            if (cultureSoundsRequest.asset)
             {
-                var soundGo = Instantiate(req1.asset as GameObject);
+                var soundGo = Instantiate(cultureSoundsRequest.asset as GameObject);
                 soundGo.transform.SetParent(dungeonManager.transform);
             }
         }
@@ -2473,12 +2473,12 @@ public class DungeonGenerator : MonoBehaviour
             Debug.LogErrorFormat("Cannot load sounds for culture {0}", culture.ToString());
         }
 
-        if (req2 != null)
+        if (corruptedCultureSoundsRequest != null)
         {
-            yield return req2;
-            if (req2.asset)
+            yield return corruptedCultureSoundsRequest;
+            if (corruptedCultureSoundsRequest.asset)
             {
-                var soundGo = Instantiate(req2.asset as GameObject);
+                var soundGo = Instantiate(corruptedCultureSoundsRequest.asset as GameObject);
                 soundGo.transform.SetParent(dungeonManager.transform);
             }
         }
@@ -2487,12 +2487,12 @@ public class DungeonGenerator : MonoBehaviour
             Debug.LogErrorFormat("Cannot load sounds for culture {0}", culture.ToString());
         }
 
-        if (req3 != null)
+        if (generalSoundsRequest != null)
         {
-            yield return req3;
-            if (req3.asset)
+            yield return generalSoundsRequest;
+            if (generalSoundsRequest.asset)
             {
-                var soundGo = Instantiate(req3.asset as GameObject);
+                var soundGo = Instantiate(generalSoundsRequest.asset as GameObject);
                 soundGo.transform.SetParent(dungeonManager.transform);
             }
         }

@@ -155,8 +155,7 @@ public class HeroMerchant : MonoBehaviour {
       // Otherwise only the Unknown and Merchant cultures block it.
       bool isAvailableForDungeon = isWandererIntermediate || isWandererCountryPortal || !isUnknownOrMerchant;
 
-      bool isPendantAvailable = GameManager.Instance.IsWillInDungeon() && canUsePendant && isAvailableForDungeon;
-      return isPendantAvailable;
+      return GameManager.Instance.IsWillInDungeon() && canUsePendant && isAvailableForDungeon;
     }
   }
 
@@ -167,8 +166,8 @@ public class HeroMerchant : MonoBehaviour {
       }
 
       bool isIntermediateAvailableForEmblem = DungeonManager.Instance.intermediateInfo.dungeonType == DungeonManager.DungeonType.Intermediate;
-      bool isWandererIntermediate = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && !isIntermediateAvailableForEmblem;
-      bool isWandererCountryPortal = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && isIntermediateAvailableForEmblem;
+      bool isWandererCountryPortal = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && !isIntermediateAvailableForEmblem;
+      bool isWandererIntermediate = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && isIntermediateAvailableForEmblem;
       bool isUnknownOrMerchant = DungeonManager.Instance.culture == ItemMaster.Culture.Unknown ||
                                  DungeonManager.Instance.culture == ItemMaster.Culture.Merchant;
 
@@ -177,7 +176,7 @@ public class HeroMerchant : MonoBehaviour {
 
       // On top of the culture rule, the emblem also needs: no portal already open, enough gold, no
       // secret room, no active boss battle, and the emblem unlocked.
-      bool isPendantAvailable = GameManager.Instance.IsWillInDungeon()
+      return GameManager.Instance.IsWillInDungeon()
         && !GameManager.Instance._dungeonPortal
         && GetEmblemCost() <= Instance.heroMerchantStats.gold.Value
         && canUseEmblem
@@ -185,7 +184,6 @@ public class HeroMerchant : MonoBehaviour {
         && !(DungeonManager.Instance.currentDungeonRoom is DungeonBossRoom && ((DungeonBossRoom)DungeonManager.Instance.currentDungeonRoom).isBossBattle)
         && UnlockedEmblem
         && isAvailableForDungeon;
-      return isPendantAvailable;
     }
   }
 
@@ -205,15 +203,14 @@ public class HeroMerchant : MonoBehaviour {
       }
 
       bool isIntermediateAvailableForMirror = DungeonManager.Instance.intermediateInfo.dungeonType == DungeonManager.DungeonType.Intermediate;
-      bool isWandererIntermediate = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && !isIntermediateAvailableForMirror;
-      bool isWandererCountryPortal = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && isIntermediateAvailableForMirror;
+      bool isWandererCountryPortal = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && !isIntermediateAvailableForMirror;
+      bool isWandererIntermediate = DungeonManager.Instance.culture == ItemMaster.Culture.Wanderer && isIntermediateAvailableForMirror;
       bool isUnknownOrMerchant = DungeonManager.Instance.culture == ItemMaster.Culture.Unknown ||
                                  DungeonManager.Instance.culture == ItemMaster.Culture.Merchant;
 
       bool isAvailableForDungeon = isWandererIntermediate || isWandererCountryPortal || !isUnknownOrMerchant;
 
-      bool isPendantAvailable = GameManager.Instance.IsWillInDungeon() && canUseMirror && UnlockedMirror && isAvailableForDungeon;
-      return isPendantAvailable;
+      return GameManager.Instance.IsWillInDungeon() && canUseMirror && UnlockedMirror && isAvailableForDungeon;
     }
   }
 
