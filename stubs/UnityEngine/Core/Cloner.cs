@@ -209,11 +209,10 @@ namespace UnityEngine
 		static object CopyValue(object value, Dictionary<Object, Object> map, int depth, bool engineMode)
 		{
 			if (value == null) return null;
-			Object uo = value as Object;
-			if (uo != null || value is Object)
+			if (value is Object uo)
 			{
 				Object mapped;
-				return map.TryGetValue((Object)value, out mapped) ? mapped : value;
+				return map.TryGetValue(uo, out mapped) ? mapped : value;
 			}
 			Type t = value.GetType();
 			if (t.IsPrimitive || t.IsEnum || value is string || value is Delegate || value is Type) return value;
