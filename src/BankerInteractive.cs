@@ -170,15 +170,15 @@ public class BankerInteractive : MonoBehaviour, IActionable
             openPanel = true;
 
             string reminderMessage;
-            // The key is chosen by daysLeft as it stands: 1 takes the two-days text and 2 the
-            // last-day text.
+            // The investment can be gathered up to the day before the next Sunday, so daysLeft 1
+            // is the last day and 2 leaves two days.
             if (daysLeft == 1)
             {
-                reminderMessage = Localization.Get(I2KeyInvestReminderTwoDays);
+                reminderMessage = Localization.Get(I2KeyInvestReminderLastDay);
             }
             else if (daysLeft == 2)
             {
-                reminderMessage = Localization.Get(I2KeyInvestReminderLastDay);
+                reminderMessage = Localization.Get(I2KeyInvestReminderTwoDays);
             }
             else
             {
