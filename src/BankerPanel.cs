@@ -392,8 +392,11 @@ public class BankerPanel : InventoryPanel
 
             int day = totalDays + i;
             // The last argument is passed only to the localization helper and changes with
-            // HasJoinedWords.
-            dayReferences.textMonth.text = Localization.Get("GUI/" + MoonlighterCalendar.GetMonthShortName(MoonlighterCalendar.GetMonth(day)), I2.Loc.LocalizationManager.HasJoinedWords ? 8 : 10);
+            // HasJoinedWords. Only some slots have a month label.
+            if (dayReferences.textMonth)
+            {
+                dayReferences.textMonth.text = Localization.Get("GUI/" + MoonlighterCalendar.GetMonthShortName(MoonlighterCalendar.GetMonth(day)), I2.Loc.LocalizationManager.HasJoinedWords ? 8 : 10);
+            }
 
             dayReferences.textDay.text = (MoonlighterCalendar.GetDay(day) + 1).ToString("0.");
 
