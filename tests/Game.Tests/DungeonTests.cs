@@ -243,6 +243,33 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// The expansion generator's plan of a floor set for a miniboss in a dungeon with no
+        /// wanderer shopper room: the miniboss room ends the cave, and no next-level room is made.
+        /// </summary>
+        [Fact]
+        public void FloorPlan_MinibossFloorWithoutShopperGetsTheMinibossRoom()
+        {
+            TestGame.NewWorld();
+            Random.InitState(5);
+            var data = ScriptableObject.CreateInstance<DungeonGenerationData>();
+            data.floors = new List<DungeonGenerationFloorData> { ScriptableObject.CreateInstance<DungeonGenerationFloorData>() };
+            data.hasMinibossRoom = true;
+            data.minibossFloorStep = 1;
+            data.ResetFloorStats();
+            var generator = new GameObject("Generator").AddComponent<Moonlighter.DungeonGeneration.DungeonGenerator>();
+            var registry = new DungeonRoomRegistry();
+            registry.Init();
+            var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            generator.GetType().GetField("roomRegistry", flags).SetValue(generator, registry);
+
+            var cave = generator.GetType().GetMethod("GenerateCave", flags).Invoke(generator, new object[] { 1, 10, 5, 0f, 5, 200, 100 });
+            generator.GetType().GetMethod("PostProcessCave", flags).Invoke(generator, new object[] { data, 0, cave });
+
+            Assert.NotNull(registry.GetFirstRoomMarkedAs("MINIBOSS"));
+            Assert.Null(registry.GetFirstRoomMarkedAs("NEXT_LEVEL"));
+        }
+
 
         // ---------- jobs: floors ----------
 

@@ -1857,11 +1857,11 @@ namespace Moonlighter.DungeonGeneration
 
         /// <summary>
         /// Attaches the miniboss room to the given room, usually the shopper room. With no room
-        /// given, a next-level room is created instead.
+        /// given, it goes on the furthest expandable room.
         /// </summary>
         CaveRoom AddMinibossRoom(CaveGenerator cave, CaveRoom roomToConnect)
         {
-            if (roomToConnect == null) return AddNextLevelRoom(cave);
+            if (roomToConnect == null) return AddMinibossRoom(cave);
 
             SingleCaveRoom minibossRoom = new SingleCaveRoom();
             List<Vector2> validPositions = new List<Vector2>();
