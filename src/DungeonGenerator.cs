@@ -40,12 +40,13 @@ public class DungeonGenerator : MonoBehaviour
         public int desertHardEnemiesRoom = -1;
 
         /// <summary>
-        /// Rolls which floors (0..2) of a run hold each optional special room. Fields that are not
-        /// assigned here keep their previous value, so a reused instance carries old picks for
-        /// rooms not rolled this time.
+        /// Rolls which floors (0..2) of a run hold each optional special room. Every pick is
+        /// cleared to -1 first, so a reused instance carries no old picks for rooms not rolled
+        /// this time.
         /// </summary>
         public void ResetValues()
         {
+            wavesRoomFloor = wandererNestRoomFloor = abandonedItemsFloor = dungeonToHomeFloor = crazyPeteRoomFloor = specialDungeonRoom = desertHardEnemiesRoom = -1;
             if (UnityEngine.Random.Range(0f, 1f) < Constants.GetFloat("CrazyPeteRoomProbability"))
             {
                 crazyPeteRoomFloor = UnityEngine.Random.Range(0, 3);
@@ -85,7 +86,7 @@ public class DungeonGenerator : MonoBehaviour
             }
 
             // Exactly two of the four secret-room kinds get a floor each run; the other two keep
-            // the -1 set by the field initialisers, which never matches a level.
+            // the -1 set above, which never matches a level.
             switch (index1)
             {
                 case 0:

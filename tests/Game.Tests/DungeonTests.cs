@@ -335,6 +335,28 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Runs started one after another in the same session: each rolls its own plan, again two
+        /// secret-room kinds on floors and none kept from the run before.
+        /// </summary>
+        [Fact]
+        public void NewRun_RollsAFreshFloorPlan()
+        {
+            using (var log = new LogCapture())
+            {
+                TestGame.Boot();
+                for (int seed = 0; seed < 4; seed++)
+                {
+                    Random.InitState(seed);
+                    Floor.Start(ItemMaster.Culture.Golem, 0);
+                    Floor.WaitUntilBuilt();
+                    var plan = DungeonGenerator.floorGenerationSaveInfo;
+                    Assert.Equal(2, new[] { plan.dungeonToHomeFloor, plan.wavesRoomFloor, plan.abandonedItemsFloor, plan.wandererNestRoomFloor }.Count(x => x != -1));
+                }
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        /// <summary>
         /// Going down: the second floor keeps the run's plan and opens on the side opposite the
         /// first floor's next-level door, with the last-level door there.
         /// </summary>
