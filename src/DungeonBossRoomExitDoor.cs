@@ -50,8 +50,6 @@ public class DungeonBossRoomExitDoor : DungeonDoor
         }
         ResetCamera();
 
-        // EnterRoom is called both before and after the room switch, so it runs twice.
-        destinationRoom.EnterRoom();
         // The hero is moved before currentDungeonRoom changes, and the camera is released first so
         // it does not pull back.
         HeroMerchant.Instance.heroMerchantController.TeleportTo(playerEnterDestinyRoomPoint.position);

@@ -473,6 +473,35 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Leaving the boss room by its exit door: the room below becomes current and is entered
+        /// once.
+        /// </summary>
+        [Fact]
+        public void BossRoomExitDoor_EntersTheRoomBelowOnce()
+        {
+            TestGame.NewWorld();
+            using (var log = new LogCapture())
+            {
+                var manager = Scene.Floor();
+                var below = manager.dungeonRooms.Find(x => x.isEnd);
+                var bossRoom = new GameObject("BossRoom");
+                bossRoom.SetActive(false);
+                manager.bossRoom = bossRoom.AddComponent<DungeonBossRoom>();
+                var door = Child(bossRoom, "SouthDoor").AddComponent<DungeonBossRoomExitDoor>();
+                door.destinationRoom = below;
+                door.playerEnterDestinyRoomPoint = Child(door.gameObject, "EnterPoint").transform;
+                int entered = 0;
+                below.OnRoomEnter += () => entered++;
+
+                door.OnPlayerEnter(HeroMerchant.Instance.gameObject);
+
+                Assert.Same(below, manager.currentDungeonRoom);
+                Assert.Equal(1, entered);
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        /// <summary>
         /// The waves shrine: a long press opens portals at three doors that send the wave's
         /// enemies; the wave's chest (the first wave's is wooden) stays locked until they are all
         /// dead and the shrine has closed; the next wave relocks it and earns the iron one.
