@@ -2053,16 +2053,14 @@ public class DungeonRoom : MonoBehaviour
     {
         OnMustPlayMusic = () => { PlaylistManager.Instance.StartDungeonPlaylist(DungeonManager.Instance.level, DungeonManager.Instance.culture); };
 
-        // This is checked before SpawnEnemies, so it reflects enemies that already existed in the
-        // list before this call.
-        if (roomEnemies.Count == 0)
-        {
-            isRoomCleared = true;
-        }
         // Enemies are created then hidden at once. EnterRoom shows them again after
         // enemiesAppearDelay.
         SpawnEnemies();
         DisableEnemies();
+        if (roomEnemies.Count == 0)
+        {
+            isRoomCleared = true;
+        }
 
         SpawnChests();
 

@@ -428,8 +428,8 @@ namespace Game.Tests
 
         /// <summary>
         /// Moving through rooms: entering a dead-end room that holds enemies closes its doors and
-        /// puts the hero in combat; the doors stay shut until the last enemy dies, then open, and
-        /// the room left behind is switched off.
+        /// puts the hero in combat; the doors stay shut and the room uncleared until the last
+        /// enemy dies, then the doors open, and the room left behind is switched off.
         /// </summary>
         [Fact]
         public void MoveThroughRooms_DoorsStayShutUntilTheEnemiesAreDead()
@@ -444,6 +444,7 @@ namespace Game.Tests
                 var from = door.doorRoom;
                 manager.currentDungeonRoom = from;
                 from.gameObject.SetActive(true);
+                Assert.False(room.isRoomCleared);
 
                 manager.ChangeRoomTo(room, door);
                 TestGame.Step(60);
