@@ -794,8 +794,8 @@ public class HeroMerchant : MonoBehaviour {
     
     if (heroMerchantController.characterAnimator != null) {
       heroMerchantController.characterAnimator.SetTrigger("ChangeToDungeonMode");
+      heroMerchantController.characterAnimator.SetBool("IsShopMode", false);
     }
-    heroMerchantController.characterAnimator.SetBool("IsShopMode", false);
     heroMerchantController.SetDefaultMode();
     heroMerchantController.canAttack = true;
     IsInCombat = false;

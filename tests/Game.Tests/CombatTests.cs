@@ -218,6 +218,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Hero_WithoutACharacterAnimator_ChangesToDungeonModeAndCanAttack()
+        {
+            var a = Arena.Boot();
+            var hero = a.Hero();
+            hero.heroMerchantController.characterAnimator = null;
+            hero.heroMerchantController.canAttack = false;
+
+            hero.ChangeToDungeonMode();
+            Assert.True(hero.heroMerchantController.canAttack);
+        }
+
+        [Fact]
         public void Pendant_CostsByCultureAndFloor_PaidOnlyWhenAffordable()
         {
             var a = Arena.Boot();
