@@ -123,6 +123,8 @@ public class BirdController : MonoBehaviour, IBirdController
 
     public virtual void TreeBeingHit()
     {
+        if (!canMove)
+            return;
         animator.ResetTrigger("change");
         // Index 5 is FlyBegin, so a nearby hit sends the bird flying.
         GoToState((int)state.FlyBegin);

@@ -305,6 +305,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Tree_HitByAWeapon_StartsNoFlightForABirdWithoutAPath()
+        {
+            TestGame.Boot();
+            var bird = new GameObject("Bird", typeof(Animator));
+            var behaviour = bird.AddComponent<BirdBehaviour>();
+            behaviour.canMove = true;
+            behaviour.path = new List<Vector2>();
+            var controller = bird.AddComponent<BirdController>();
+            behaviour.Init(new AnimatorOverrideController(), controller);
+            var sword = new GameObject("Sword", typeof(BoxCollider2D));
+            sword.tag = "ShortSword";
+
+            new GameObject("Tree").AddComponent<TreeBehaviour>().OnTriggerEnter2D(sword.GetComponent<BoxCollider2D>());
+            Assert.False(controller.isFlying);
+        }
+
+        [Fact]
         public void EnemyStats_ScaleByFloorAndDifficulty()
         {
             var a = Arena.Boot();
