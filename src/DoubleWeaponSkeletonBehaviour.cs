@@ -408,11 +408,12 @@ public class DoubleWeaponSkeletonBehaviour : EnemyBehaviour
 
 	public void DestroyProjectiles()
 	{
-		for (var i = 0; i < _projectilesShot.Count; i++)
+		// Backwards, as DestroyNow removes each projectile from the list.
+		for (var i = _projectilesShot.Count - 1; i >= 0; i--)
 		{
 			if (_projectilesShot[i])
 			{
-				Destroy(_projectilesShot[i]);
+				_projectilesShot[i].DestroyNow();
 			}
 		}
 		_projectilesShot.Clear();

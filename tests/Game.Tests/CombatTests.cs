@@ -447,6 +447,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DoubleWeaponSkeleton_DestroyProjectiles_ReturnsAShotInFlightToThePool()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            a.Hero();
+            Enemy enemy = a.Enemy("GolemSoldier", typeof(DoubleWeaponSkeletonBehaviour), typeof(Animator));
+            enemy.enemyRoom = a.dungeon.currentDungeonRoom;
+            var skeleton = (DoubleWeaponSkeletonBehaviour)enemy.enemyBehaviour;
+            // The pooled shot as its prefab holds it: the projectile on a child.
+            PoolManager pool = a.dungeon.poolManager;
+            string poolName = enemy.name + "_" + skeleton.rangeAttackPrefab.name;
+            GameObject shot = pool.GetObject(poolName);
+            Child<DoubleWeaponSkeletonProjectile>(shot, "Projectile", typeof(BoxCollider2D)).projectileArt = Child(shot, "Art");
+            pool.ReturnObject(shot);
+            skeleton.StoreRangeAttackPosition();
+            skeleton.SpawnRangeAttack();
+            TestGame.Step();
+            Assert.True(shot.activeSelf);
+
+            skeleton.DestroyProjectiles();
+            Assert.False(shot.activeSelf);
+            Assert.Same(shot, pool.GetObject(poolName));
+        }
+
+        [Fact]
         public void Boss_Death_ShowsTheChest_WhoseClosingOpensThePortal()
         {
             var a = Arena.Boot();
