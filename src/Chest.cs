@@ -280,6 +280,7 @@ public class Chest : MonoBehaviour, IActionable
         }
 
         ChestContent.Shuffle();
+        RefreshIndex();
     }
 
     public void GenerateChestContent(ItemMaster.Culture culture)

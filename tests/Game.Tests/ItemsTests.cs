@@ -206,6 +206,25 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A 28-slot dungeon chest as its prefab holds it, with sure fixed drops (name, quantity
+        /// pairs), woken on a seeded roll.
+        /// </summary>
+        static Chest DropChest(int seed, params object[] drops)
+        {
+            var go = new GameObject("DungeonChest");
+            go.SetActive(false);
+            var chest = TestScene.Wire(go.AddComponent<Chest>());
+            chest.fixedDrop = new List<Chest.ChestDrop>();
+            for (int i = 0; i < drops.Length; i += 2)
+            {
+                chest.fixedDrop.Add(new Chest.ChestDrop { itemName = (string)drops[i], minQuantity = (int)drops[i + 1], maxQuantity = (int)drops[i + 1] });
+            }
+            Random.InitState(seed);
+            go.SetActive(true);
+            return chest;
+        }
+
+        /// <summary>
         /// The panel's open animation reaches its open state (the animator's state behaviour).
         /// </summary>
         static void Open(InventoryPanel panel)
@@ -347,6 +366,22 @@ namespace Game.Tests
 
             Assert.Equal(11, chest.RemoveItem(glass, 11));
             Assert.Equal(2, chest.GetItemCount(glass));
+        }
+
+        /// <summary>
+        /// A dungeon chest wakes with its fixed drops shuffled through its slots; counting and
+        /// removing by item find the stacks where they landed.
+        /// </summary>
+        [Fact]
+        public void Chests_FixedDropsShuffledOnWake_AreCountedAndRemovedWhereTheyLie()
+        {
+            var t = ShopTests.Town.Load();
+            var chest = DropChest(1, "Desert Glass", 3, "Forest Vine", 5);
+            var glass = ItemDatabase.GetItemByName("Desert Glass");
+            Assert.Equal(3, chest.GetItemCount(glass));
+            Assert.Equal(5, chest.GetItemCount(ItemDatabase.GetItemByName("Forest Vine")));
+            Assert.Equal(3, chest.RemoveItem(glass, 3));
+            Assert.DoesNotContain(chest.ChestContent, x => x && x.master == glass);
         }
 
         [Fact]
