@@ -1027,10 +1027,11 @@ public class Chest : MonoBehaviour, IActionable
     }
 
     /// <summary>
-    /// Save entry i restores slot i. An entry with a known prefab and an item name builds a stack
-    /// and reapplies its saved curse. An entry without a prefab name, or with a known prefab but no
-    /// item name, clears and destroys whatever stack the slot holds. Null entries and unknown
-    /// prefabs leave the slot untouched.
+    /// Save entry i restores slot i. An entry with a known prefab and an item name builds a stack,
+    /// reapplies its saved curse and puts it in place of any stack the slot holds, which is
+    /// cleared and destroyed. An entry without a prefab name, or with a known prefab but no item
+    /// name, clears and destroys whatever stack the slot holds. Null entries and unknown prefabs
+    /// leave the slot untouched.
     /// </summary>
     internal void LoadFromSave(ChestSaveInfo savedChest)
     {
@@ -1053,6 +1054,12 @@ public class Chest : MonoBehaviour, IActionable
                             if (!string.IsNullOrEmpty(savedChest.items[i].curseName))
                             {
                                 itemStack.GenerateEffect(ItemEffectManager.Instance.GetEffectByName(savedChest.items[i].curseName));
+                            }
+                            if (i < ChestContent.Count && ChestContent[i])
+                            {
+                                var stack = ChestContent[i];
+                                SetItem(null, i);
+                                Destroy(stack.gameObject);
                             }
                             SetItem(itemStack, i);
                             CultureManager.Instance.DiscoverItem(itemStack.master);

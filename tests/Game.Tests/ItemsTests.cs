@@ -384,6 +384,31 @@ namespace Game.Tests
             Assert.DoesNotContain(chest.ChestContent, x => x && x.master == glass);
         }
 
+        /// <summary>
+        /// A dungeon's saved chest is loaded into a fresh chest that woke with a fixed drop of its
+        /// own: the saved stack takes the drop's slot and the drop goes.
+        /// </summary>
+        [Fact]
+        public void Chests_SaveLoadedOverAFixedDrop_ReplacesTheDrop()
+        {
+            var t = ShopTests.Town.Load();
+            var chest = DropChest(1, "Desert Glass", 3);
+            int slot = chest.ChestContent.FindIndex(x => x);
+            var drop = chest.ChestContent[slot];
+            var save = new ChestSaveInfo();
+            for (int i = 0; i < chest.capacity; i++)
+            {
+                save.items.Add(i == slot ? new ItemSaveInfo(ItemDatabase.GetItemByName("Forest Vine"), 2) : new ItemSaveInfo());
+            }
+            // As the dungeon's generator loads a saved room's chest.
+            typeof(Chest).GetMethod("LoadFromSave", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chest, new object[] { save });
+            TestGame.Step();
+
+            Assert.False(drop, "the replaced drop is destroyed");
+            Assert.Equal(0, chest.GetItemCount(ItemDatabase.GetItemByName("Desert Glass")));
+            Assert.Equal(2, chest.GetItemCount(ItemDatabase.GetItemByName("Forest Vine")));
+        }
+
         [Fact]
         public void ItemCatalogue_PlusLevelsScaleValueAndStacksMergeUpToTheirMax()
         {
