@@ -90,13 +90,13 @@ public class WitchPanel : InventoryPanel
     public override bool OnBButtonPressed()
     {
         // B closes the enchantments view only when the enchantments panel did not use the press
-        // itself. Potions are re-enabled only if the enchantments panel agrees to close.
+        // itself, and the view switches back to potions only if the enchantments panel agrees to
+        // close.
         if (!_inPotionsPanel && !panelWitchEnchantments.OnBButtonPressed())
         {
-            ShowEnchantments(false);
-
             if (panelWitchEnchantments.Disable())
             {
+                ShowEnchantments(false);
                 panelWitchPotions.Enable(this);
             }
             return true;
