@@ -412,9 +412,6 @@ public class CultureManager : ScriptableObject
         if (hasAnyWeapon)
         {
             Platform.Achievements.UnlockAchievement("FIRST_ICT_WEAPON");
-            // Once a first DLC weapon is found the method returns, so the trick weapon checks
-            // below are skipped on that call.
-            return;
         }
 
         names = this.dlcTrickWeaponsNames.ToList();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using Steamworks;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -407,6 +408,34 @@ namespace Game.Tests
             Assert.False(drop, "the replaced drop is destroyed");
             Assert.Equal(0, chest.GetItemCount(ItemDatabase.GetItemByName("Desert Glass")));
             Assert.Equal(2, chest.GetItemCount(ItemDatabase.GetItemByName("Forest Vine")));
+        }
+
+        /// <summary>
+        /// With the expansion owned, a slot that found one of its weapons and a trick weapon finds
+        /// another weapon: the checks over the slot's weapons unlock the trick weapon achievement too.
+        /// </summary>
+        [Fact]
+        public void Notebook_TrickWeaponFoundAfterAnExpansionWeapon_UnlocksItsAchievement()
+        {
+            SteamApps.MarkDlcInstalledForTest(new AppId_t(7));
+            try
+            {
+                var game = TestGame.Boot();
+                var slot = TestScene.NewSlot(game);
+                CultureManager.Instance.Init(slot);
+                slot.achievements.weaponsDiscovered.AddRange(new[] { "Ether Saber", "Thief Gloves" });
+
+                CultureManager.Instance.DiscoverItem(ItemDatabase.GetItemByName("Training Spear"));
+                bool first, trick;
+                SteamUserStats.GetAchievement("FIRST_ICT_WEAPON", out first);
+                SteamUserStats.GetAchievement("STRANGE_WEAPON", out trick);
+                Assert.True(first, "the first expansion weapon's achievement");
+                Assert.True(trick, "the first trick weapon's achievement");
+            }
+            finally
+            {
+                SteamApps.MarkDlcInstalledForTest(new AppId_t(7), false);
+            }
         }
 
         [Fact]
