@@ -82,13 +82,13 @@ public class CitizenDialog : MonoBehaviour
 
 	public void ShowDialog(string text, Sprite portrait = null, Material portraitMaterial = null, params KeyValuePair<string, string>[] textParams)
 	{
-		// Static; only the last shown dialog is recorded, and hiding any dialog clears it.
-		conversationOpened = this;
-		Active = true;
-
 		// Completes any running hide fade, so its callback runs and resets the background size
 		// before this line's layout starts.
 		DOTween.Kill(HIDE_TWEEN_ID, true);
+
+		// Static; only the last shown dialog is recorded, and hiding any dialog clears it.
+		conversationOpened = this;
+		Active = true;
 
 		// A bubble that was inactive fades in from transparent; one already visible keeps its
 		// current alpha.

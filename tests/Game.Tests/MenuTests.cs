@@ -149,6 +149,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CitizenDialog_NextLineDuringTheHideFade_StaysTheOpenConversation()
+        {
+            TestGame.Boot();
+            var dialog = Ui.CitizenDialog();
+            dialog.ShowDialog("Hello");
+            TestGame.StepUntil(() => !dialog.IsAnimatingText(), 600);
+
+            // The next line comes while the first one still fades out: its callback runs first.
+            bool hidden = false;
+            dialog.HideDialog(() => hidden = true);
+            TestGame.Step();
+            dialog.ShowDialog("And goodbye");
+            Assert.True(hidden);
+            Assert.Same(dialog, CitizenDialog.conversationOpened);
+        }
+
+        [Fact]
         public void AnalyticsEvent_ReachesTheAnalyticsManager()
         {
             TestGame.NewWorld();
@@ -564,6 +581,27 @@ namespace Game.Tests
                 Child(go, "Text", typeof(Text), typeof(CanvasGroup));
                 var dialog = go.AddComponent<TutorialDialog>();
                 dialog.colorTable = table;
+                go.SetActive(true);
+                return dialog;
+            }
+
+            /// <summary>
+            /// A townsperson's speech bubble under the GUI canvas, for Will (a controller of his own).
+            /// </summary>
+            public static CitizenDialog CitizenDialog()
+            {
+                new GameObject("Canvas - GUI", typeof(Canvas));
+                var controller = new GameObject("Controller");
+                controller.SetActive(false);
+                TownHero(false).heroMerchantController = controller.AddComponent<HeroMerchantController>();
+                var go = new GameObject("CitizenDialog", typeof(RectTransform), typeof(CanvasGroup));
+                go.SetActive(false);
+                Child(go, "Tail", typeof(Image));
+                var background = Child(go, "Background", typeof(Image));
+                Child(background, "Portrait", typeof(Image));
+                Child(background, "Text", typeof(Text), typeof(CanvasGroup));
+                Child(background, "Next", typeof(Image));
+                var dialog = go.AddComponent<CitizenDialog>();
                 go.SetActive(true);
                 return dialog;
             }
