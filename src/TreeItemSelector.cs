@@ -163,7 +163,7 @@ public class TreeItemSelector : MonoBehaviour
             pageInfo.seen.AddRange(seen);
             pageInfo.isWeaponFamily = isWeaponFamily;
 
-            if (_selectedTabIndex == tabIndex)
+            if (_selectedTab != null && _selectedTabIndex == tabIndex)
             {
                 scrollbar.transform.parent.gameObject.SetActive(_selectedTab.pages.Count > 1);
                 scrollbar.SetMaxStep(_selectedTab.pages.Count);

@@ -166,6 +166,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TreeItemSelector_PageInfoBeforeAnyTabIsSelected_IsKeptWithoutShowingIt()
+        {
+            TestGame.NewWorld();
+            var selector = Wired<TreeItemSelector>(null, "TreeItemSelector");
+            Child(selector.tabsParent.gameObject, "Tab/Art", typeof(Image));
+            selector.slots = new List<InventorySlotGUI>();
+            selector.gameObject.SetActive(true);
+
+            selector.SetTabPageInfo(0, 0, new List<ItemMaster>(), new List<bool>(), new List<bool>(), false);
+            Assert.Equal(1, selector.TabCount);
+        }
+
+        [Fact]
         public void AnalyticsEvent_ReachesTheAnalyticsManager()
         {
             TestGame.NewWorld();
