@@ -149,8 +149,9 @@ public class StepSlider : Selectable
         {
             if (i >= stepParent.childCount)
             {
-                // New steps are parented and placed only by UpdateSteps.
+                // A missing step is created and placed under stepParent.
                 m_StepImages.Add(CreateStep(i));
+                PlaceStepInPosition(m_StepImages[i].rectTransform, i);
             }
             else
             {

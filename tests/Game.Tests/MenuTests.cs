@@ -179,6 +179,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void StepSlider_MoreStepsThanChildren_CreatesThemInPlaceUnderTheStepParent()
+        {
+            TestGame.NewWorld();
+            var go = new GameObject("StepSlider", typeof(RectTransform));
+            go.SetActive(false);
+            var slider = go.AddComponent<StepSlider>();
+            slider.stepParent = Child(go, "Steps", typeof(RectTransform)).GetRectTransform();
+            slider.stepCount = 3;
+            slider.stepWidth = 10;
+            slider.stepSpacing = 2;
+            go.SetActive(true);
+
+            Assert.Equal(3, slider.stepParent.childCount);
+            Assert.Equal(new Vector2(29, 0), ((RectTransform)slider.stepParent.GetChild(2)).anchoredPosition);
+        }
+
+        [Fact]
         public void AnalyticsEvent_ReachesTheAnalyticsManager()
         {
             TestGame.NewWorld();
