@@ -218,6 +218,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Hero_WithoutACharacterAnimator_ChangesToDungeonModeAndCanAttack()
+        {
+            var a = Arena.Boot();
+            var hero = a.Hero();
+            hero.heroMerchantController.characterAnimator = null;
+            hero.heroMerchantController.canAttack = false;
+
+            hero.ChangeToDungeonMode();
+            Assert.True(hero.heroMerchantController.canAttack);
+        }
+
+        [Fact]
         public void Pendant_CostsByCultureAndFloor_PaidOnlyWhenAffordable()
         {
             var a = Arena.Boot();
@@ -290,6 +302,23 @@ namespace Game.Tests
             Assert.True(first < health);
 
             TestGame.StepUntil(() => enemy.enemyStats.CurrentHealth < first, 60);
+        }
+
+        [Fact]
+        public void Tree_HitByAWeapon_StartsNoFlightForABirdWithoutAPath()
+        {
+            TestGame.Boot();
+            var bird = new GameObject("Bird", typeof(Animator));
+            var behaviour = bird.AddComponent<BirdBehaviour>();
+            behaviour.canMove = true;
+            behaviour.path = new List<Vector2>();
+            var controller = bird.AddComponent<BirdController>();
+            behaviour.Init(new AnimatorOverrideController(), controller);
+            var sword = new GameObject("Sword", typeof(BoxCollider2D));
+            sword.tag = "ShortSword";
+
+            new GameObject("Tree").AddComponent<TreeBehaviour>().OnTriggerEnter2D(sword.GetComponent<BoxCollider2D>());
+            Assert.False(controller.isFlying);
         }
 
         [Fact]
@@ -415,6 +444,31 @@ namespace Game.Tests
             obstacle.Spawn();
             TestGame.Step(90); // past the first life's lifetime, within the second one's
             Assert.False(obstacle.animator.GetBool("hide"));
+        }
+
+        [Fact]
+        public void DoubleWeaponSkeleton_DestroyProjectiles_ReturnsAShotInFlightToThePool()
+        {
+            var a = Arena.Boot();
+            a.Dungeon(ItemMaster.Culture.Golem, 0);
+            a.Hero();
+            Enemy enemy = a.Enemy("GolemSoldier", typeof(DoubleWeaponSkeletonBehaviour), typeof(Animator));
+            enemy.enemyRoom = a.dungeon.currentDungeonRoom;
+            var skeleton = (DoubleWeaponSkeletonBehaviour)enemy.enemyBehaviour;
+            // The pooled shot as its prefab holds it: the projectile on a child.
+            PoolManager pool = a.dungeon.poolManager;
+            string poolName = enemy.name + "_" + skeleton.rangeAttackPrefab.name;
+            GameObject shot = pool.GetObject(poolName);
+            Child<DoubleWeaponSkeletonProjectile>(shot, "Projectile", typeof(BoxCollider2D)).projectileArt = Child(shot, "Art");
+            pool.ReturnObject(shot);
+            skeleton.StoreRangeAttackPosition();
+            skeleton.SpawnRangeAttack();
+            TestGame.Step();
+            Assert.True(shot.activeSelf);
+
+            skeleton.DestroyProjectiles();
+            Assert.False(shot.activeSelf);
+            Assert.Same(shot, pool.GetObject(poolName));
         }
 
         [Fact]

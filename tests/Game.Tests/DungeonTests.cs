@@ -243,6 +243,33 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// The expansion generator's plan of a floor set for a miniboss in a dungeon with no
+        /// wanderer shopper room: the miniboss room ends the cave, and no next-level room is made.
+        /// </summary>
+        [Fact]
+        public void FloorPlan_MinibossFloorWithoutShopperGetsTheMinibossRoom()
+        {
+            TestGame.NewWorld();
+            Random.InitState(5);
+            var data = ScriptableObject.CreateInstance<DungeonGenerationData>();
+            data.floors = new List<DungeonGenerationFloorData> { ScriptableObject.CreateInstance<DungeonGenerationFloorData>() };
+            data.hasMinibossRoom = true;
+            data.minibossFloorStep = 1;
+            data.ResetFloorStats();
+            var generator = new GameObject("Generator").AddComponent<Moonlighter.DungeonGeneration.DungeonGenerator>();
+            var registry = new DungeonRoomRegistry();
+            registry.Init();
+            var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            generator.GetType().GetField("roomRegistry", flags).SetValue(generator, registry);
+
+            var cave = generator.GetType().GetMethod("GenerateCave", flags).Invoke(generator, new object[] { 1, 10, 5, 0f, 5, 200, 100 });
+            generator.GetType().GetMethod("PostProcessCave", flags).Invoke(generator, new object[] { data, 0, cave });
+
+            Assert.NotNull(registry.GetFirstRoomMarkedAs("MINIBOSS"));
+            Assert.Null(registry.GetFirstRoomMarkedAs("NEXT_LEVEL"));
+        }
+
 
         // ---------- jobs: floors ----------
 
@@ -302,6 +329,28 @@ namespace Game.Tests
                             Assert.Equal(culture.ToString().ToUpperInvariant() + "_MINIBOSS" + (level == 1 ? "_CORRUPTED" : ""), manager.dungeonRooms.Single(x => x.isEnd).roomInfo.name);
                         }
                     }
+                }
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        /// <summary>
+        /// Runs started one after another in the same session: each rolls its own plan, again two
+        /// secret-room kinds on floors and none kept from the run before.
+        /// </summary>
+        [Fact]
+        public void NewRun_RollsAFreshFloorPlan()
+        {
+            using (var log = new LogCapture())
+            {
+                TestGame.Boot();
+                for (int seed = 0; seed < 4; seed++)
+                {
+                    Random.InitState(seed);
+                    Floor.Start(ItemMaster.Culture.Golem, 0);
+                    Floor.WaitUntilBuilt();
+                    var plan = DungeonGenerator.floorGenerationSaveInfo;
+                    Assert.Equal(2, new[] { plan.dungeonToHomeFloor, plan.wavesRoomFloor, plan.abandonedItemsFloor, plan.wandererNestRoomFloor }.Count(x => x != -1));
                 }
                 Assert.False(log.HasException, log.Text);
             }
@@ -379,8 +428,8 @@ namespace Game.Tests
 
         /// <summary>
         /// Moving through rooms: entering a dead-end room that holds enemies closes its doors and
-        /// puts the hero in combat; the doors stay shut until the last enemy dies, then open, and
-        /// the room left behind is switched off.
+        /// puts the hero in combat; the doors stay shut and the room uncleared until the last
+        /// enemy dies, then the doors open, and the room left behind is switched off.
         /// </summary>
         [Fact]
         public void MoveThroughRooms_DoorsStayShutUntilTheEnemiesAreDead()
@@ -395,6 +444,7 @@ namespace Game.Tests
                 var from = door.doorRoom;
                 manager.currentDungeonRoom = from;
                 from.gameObject.SetActive(true);
+                Assert.False(room.isRoomCleared);
 
                 manager.ChangeRoomTo(room, door);
                 TestGame.Step(60);
@@ -419,6 +469,35 @@ namespace Game.Tests
                 Assert.True(room.isRoomCleared);
                 Assert.False(HeroMerchant.Instance.IsInCombat);
                 Assert.All(exits, x => Assert.True(x.isOpened));
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        /// <summary>
+        /// Leaving the boss room by its exit door: the room below becomes current and is entered
+        /// once.
+        /// </summary>
+        [Fact]
+        public void BossRoomExitDoor_EntersTheRoomBelowOnce()
+        {
+            TestGame.NewWorld();
+            using (var log = new LogCapture())
+            {
+                var manager = Scene.Floor();
+                var below = manager.dungeonRooms.Find(x => x.isEnd);
+                var bossRoom = new GameObject("BossRoom");
+                bossRoom.SetActive(false);
+                manager.bossRoom = bossRoom.AddComponent<DungeonBossRoom>();
+                var door = Child(bossRoom, "SouthDoor").AddComponent<DungeonBossRoomExitDoor>();
+                door.destinationRoom = below;
+                door.playerEnterDestinyRoomPoint = Child(door.gameObject, "EnterPoint").transform;
+                int entered = 0;
+                below.OnRoomEnter += () => entered++;
+
+                door.OnPlayerEnter(HeroMerchant.Instance.gameObject);
+
+                Assert.Same(below, manager.currentDungeonRoom);
+                Assert.Equal(1, entered);
                 Assert.False(log.HasException, log.Text);
             }
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using Steamworks;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -206,6 +207,25 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A 28-slot dungeon chest as its prefab holds it, with sure fixed drops (name, quantity
+        /// pairs), woken on a seeded roll.
+        /// </summary>
+        static Chest DropChest(int seed, params object[] drops)
+        {
+            var go = new GameObject("DungeonChest");
+            go.SetActive(false);
+            var chest = TestScene.Wire(go.AddComponent<Chest>());
+            chest.fixedDrop = new List<Chest.ChestDrop>();
+            for (int i = 0; i < drops.Length; i += 2)
+            {
+                chest.fixedDrop.Add(new Chest.ChestDrop { itemName = (string)drops[i], minQuantity = (int)drops[i + 1], maxQuantity = (int)drops[i + 1] });
+            }
+            Random.InitState(seed);
+            go.SetActive(true);
+            return chest;
+        }
+
+        /// <summary>
         /// The panel's open animation reaches its open state (the animator's state behaviour).
         /// </summary>
         static void Open(InventoryPanel panel)
@@ -347,6 +367,75 @@ namespace Game.Tests
 
             Assert.Equal(11, chest.RemoveItem(glass, 11));
             Assert.Equal(2, chest.GetItemCount(glass));
+        }
+
+        /// <summary>
+        /// A dungeon chest wakes with its fixed drops shuffled through its slots; counting and
+        /// removing by item find the stacks where they landed.
+        /// </summary>
+        [Fact]
+        public void Chests_FixedDropsShuffledOnWake_AreCountedAndRemovedWhereTheyLie()
+        {
+            var t = ShopTests.Town.Load();
+            var chest = DropChest(1, "Desert Glass", 3, "Forest Vine", 5);
+            var glass = ItemDatabase.GetItemByName("Desert Glass");
+            Assert.Equal(3, chest.GetItemCount(glass));
+            Assert.Equal(5, chest.GetItemCount(ItemDatabase.GetItemByName("Forest Vine")));
+            Assert.Equal(3, chest.RemoveItem(glass, 3));
+            Assert.DoesNotContain(chest.ChestContent, x => x && x.master == glass);
+        }
+
+        /// <summary>
+        /// A dungeon's saved chest is loaded into a fresh chest that woke with a fixed drop of its
+        /// own: the saved stack takes the drop's slot and the drop goes.
+        /// </summary>
+        [Fact]
+        public void Chests_SaveLoadedOverAFixedDrop_ReplacesTheDrop()
+        {
+            var t = ShopTests.Town.Load();
+            var chest = DropChest(1, "Desert Glass", 3);
+            int slot = chest.ChestContent.FindIndex(x => x);
+            var drop = chest.ChestContent[slot];
+            var save = new ChestSaveInfo();
+            for (int i = 0; i < chest.capacity; i++)
+            {
+                save.items.Add(i == slot ? new ItemSaveInfo(ItemDatabase.GetItemByName("Forest Vine"), 2) : new ItemSaveInfo());
+            }
+            // As the dungeon's generator loads a saved room's chest.
+            typeof(Chest).GetMethod("LoadFromSave", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chest, new object[] { save });
+            TestGame.Step();
+
+            Assert.False(drop, "the replaced drop is destroyed");
+            Assert.Equal(0, chest.GetItemCount(ItemDatabase.GetItemByName("Desert Glass")));
+            Assert.Equal(2, chest.GetItemCount(ItemDatabase.GetItemByName("Forest Vine")));
+        }
+
+        /// <summary>
+        /// With the expansion owned, a slot that found one of its weapons and a trick weapon finds
+        /// another weapon: the checks over the slot's weapons unlock the trick weapon achievement too.
+        /// </summary>
+        [Fact]
+        public void Notebook_TrickWeaponFoundAfterAnExpansionWeapon_UnlocksItsAchievement()
+        {
+            SteamApps.MarkDlcInstalledForTest(new AppId_t(7));
+            try
+            {
+                var game = TestGame.Boot();
+                var slot = TestScene.NewSlot(game);
+                CultureManager.Instance.Init(slot);
+                slot.achievements.weaponsDiscovered.AddRange(new[] { "Ether Saber", "Thief Gloves" });
+
+                CultureManager.Instance.DiscoverItem(ItemDatabase.GetItemByName("Training Spear"));
+                bool first, trick;
+                SteamUserStats.GetAchievement("FIRST_ICT_WEAPON", out first);
+                SteamUserStats.GetAchievement("STRANGE_WEAPON", out trick);
+                Assert.True(first, "the first expansion weapon's achievement");
+                Assert.True(trick, "the first trick weapon's achievement");
+            }
+            finally
+            {
+                SteamApps.MarkDlcInstalledForTest(new AppId_t(7), false);
+            }
         }
 
         [Fact]

@@ -149,6 +149,53 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CitizenDialog_NextLineDuringTheHideFade_StaysTheOpenConversation()
+        {
+            TestGame.Boot();
+            var dialog = Ui.CitizenDialog();
+            dialog.ShowDialog("Hello");
+            TestGame.StepUntil(() => !dialog.IsAnimatingText(), 600);
+
+            // The next line comes while the first one still fades out: its callback runs first.
+            bool hidden = false;
+            dialog.HideDialog(() => hidden = true);
+            TestGame.Step();
+            dialog.ShowDialog("And goodbye");
+            Assert.True(hidden);
+            Assert.Same(dialog, CitizenDialog.conversationOpened);
+        }
+
+        [Fact]
+        public void TreeItemSelector_PageInfoBeforeAnyTabIsSelected_IsKeptWithoutShowingIt()
+        {
+            TestGame.NewWorld();
+            var selector = Wired<TreeItemSelector>(null, "TreeItemSelector");
+            Child(selector.tabsParent.gameObject, "Tab/Art", typeof(Image));
+            selector.slots = new List<InventorySlotGUI>();
+            selector.gameObject.SetActive(true);
+
+            selector.SetTabPageInfo(0, 0, new List<ItemMaster>(), new List<bool>(), new List<bool>(), false);
+            Assert.Equal(1, selector.TabCount);
+        }
+
+        [Fact]
+        public void StepSlider_MoreStepsThanChildren_CreatesThemInPlaceUnderTheStepParent()
+        {
+            TestGame.NewWorld();
+            var go = new GameObject("StepSlider", typeof(RectTransform));
+            go.SetActive(false);
+            var slider = go.AddComponent<StepSlider>();
+            slider.stepParent = Child(go, "Steps", typeof(RectTransform)).GetRectTransform();
+            slider.stepCount = 3;
+            slider.stepWidth = 10;
+            slider.stepSpacing = 2;
+            go.SetActive(true);
+
+            Assert.Equal(3, slider.stepParent.childCount);
+            Assert.Equal(new Vector2(29, 0), ((RectTransform)slider.stepParent.GetChild(2)).anchoredPosition);
+        }
+
+        [Fact]
         public void AnalyticsEvent_ReachesTheAnalyticsManager()
         {
             TestGame.NewWorld();
@@ -564,6 +611,27 @@ namespace Game.Tests
                 Child(go, "Text", typeof(Text), typeof(CanvasGroup));
                 var dialog = go.AddComponent<TutorialDialog>();
                 dialog.colorTable = table;
+                go.SetActive(true);
+                return dialog;
+            }
+
+            /// <summary>
+            /// A townsperson's speech bubble under the GUI canvas, for Will (a controller of his own).
+            /// </summary>
+            public static CitizenDialog CitizenDialog()
+            {
+                new GameObject("Canvas - GUI", typeof(Canvas));
+                var controller = new GameObject("Controller");
+                controller.SetActive(false);
+                TownHero(false).heroMerchantController = controller.AddComponent<HeroMerchantController>();
+                var go = new GameObject("CitizenDialog", typeof(RectTransform), typeof(CanvasGroup));
+                go.SetActive(false);
+                Child(go, "Tail", typeof(Image));
+                var background = Child(go, "Background", typeof(Image));
+                Child(background, "Portrait", typeof(Image));
+                Child(background, "Text", typeof(Text), typeof(CanvasGroup));
+                Child(background, "Next", typeof(Image));
+                var dialog = go.AddComponent<CitizenDialog>();
                 go.SetActive(true);
                 return dialog;
             }
