@@ -624,16 +624,7 @@ namespace Game.Tests
                 var controller = new GameObject("Controller");
                 controller.SetActive(false);
                 TownHero(false).heroMerchantController = controller.AddComponent<HeroMerchantController>();
-                var go = new GameObject("CitizenDialog", typeof(RectTransform), typeof(CanvasGroup));
-                go.SetActive(false);
-                Child(go, "Tail", typeof(Image));
-                var background = Child(go, "Background", typeof(Image));
-                Child(background, "Portrait", typeof(Image));
-                Child(background, "Text", typeof(Text), typeof(CanvasGroup));
-                Child(background, "Next", typeof(Image));
-                var dialog = go.AddComponent<CitizenDialog>();
-                go.SetActive(true);
-                return dialog;
+                return CitizenDialogBubble(null);
             }
 
             public static RazerChromaController Razer()

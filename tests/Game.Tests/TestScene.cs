@@ -134,6 +134,21 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A townsperson's speech bubble as its prefab holds it, on a new child; the component is
+        /// added last, so an active bubble wakes with its parts in place.
+        /// </summary>
+        public static CitizenDialog CitizenDialogBubble(GameObject parent)
+        {
+            var go = Child(parent, "CitizenDialog", typeof(RectTransform), typeof(CanvasGroup));
+            Child(go, "Tail", typeof(Image));
+            var background = Child(go, "Background", typeof(Image));
+            Child(background, "Portrait", typeof(Image));
+            Child(background, "Text", typeof(Text), typeof(CanvasGroup));
+            Child(background, "Next", typeof(Image));
+            return go.AddComponent<CitizenDialog>();
+        }
+
+        /// <summary>
         /// The item stack prefab that ItemStack.Create instantiates.
         /// </summary>
         public static GameObject ItemStackPrefab()
