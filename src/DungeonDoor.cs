@@ -56,14 +56,13 @@ public class DungeonDoor : MonoBehaviour
         {
             return;
         }
-        // Input is disabled even when the room check below fails, and it is not enabled again
-        // here.
-        HeroMerchant.Instance.heroMerchantController.StopMovement();
-        HeroMerchant.Instance.heroMerchantController.DisableMoveInput();
-        // The hero is moved only when the door belongs to the current room, so the door of a room
-        // the player is not in does nothing.
+        // The hero is stopped and moved only when the door belongs to the current room, so the
+        // door of a room the player is not in does nothing. Movement and input are given back
+        // when the room change finishes.
         if (DungeonManager.Instance.currentDungeonRoom == doorRoom && doorRoom != null)
         {
+            HeroMerchant.Instance.heroMerchantController.StopMovement();
+            HeroMerchant.Instance.heroMerchantController.DisableMoveInput();
             OnLeavingRoomWithDoor(destinationRoom, this);
             HeroMerchant.Instance.heroMerchantController.TeleportTo(playerEnterDestinyRoomPoint.position);
         }

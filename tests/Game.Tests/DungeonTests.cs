@@ -503,6 +503,32 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A door of a room the hero is not in does nothing: the hero stays where he is, free to
+        /// move.
+        /// </summary>
+        [Fact]
+        public void Door_OfAnotherRoom_LeavesTheHeroFreeToMove()
+        {
+            TestGame.NewWorld();
+            using (var log = new LogCapture())
+            {
+                var manager = Scene.Floor();
+                var current = manager.currentDungeonRoom;
+                var door = manager.dungeonRooms.Where(x => x != current).SelectMany(x => x.roomDoors).First(x => x && x.destinationRoom);
+                var controller = HeroMerchant.Instance.heroMerchantController;
+                controller.EnableMoveInput();
+                controller.AllowMovement();
+
+                door.OnPlayerEnter(HeroMerchant.Instance.gameObject);
+
+                Assert.Same(current, manager.currentDungeonRoom);
+                Assert.True(controller.IsMoveInputEnabled());
+                Assert.True(controller.canMove);
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        /// <summary>
         /// The waves shrine: a long press opens portals at three doors that send the wave's
         /// enemies; the wave's chest (the first wave's is wooden) stays locked until they are all
         /// dead and the shrine has closed; the next wave relocks it and earns the iron one.
