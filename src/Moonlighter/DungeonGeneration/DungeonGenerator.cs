@@ -264,13 +264,16 @@ namespace Moonlighter.DungeonGeneration
                         {
                             Debug.LogFormat("ROOM INFO FOR CORRUPT ROOM NOT FOUND - [{0}]", string.Join(", ", doors.ConvertAll(u => u.ToString()).ToArray()));
                         }
-                        // A corrupted room may use a different culture from the floor, so that
-                        // culture's enemy, detail and obstacle bundles are loaded here. roomInfo
-                        // is dereferenced right after the null log, so a missing corrupted layout
-                        // fails on this line.
-                        yield return StartCoroutine(EnemiesPrefabRegister.LoadBundle(roomInfo.culture));
-                        yield return StartCoroutine(DetailsPrefabRegister.LoadBundle(roomInfo.culture));
-                        yield return StartCoroutine(ObstaclePrefabRegister.LoadBundle(roomInfo.culture));
+                        else
+                        {
+                            // A corrupted room may use a different culture from the floor, so that
+                            // culture's enemy, detail and obstacle bundles are loaded here. A
+                            // missing corrupted layout loads nothing and falls back to the normal
+                            // pool below, like the other special rooms.
+                            yield return StartCoroutine(EnemiesPrefabRegister.LoadBundle(roomInfo.culture));
+                            yield return StartCoroutine(DetailsPrefabRegister.LoadBundle(roomInfo.culture));
+                            yield return StartCoroutine(ObstaclePrefabRegister.LoadBundle(roomInfo.culture));
+                        }
                     }
                     else if (isAbandonedItemsRoom || isWandererNestRoom || isWavesRoom || isDungeonToHomeRoom)
                     {
