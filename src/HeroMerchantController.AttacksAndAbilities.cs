@@ -703,20 +703,20 @@ public partial class HeroMerchantController : MonoBehaviour
 
     /// <summary>
     /// A 90 degree limit means the object counts as seen anywhere in the half-plane in front of the
-    /// hero. Here "UpDirection" maps to -up and "DownDirection" to +up, the reverse of the blocking
-    /// check. If no direction bool is set, the result is true.
+    /// hero. As in the blocking check, "UpDirection" maps to +up and "DownDirection" to -up. If no
+    /// direction bool is set, the result is true.
     /// </summary>
     public bool IsObjectInFieldOfVision(GameObject otherObject)
     {
         Vector3 viewVector = Vector3.zero;
         if (characterAnimator.GetBool("UpDirection"))
         {
-            viewVector = -1 * Vector3.up;
+            viewVector = Vector3.up;
         }
 
         if (characterAnimator.GetBool("DownDirection"))
         {
-            viewVector = Vector3.up;
+            viewVector = -1 * Vector3.up;
         }
 
         if (characterAnimator.GetBool("RightDirection"))

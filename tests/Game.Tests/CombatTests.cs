@@ -230,6 +230,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Hero_FacingUp_SeesWhatLiesAboveHim_NotWhatLiesBelow()
+        {
+            var a = Arena.Boot();
+            var controller = a.Hero().heroMerchantController;
+            TestGame.Step();
+            controller.SetDirection(HeroMerchantController.Direction.Back);
+            var above = new GameObject("Above");
+            above.transform.position = controller.transform.position + Vector3.up * 20f;
+            var below = new GameObject("Below");
+            below.transform.position = controller.transform.position - Vector3.up * 20f;
+
+            Assert.True(controller.IsObjectInFieldOfVision(above));
+            Assert.False(controller.IsObjectInFieldOfVision(below));
+        }
+
+        [Fact]
         public void Pendant_CostsByCultureAndFloor_PaidOnlyWhenAffordable()
         {
             var a = Arena.Boot();
