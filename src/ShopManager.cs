@@ -203,9 +203,8 @@ public class ShopManager : MonoBehaviour
                                     }
                                 }
 
-                                // willStartPoint is only set once UpgradeBedTo has run. During the
-                                // first load that call comes later in this method, so the drop
-                                // path relies on a value from an earlier bed.
+                                // The bed is only created by UpgradeBedTo further down, so the
+                                // drop uses the bed's spawn point, which the shop layout holds.
                                 if (chest)
                                 {
                                     chest.SetItem(itemStack, j);
@@ -213,7 +212,7 @@ public class ShopManager : MonoBehaviour
                                 }
                                 else
                                 {
-                                    itemStack.Drop(willStartPoint.transform.position, 30f);
+                                    itemStack.Drop(references.bedSpawnPoint.position, 30f);
                                 }
                             }
                         }
