@@ -659,9 +659,13 @@ public class TreeItemSelector : MonoBehaviour
     {
         if (_selectedPage != null && _selectedPage.seen != null)
         {
-            // Uses the same slot-to-item offset as listeners get, but here special pages are
-            // offset too, unlike in OnSlotSelected.
+            // Turns the slot into the index of the item it shows. On non-family pages slot 1 holds
+            // item 0. On special pages the side slots hold items 0 and 5 and slots 5-8 items 6-9.
             int index = _selectedSlotIndex - (_selectedPage.isWeaponFamily ? 0 : 1);
+            if (IsSpecialPage())
+            {
+                index = _selectedSlotIndex == -1 ? 0 : _selectedSlotIndex == -2 ? 5 : _selectedSlotIndex < 5 ? _selectedSlotIndex : _selectedSlotIndex + 1;
+            }
             if (index >= 0 && index < _selectedPage.seen.Count)
             {
                 // Locked items are never marked as seen.

@@ -179,6 +179,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TreeItemSelector_MarkingSeenOnASpecialPage_MarksTheItemTheSlotShows()
+        {
+            TestGame.NewWorld();
+            var selector = Ui.TreeSelector();
+            var items = new List<ItemMaster>();
+            for (int i = 0; i < 10; i++)
+            {
+                items.Add(new ItemMaster { name = "Item" + i });
+            }
+            selector.SetTabPageInfo(0, 0, items, items.ConvertAll(x => true), items.ConvertAll(x => false), false);
+            selector.SelectTab(0);
+
+            // Slot 5 (bottom row, first) shows item 6, the up side slot item 0.
+            selector.SelectSlot(5);
+            selector.MarkCurrentAsSeen();
+            selector.SelectSlot(-1);
+            selector.MarkCurrentAsSeen();
+            selector.SelectPage(0);
+
+            Assert.Same(items[6], selector.slots[5].item);
+            Assert.False(selector.slots[5].imageExclamation.enabled);
+            Assert.False(selector.upNonFamilySlot.imageExclamation.enabled);
+            Assert.True(selector.slots[4].imageExclamation.enabled);
+            Assert.True(selector.downNonFamilySlot.imageExclamation.enabled);
+        }
+
+        [Fact]
         public void StepSlider_MoreStepsThanChildren_CreatesThemInPlaceUnderTheStepParent()
         {
             TestGame.NewWorld();
@@ -625,6 +652,28 @@ namespace Game.Tests
                 controller.SetActive(false);
                 TownHero(false).heroMerchantController = controller.AddComponent<HeroMerchantController>();
                 return CitizenDialogBubble(null);
+            }
+
+            /// <summary>
+            /// A tree item selector with one tab, its nine slots, the two side slots and the slot
+            /// arrows, under the event system; its scrollbar sits in a frame of its own.
+            /// </summary>
+            public static TreeItemSelector TreeSelector()
+            {
+                new GameObject("EventSystem", typeof(EventSystem));
+                var selector = Wired<TreeItemSelector>(null, "TreeItemSelector");
+                Child(selector.tabsParent.gameObject, "Tab/Art", typeof(Image));
+                Child(selector.gameObject, "Slots/Arrows");
+                selector.scrollbar = Child<CustomScrollbar>(selector.gameObject, "ScrollFrame/Scrollbar");
+                selector.slots = new List<InventorySlotGUI>();
+                for (int i = 0; i < 9; i++)
+                {
+                    selector.slots.Add(Wire(Child<InventorySlotGUI>(selector.gameObject, "Slot" + i, typeof(Image))));
+                }
+                selector.upNonFamilySlot = Wire(Child<InventorySlotGUI>(selector.gameObject, "Up", typeof(Image)));
+                selector.downNonFamilySlot = Wire(Child<InventorySlotGUI>(selector.gameObject, "Down", typeof(Image)));
+                selector.gameObject.SetActive(true);
+                return selector;
             }
 
             public static RazerChromaController Razer()
