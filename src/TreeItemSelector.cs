@@ -276,7 +276,8 @@ public class TreeItemSelector : MonoBehaviour
             SelectPage(pageIndex);
             if (IsSpecialPage())
             {
-                SelectSlot(-2);
+                // A 5-item page hides its down side slot, so the up one is taken there.
+                SelectSlot(_items.Count == 5 ? -1 : -2);
             }
             else
             {

@@ -206,6 +206,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TreeItemSelector_PageUpToAFiveItemPage_SelectsAShownSlot()
+        {
+            TestGame.NewWorld();
+            var selector = Ui.TreeSelector();
+            foreach (int page in new[] { 0, 1 })
+            {
+                var items = new List<ItemMaster>();
+                for (int i = 0; i < 5 + page * 5; i++)
+                {
+                    items.Add(new ItemMaster { name = "Item" + i });
+                }
+                selector.SetTabPageInfo(0, page, items, new List<bool>(), new List<bool>(), false);
+            }
+            selector.SelectTab(0);
+            selector.MovePageDown();
+
+            // Up from the ten-item page onto the five-item page, whose down side slot is hidden.
+            selector.MovePageUp();
+            Assert.True(EventSystem.current.currentSelectedGameObject.activeInHierarchy);
+        }
+
+        [Fact]
         public void StepSlider_MoreStepsThanChildren_CreatesThemInPlaceUnderTheStepParent()
         {
             TestGame.NewWorld();
