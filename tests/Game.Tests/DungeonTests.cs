@@ -692,6 +692,56 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The room editor, a drag across its grid on a loaded room that has no obstacle pack: the
+        /// selected obstacle is placed on the tile under the mouse, as a click places it.
+        /// </summary>
+        [Fact]
+        public void RoomEditor_DragOnARoomWithoutObstaclePack_PlacesTheObstacle()
+        {
+            var bare = new DungeonRoomInfo { name = "BARE", culture = ItemMaster.Culture.Golem, floors = new Vector2Int(1, 3) };
+            bare.obstaclesSpawnPacks.Clear();
+            var editor = RoomEditorWith(bare, "EditorTestBare");
+            var room = EditedRoom(editor);
+            // The mouse stays at the screen origin, the middle of a grid centred there: column 10, row 5.
+            editor.roomReferences.parentTiles.sizeDelta = new Vector2(280, 154);
+            var rocks = new GameObject("Rocks").AddComponent<RoomEditorObstacleButton>();
+            rocks.tile = DungeonRoomInfo.DungeonTile.Rocks;
+            editor.OnObstacleSelected(rocks);
+
+            editor.OnDragInsideTileView();
+
+            var spawn = Assert.Single(Assert.Single(room.obstaclesSpawnPacks).spawns);
+            Assert.Equal((110, DungeonRoomInfo.DungeonTile.Rocks), (spawn.index, spawn.tile));
+        }
+
+        /// <summary>
+        /// A started room editor with a one-room database, written among the resources and loaded by
+        /// its typed name as the Load button does. The file is deleted once it is read.
+        /// </summary>
+        static DungeonRoomEditorGUI RoomEditorWith(DungeonRoomInfo room, string file)
+        {
+            TestGame.NewWorld();
+            var editor = Wire(new GameObject("RoomEditor").AddComponent<DungeonRoomEditorGUI>());
+            var references = editor.databaseReferences;
+            new GameObject("Scroll").AddComponent<ScrollRect>().transform.SetParent(references.parentRooms.parent);
+            references.parentRooms.SetParent(references.parentRooms.parent.Find("Scroll"));
+            TestGame.Step();
+            var database = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
+            database.rooms = new List<DungeonRoomInfo> { room };
+            string path = Path.Combine(Application.dataPath, "Resources", file + ".json");
+            File.WriteAllText(path, JsonUtility.ToJson(database));
+            references.inputDatabaseName.text = file;
+            editor.LoadDatabase();
+            File.Delete(path);
+            return editor;
+        }
+
+        static DungeonRoomInfo EditedRoom(DungeonRoomEditorGUI editor)
+        {
+            return (DungeonRoomInfo)typeof(DungeonRoomEditorGUI).GetField("edittingRoom", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor);
+        }
+
+        /// <summary>
         /// Resuming from the emblem portal: the saved floor, rebuilt by the generator the prefab
         /// holds, has the same rooms on the same cells with the same links, the hero's room
         /// current, the entrance and exit doors and the run's plan, and no enemy left in the

@@ -1266,9 +1266,14 @@ namespace Moonlighter.DungeonGeneration
 				edittingRoom.enemiesSpawnPacks.Add(new DungeonRoomInfo.EnemyPack());
 			}
 
+			// As for a click, a room without an obstacle pack is given one before index 0 is read.
+			if (edittingRoom.obstaclesSpawnPacks == null || edittingRoom.obstaclesSpawnPacks.Count == 0)
+			{
+				edittingRoom.obstaclesSpawnPacks = new List<DungeonRoomInfo.ObstaclePack>();
+				edittingRoom.obstaclesSpawnPacks.Add(new DungeonRoomInfo.ObstaclePack());
+			}
+
 			var enemiesPack = edittingRoom.enemiesSpawnPacks[0].spawns;
-			// Unlike a click, this does not create an obstacle pack, so the room must already have
-			// one.
 			var obstaclesPack = edittingRoom.obstaclesSpawnPacks[0].spawns;
 
 			if (Input.GetKey(KeyCode.LeftControl))
