@@ -692,6 +692,32 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The room editor saves a database loaded by its typed name, the search results left on
+        /// their NONE entry, back into that database's file among the resources.
+        /// </summary>
+        [Fact]
+        public void RoomEditor_SavesADatabaseLoadedByItsTypedNameIntoItsFile()
+        {
+            var typed = new DungeonRoomInfo { name = "TYPED", culture = ItemMaster.Culture.Golem, floors = new Vector2Int(1, 3) };
+            typed.availableDoors = new List<DungeonRoomInfo.Doors> { DungeonRoomInfo.Doors.North, DungeonRoomInfo.Doors.South };
+            var editor = RoomEditorWith(typed, "EditorTestTyped");
+            string file = Path.Combine(Application.dataPath, "Resources", "EditorTestTyped.json");
+            try
+            {
+                editor.OnToggleNorthChanged(false);
+                editor.SaveDatabase();
+
+                var saved = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), saved);
+                Assert.Equal(new[] { DungeonRoomInfo.Doors.South }, Assert.Single(saved.rooms).availableDoors);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
         /// The room editor, a drag across its grid on a loaded room that has no obstacle pack: the
         /// selected obstacle is placed on the tile under the mouse, as a click places it.
         /// </summary>
@@ -715,8 +741,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A started room editor with a one-room database, written among the resources and loaded by
-        /// its typed name as the Load button does. The file is deleted once it is read.
+        /// A started room editor with a one-room database, written among the resources, its name
+        /// typed (which lists it under the NONE entry) and loaded as the Load button does. The file
+        /// is deleted once it is read.
         /// </summary>
         static DungeonRoomEditorGUI RoomEditorWith(DungeonRoomInfo room, string file)
         {
@@ -731,6 +758,7 @@ namespace Game.Tests
             string path = Path.Combine(Application.dataPath, "Resources", file + ".json");
             File.WriteAllText(path, JsonUtility.ToJson(database));
             references.inputDatabaseName.text = file;
+            references.inputDatabaseName.onEndEdit.Invoke(file);
             editor.LoadDatabase();
             File.Delete(path);
             return editor;

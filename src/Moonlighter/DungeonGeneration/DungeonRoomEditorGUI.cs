@@ -2244,7 +2244,8 @@ namespace Moonlighter.DungeonGeneration
 			if (!string.IsNullOrEmpty(str))
 			{
 				// The output path is built from the data folder and the text of the selected
-				// search result.
+				// search result, or, while the results sit on the NONE entry, from the typed name
+				// that LoadDatabase read from the Resources folder.
 				File.WriteAllText
                 (
 					String.Format
@@ -2252,7 +2253,9 @@ namespace Moonlighter.DungeonGeneration
 						"{0}/{1}"
                     ,
 						Application.dataPath,
-						databaseReferences.dropdownSearchResults.options[databaseReferences.dropdownSearchResults.value].text
+						databaseReferences.dropdownSearchResults.value > 0
+							? databaseReferences.dropdownSearchResults.options[databaseReferences.dropdownSearchResults.value].text
+							: string.Format("Resources/{0}.json", databaseReferences.inputDatabaseName.text)
 					),
 					str
 				);
