@@ -741,6 +741,21 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The room editor folds the old level flags of a loaded room into its floors: a room of
+        /// no floor, (0, 0), with only the level 2 flag is a room of floor 2 alone.
+        /// </summary>
+        [Fact]
+        public void RoomEditor_FoldsALegacyLevelFlagIntoThatFloorAlone()
+        {
+            var legacy = new DungeonRoomInfo { name = "LEGACY", culture = ItemMaster.Culture.Golem, floors = Vector2Int.zero };
+            legacy.isOnLevel1 = legacy.isOnLevel3 = false;
+            var editor = RoomEditorWith(legacy, "EditorTestLegacy");
+
+            Assert.Equal(new Vector2Int(2, 2), EditedRoom(editor).floors);
+            Assert.Equal(("2", "2"), (editor.roomInfoReferences.inputMinFloor.text, editor.roomInfoReferences.inputMaxFloor.text));
+        }
+
+        /// <summary>
         /// A started room editor with a one-room database, written among the resources, its name
         /// typed (which lists it under the NONE entry) and loaded as the Load button does. The file
         /// is deleted once it is read.

@@ -2161,23 +2161,23 @@ namespace Moonlighter.DungeonGeneration
 					{
 						var roomInfo = edittingRooms[i];
 						// Folds the older level flags into the floors range and then clears them.
-						// For example, floors (0, 0) with level 2 and 3 set becomes (0, 3),
-						// because the minimum starts at 0.
+						// A range ending at 0 holds no floor, so the first flag set starts it: for
+						// example, floors (0, 0) with level 2 and 3 set becomes (2, 3).
 						int min = roomInfo.floors.x;
 						int max = roomInfo.floors.y;
 						if (roomInfo.isOnLevel1)
 						{
-							min = Mathf.Min(min, 1);
+							min = max == 0 ? 1 : Mathf.Min(min, 1);
 							max = Mathf.Max(max, 1);
 						}
 						if (roomInfo.isOnLevel2)
 						{
-							min = Mathf.Min(min, 2);
+							min = max == 0 ? 2 : Mathf.Min(min, 2);
 							max = Mathf.Max(max, 2);
 						}
 						if (roomInfo.isOnLevel3)
 						{
-							min = Mathf.Min(min, 3);
+							min = max == 0 ? 3 : Mathf.Min(min, 3);
 							max = Mathf.Max(max, 3);
 						}
 						roomInfo.isOnLevel1 = false;
