@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Moonlighter.DungeonGeneration;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.TestScene;
@@ -756,11 +757,30 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A started room editor with a one-room database, written among the resources, its name
-        /// typed (which lists it under the NONE entry) and loaded as the Load button does. The file
-        /// is deleted once it is read.
+        /// The room editor draws the breakables of a Wanderer room from the Wanderer breakables,
+        /// so one dragged in the room keeps its name.
         /// </summary>
-        static DungeonRoomEditorGUI RoomEditorWith(DungeonRoomInfo room, string file)
+        [Fact]
+        public void RoomEditor_DraggedWandererBreakable_KeepsItsName()
+        {
+            var nest = new DungeonRoomInfo { name = "NEST", culture = ItemMaster.Culture.Wanderer, floors = new Vector2Int(1, 3) };
+            nest.prefabSpawnPacks.Add(new DungeonRoomInfo.PrefabSpawn { prefab = new PrefabSpawnInfo { name = "WandererPot", quantity = 1 } });
+            var editor = RoomEditorWith(nest, "EditorTestNest", x => x.wandererBreakables.Add(new GameObject("WandererPot")));
+            var image = editor.roomReferences.parentRoom.GetComponentInChildren<EventTrigger>();
+            var drag = new PointerEventData(new GameObject("EventSystem").AddComponent<EventSystem>()) { selectedObject = image.gameObject };
+
+            image.OnBeginDrag(drag);
+            image.OnEndDrag(drag);
+
+            Assert.Equal("WandererPot", Assert.Single(EditedRoom(editor).prefabSpawnPacks).prefab.name);
+        }
+
+        /// <summary>
+        /// A started room editor (its lists set up by setUp) with a one-room database, written
+        /// among the resources, its name typed (which lists it under the NONE entry) and loaded as
+        /// the Load button does. The file is deleted once it is read.
+        /// </summary>
+        static DungeonRoomEditorGUI RoomEditorWith(DungeonRoomInfo room, string file, System.Action<DungeonRoomEditorGUI> setUp = null)
         {
             TestGame.NewWorld();
             var editor = Wire(new GameObject("RoomEditor").AddComponent<DungeonRoomEditorGUI>());
@@ -768,6 +788,7 @@ namespace Game.Tests
             new GameObject("Scroll").AddComponent<ScrollRect>().transform.SetParent(references.parentRooms.parent);
             references.parentRooms.SetParent(references.parentRooms.parent.Find("Scroll"));
             TestGame.Step();
+            setUp?.Invoke(editor);
             var database = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
             database.rooms = new List<DungeonRoomInfo> { room };
             string path = Path.Combine(Application.dataPath, "Resources", file + ".json");

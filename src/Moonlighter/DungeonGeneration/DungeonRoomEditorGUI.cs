@@ -860,8 +860,6 @@ namespace Moonlighter.DungeonGeneration
 					prefabImg.enabled = true;
 					prefabImg.rectTransform.anchoredPosition = PrefabSpawnPositionToLocal(spawn.position);
 					GameObject prefab = null;
-					// There is no case for Wanderer here, so Wanderer breakables are only found if
-					// they also appear in the common or wanderer prefab lists.
 					switch (edittingRoom.culture)
 					{
 							case ItemMaster.Culture.Golem:
@@ -878,6 +876,9 @@ namespace Moonlighter.DungeonGeneration
 								break;
 							case ItemMaster.Culture.Unknown:
 								prefab = unknownBreakables.Find(x => x.name == spawn.prefab.name);
+								break;
+							case ItemMaster.Culture.Wanderer:
+								prefab = wandererBreakables.Find(x => x.name == spawn.prefab.name);
 								break;
 					}
 					// If the prefab is not in the culture list, the common list is tried next,
