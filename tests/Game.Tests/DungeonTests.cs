@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Moonlighter.DungeonGeneration;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.TestScene;
@@ -503,6 +504,32 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A door of a room the hero is not in does nothing: the hero stays where he is, free to
+        /// move.
+        /// </summary>
+        [Fact]
+        public void Door_OfAnotherRoom_LeavesTheHeroFreeToMove()
+        {
+            TestGame.NewWorld();
+            using (var log = new LogCapture())
+            {
+                var manager = Scene.Floor();
+                var current = manager.currentDungeonRoom;
+                var door = manager.dungeonRooms.Where(x => x != current).SelectMany(x => x.roomDoors).First(x => x && x.destinationRoom);
+                var controller = HeroMerchant.Instance.heroMerchantController;
+                controller.EnableMoveInput();
+                controller.AllowMovement();
+
+                door.OnPlayerEnter(HeroMerchant.Instance.gameObject);
+
+                Assert.Same(current, manager.currentDungeonRoom);
+                Assert.True(controller.IsMoveInputEnabled());
+                Assert.True(controller.canMove);
+                Assert.False(log.HasException, log.Text);
+            }
+        }
+
+        /// <summary>
         /// The waves shrine: a long press opens portals at three doors that send the wave's
         /// enemies; the wave's chest (the first wave's is wooden) stays locked until they are all
         /// dead and the shrine has closed; the next wave relocks it and earns the iron one.
@@ -689,6 +716,119 @@ namespace Game.Tests
             var database = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
             JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("rooms").text, database);
             return database;
+        }
+
+        /// <summary>
+        /// The room editor saves a database loaded by its typed name, the search results left on
+        /// their NONE entry, back into that database's file among the resources.
+        /// </summary>
+        [Fact]
+        public void RoomEditor_SavesADatabaseLoadedByItsTypedNameIntoItsFile()
+        {
+            var typed = new DungeonRoomInfo { name = "TYPED", culture = ItemMaster.Culture.Golem, floors = new Vector2Int(1, 3) };
+            typed.availableDoors = new List<DungeonRoomInfo.Doors> { DungeonRoomInfo.Doors.North, DungeonRoomInfo.Doors.South };
+            var editor = RoomEditorWith(typed, "EditorTestTyped");
+            string file = Path.Combine(Application.dataPath, "Resources", "EditorTestTyped.json");
+            try
+            {
+                editor.OnToggleNorthChanged(false);
+                editor.SaveDatabase();
+
+                var saved = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), saved);
+                Assert.Equal(new[] { DungeonRoomInfo.Doors.South }, Assert.Single(saved.rooms).availableDoors);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// The room editor, a drag across its grid on a loaded room that has no obstacle pack: the
+        /// selected obstacle is placed on the tile under the mouse, as a click places it.
+        /// </summary>
+        [Fact]
+        public void RoomEditor_DragOnARoomWithoutObstaclePack_PlacesTheObstacle()
+        {
+            var bare = new DungeonRoomInfo { name = "BARE", culture = ItemMaster.Culture.Golem, floors = new Vector2Int(1, 3) };
+            bare.obstaclesSpawnPacks.Clear();
+            var editor = RoomEditorWith(bare, "EditorTestBare");
+            var room = EditedRoom(editor);
+            // The mouse stays at the screen origin, the middle of a grid centred there: column 10, row 5.
+            editor.roomReferences.parentTiles.sizeDelta = new Vector2(280, 154);
+            var rocks = new GameObject("Rocks").AddComponent<RoomEditorObstacleButton>();
+            rocks.tile = DungeonRoomInfo.DungeonTile.Rocks;
+            editor.OnObstacleSelected(rocks);
+
+            editor.OnDragInsideTileView();
+
+            var spawn = Assert.Single(Assert.Single(room.obstaclesSpawnPacks).spawns);
+            Assert.Equal((110, DungeonRoomInfo.DungeonTile.Rocks), (spawn.index, spawn.tile));
+        }
+
+        /// <summary>
+        /// The room editor folds the old level flags of a loaded room into its floors: a room of
+        /// no floor, (0, 0), with only the level 2 flag is a room of floor 2 alone.
+        /// </summary>
+        [Fact]
+        public void RoomEditor_FoldsALegacyLevelFlagIntoThatFloorAlone()
+        {
+            var legacy = new DungeonRoomInfo { name = "LEGACY", culture = ItemMaster.Culture.Golem, floors = Vector2Int.zero };
+            legacy.isOnLevel1 = legacy.isOnLevel3 = false;
+            var editor = RoomEditorWith(legacy, "EditorTestLegacy");
+
+            Assert.Equal(new Vector2Int(2, 2), EditedRoom(editor).floors);
+            Assert.Equal(("2", "2"), (editor.roomInfoReferences.inputMinFloor.text, editor.roomInfoReferences.inputMaxFloor.text));
+        }
+
+        /// <summary>
+        /// The room editor draws the breakables of a Wanderer room from the Wanderer breakables,
+        /// so one dragged in the room keeps its name.
+        /// </summary>
+        [Fact]
+        public void RoomEditor_DraggedWandererBreakable_KeepsItsName()
+        {
+            var nest = new DungeonRoomInfo { name = "NEST", culture = ItemMaster.Culture.Wanderer, floors = new Vector2Int(1, 3) };
+            nest.prefabSpawnPacks.Add(new DungeonRoomInfo.PrefabSpawn { prefab = new PrefabSpawnInfo { name = "WandererPot", quantity = 1 } });
+            var editor = RoomEditorWith(nest, "EditorTestNest", x => x.wandererBreakables.Add(new GameObject("WandererPot")));
+            var image = editor.roomReferences.parentRoom.GetComponentInChildren<EventTrigger>();
+            var drag = new PointerEventData(new GameObject("EventSystem").AddComponent<EventSystem>()) { selectedObject = image.gameObject };
+
+            image.OnBeginDrag(drag);
+            image.OnEndDrag(drag);
+
+            Assert.Equal("WandererPot", Assert.Single(EditedRoom(editor).prefabSpawnPacks).prefab.name);
+        }
+
+        /// <summary>
+        /// A started room editor (its lists set up by setUp) with a one-room database, written
+        /// among the resources, its name typed (which lists it under the NONE entry) and loaded as
+        /// the Load button does. The file is deleted once it is read.
+        /// </summary>
+        static DungeonRoomEditorGUI RoomEditorWith(DungeonRoomInfo room, string file, System.Action<DungeonRoomEditorGUI> setUp = null)
+        {
+            TestGame.NewWorld();
+            var editor = Wire(new GameObject("RoomEditor").AddComponent<DungeonRoomEditorGUI>());
+            var references = editor.databaseReferences;
+            new GameObject("Scroll").AddComponent<ScrollRect>().transform.SetParent(references.parentRooms.parent);
+            references.parentRooms.SetParent(references.parentRooms.parent.Find("Scroll"));
+            TestGame.Step();
+            setUp?.Invoke(editor);
+            var database = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
+            database.rooms = new List<DungeonRoomInfo> { room };
+            string path = Path.Combine(Application.dataPath, "Resources", file + ".json");
+            File.WriteAllText(path, JsonUtility.ToJson(database));
+            references.inputDatabaseName.text = file;
+            references.inputDatabaseName.onEndEdit.Invoke(file);
+            editor.LoadDatabase();
+            File.Delete(path);
+            return editor;
+        }
+
+        static DungeonRoomInfo EditedRoom(DungeonRoomEditorGUI editor)
+        {
+            return (DungeonRoomInfo)typeof(DungeonRoomEditorGUI).GetField("edittingRoom", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor);
         }
 
         /// <summary>

@@ -860,8 +860,6 @@ namespace Moonlighter.DungeonGeneration
 					prefabImg.enabled = true;
 					prefabImg.rectTransform.anchoredPosition = PrefabSpawnPositionToLocal(spawn.position);
 					GameObject prefab = null;
-					// There is no case for Wanderer here, so Wanderer breakables are only found if
-					// they also appear in the common or wanderer prefab lists.
 					switch (edittingRoom.culture)
 					{
 							case ItemMaster.Culture.Golem:
@@ -878,6 +876,9 @@ namespace Moonlighter.DungeonGeneration
 								break;
 							case ItemMaster.Culture.Unknown:
 								prefab = unknownBreakables.Find(x => x.name == spawn.prefab.name);
+								break;
+							case ItemMaster.Culture.Wanderer:
+								prefab = wandererBreakables.Find(x => x.name == spawn.prefab.name);
 								break;
 					}
 					// If the prefab is not in the culture list, the common list is tried next,
@@ -1266,9 +1267,14 @@ namespace Moonlighter.DungeonGeneration
 				edittingRoom.enemiesSpawnPacks.Add(new DungeonRoomInfo.EnemyPack());
 			}
 
+			// As for a click, a room without an obstacle pack is given one before index 0 is read.
+			if (edittingRoom.obstaclesSpawnPacks == null || edittingRoom.obstaclesSpawnPacks.Count == 0)
+			{
+				edittingRoom.obstaclesSpawnPacks = new List<DungeonRoomInfo.ObstaclePack>();
+				edittingRoom.obstaclesSpawnPacks.Add(new DungeonRoomInfo.ObstaclePack());
+			}
+
 			var enemiesPack = edittingRoom.enemiesSpawnPacks[0].spawns;
-			// Unlike a click, this does not create an obstacle pack, so the room must already have
-			// one.
 			var obstaclesPack = edittingRoom.obstaclesSpawnPacks[0].spawns;
 
 			if (Input.GetKey(KeyCode.LeftControl))
@@ -2156,23 +2162,23 @@ namespace Moonlighter.DungeonGeneration
 					{
 						var roomInfo = edittingRooms[i];
 						// Folds the older level flags into the floors range and then clears them.
-						// For example, floors (0, 0) with level 2 and 3 set becomes (0, 3),
-						// because the minimum starts at 0.
+						// A range ending at 0 holds no floor, so the first flag set starts it: for
+						// example, floors (0, 0) with level 2 and 3 set becomes (2, 3).
 						int min = roomInfo.floors.x;
 						int max = roomInfo.floors.y;
 						if (roomInfo.isOnLevel1)
 						{
-							min = Mathf.Min(min, 1);
+							min = max == 0 ? 1 : Mathf.Min(min, 1);
 							max = Mathf.Max(max, 1);
 						}
 						if (roomInfo.isOnLevel2)
 						{
-							min = Mathf.Min(min, 2);
+							min = max == 0 ? 2 : Mathf.Min(min, 2);
 							max = Mathf.Max(max, 2);
 						}
 						if (roomInfo.isOnLevel3)
 						{
-							min = Mathf.Min(min, 3);
+							min = max == 0 ? 3 : Mathf.Min(min, 3);
 							max = Mathf.Max(max, 3);
 						}
 						roomInfo.isOnLevel1 = false;
@@ -2239,7 +2245,8 @@ namespace Moonlighter.DungeonGeneration
 			if (!string.IsNullOrEmpty(str))
 			{
 				// The output path is built from the data folder and the text of the selected
-				// search result.
+				// search result, or, while the results sit on the NONE entry, from the typed name
+				// that LoadDatabase read from the Resources folder.
 				File.WriteAllText
                 (
 					String.Format
@@ -2247,7 +2254,9 @@ namespace Moonlighter.DungeonGeneration
 						"{0}/{1}"
                     ,
 						Application.dataPath,
-						databaseReferences.dropdownSearchResults.options[databaseReferences.dropdownSearchResults.value].text
+						databaseReferences.dropdownSearchResults.value > 0
+							? databaseReferences.dropdownSearchResults.options[databaseReferences.dropdownSearchResults.value].text
+							: string.Format("Resources/{0}.json", databaseReferences.inputDatabaseName.text)
 					),
 					str
 				);
