@@ -678,11 +678,8 @@ namespace Game.Tests
         [Fact]
         public void RoomEditor_LoadsEditsAndSavesTheDatabase()
         {
-            TestGame.NewWorld();
-            var editor = Wire(new GameObject("RoomEditor").AddComponent<DungeonRoomEditorGUI>());
+            var editor = NewRoomEditor();
             var references = editor.databaseReferences;
-            new GameObject("Scroll").AddComponent<ScrollRect>().transform.SetParent(references.parentRooms.parent);
-            references.parentRooms.SetParent(references.parentRooms.parent.Find("Scroll"));
             editor.DatabaseInit();
             // A copy of the rooms database among the resources, the test's own to save into.
             string file = Path.Combine(Application.dataPath, "Resources", "EditorTestRooms.json");
@@ -808,11 +805,8 @@ namespace Game.Tests
         /// </summary>
         static DungeonRoomEditorGUI RoomEditorWith(DungeonRoomInfo room, string file, System.Action<DungeonRoomEditorGUI> setUp = null)
         {
-            TestGame.NewWorld();
-            var editor = Wire(new GameObject("RoomEditor").AddComponent<DungeonRoomEditorGUI>());
+            var editor = NewRoomEditor();
             var references = editor.databaseReferences;
-            new GameObject("Scroll").AddComponent<ScrollRect>().transform.SetParent(references.parentRooms.parent);
-            references.parentRooms.SetParent(references.parentRooms.parent.Find("Scroll"));
             TestGame.Step();
             setUp?.Invoke(editor);
             var database = ScriptableObject.CreateInstance<DungeonRoomDatabase>();
@@ -823,6 +817,19 @@ namespace Game.Tests
             references.inputDatabaseName.onEndEdit.Invoke(file);
             editor.LoadDatabase();
             File.Delete(path);
+            return editor;
+        }
+
+        /// <summary>
+        /// A fresh world with a room editor whose rooms list sits in a scroll view, not yet started.
+        /// </summary>
+        static DungeonRoomEditorGUI NewRoomEditor()
+        {
+            TestGame.NewWorld();
+            var editor = Wire(new GameObject("RoomEditor").AddComponent<DungeonRoomEditorGUI>());
+            var rooms = editor.databaseReferences.parentRooms;
+            new GameObject("Scroll").AddComponent<ScrollRect>().transform.SetParent(rooms.parent);
+            rooms.SetParent(rooms.parent.Find("Scroll"));
             return editor;
         }
 

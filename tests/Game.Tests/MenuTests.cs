@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using DarkTonic.MasterAudio;
 using EvsaLin.Languages.I2;
@@ -169,10 +170,7 @@ namespace Game.Tests
         public void TreeItemSelector_PageInfoBeforeAnyTabIsSelected_IsKeptWithoutShowingIt()
         {
             TestGame.NewWorld();
-            var selector = Wired<TreeItemSelector>(null, "TreeItemSelector");
-            Child(selector.tabsParent.gameObject, "Tab/Art", typeof(Image));
-            selector.slots = new List<InventorySlotGUI>();
-            selector.gameObject.SetActive(true);
+            var selector = Ui.TreeSelector();
 
             selector.SetTabPageInfo(0, 0, new List<ItemMaster>(), new List<bool>(), new List<bool>(), false);
             Assert.Equal(1, selector.TabCount);
@@ -183,11 +181,7 @@ namespace Game.Tests
         {
             TestGame.NewWorld();
             var selector = Ui.TreeSelector();
-            var items = new List<ItemMaster>();
-            for (int i = 0; i < 10; i++)
-            {
-                items.Add(new ItemMaster { name = "Item" + i });
-            }
+            var items = Enumerable.Range(0, 10).Select(i => new ItemMaster { name = "Item" + i }).ToList();
             selector.SetTabPageInfo(0, 0, items, items.ConvertAll(x => true), items.ConvertAll(x => false), false);
             selector.SelectTab(0);
 
@@ -212,11 +206,7 @@ namespace Game.Tests
             var selector = Ui.TreeSelector();
             foreach (int page in new[] { 0, 1 })
             {
-                var items = new List<ItemMaster>();
-                for (int i = 0; i < 5 + page * 5; i++)
-                {
-                    items.Add(new ItemMaster { name = "Item" + i });
-                }
+                var items = Enumerable.Range(0, 5 + page * 5).Select(i => new ItemMaster { name = "Item" + i }).ToList();
                 selector.SetTabPageInfo(0, page, items, new List<bool>(), new List<bool>(), false);
             }
             selector.SelectTab(0);
